@@ -1,0 +1,65 @@
+using Allanor.WaveManager.Server.Models;
+using Allanor.WaveManager.Server.Services.BusinessLogicServices;
+using Allanor.WaveManager.Shared.DTO.Export;
+using Allanor.WaveManager.Shared.DTO.NetworkItems;
+using Allanor.WaveManager.Shared.Enums;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Allanor.WaveManager.Server.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class ExportController : ControllerBase
+    {
+        private readonly ExportBL _exportBL;
+
+        public ExportController(ExportBL exportBL)
+        {
+            _exportBL = exportBL;
+        }
+
+        [HttpPost("Products")]
+        [Authorize(policy: "IsViewer")]
+        public IActionResult ExportProducts( ExportProductRequestDTO exportProductRequestDTO)
+        {
+            // A null stream means there was nothing to export, which becomes 404 below.
+            MemoryStream? memoryStream = _exportBL.GetExportedProductStream(exportProductRequestDTO);
+            if( memoryStream != null )
+            {
+                switch (exportProductRequestDTO.Eformat)
+                {
+                    case EExportFormat.HTML:
+                        {
+                            // GetBuffer returns the whole internal buffer, which can be longer
+                            // than the written Length, so the download may carry trailing bytes
+                            // past the content.
+                            return File(memoryStream.GetBuffer(), "text/html");
+                        }
+                    case EExportFormat.CSV:
+                        {
+                            return File( memoryStream.GetBuffer(), "text/csv");
+                        }
+                    case EExportFormat.EXCEL2007:
+                        {
+                            // Spreadsheet MIME type for the Office Open XML (.xlsx) format.
+                            return File(memoryStream.GetBuffer(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+                        }
+                    case EExportFormat.ODT:
+                        {
+                            // Not implemented yet
+                            return null;
+                        }
+                    // Any format value not listed, including values outside the enum, is reported
+                    // as not found.
+                    default:
+                        return NotFound();
+                }
+            }
+
+
+            return NotFound();
+        }
+
+    }
+}

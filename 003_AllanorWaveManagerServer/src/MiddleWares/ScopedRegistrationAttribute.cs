@@ -1,0 +1,12 @@
+namespace Allanor.WaveManager.Server.MiddleWares
+{
+    /// <summary>
+    /// A marker with no members; any effect comes from code that looks for it.
+    /// </summary>
+    public class ScopedRegistrationAttribute : Attribute
+    {
+        public ScopedRegistrationAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.ComponentModel;
+
+namespace Allanor.WaveManager.Shared.Enums;
+
+/// <summary>
+/// Values are spaced by 10. None has an empty label.
+/// </summary>
+public enum EExportFormat
+{
+    [Description("")]
+    None = 0,
+
+    [Description("CSV")]
+    Csv = 10,
+
+    [Description("PDF")]
+    Pdf = 20,
+
+    [Description("HTML")]
+    Html = 30,
+}

@@ -1,0 +1,10 @@
+namespace Allanor.WaveManager.Shared.Enums;
+
+/// <summary>
+/// There is no zero member, so default is not a valid target.
+/// </summary>
+public enum EGroupAssignmentTargetType
+{
+    Product = 1,
+    PendingProduct = 2
+}

@@ -1,0 +1,18 @@
+using System.ComponentModel;
+
+namespace Allanor.WaveManager.Shared.Enums;
+
+/// <summary>
+/// 2 is unused. Numeric order still puts Advanced above Basic.
+/// </summary>
+public enum ELicenseLevel
+{
+    [Description("Inactive level")]
+    Inactive = 0,
+
+    [Description("Basic level")]
+    Basic = 1,
+
+    [Description("Advanced level")]
+    Advanced = 3
+}

@@ -1,0 +1,15 @@
+using System.ComponentModel;
+
+namespace Allanor.WaveManager.Shared.Enums;
+
+/// <summary>
+/// Default is 0 and is the value an unset setting reads as.
+/// </summary>
+public enum EPasswordHashingAlgorithm
+{
+    [Description("Default")]
+    Default = 0,
+
+    [Description("BCrypt")]
+    BCrypt = 1,
+}

@@ -1,0 +1,21 @@
+using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
+
+namespace Allanor.WaveManager.Shared.SignalR.ServerServiceToClientsSignals;
+
+/// <summary>
+/// Id is the type name; not marked for instant handling.
+/// </summary>
+public class MqttConnectionStateUpdatedServerSignal : ISignal
+{
+    public bool IsConnected { get; set; }
+
+    public string GetId()
+    {
+        return GetType().Name;
+    }
+
+    public bool MustBeHandledInstantly()
+    {
+        return false;
+    }
+}

@@ -1,0 +1,19 @@
+using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
+
+namespace Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
+
+/// <summary>
+/// Id is the type name; not marked for instant handling.
+/// </summary>
+public class ActivatedLicenseUpdatedWebAssemblySignal : ISignal
+{
+    public string GetId()
+    {
+        return GetType().Name;
+    }
+
+    public bool MustBeHandledInstantly()
+    {
+        return false;
+    }
+}

@@ -1,0 +1,13 @@
+namespace Allanor.WaveManager.Shared.SignalR.WebAssemblySignals
+{
+    /// <summary>
+    /// Carries no data; its id comes from the type name, so the class name is part of the contract.
+    /// </summary>
+    public class NetworkUpdatedWebAssemblySignal : ISignal
+    {
+        public string GetId()
+        {
+            return GetType().Name;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Allanor.WaveManager.MqttData.Actions
+{
+    /// <summary>
+    /// Target host name or address.
+    /// </summary>
+    public class TracerouteRequestData : IActionRequestData
+    {
+        public string? Host { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Allanor.WaveManager.Data.Migrations.MsSql
+{
+    public partial class Operational_AddMassiveDeploymentData : Migration
+    {
+    }
+}

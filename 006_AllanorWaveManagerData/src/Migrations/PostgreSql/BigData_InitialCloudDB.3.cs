@@ -1,0 +1,15 @@
+#nullable disable
+
+using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Allanor.WaveManager.Data.Migrations.PostgreSql
+{
+    /// <inheritdoc />
+    [DbContext(typeof(PostgreSqlBigDataDbContext))]
+    [Migration("20240913152819_BigData_InitialCloudDB")]
+    public partial class BigData_InitialCloudDB : Migration
+    {
+    }
+}

@@ -1,0 +1,71 @@
+using Allanor.WaveManager.Shared.DTO.Records;
+using Allanor.WaveManager.Shared.Enums;
+
+namespace Allanor.WaveManager.Client.Components.ChartComponents.ViewModels;
+
+/// <summary>
+/// Series whose axis range is padded and then clamped at both ends by the RSRQ constants.
+/// </summary>
+public class CellularElementRsrqRecordSerieVM : IRecordSerieVM
+{
+    private ProductItemRecordSerieDTO _model;
+    public List<IRecordVM> Datas { get; set; }
+    public string ProductId { get; set; }
+    public int ProductItemId { get; set; }
+    public EProductItemType ProductItemType { get; set; }
+    public string ChartColor { get; set; }
+    public bool IsDataAggregated { get; set; }
+
+    public CellularElementRsrqRecordSerieVM() { }
+
+    public CellularElementRsrqRecordSerieVM(ProductItemRecordSerieDTO dto)
+    {
+        _model = dto;
+        ProductId = _model.ProductId;
+        ProductItemId = _model.ProductItemId;
+        ProductItemType = _model.ProductItemType;
+        Datas = _model.Datas.Select(record => new CellularElementRsrqRecordVM(record)).ToList<IRecordVM>();
+        ChartColor = _model.ChartColor;
+        IsDataAggregated = _model.IsDataAggregated;
+    }
+
+    public IRecordSerieVM GetDefaultSerie()
+    {
+        return new CellularElementRsrqRecordSerieVM() { Datas = new List<IRecordVM>() };
+    }
+
+    /// <summary>
+    /// Two-point series from the last record to the given one. Datas must not be empty, or Last
+    /// throws.
+    /// </summary>
+    public IRecordSerieVM GetTransitionSerie(IRecordVM toRecordVM)
+    {
+        return new CellularElementRsrqRecordSerieVM()
+        {
+            ProductId = ProductId,
+            ProductItemId = ProductItemId,
+            ProductItemType = ProductItemType,
+            ChartColor = $"{ChartColor}70", // Get the transition serie with 44% opacity (by writing the opacity with base 16 of 44% -> 0.44 * 255 = 112 = 70 base 16)
+            Datas = new List<IRecordVM>() { Datas.Last(), toRecordVM }
+        };
+    }
+
+    public (decimal, decimal) GetOffsetMinimumMaximumValues()
+    {
+        // If no value is present, the range falls back to the RSRQ minimum and maximum constants.
+        decimal minDataValue = Datas.Where(r => r.Value != null).Select(r => r.Value).Min() ?? TraceConstants.MINIMUM_RSRQ_VALUE;
+        decimal maxDataValue = Datas.Where(r => r.Value != null).Select(r => r.Value).Max() ?? TraceConstants.MAXIMUM_RSRQ_VALUE;
+
+        // Padding is the spread, capped at the padding constant; equal values use the full
+        // constant. For example, -12 to -10 with a cap of 3 gives padding 2, so the range is -14
+        // to -8 before clamping.
+        decimal dataPaddingValue = Math.Min(maxDataValue != minDataValue ? maxDataValue - minDataValue : TraceConstants.PADDING_RSRQ_VALUE, TraceConstants.PADDING_RSRQ_VALUE);
+        decimal minDataValueWithPadding = Math.Max(minDataValue - dataPaddingValue, TraceConstants.MINIMUM_RSRQ_VALUE);
+        decimal maxDataValueWithPadding = Math.Min(maxDataValue + dataPaddingValue, TraceConstants.MAXIMUM_RSRQ_VALUE);
+
+        return (
+            minDataValueWithPadding,
+            maxDataValueWithPadding
+        );
+    }
+}

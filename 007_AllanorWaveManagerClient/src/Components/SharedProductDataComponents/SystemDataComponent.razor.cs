@@ -1,0 +1,100 @@
+using Allanor.WaveManager.Shared.Enums;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.JSInterop;
+using Microsoft.Extensions.Localization;
+using Allanor.WaveManager.Client.Components.SharedProductDataComponents.ViewModels;
+
+namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
+{
+    /// <summary>
+    /// Renders the system settings form by hand; each field gets the same attribute set, so
+    /// selection and edition flags flow from the base component into every field.
+    /// </summary>
+    public class SystemDataComponent : BaseProductItemDataComponent
+    {
+        [Parameter] public SystemDataVM Data { get; set; }
+
+        [Inject] IStringLocalizer<SystemDataComponent> _localize { get; set; }
+
+        [Inject] private IJSRuntime JSRuntime { get; set; }
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            // Sequence numbers must stay unique and increasing within this method, because the
+            // renderer diffs by them; a new field needs fresh numbers rather than reused ones.
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "form-row m-2");
+
+            builder.OpenComponent<TInputFieldComponent<string>>(2);
+            builder.AddAttribute(3, "Type", "text");
+            builder.AddAttribute(4, "Id", "SystemHostname");
+            builder.AddAttribute(5, "Label", (string)_localize["Hostname"]);
+            builder.AddAttribute(6, "IsSelectionActivated", IsSelectionActivated);
+            builder.AddAttribute(7, "IsFieldSelected", Data.IsHostnameFieldSelected);
+            // The selection flag lives on the view model, so it survives re-renders and is what
+            // validation later reads.
+            builder.AddAttribute(8, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsHostnameFieldSelected = isSelected; }));
+            builder.AddAttribute(9, "IsEditionActivated", IsEditionActivated);
+            builder.AddAttribute(10, "Value", Data.Hostname);
+            // value.ToString() throws if the field ever reports null, so the field is expected to
+            // always pass a non-null value.
+            builder.AddAttribute(11, "OnValueChanged", EventCallback.Factory.Create<object>(this, value => { Data.Hostname = value.ToString(); }));
+            builder.CloseComponent();
+
+            builder.AddMarkupContent(12, "\r\n\r\n    ");
+
+            builder.OpenComponent<TInputFieldComponent<string>>(13);
+            builder.AddAttribute(14, "Type", "text");
+            builder.AddAttribute(15, "Id", "SystemDescription");
+            builder.AddAttribute(16, "Label", (string)_localize["Description"]);
+            builder.AddAttribute(17, "IsSelectionActivated", IsSelectionActivated);
+            builder.AddAttribute(18, "IsFieldSelected", Data.IsDescriptionFieldSelected);
+            builder.AddAttribute(19, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsDescriptionFieldSelected = isSelected; }));
+            builder.AddAttribute(20, "IsEditionActivated", IsEditionActivated);
+            builder.AddAttribute(21, "Value", Data.Description);
+            builder.AddAttribute(22, "OnValueChanged", EventCallback.Factory.Create<object>(this, value => { Data.Description = value.ToString(); }));
+            builder.CloseComponent();
+
+            builder.AddMarkupContent(23, "\r\n\r\n    ");
+
+            builder.OpenComponent<TInputFieldComponent<string>>(24);
+            builder.AddAttribute(25, "Type", "text");
+            builder.AddAttribute(26, "Id", "SystemNTPServerName");
+            builder.AddAttribute(27, "Label", (string)_localize["NTP server name"]);
+            builder.AddAttribute(28, "IsSelectionActivated", IsSelectionActivated);
+            builder.AddAttribute(29, "IsFieldSelected", Data.IsNTPServerNameFieldSelected);
+            builder.AddAttribute(30, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsNTPServerNameFieldSelected = isSelected; }));
+            builder.AddAttribute(31, "IsEditionActivated", IsEditionActivated);
+            builder.AddAttribute(32, "Value", Data.NTPServerName);
+            builder.AddAttribute(33, "OnValueChanged", EventCallback.Factory.Create<object>(this, value => { Data.NTPServerName = value.ToString(); }));
+            builder.CloseComponent();
+
+            builder.AddMarkupContent(34, "\r\n\r\n    ");
+
+            builder.OpenComponent<TInputFieldComponent<int?>>(35);
+            builder.AddAttribute(36, "Type", "number");
+            builder.AddAttribute(37, "Id", "SystemNTPServerPort");
+            builder.AddAttribute(38, "Label", (string)_localize["NTP server port"]);
+            // Port range 1 to 65535 is the valid TCP/UDP port range; these limits only constrain
+            // the input, the model setter does no range check.
+            builder.AddAttribute(39, "Min", (int?)1);
+            builder.AddAttribute(40, "Max", (int?)65535);
+            builder.AddAttribute(41, "IsSelectionActivated", IsSelectionActivated);
+            builder.AddAttribute(42, "IsFieldSelected", Data.IsNTPServerPortFieldSelected);
+            builder.AddAttribute(43, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsNTPServerPortFieldSelected = isSelected; }));
+            builder.AddAttribute(44, "IsEditionActivated", IsEditionActivated);
+            builder.AddAttribute(45, "Value", Data.NTPServerPort);
+            builder.AddAttribute(46, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
+            {
+                // A value that does not parse leaves port at 0, so clearing or mistyping the field
+                // stores 0, not null, and the required check no longer sees it as empty.
+                int.TryParse(value.ToString(), out int port);
+                Data.NTPServerPort = port;
+            }));
+            builder.CloseComponent();
+
+            builder.CloseElement();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Allanor.WaveManager.Shared.DTO.Confirmations;
+using Allanor.WaveManager.Shared.Extensions;
+using Microsoft.Extensions.Logging;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+
+namespace Allanor.WaveManager.Client.Services.HttpServices
+{
+    /// <summary>
+    /// Uncached list access: every call hits the server.
+    /// </summary>
+    public abstract class BaseOnDemandEnumerableHttpService<DTO> : BaseOnDemandHttpService, IBaseHttpService
+        where DTO : class
+    {
+        public BaseOnDemandEnumerableHttpService(IHttpClientFactory http, ILogger logger) : base(http, logger)
+        {
+        }
+
+        public async Task<DTO[]> GetAllItemsAPI()
+        {
+            // A missing URL or a null body ends in an empty array, never null.
+            return await _http.GetClientWithAuth().GetFromJsonSafeAsync<DTO[]>(GetApiUrl() ?? "") ?? [];
+        }
+    }
+}

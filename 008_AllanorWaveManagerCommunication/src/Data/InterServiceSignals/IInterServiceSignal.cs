@@ -1,0 +1,7 @@
+namespace Allanor.WaveManager.Communication.Data.InterServiceSignals
+{
+    public interface IInterServiceSignal
+    {
+        string GetId();
+    }
+}
