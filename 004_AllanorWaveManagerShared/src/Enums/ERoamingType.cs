@@ -36,4 +36,7 @@ public enum ERoamingType
 
     [Description("Ignored")]
     Ignored = 9,
+
+    [Description("Unknown")]
+    Unknown = -1,
 };

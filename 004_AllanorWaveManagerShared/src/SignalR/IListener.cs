@@ -1,6 +1,13 @@
 namespace Allanor.WaveManager.Shared.SignalR;
 
 /// <summary>
+/// Interface used to indicate that a class listens to signals, whatever their kind.
+/// </summary>
+public interface IListener
+{
+}
+
+/// <summary>
 /// Interface used to indicate that a class can handle different kinds of signals.
 /// </summary>
 /// <typeparam name="T">The kind of signal the object can handle.</typeparam>

@@ -23,11 +23,11 @@ namespace Allanor.WaveManager.MqttData.Statuses
         /// <summary>
         /// Splits "facility|severity|text", cutting only at the first two pipes so the text keeps
         /// any later ones. Example: "Daemon|Error|a|b" gives text "a|b". With fewer than 3 parts,
-        /// or names that do not parse, the values fall back to Kern, Debug and an empty text.
+        /// or names that do not parse, the values fall back to Kernel, Debug and an empty text.
         /// </summary>
         public void DeductSyslog()
         {
-            Facility = ESyslogFacility.Kern;
+            Facility = ESyslogFacility.Kernel;
             SeverityLevel = ESyslogSeverityLevel.Debug;
             TextLog = string.Empty;
 
@@ -40,7 +40,7 @@ namespace Allanor.WaveManager.MqttData.Statuses
                     int firstPipeIdx = Message.IndexOf('|');
                     int secondPipeIdx = Message.IndexOf('|', firstPipeIdx + 1);
 
-                    Facility = Enum.TryParse(Message.Substring(0, firstPipeIdx), out ESyslogFacility facilityResult) ? facilityResult : ESyslogFacility.Kern;
+                    Facility = Enum.TryParse(Message.Substring(0, firstPipeIdx), out ESyslogFacility facilityResult) ? facilityResult : ESyslogFacility.Kernel;
                     SeverityLevel = Enum.TryParse(Message.Substring(firstPipeIdx + 1, (secondPipeIdx - firstPipeIdx - 1)), out ESyslogSeverityLevel severityResult) ? severityResult : ESyslogSeverityLevel.Debug;
                     TextLog = Message.Substring(secondPipeIdx + 1);
                 }

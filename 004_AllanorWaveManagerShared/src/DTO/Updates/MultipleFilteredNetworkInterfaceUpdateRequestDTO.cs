@@ -16,7 +16,7 @@ public class MultipleFilteredNetworkInterfaceUpdateRequestDTO
     /// Logical operator between filters.
     /// The default value is AND.
     /// </summary>
-    public EUpdateFilterLogicalOperator FilterLogicalOperator { get; set; } = EUpdateFilterLogicalOperator.AND;
+    public EUpdateFilterLogicalOperator FilterLogicalOperator { get; set; } = EUpdateFilterLogicalOperator.And;
     /// <summary>
     /// Request datas for a network interface update, for each product.
     /// </summary>

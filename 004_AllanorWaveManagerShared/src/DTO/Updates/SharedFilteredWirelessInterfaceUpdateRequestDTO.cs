@@ -16,7 +16,7 @@ public class SharedFilteredWirelessInterfaceUpdateRequestDTO : BaseSharedUpdateR
     /// Logical operator between filters.
     /// The default value is AND.
     /// </summary>
-    public EUpdateFilterLogicalOperator FilterLogicalOperator { get; set; } = EUpdateFilterLogicalOperator.AND;
+    public EUpdateFilterLogicalOperator FilterLogicalOperator { get; set; } = EUpdateFilterLogicalOperator.And;
     /// <summary>
     /// Data to be update on the wireless interface
     /// </summary>

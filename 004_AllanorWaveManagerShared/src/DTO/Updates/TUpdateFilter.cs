@@ -20,5 +20,5 @@ public class TUpdateFilter<TEnum> where TEnum : Enum
     /// Conditional operator between key and value.
     /// The default value is =.
     /// </summary>
-    public EUpdateFilterConditionalOperator ConditionalOperator { get; set; } = EUpdateFilterConditionalOperator.Equal;
+    public EUpdateFilterConditionalOperator ConditionalOperator { get; set; } = EUpdateFilterConditionalOperator.Equals;
 }

@@ -10,5 +10,10 @@ namespace Allanor.WaveManager.Shared.SignalR.ServerServiceToClientsSignals
         {
             return GetType().Name;
         }
+
+        public bool MustBeHandledInstantly()
+        {
+            return false;
+        }
     }
 }

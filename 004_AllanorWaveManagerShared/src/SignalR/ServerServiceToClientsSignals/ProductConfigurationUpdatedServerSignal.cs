@@ -11,5 +11,10 @@ namespace Allanor.WaveManager.Shared.SignalR.ServerServiceToClientsSignals
         {
             return GetType().Name;
         }
+
+        public bool MustBeHandledInstantly()
+        {
+            return true;
+        }
     }
 }

@@ -9,5 +9,10 @@ namespace Allanor.WaveManager.Shared.SignalR.WebAssemblySignals
         {
             return GetType().Name;
         }
+
+        public bool MustBeHandledInstantly()
+        {
+            return true;
+        }
     }
 }
