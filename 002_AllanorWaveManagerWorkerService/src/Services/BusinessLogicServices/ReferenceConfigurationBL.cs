@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Communication.Data.InterServiceSignals;
-using Allanor.WaveManager.Communication.Data.Messages;
 using Allanor.WaveManager.Communication.Services.ClientManagerServices;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Microsoft.Extensions.Localization;

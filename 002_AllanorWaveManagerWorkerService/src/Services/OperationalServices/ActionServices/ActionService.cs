@@ -8,8 +8,6 @@ using Allanor.WaveManager.Data.Operational.Actions;
 using Allanor.WaveManager.Data.Services.LaunchSettingServices;
 using Allanor.WaveManager.MqttData.Actions;
 using Allanor.WaveManager.MqttData.Actions.ReferenceConfigurations;
-using Allanor.WaveManager.MqttData.Data.Common;
-using Allanor.WaveManager.MqttData.Data.Common.Commands;
 using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.MqttData.Extensions;
 using Allanor.WaveManager.Shared.Constants;
@@ -29,7 +27,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
-using ICommand = Allanor.WaveManager.MqttData.Data.Common.Commands.ICommand;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionServices
 {

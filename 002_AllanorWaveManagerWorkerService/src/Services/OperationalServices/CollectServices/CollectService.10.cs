@@ -16,16 +16,11 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-using Allanor.WaveManager.Communication.Configuration;
-using Allanor.WaveManager.Communication.Configuration.Constants;
-using Allanor.WaveManager.Communication.MQTT;
-using Allanor.WaveManager.Communication.MQTT.Configuration.Configuration;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.MqttData;
 using Allanor.WaveManager.Shared.Constants;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Helpers;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
 #endregion Using directives

@@ -1,16 +1,10 @@
 using Allanor.WaveManager.Communication.Data.InterServiceSignals;
-using Allanor.WaveManager.Communication.Data.PubSub;
-using Allanor.WaveManager.Communication.Data.ServiceMessages;
-using Allanor.WaveManager.Communication.Data.ServiceMessages.CollectMessages.CollectMessageData;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Models.Factories;
-using Allanor.WaveManager.Data.Models.Factories.MqttFactories;
-using Allanor.WaveManager.Data.Models.MqttModels;
 using Allanor.WaveManager.MqttData.Topics;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Services.Pid;
 using Allanor.WaveManager.Shared.Tools;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;

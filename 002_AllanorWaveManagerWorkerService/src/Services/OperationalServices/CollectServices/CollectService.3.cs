@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using Allanor.WaveManager.Communication.Services.ClientServices;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.MqttData.CompressedDatas;
 using Allanor.WaveManager.MqttData.ConfigurationDatas;
 using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.MqttData.Statuses;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Services.SettingsManagers;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.KeepAliveManagmentServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.RegistrationServices;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices
 {

@@ -1,11 +1,7 @@
 using System.Text.Json;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.PortServices;
-using Allanor.WaveManager.WorkerService.Helpers;
 using Allanor.WaveManager.Data.Models.Statuses;
-using Allanor.WaveManager.Data.Models.SixsGroupSetups;
-using Allanor.WaveManager.Data.Models.PapilioneSetups;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Data.Models.Factories;
 using Allanor.WaveManager.Data.Models.Comparers;
@@ -15,25 +11,12 @@ using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.MqttData.ConfigurationDatas;
 using Allanor.WaveManager.MqttData.Statuses;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.NotificationServices;
-using Allanor.WaveManager.WorkerService.Helpers.VocalBridgeCommunications;
-using Allanor.WaveManager.Shared.Helpers.UnitConverters;
-using Allanor.WaveManager.MqttData.Documents;
 using Microsoft.EntityFrameworkCore.Query;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
-using Allanor.WaveManager.Data.Models.LicenseChecks;
-using Allanor.WaveManager.Data.Models.LicenseChecks.LicenseRestrictions;
 using System.Linq.Expressions;
-using Allanor.WaveManager.MqttData.Wlogs;
-using Allanor.WaveManager.Data.Models.Debuggings;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Shared.Constants;
-using Allanor.WaveManager.MqttData.Commands;
 using Allanor.WaveManager.MqttData.Topics;
-using Allanor.WaveManager.Data.Models.Filters;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.InterServiceCommunicationServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.AdministrationServices;
-using Allanor.WaveManager.Communication.ViewModels.RealTime;
-using Allanor.WaveManager.Communication.Mappers;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices {
   public partial class CollectService : BaseMqttMessageConsumer, ICollectService {

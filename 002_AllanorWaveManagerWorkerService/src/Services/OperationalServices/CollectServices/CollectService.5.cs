@@ -2,24 +2,15 @@ using System.Collections.Concurrent;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data;
 using Allanor.WaveManager.Data.Models;
-using Allanor.WaveManager.Data.Models.Configurations;
 using Allanor.WaveManager.Data.Models.Factories;
 using Allanor.WaveManager.Data.Models.Statuses;
 using Allanor.WaveManager.MqttData;
-using Allanor.WaveManager.MqttData.ApiTopics;
 using Allanor.WaveManager.MqttData.Statuses;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Network.Rest.BlackBox.Scan;
-using Allanor.WaveManager.Shared.NtripCaster;
-using Allanor.WaveManager.Shared.Sms;
-using Allanor.WaveManager.WorkerService.Business;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
 using Microsoft.EntityFrameworkCore.Storage;
 using Allanor.WaveManager.Shared.Tools;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.DataManagementServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.InstallerServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
-using MQTTnet.Server;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices;
 

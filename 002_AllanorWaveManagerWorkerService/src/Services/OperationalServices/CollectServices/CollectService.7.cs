@@ -1,24 +1,11 @@
-using Allanor.WaveManager.Communication.Clients.TransferClient.Messages;
 using Allanor.WaveManager.Communication.Data.InterServiceRequests;
 using Allanor.WaveManager.Communication.Data.InterServiceResponses;
 using Allanor.WaveManager.Communication.Data.Provisioning;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data;
-using Allanor.WaveManager.Data.Dtos.State;
 using Allanor.WaveManager.Data.Models;
-using Allanor.WaveManager.Data.Models.Customization;
-using Allanor.WaveManager.Data.Models.Themes;
-using Allanor.WaveManager.Data.Mqtt.Metrics;
-using Allanor.WaveManager.Data.Mqtt.Supervision;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts;
-using Allanor.WaveManager.Data.Operational.MqttBrokerStatistics;
-using Allanor.WaveManager.MqttData.Api.Services;
-using Allanor.WaveManager.Shared.Data;
-using Allanor.WaveManager.Shared.Data.Messages;
-using Allanor.WaveManager.Shared.Data.Messages.Up;
-using Allanor.WaveManager.Shared.Data.Messages.Wmsp;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.WorkerService.Properties;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
@@ -26,7 +13,6 @@ using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttService
 using AutoMapper;
 using MQTTnet;
 using System.Collections.Concurrent;
-using TimeDateSyncConstants = Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdaterServices.TimeDateSyncConstants;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices
 {

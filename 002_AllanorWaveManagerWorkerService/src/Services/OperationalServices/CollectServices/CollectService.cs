@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Allanor.WaveManager.Communication.Services.ClientManagerServices;
 using Allanor.WaveManager.Communication.Services.InterServices;
-using Allanor.WaveManager.Communication.Services.InterServices.Signals;
 using Allanor.WaveManager.Data;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.MqttData;

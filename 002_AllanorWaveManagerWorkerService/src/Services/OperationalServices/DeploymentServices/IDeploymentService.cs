@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Communication.Services.InterServices;
-using Allanor.WaveManager.Communication.Services.OperationalServices.DeploymentServices;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.DeploymentServices;
 

@@ -1,10 +1,8 @@
 using Allanor.WaveManager.Communication.Services.InterServices;
-using Allanor.WaveManager.Data.DbContext;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts.Local;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts.Remote;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Models;
 using Allanor.WaveManager.Shared.Tools;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.DiscoveryServices.Local;

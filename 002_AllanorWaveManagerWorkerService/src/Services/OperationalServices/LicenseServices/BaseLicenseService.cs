@@ -9,7 +9,6 @@ using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Shared.LicensedFeatureManagers;
-using Allanor.WaveManager.Shared.NotificationTools;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices;

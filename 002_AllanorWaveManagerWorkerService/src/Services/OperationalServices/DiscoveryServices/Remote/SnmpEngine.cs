@@ -5,9 +5,7 @@ using System.Net.Sockets;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
 using Lextm.SharpSnmpLib.Security;
-using System.Management;
 using Microsoft.Win32;
-using Allanor.WaveManager.Shared.Helpers;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.DiscoveryServices.Remote
 {
