@@ -24,4 +24,10 @@ public enum EDeploymentState
 
     [Description("Error")]
     Error = 6,
+
+    [Description("Pending")]
+    Pending = 7,
+
+    [Description("Waiting")]
+    Waiting = 8,
 }

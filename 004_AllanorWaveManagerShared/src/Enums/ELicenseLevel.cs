@@ -14,5 +14,11 @@ public enum ELicenseLevel
     Basic = 1,
 
     [Description("Advanced level")]
-    Advanced = 3
+    Advanced = 3,
+
+    [Description("Standard")]
+    Standard = 4,
+
+    [Description("Big Data")]
+    BigData = 5,
 }

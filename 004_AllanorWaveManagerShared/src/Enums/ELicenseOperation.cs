@@ -29,5 +29,14 @@ public enum ELicenseOperation
     /// The label reads "expiration" although the member name says deactivation.
     /// </summary>
     [Description("Product license expiration")]
-    DeactivateExpiredProductLicense = 7
+    DeactivateExpiredProductLicense = 7,
+
+    [Description("License Deactivation")]
+    LicenseDeactivation = 8,
+
+    [Description("Subscription Started")]
+    SubscriptionStarted = 9,
+
+    [Description("Subscription Expired")]
+    SubscriptionExpired = 10,
 }

@@ -28,4 +28,10 @@ public enum EUpdateStatus
 
     [Description("Cancelled")]
     Cancelled = 6,
+
+    [Description("Blocked")]
+    Blocked = 7,
+
+    [Description("Waiting")]
+    Waiting = 8,
 }

@@ -47,4 +47,40 @@ public enum EUpdateType
     /// </summary>
     [Description("Reference Configuration Template Update")]
     ConfigurationTemplateUpdate = 11,
+
+    [Description("None")]
+    None = 12,
+
+    [Description("Activation")]
+    Activation = 13,
+
+    [Description("Settings")]
+    Settings = 14,
+
+    [Description("Extent Calibration")]
+    ExtentCalibration = 15,
+
+    [Description("Action Sequence")]
+    ActionSequence = 16,
+
+    [Description("Speed Relay")]
+    SpeedRelay = 17,
+
+    [Description("Pulse Relay")]
+    PulseRelay = 18,
+
+    [Description("Presence Relay")]
+    PresenceRelay = 19,
+
+    [Description("Gate Relay")]
+    GateRelay = 20,
+
+    [Description("Way Relay")]
+    WayRelay = 21,
+
+    [Description("Pedestrian Settings")]
+    PedestrianSettings = 22,
+
+    [Description("Pedestrian Action Sequence")]
+    PedestrianActionSequence = 23,
 }

@@ -22,6 +22,14 @@ namespace Allanor.WaveManager.MqttData.Enums
         [Description("Reboot")]                         [ActionData(EActionDataPolicy.Optional)]   Reboot = 8,
         [Description("Cloud Service Restart")]          [ActionData(EActionDataPolicy.Optional)]   CloudServiceRestartAction = 9,
         [Description("Configuration Template Download")][ActionData(EActionDataPolicy.Required)]   ConfigurationTemplateDownloadAction = 10,
+        [Description("Lcd 1")]                          [ActionData(EActionDataPolicy.Optional)]   Lcd1 = 11,
+        [Description("Lcd 2")]                          [ActionData(EActionDataPolicy.Optional)]   Lcd2 = 12,
+        [Description("Logistem A")]                     [ActionData(EActionDataPolicy.Optional)]   LogistemA = 13,
+        [Description("Logistem V")]                     [ActionData(EActionDataPolicy.Optional)]   LogistemV = 14,
+        [Description("Relay Gate")]                     [ActionData(EActionDataPolicy.Optional)]   RelayGate = 15,
+        [Description("Relay Way")]                      [ActionData(EActionDataPolicy.Optional)]   RelayWay = 16,
+        [Description("Relay Speed")]                    [ActionData(EActionDataPolicy.Optional)]   RelaySpeed = 17,
+        [Description("Relay Presence")]                 [ActionData(EActionDataPolicy.Optional)]   RelayPresence = 18,
     }
 
     /// <summary>

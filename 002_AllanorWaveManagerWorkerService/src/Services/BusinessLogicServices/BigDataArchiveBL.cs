@@ -32,31 +32,31 @@ public class BigDataArchiveBL : IWmWorkerBL
     internal async Task ArchiveOldBigDataAsync()
     {
         #region Wi
-        await ArchiveOldProductItemRecordsAsync<WirelessInterfaceRecord>(EBigDataType.Wi, wr => wr.WirelessInterfaceId);
+        await ArchiveOldProductItemRecordsAsync<WirelessInterfaceRecord>(EBigDataType.WirelessInterfaceRecords, wr => wr.WirelessInterfaceId);
         #endregion Wi
 
         #region Roaming
-        await ArchiveOldProductItemRecordsAsync<RoamingRecord>(EBigDataType.Roaming, wr => wr.WirelessInterfaceId);
+        await ArchiveOldProductItemRecordsAsync<RoamingRecord>(EBigDataType.RoamingRecords, wr => wr.WirelessInterfaceId);
         #endregion Roaming
 
         #region Gnss
 
         // Grouped only by product, so each archive holds every record of one product for one hour.
-        await ArchiveOldProductRecordsAsync<GnssRecord>(EBigDataType.Gnss);
+        await ArchiveOldProductRecordsAsync<GnssRecord>(EBigDataType.GnssRecords);
         #endregion Gnss
 
         #region Cell
-        await ArchiveOldProductItemRecordsAsync<CellularElementRecord>(EBigDataType.Cell, cr => cr.CellularElementId);
+        await ArchiveOldProductItemRecordsAsync<CellularElementRecord>(EBigDataType.CellularElementRecords, cr => cr.CellularElementId);
         #endregion Cell
 
         #region Bdw
         // Grouped by the pair (item type, item id), so the same numeric id under two item types
         // gives two separate archives.
-        await ArchiveOldTypedProductItemRecordsAsync<BandwidthRecord>(EBigDataType.Bdw, cr => (cr.ProductItemType, cr.ProductItemId));
+        await ArchiveOldTypedProductItemRecordsAsync<BandwidthRecord>(EBigDataType.BandwidthRecords, cr => (cr.ProductItemType, cr.ProductItemId));
         #endregion Bdw
 
         #region Syslog
-        await ArchiveOldProductRecordsAsync<Syslog>(EBigDataType.Syslog);
+        await ArchiveOldProductRecordsAsync<Syslog>(EBigDataType.Syslogs);
         #endregion Syslog
 
         #region WmLog
@@ -376,11 +376,11 @@ public class BigDataArchiveBL : IWmWorkerBL
                     if (records.Any())
                     {
                         var currentDateTime_Utc = DateTime.UtcNow;
-                        var bdaObjectKey = $"{LaunchSettingService.GetClientId()}/big-data-archives/{productId}/{EBigDataType.WmLog}/{productId}_{currentDateTime_Utc.ToString("yyyyMMddHHmmss")}_{lastFullHourStartDateTime_Utc.ToString("yyyyMMddHHmmss")}_{lastFullHourEndDateTime_Utc.ToString("yyyyMMddHHmmss")}.zip";
+                        var bdaObjectKey = $"{LaunchSettingService.GetClientId()}/big-data-archives/{productId}/{EBigDataType.Wmlogs}/{productId}_{currentDateTime_Utc.ToString("yyyyMMddHHmmss")}_{lastFullHourStartDateTime_Utc.ToString("yyyyMMddHHmmss")}_{lastFullHourEndDateTime_Utc.ToString("yyyyMMddHHmmss")}.zip";
 
                         var bda = new BigDataArchive
                         {
-                            DataType = EBigDataType.WmLog,
+                            DataType = EBigDataType.Wmlogs,
                             ObjectKey = bdaObjectKey,
                             CreationDateTime_Utc = currentDateTime_Utc,
                             FromDateTime_Utc = lastFullHourStartDateTime_Utc,

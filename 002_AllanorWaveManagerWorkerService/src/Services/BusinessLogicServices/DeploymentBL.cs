@@ -2,6 +2,7 @@ using Allanor.WaveManager.Communication.Data.InterServiceSignals;
 using System.Linq.Expressions;
 using System.Text.Json;
 using Allanor.WaveManager.Data.Models;
+using UpdateStatus = Allanor.WaveManager.Shared.Enums.EUpdateStatus;
 using Microsoft.Extensions.Localization;
 using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
 using Allanor.WaveManager.Data.Services.LaunchSettingServices;
@@ -56,7 +57,7 @@ public class DeploymentBL : IWmWorkerBL
     internal List<TUpdate> GetPendingDeploymentUpdates<TUpdate>() where TUpdate : Update
     {
         return _repository.Where<TUpdate>(u => u.GroupAssignmentId != null 
-                                               && (u.Status == UpdateStatus.Pending
+                                               && (u.Status == UpdateStatus.Scheduled
                                                    || u.Status == UpdateStatus.InProgress
                                                    || u.Status == UpdateStatus.Waiting));
     }

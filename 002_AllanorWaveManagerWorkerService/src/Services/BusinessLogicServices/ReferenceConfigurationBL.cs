@@ -65,7 +65,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                 {
                     Name = _localize["RC_"+ productIdentifier + "_" + DateTime.UtcNow.ToString("yyyy-MM-dd")],
                     Description = _localize["Product reference configuration file for " + productIdentifier + " on " + DateTime.UtcNow.ToString("yyyy-MM-dd")],
-                    Type = EReferenceConfigurationType.File,
+                    Type = EReferenceConfigurationType.ConfigurationFile,
                     CreationDateTime_Utc = DateTime.UtcNow,
                     ProductId = productId,
                     ProductCode = productCode,
@@ -97,7 +97,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                 {
                     Name = _localize["RC_" + productIdentifier + "_" + DateTime.UtcNow.ToString("yyyy-MM-dd")],
                     Description = _localize["Product reference configuration template for " + productIdentifier + " on " + DateTime.UtcNow.ToString("yyyy-MM-dd")],
-                    Type = EReferenceConfigurationType.Template,
+                    Type = EReferenceConfigurationType.ConfigurationTemplate,
                     CreationDateTime_Utc = DateTime.UtcNow,
                     ProductId = productId,
                     ProductCode = productCode,

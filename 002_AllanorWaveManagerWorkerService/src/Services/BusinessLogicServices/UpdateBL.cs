@@ -58,11 +58,11 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
             return _repository
                 .Where<TUpdate>(u =>
                 // Update status is pending or pending with error
-                ((int)u.Status == (int)EUpdateStatus.Pending || (int)u.Status == (int)EUpdateStatus.PendingWithError) &&
+                ((int)u.Status == (int)EUpdateStatus.Scheduled || (int)u.Status == (int)EUpdateStatus.MustRetry) &&
                 // Update has no required update
                 ((u.RequiredUpdate == null) ||
                 // Required Update is Success
-                    (u.RequiredUpdate.Status == EUpdateStatus.Success)));
+                    (u.RequiredUpdate.Status == EUpdateStatus.Done)));
         }
 
         #region IPAddressUpdate
@@ -201,7 +201,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                 MACAddress = udapIPAddressUpdateRequest.MACAddress,
                 NewIPAddress = udapIPAddressUpdateRequest.NewIPAddress.ToString(),
                 IsDhcpEnabled = udapIPAddressUpdateRequest.IsDhcpEnabled,
-                Status = EUpdateStatus.Started,
+                Status = EUpdateStatus.InProgress,
                 StatusDetails = attempDescription + " using anonymous credentials : sending request ..."
 
             };
@@ -212,7 +212,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
             // if anonymous access is denied => try with admin credentials
             if (updateUdapResponse.ErrorCode == (int)EUdapErrorCode.AnonymousAccessDenied)
             {
-                sig.Status = EUpdateStatus.Started;
+                sig.Status = EUpdateStatus.InProgress;
                 sig.StatusDetails = attempDescription + " using admin credentials : sending request ...";
                 HandeleUpdateIPAdressInterServiceChange(sig);
 
@@ -228,20 +228,20 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
             // password as well as a plain access denial.
             if (updateUdapResponse.ErrorCode == (int)EUdapErrorCode.AccessDenied)
             {
-                sig.Status = EUpdateStatus.Failed;
+                sig.Status = EUpdateStatus.InError;
                 sig.StatusDetails = "Failed to update IP Address: Invalid password";
                 HandeleUpdateIPAdressInterServiceChange(sig);
                 return (false, false, "Failed to update IP Address: Invalid password");
             }
 
-            sig.Status = EUpdateStatus.Started;
+            sig.Status = EUpdateStatus.InProgress;
             sig.StatusDetails = attempDescription + " : confirmation of IP address update application in progress ...";
             HandeleUpdateIPAdressInterServiceChange(sig);
 
             var result = await TryToConfirmIPAddressUpdateAsync(udapIPAddressUpdateRequest);
             if (result.Item1)
             {
-                sig.Status = EUpdateStatus.Success;
+                sig.Status = EUpdateStatus.Done;
                 // The address and DHCP flag reported by the device take priority, so the broadcast
                 // shows the DHCP-assigned address rather than the requested one.
                 sig.NewIPAddress = result.Item2?.IPAddress ?? udapIPAddressUpdateRequest.NewIPAddress.ToString();
@@ -325,15 +325,15 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                     // status-setting update gets no new one, so repeated automatic triggers do not
                     // pile up duplicates.
                     bool hasNotCompletedUpdate = _repository.Any<StatusSettingUpdate>(u =>
-                                        u.ProductId == pId && ((int)u.Status == (int)EUpdateStatus.Pending ||
-                                                               (int)u.Status == (int)EUpdateStatus.Started ||
-                                                               (int)u.Status == (int)EUpdateStatus.PendingWithError));
+                                        u.ProductId == pId && ((int)u.Status == (int)EUpdateStatus.Scheduled ||
+                                                               (int)u.Status == (int)EUpdateStatus.InProgress ||
+                                                               (int)u.Status == (int)EUpdateStatus.MustRetry));
 
                     if (!hasNotCompletedUpdate)
                     {
                         updateRequests.Add(new StatusSettingUpdate
                         {
-                            UpdateType = EUpdateType.StatusSetting,
+                            UpdateType = EUpdateType.StatusSettingUpdate,
                             ProductId = pId,
                             UserName = "SYSTEM",
                             PredictedDateTime_Utc = DateTime.UtcNow,
@@ -372,16 +372,16 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                 // The duplicate check is per data type, so one product can have one open stop
                 // request for each data type.
                 var currentRequests = _repository.Where<HighVolumeDataCollectionUpdate>(u =>
-                                                    u.ProductId == productId && ((int)u.Status == (int)EUpdateStatus.Pending ||
-                                                                                 (int)u.Status == (int)EUpdateStatus.Started ||
-                                                                                 (int)u.Status == (int)EUpdateStatus.PendingWithError))
+                                                    u.ProductId == productId && ((int)u.Status == (int)EUpdateStatus.Scheduled ||
+                                                                                 (int)u.Status == (int)EUpdateStatus.InProgress ||
+                                                                                 (int)u.Status == (int)EUpdateStatus.MustRetry))
                                                        .Where(hvdu => hvdu.Data.DataType == dataType);
 
                 if (!currentRequests.Any())
                 {
                     var updateRequest = new HighVolumeDataCollectionUpdate
                     {
-                        UpdateType = EUpdateType.DataCollection,
+                        UpdateType = EUpdateType.HighVolumeDataCollectionUpdate,
                         ProductId = productId,
                         UserName = "SYSTEM",
                         PredictedDateTime_Utc = DateTime.UtcNow,
@@ -392,7 +392,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                         Data = new HighVolumeDataCollectionUpdateData
                         {
                             DataType = dataType,
-                            State = EState.ByPassed
+                            State = EState.Disabled
                         },
                     };
                     _repository.Insert(updateRequest);
@@ -424,7 +424,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
             try
             {
                 var failedUpdateIds = updates
-                    .Where(u => u.Status == EUpdateStatus.Failed || u.Status == EUpdateStatus.Canceled)
+                    .Where(u => u.Status == EUpdateStatus.InError || u.Status == EUpdateStatus.Cancelled)
                     .Select(u => u.Id)
                     .ToHashSet();
 
@@ -439,7 +439,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                     var blockedCandidates = _repository.Where<Update>(u =>
                         u.RequiredUpdateId.HasValue &&
                         failedUpdateIds.Contains(u.RequiredUpdateId.Value) &&
-                        (u.Status == EUpdateStatus.Pending || u.Status == EUpdateStatus.PendingWithError));
+                        (u.Status == EUpdateStatus.Scheduled || u.Status == EUpdateStatus.MustRetry));
 
                     foreach (var blocked in blockedCandidates)
                     {

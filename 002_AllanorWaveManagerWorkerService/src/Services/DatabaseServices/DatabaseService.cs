@@ -98,13 +98,13 @@ namespace Allanor.WaveManager.WorkerService.Services.DatabaseServices
             {
                 // Each context is reset only when its request flag is exactly true. A false or
                 // missing flag leaves those tables as they are.
-                dbManager.ResetClientRelatedDatabaseTables(EDatabaseContext.OperationalData);
+                dbManager.ResetClientRelatedDatabaseTables(EDatabaseContext.OperationalDbContext);
             }
 
             // reset bigdata db
             if (request.IsResetOperationalDataEnabled == true)
             {
-                dbManager.ResetClientRelatedDatabaseTables(EDatabaseContext.BigData);
+                dbManager.ResetClientRelatedDatabaseTables(EDatabaseContext.BigDataDbContext);
             }
 
             // create again ans republish db schema

@@ -188,7 +188,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
                     {
                         Id = actionRequest.Id.ToString(),
                         ProductId = storedProductId,
-                        ActionResults = new[] { new ActionResponse() { Id = actionRequest.Id, State = ECommanState.TIMEOUT, ErrorMessage = "Action Timeout" } }
+                        ActionResults = new[] { new ActionResponse() { Id = actionRequest.Id, State = ECommanState.Timeout, ErrorMessage = "Action Timeout" } }
                     });
 
                     Task<MultipleActionResponse> firstTask = await Task.WhenAny(commandResultTask.Task, delayTask);
@@ -202,13 +202,13 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
                 }
                 else
                 {
-                    return new ActionResponse() { Id = actionRequest.Id, State = ECommanState.ERROR, ErrorMessage = "Product non licensed" };
+                    return new ActionResponse() { Id = actionRequest.Id, State = ECommanState.Failed, ErrorMessage = "Product non licensed" };
                 }
             }
             catch (Exception exception)
             {
                 _logger.LogError("ActionService : Cannot send action request, error: " + exception.Message);
-                return new ActionResponse() { Id = actionRequest.Id, State = ECommanState.ERROR, ErrorMessage = "Action execution error, error " + exception.Message };
+                return new ActionResponse() { Id = actionRequest.Id, State = ECommanState.Failed, ErrorMessage = "Action execution error, error " + exception.Message };
             }
         }
 
@@ -229,7 +229,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             // published.
             if (_collectService.IsProductReachable(productId) == false)
             {
-                result.State = ECommanState.ERROR;
+                result.State = ECommanState.Failed;
                 result.ErrorMessage = "Product " + productId + " not reachable";
                 return result;
             }
@@ -254,13 +254,13 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
 
             // The reply's state and message are copied first, so a failed or timed-out action is
             // returned as is without looking at Data.
-            if (actionResponse.State != ECommanState.COMPLETED)
+            if (actionResponse.State != ECommanState.Success)
             {
                 return result;
             }
 
 
-            if (dataPolicy == EActionDataPolicy.None)
+            if (dataPolicy == EActionDataPolicy.Ignore)
             {
                 return result;
             }
@@ -271,7 +271,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             {
                 if (dataPolicy == EActionDataPolicy.Required)
                 {
-                    result.State = ECommanState.ERROR;
+                    result.State = ECommanState.Failed;
                     result.ErrorMessage = "Action returned no compatible data.";
                 }
                 return result;
@@ -283,7 +283,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
                 _logger.LogError("ActionService: error parsing response data for product " + productId + ". Error: " + error);
                 if (dataPolicy == EActionDataPolicy.Required)
                 {
-                    result.State = ECommanState.ERROR;
+                    result.State = ECommanState.Failed;
                     result.ErrorMessage = "Action error: " + error;
                 }
                 return result;
@@ -324,8 +324,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             // requests a URL.
             return request.Type switch
             {
-                EReferenceConfigurationType.Live => await UploadReferenceConfigurationFileAsync(storedProduct, objectId, presignedURLGenerationResponse.PresignedURL),
-                EReferenceConfigurationType.Template => await UploadReferenceConfigurationTemplateAsync(storedProduct, objectId, presignedURLGenerationResponse.PresignedURL),
+                EReferenceConfigurationType.ConfigurationFile => await UploadReferenceConfigurationFileAsync(storedProduct, objectId, presignedURLGenerationResponse.PresignedURL),
+                EReferenceConfigurationType.ConfigurationTemplate => await UploadReferenceConfigurationTemplateAsync(storedProduct, objectId, presignedURLGenerationResponse.PresignedURL),
                 _ => TActionResult<string>.GetErrorResponse(request.ProductId, "Unknown reference configuration type"),
             };
         }
@@ -334,10 +334,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
         {
             TActionResult<ConfigurationFileData> result = await ExecuteAndGetActionData<ConfigurationFileData>(
                 storedProduct.Id,
-                EActionType.ConfigurationFileUpload,
+                EActionType.ConfigurationFileDownloadAction,
                 new ConfigurationFileDownloadRequestData { URL = presignedURL });
 
-            if (result.State != ECommanState.COMPLETED)
+            if (result.State != ECommanState.Success)
             {
                 return TActionResult<string>.GetErrorResponse(storedProduct.Id, result.ErrorMessage);
             }
@@ -364,7 +364,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             return new TActionResult<string>()
             {
                 ProductId = storedProduct.Id,
-                State = ECommanState.COMPLETED,
+                State = ECommanState.Success,
                 Data = configurationId.Value.ToString()
             };
         }
@@ -373,10 +373,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
         {
             TActionResult<ConfigurationTemplateData> result = await ExecuteAndGetActionData<ConfigurationTemplateData>(
                 storedProduct.Id,
-                EActionType.ConfigurationTemplateUpload,
+                EActionType.ConfigurationTemplateDownloadAction,
                 new ConfigurationTemplateDownloadRequestData { BaseConfigurationURL = presignedURL });
 
-            if (result.State != ECommanState.COMPLETED)
+            if (result.State != ECommanState.Success)
             {
                 return TActionResult<string>.GetErrorResponse(storedProduct.Id, result.ErrorMessage);
             }
@@ -407,7 +407,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             return new TActionResult<string>()
             {
                 ProductId = storedProduct.Id,
-                State = ECommanState.COMPLETED,
+                State = ECommanState.Success,
                 Data = configurationId.Value.ToString()
             };
         }
@@ -417,7 +417,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             _logger.LogDebug("GetCurrentWiFiScanData. for product " + request.ProductId + " && wireless interface " + request.WirelessInterfaceName);
             return await ExecuteAndGetActionData<List<WiFiScanItem>>(
                 request.ProductId,
-                EActionType.WiFiScan,
+                EActionType.WiFiScanAction,
                 new WiFiScanRequestData { WirelessInterfaceName = request.WirelessInterfaceName });
         }
 
@@ -449,9 +449,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             CommandSetting settings = _settingBL.GetCurrentSetting<CommandSetting>();
             return await ExecuteAndGetActionData<object>(
                 productId,
-                EActionType.LEDTracking,
+                EActionType.LedTrackingAction,
                 new LedTrackingRequestData {
-                    State = isActive ? EState.ENABLED : EState.DISABLED,
+                    State = isActive ? EState.Enabled : EState.Disabled,
                     Delay_M = duration_M ?? settings.LEDTrackingDuration_M
                 });
         }
@@ -461,7 +461,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             _logger.LogDebug("RunPingTest. for product " + request.SourceProductId + " && DestinationIPAddress " + request.TargetIPAddress);
             return await ExecuteAndGetActionData<string>(
                 request.SourceProductId,
-                EActionType.Ping,
+                EActionType.PingAction,
                 new PingRequestData { Host = request.TargetIPAddress });
         }
 
@@ -470,7 +470,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             _logger.LogDebug("RunTracerouteTest. for product " + request.ProductId + " && host " + request.Host);
             return await ExecuteAndGetActionData<string>(
                 request.ProductId,
-                EActionType.Traceroute,
+                EActionType.TracerouteAction,
                 new TracerouteRequestData { Host = request.Host });
         }
 
@@ -487,7 +487,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
                 // the client action below, and its result is discarded.
                 _ = ExecuteAndGetActionData<string>(
                     request.ServerProductId,
-                    EActionType.BandwidthTest,
+                    EActionType.BandwidthTestAction,
                     new BandwidthTestRequestData
                     {
                         Mode = EBandwidthTestMode.Server,
@@ -505,7 +505,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             // before the test can finish.
             TActionResult<string> result = await ExecuteAndGetActionData<string>(
                 request.ClientProductId,
-                EActionType.BandwidthTest,
+                EActionType.BandwidthTestAction,
                 new BandwidthTestRequestData
                 {
                     Mode = EBandwidthTestMode.Client,
@@ -525,7 +525,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             _logger.LogDebug($"RunDnsTest. for product {request.ProductId} && host {request.Host} && code {request.Code}");
             return await ExecuteAndGetActionData<string>(
                 request.ProductId,
-                EActionType.DnsTest,
+                EActionType.DnsTestAction,
                 new DnsTestRequestData
                 {
                     Host = request.Host,
@@ -560,7 +560,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             // WhenWritingNull option.
             return await ExecuteAndGetActionData<object>(
                 productId,
-                EActionType.DeviceReboot,
+                EActionType.Reboot,
                 null);
         }
 

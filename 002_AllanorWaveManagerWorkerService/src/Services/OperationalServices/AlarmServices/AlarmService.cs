@@ -149,7 +149,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmSe
                                                 $"Alarm type : {potentialNotification.AlarmSetting.Type.GetDescription()}",
                         CreationDateTime_Utc = potentialNotification.TriggerDateTime_Utc,
                         Item = ELogItem.Notification,
-                        Type = ELogType.Warning
+                        Type = ELogType.Alarm
                     });
                 }
 
@@ -256,7 +256,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmSe
         /// </summary>
         public void HandleProductReachabilityChanges(Product product)
         {
-            List<AlarmSetting> productAlarmSettings = GetProductAlarmSettings(product.Id, EAlarmType.ProductNotReachable);
+            List<AlarmSetting> productAlarmSettings = GetProductAlarmSettings(product.Id, EAlarmType.NotReachable);
             productAlarmSettings.ForEach(productAlarmSetting =>
             {
                 if (product.CurrentStatus.IsReachable == true)
@@ -281,7 +281,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmSe
 
         public void HandleProductConfigurationChanges(Product product)
         {
-            List<AlarmSetting> productAlarmSettings = GetProductAlarmSettings(product.Id, EAlarmType.ProductConfigurationChanged);
+            List<AlarmSetting> productAlarmSettings = GetProductAlarmSettings(product.Id, EAlarmType.ConfigurationChange);
             productAlarmSettings.ForEach(productAlarmSetting =>
             {
 
@@ -422,7 +422,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmSe
 
         public void HandleProductReboot(Product product)
         {
-            List<AlarmSetting> productAlarmSettings = GetProductAlarmSettings(product.Id, EAlarmType.ProductReboot);
+            List<AlarmSetting> productAlarmSettings = GetProductAlarmSettings(product.Id, EAlarmType.Reboot);
             productAlarmSettings.ForEach(productAlarmSetting =>
             {
                 RebootNotification rebootNotification = new RebootNotification

@@ -423,14 +423,14 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                 ClearProductItems(product.Id);
 
                 //stop roaming
-                if (product.RoamingCollectionState == EState.enabled)
+                if (product.RoamingCollectionState == EState.Enabled)
                 {
-                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Roaming);
+                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.RoamingData);
                 }
                 //stop syslog
-                if (product.SyslogCollectionState == EState.enabled)
+                if (product.SyslogCollectionState == EState.Enabled)
                 {
-                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslog);
+                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslogs);
                 }
 
                 //reset product

@@ -56,15 +56,15 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                         "Product disconnected",
-                                        ELogItem.Product_disconnected,
-                                        ELogType.Information));
+                                        ELogItem.NotConnected,
+                                        ELogType.Connectivity));
             }
             else
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                         "Product connected",
-                                        ELogItem.Product_connected,
-                                        ELogType.Information));
+                                        ELogItem.Connected,
+                                        ELogType.Connectivity));
             }
 
             EnqueuePendingWmlogs(newWmlogs);
@@ -76,8 +76,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
             newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                          "Reboot detected",
-                         ELogItem.Product_reboot,
-                         ELogType.Information));
+                         ELogItem.RebootDetected,
+                         ELogType.Connectivity));
 
             EnqueuePendingWmlogs(newWmlogs);
         }
@@ -101,8 +101,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                             string.Join(", ", updatedEventApis) + " configuration(s) updated",
-                                            ELogItem.Configuration_updated,
-                                            ELogType.Setting));
+                                            ELogItem.ConfigurationUpdated,
+                                            ELogType.Configuration));
                 EnqueuePendingWmlogs(newWmlogs);
             }
         }
@@ -116,8 +116,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                             "Configuration validated",
-                                            ELogItem.Configuration_validated,
-                                            ELogType.Setting));
+                                            ELogItem.ConfigurationValidated,
+                                            ELogType.Configuration));
             }
 
             EnqueuePendingWmlogs(newWmlogs);
@@ -132,15 +132,15 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                             "IP conflit",
-                                            ELogItem.IPConflit,
-                                            ELogType.Setting));
+                                            ELogItem.IPConflict,
+                                            ELogType.Configuration));
             }
             else
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                             "End of IP conflit",
-                                            ELogItem.EndOfIPConflit,
-                                            ELogType.Setting));
+                                            ELogItem.IPConflictEnd,
+                                            ELogType.Configuration));
             }
 
             EnqueuePendingWmlogs(newWmlogs);
@@ -155,15 +155,15 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                             "Valid status setting",
-                                            ELogItem.ValidStatusSetting,
-                                            ELogType.Setting));
+                                            ELogItem.TelemetrySetting,
+                                            ELogType.Configuration));
             }
             else
             {
                 newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                             "Invalid status setting",
-                                            ELogItem.ValidStatusSetting,
-                                            ELogType.Setting));
+                                            ELogItem.TelemetrySetting,
+                                            ELogType.Configuration));
             }
 
             EnqueuePendingWmlogs(newWmlogs);
@@ -175,27 +175,27 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
             // These defaults are used for data types other than roaming and syslog, so those types
             // log as "roaming collection enabled" whatever the new state is.
-            var collectionStateLogItem = ELogItem.Roaming_collection_Enabled;
-            var collectionStateMessage = ELogItem.Roaming_collection_Enabled.GetDescription();
+            var collectionStateLogItem = ELogItem.RoamingCollectionActivated;
+            var collectionStateMessage = ELogItem.RoamingCollectionActivated.GetDescription();
 
             switch (dataType)
             {
-                case EHighVolumeDataType.Roaming_collection:
+                case EHighVolumeDataType.RoamingData:
 
-                    collectionStateLogItem = newCollectionState == EState.Enabled ? ELogItem.Roaming_collection_Enabled : ELogItem.Roaming_collection_Disabled;
+                    collectionStateLogItem = newCollectionState == EState.Enabled ? ELogItem.RoamingCollectionActivated : ELogItem.RoamingCollectionDeactivated;
                     // The duration is the time from now until the stored end time. If the end time
                     // is null, the ?. yields null and the message ends with " for " and nothing
                     // after it.
-                    collectionStateMessage = newCollectionState == EState.Enabled ? ELogItem.Roaming_collection_Enabled.GetDescription() + " for " + storedProduct.RoamingCollectionEndDateTime_Utc?.GetFormattedDateTimeDifference(DateTime.UtcNow) : ELogItem.Roaming_collection_Disabled.GetDescription();
+                    collectionStateMessage = newCollectionState == EState.Enabled ? ELogItem.RoamingCollectionActivated.GetDescription() + " for " + storedProduct.RoamingCollectionEndDateTime_Utc?.GetFormattedDateTimeDifference(DateTime.UtcNow) : ELogItem.RoamingCollectionDeactivated.GetDescription();
 
                     break;
 
-                case EHighVolumeDataType.Syslog_collection:
+                case EHighVolumeDataType.Syslogs:
 
-                    collectionStateLogItem = newCollectionState == EState.Enabled ? ELogItem.Syslog_collection_Enabled : ELogItem.Syslog_collection_Disabled;
+                    collectionStateLogItem = newCollectionState == EState.Enabled ? ELogItem.SyslogCollectionActivated : ELogItem.SyslogCollectionDeactivated;
                     // Same as the roaming case, using the syslog end time. A null end time leaves
                     // the message ending in " for ".
-                    collectionStateMessage = newCollectionState == EState.Enabled ? ELogItem.Syslog_collection_Enabled.GetDescription() + " for " + storedProduct.SyslogCollectionEndDateTime_Utc?.GetFormattedDateTimeDifference(DateTime.UtcNow) : ELogItem.Syslog_collection_Disabled.GetDescription();
+                    collectionStateMessage = newCollectionState == EState.Enabled ? ELogItem.SyslogCollectionActivated.GetDescription() + " for " + storedProduct.SyslogCollectionEndDateTime_Utc?.GetFormattedDateTimeDifference(DateTime.UtcNow) : ELogItem.SyslogCollectionDeactivated.GetDescription();
 
                     break;
                 default:
@@ -205,7 +205,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                                 collectionStateMessage,
                                 collectionStateLogItem,
-                                ELogType.Collection, username));
+                                ELogType.HighVolumeDataCollection, username));
             EnqueuePendingWmlogs(newWmlogs);
         }
 
@@ -218,7 +218,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             // percentage.
             newWmlogs.Add(LogModelFactory.CreateWmlog(storedProduct.Id,
                 $"Product storage space updated, the new available space is {SizeTools.GetFormatttedSize(storedProduct.CurrentStatus.ProductStorageStatus.AvailableDataSize_B)} ({storedProduct.CurrentStatus.ProductStorageStatus.AvailableDataSize_Pr} %)",
-                ELogItem.Product_storage_updated,
+                ELogItem.StorageSpaceUpdated,
                 ELogType.Storage));
 
             EnqueuePendingWmlogs(newWmlogs);

@@ -312,7 +312,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             // dictionary values as they are at that moment.
             foreach (var product in productsWithRemainingRoamingCollection)
             {
-                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Roaming);
+                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.RoamingData);
             }
         }
         catch (Exception e)
@@ -349,7 +349,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
 
             foreach (var product in productsWithRemainingSyslogCollection)
             {
-                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslog);
+                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslogs);
             }
         }
         catch (Exception e)
@@ -549,7 +549,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
                                 AssignmentDateTime_Utc = groupAssignmentRef.AssignmentDateTime_Utc,
                                 CustomizationData = groupAssignmentRef.CustomizationData,
                                 CustomizationVersion = groupAssignmentRef.CustomizationVersion,
-                                DeploymentState =  EDeploymentState.ScheduledToDeploy,
+                                DeploymentState =  EDeploymentState.Scheduled,
                                 ScheduledDeploymentDateTime_Utc = null
                             });
                         }
@@ -557,7 +557,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
                         //create product lincense
                         ProductLicense productLicense = clientAssociationResponse.CertificateStatus switch
                         {
-                           EMqttCertificateSatus.Free => LicenseTools.GetFreeProductLicense(clientAssociationResponse.Id, clientAssociationResponse.FreeServiceExpirationDatetime_Utc),
+                           EMqttCertificateSatus.INACTIVE => LicenseTools.GetFreeProductLicense(clientAssociationResponse.Id, clientAssociationResponse.FreeServiceExpirationDatetime_Utc),
                            _ => ProductLicense.GetDefaultValue(clientAssociationResponse.Id)
                         };
                         
@@ -618,7 +618,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             var result = messagePayload.TryDeserialize<ProductConfigurationState>();
             if (result.Success)
             {
-                var productConfigurationState = result.Instance;
+                var productConfigurationState = result.Value;
 
                 Product storedProduct = null;
                 bool foundProduct = _productId2Products.TryGetValue(productConfigurationState.ProductId, out storedProduct);
@@ -692,7 +692,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             }
             else
             {
-                _logger.LogWarning($"CollectService : error during parsing configuration state message, error is : {result.Error}");
+                _logger.LogWarning($"CollectService : error during parsing configuration state message, error is : {result.ErrorMessage}");
             }
         }
         catch (Exception e)
@@ -715,27 +715,27 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
 
         if (storedProduct.SystemConfigurationHash != productConfigurationState.SystemConfigurationHash)
         {
-            result |= EProductConfigurationComponents.System;
+            result |= EProductConfigurationComponents.SystemConfiguration;
         }
 
         if (storedProduct.PhysicalInterfaceConfigurationsHash != productConfigurationState.PhysicalInterfaceConfigurationsHash)
         {
-            result |= EProductConfigurationComponents.PhysicalInterfaces;
+            result |= EProductConfigurationComponents.PhysicalInterfaceConfigurations;
         }
 
         if (storedProduct.WirelessConfigurationsHash != productConfigurationState.WirelessConfigurationsHash)
         {
-            result |= EProductConfigurationComponents.WirelessInterfaces;
+            result |= EProductConfigurationComponents.WirelessConfigurations;
         }
 
         if (storedProduct.NetworkConfigurationsHash != productConfigurationState.NetworkConfigurationsHash)
         {
-            result |= EProductConfigurationComponents.NetworkInterfaces;
+            result |= EProductConfigurationComponents.NetworkConfigurations;
         }
 
         if (storedProduct.StatusServiceConfigurationHash != productConfigurationState.StatusServiceConfigurationHash)
         {
-            result |= EProductConfigurationComponents.StatusService;
+            result |= EProductConfigurationComponents.StatusServiceConfiguration;
         }
         
         return result;
@@ -752,7 +752,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             var result = messagePayload.TryDeserialize<ProductConfigurationData>();
             if (result.Success)
             {
-                var productConfigurationData = result.Instance;
+                var productConfigurationData = result.Value;
 
                 Product storedProduct = null;
                 bool foundProduct = _productId2Products.TryGetValue(productConfigurationData.ProductId, out storedProduct);
@@ -827,7 +827,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             }
             else
             {
-                _logger.LogWarning($"CollectService : error during parsing configuration data message, error is : {result.Error}");
+                _logger.LogWarning($"CollectService : error during parsing configuration data message, error is : {result.ErrorMessage}");
             }
         }
         catch (Exception e)

@@ -283,7 +283,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                 // Clearing this bit marks the system component as received. It is reached only if
                 // every assignment above succeeded, so after a failure the component stays waited
                 // for.
-                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.System;
+                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.SystemConfiguration;
             }
             catch (Exception exception)
             {
@@ -298,7 +298,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                 _logger.LogDebug($"CollectService : Update product capability configuration");
                 // Only the waited flag is cleared. Nothing from the capability configuration is
                 // stored on the product.
-                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.Capabilities;
+                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.CapabilityConfiguration;
             }
             catch (Exception exception)
             {
@@ -394,7 +394,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
                 // Cleared even when nothing changed. It is skipped if any step above threw, so the
                 // component is requested again.
-                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.PhysicalInterfaces;
+                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.PhysicalInterfaceConfigurations;
             }
             catch (Exception exception)
             {

@@ -91,13 +91,13 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
         // what those calls left there rather than the received list.
         List<WirelessInterface> storedWirelessInterfaces = _formattedId2WirelessInterfaces.Values.Where(wirelessInterface => wirelessInterface.ProductId == storedProduct.Id).ToList();
         // Station interfaces are counted together with access points.
-        storedProduct.AccessPointWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.AccessPoint || f.Role == EWirelessRole.Station);
+        storedProduct.AccessPointWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.AccessPoint || f.Role == EWirelessRole.Client);
         storedProduct.ClientWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.Client);
         storedProduct.MeshWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.Mesh);
 
         // Clearing this flag marks the wireless part as received. It is cleared only when no
         // exception occurred, so after a failure it stays pending.
-        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.Wireless;
+        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.WirelessConfigurations;
       } catch (Exception e) {
         _logger.LogError("CollectService : Cannot update product wireless configurations, error: " + e.Message);
       }
@@ -139,7 +139,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
         if (removedNetworkInterfaces.Any()) { RemoveStoredNetworkInterfaces(removedNetworkInterfaces); }
 
         // The flag is cleared only after the store calls return without throwing.
-        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.Network;
+        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.NetworkConfigurations;
       } catch (Exception e) {
         _logger.LogError("CollectService : Cannot update product network configurations, error: " + e.Message);
       }
@@ -164,7 +164,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
         // The flag is cleared before the log entry step, so a failure in AddStatusSettingWmlogs
         // does not leave the status service marked as pending.
-        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.StatusService;
+        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.StatusServiceConfiguration;
 
         // Status setting log entries are written only when status settings management is licensed.
         // The values themselves are stored either way.

@@ -72,7 +72,7 @@ public partial class CollectService
             try
             {
                 _logger.LogDebug("CollectService : Handle received cellular statuses");
-                List<Element> elements = _formattedId2Elements.Values.Where(element => element.ProductId == storedProduct.Id && element.Type == EElementType.CELLULAR).ToList();
+                List<Element> elements = _formattedId2Elements.Values.Where(element => element.ProductId == storedProduct.Id && element.Type == EElementType.Cellular).ToList();
                 IEnumerable<IGrouping<string?, CellularStatus>> cellularStatusGroups = cellularStatuses.GroupBy(cellularStatus => cellularStatus.PhysicalInterfaceName);
                 List<CellularElement> modifiedCellularElements = new List<CellularElement>();
                 List<CellularElementRecord> cellularRecords = new List<CellularElementRecord>();
@@ -218,7 +218,7 @@ public partial class CollectService
                     if (wirelessInterfaces.SingleOrDefault(wirelessInterface => wirelessInterface.Name == associationStatusesGroup.Key) is {} wirelessInterface)
                     {
                         //Where role is Wifi Access Point / Is only available on Access Points
-                        if (wirelessInterface.Role == EWirelessRole.WIFI_ACCESS_POINT || wirelessInterface.Role == EWirelessRole.MESH_WIFI_ACCESS_POINT)
+                        if (wirelessInterface.Role == EWirelessRole.AccessPoint || wirelessInterface.Role == EWirelessRole.Mesh)
                         {
                             foreach (AssociationStatus associationStatus in associationStatusesGroup)
                             {

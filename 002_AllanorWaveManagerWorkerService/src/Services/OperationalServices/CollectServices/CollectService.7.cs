@@ -53,11 +53,11 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             // features.
             if (!storedProduct.CurrentStatus.HasAvailableStorageSpace)
             {
-                if (storedProduct.RoamingCollectionState == EState.STARTED)
+                if (storedProduct.RoamingCollectionState == EState.Enabled)
                 {
                     storedProduct.RoamingCollectionEndDateTime_Utc = null;
                 }
-                if (storedProduct.SyslogCollectionState == EState.STARTED)
+                if (storedProduct.SyslogCollectionState == EState.Enabled)
                 {
                     storedProduct.SyslogCollectionEndDateTime_Utc = null;
                 }
@@ -129,7 +129,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         {
                             SerialNumber = serialNumber,
                             ProductId = existingProduct?.Id,
-                            AssociationStatus = EProductAssociationStatus.FAILED,
+                            AssociationStatus = EProductAssociationStatus.Failed,
                             ErrorMessage = "The product is already associated"
                         });
                     }
@@ -139,7 +139,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         {
                             SerialNumber = serialNumber,
                             ProductId = null,
-                            AssociationStatus = EProductAssociationStatus.FAILED,
+                            AssociationStatus = EProductAssociationStatus.Failed,
                             ErrorMessage = "The pending product is already associated"
                         });
                     }
@@ -172,10 +172,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         SerialNumber = mqttResponse.SerialNumber,
                         ProductId = mqttResponse.Id,
                         AssociationStatus = mqttResponse.IsAssociated
-                            ? EProductAssociationStatus.ASSOCIATED
+                            ? EProductAssociationStatus.Associated
                             : mqttResponse.IsEligibleForPreAssociation
-                                ? EProductAssociationStatus.PRE_ASSOCIATED
-                                : EProductAssociationStatus.FAILED,
+                                ? EProductAssociationStatus.PreAssociated
+                                : EProductAssociationStatus.Failed,
                         ErrorMessage = mqttResponse.IsAssociated || mqttResponse.IsEligibleForPreAssociation
                             ? string.Empty
                             : mqttResponse.ErrorMessage
@@ -239,7 +239,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         if (!_productId2Products.TryAdd(updatedProduct.Id, updatedProduct) &&
                             responseByProductId.TryGetValue(updatedProduct.Id, out AssociateProductInterServiceResponse failedResponse))
                         {
-                            failedResponse.AssociationStatus = EProductAssociationStatus.FAILED;
+                            failedResponse.AssociationStatus = EProductAssociationStatus.Failed;
                             failedResponse.ErrorMessage = "The product was persisted but could not be cached.";
                         }
                     }
@@ -313,7 +313,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         AssignmentDateTime_Utc = associationDateTimeUtc,
                         CustomizationData = associationRequest.CustomizationData,
                         CustomizationVersion = associationRequest.CustomizationVersion,
-                        DeploymentState = EDeploymentState.PENDING_CUSTOMIZATION,
+                        DeploymentState = EDeploymentState.PendingConfirmation,
                         ScheduledDeploymentDateTime_Utc = null,
                     });
                 }
@@ -321,7 +321,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
             // A broker certificate reported as expired gives the product a free licence with the
             // broker's free-service expiry; any other status gets the default licence.
-            ProductLicense licenseToAdd = mqttResponse.CertificateStatus == EMqttCertificateSatus.EEXPIRED
+            ProductLicense licenseToAdd = mqttResponse.CertificateStatus == EMqttCertificateSatus.INACTIVE
                 ? LicenseTools.GetFreeProductLicense(mqttResponse.Id, mqttResponse.FreeServiceExpirationDatetime_Utc)
                 : ProductLicense.GetDefaultValue(mqttResponse.Id);
 
@@ -359,7 +359,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     AssignmentDateTime_Utc = associationDateTimeUtc,
                     CustomizationData = associationRequest.CustomizationData,
                     CustomizationVersion = associationRequest.CustomizationVersion,
-                    DeploymentState = EDeploymentState.PENDING_CUSTOMIZATION,
+                    DeploymentState = EDeploymentState.PendingConfirmation,
                     ScheduledDeploymentDateTime_Utc = null,
                 });
             }
@@ -397,7 +397,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         {
                             SerialNumber = dp.SerialNumber,
                             ProductId = dp.Id,
-                            AssociationStatus = EProductAssociationStatus.FAILED,
+                            AssociationStatus = EProductAssociationStatus.Failed,
                             ErrorMessage = "The product is already associated"
                         });
                     }
@@ -428,10 +428,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         SerialNumber = mqttResponse.SerialNumber,
                         ProductId = mqttResponse.Id,
                         AssociationStatus = mqttResponse.IsAssociated
-                            ? EProductAssociationStatus.ASSOCIATED
+                            ? EProductAssociationStatus.Associated
                             : mqttResponse.IsEligibleForPreAssociation
-                                ? EProductAssociationStatus.PRE_ASSOCIATED
-                                : EProductAssociationStatus.FAILED,
+                                ? EProductAssociationStatus.PreAssociated
+                                : EProductAssociationStatus.Failed,
                         ErrorMessage = mqttResponse.ErrorMessage
                     };
 
@@ -477,7 +477,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         if (!_productId2Products.TryAdd(updatedProduct.Id, updatedProduct) &&
                             responseByProductId.TryGetValue(updatedProduct.Id, out AssociateProductInterServiceResponse failedResponse))
                         {
-                            failedResponse.AssociationStatus = EProductAssociationStatus.FAILED;
+                            failedResponse.AssociationStatus = EProductAssociationStatus.Failed;
                             failedResponse.ErrorMessage = "The product was persisted but could not be cached.";
                         }
                     }

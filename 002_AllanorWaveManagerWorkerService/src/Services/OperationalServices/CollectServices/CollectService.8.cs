@@ -4,6 +4,7 @@ using Allanor.WaveManager.Communication.Data.InterServiceResponses;
 using Allanor.WaveManager.Communication.Data.Provisioning;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data.Models;
+using HighVolumeDataCollectionOptions = Allanor.WaveManager.Data.Models.HighVolumeDataCollectionOptions;
 using Allanor.WaveManager.MqttData;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
@@ -92,7 +93,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     if (_licenseService.IsAuthorized(storedProduct.Id, ELicensedFeature.HighVolumeDataCollection))
                     {
                         AddHighVolumeDataCollectionSatausUpdateWmlogs(storedProduct
-                                                                    , EHighVolumeDataType.Roaming
+                                                                    , EHighVolumeDataType.RoamingData
                                                                     , roamingCollectionState
                                                                     , username);
                     }
@@ -133,7 +134,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     if (_licenseService.IsAuthorized(storedProduct.Id, ELicensedFeature.HighVolumeDataCollection))
                     {
                         AddHighVolumeDataCollectionSatausUpdateWmlogs(storedProduct
-                                                                    , EHighVolumeDataType.Syslog
+                                                                    , EHighVolumeDataType.Syslogs
                                                                     , syslogCollectionState
                                                                     , username);
                     }

@@ -244,7 +244,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService
 					cellularElementRecord.CellularElementId == element.Id);
 				ClearFilteredBandwidthRecordsAsync(bandwidthRecord =>
 					bandwidthRecord.ProductItemId == element.Id &&
-					bandwidthRecord.ProductItemType != EProductItem.WirelessInterface);
+					bandwidthRecord.ProductItemType != EProductItemType.WirelessInterface);
 			});
 			// Cache entries and pending statuses are dropped only if the delete does not throw. On
 			// a failure they stay cached.
@@ -327,7 +327,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService
 					roamingRecord.WirelessInterfaceId == wirelessInterface.Id);
 				ClearFilteredBandwidthRecordsAsync(bandwidthRecord =>
 					bandwidthRecord.ProductItemId == wirelessInterface.Id &&
-					bandwidthRecord.ProductItemType == EProductItem.WirelessInterface);
+					bandwidthRecord.ProductItemType == EProductItemType.WirelessInterface);
 				ClearFilteredWirelessInterfaceBigDataArchivesAsync(
 					bigDataArchive => bigDataArchive.ProductItemId == wirelessInterface.Id);
 				// This opens a separate scope for each interface, nested inside the outer one.

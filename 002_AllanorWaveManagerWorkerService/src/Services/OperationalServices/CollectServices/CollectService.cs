@@ -9,6 +9,7 @@ using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.MqttData;
+using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.LicensedFeatureManagers;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
@@ -442,7 +443,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     // unreachability timeout as their silence limit.
                     if (storedAssociatedClient.CurrentStatus.ConnectionState == EConnectionState.Connected && missingInformationDuration_S > _currentCollectSetting.ProductUnreachabilityTimeout_S)
 					{
-						storedAssociatedClient.CurrentStatus.ConnectionState = EConnectionState.Disconnected;
+						storedAssociatedClient.CurrentStatus.ConnectionState = EConnectionState.NotConnected;
                         UpdatePendingAssociatedClientStatuses(new List<AssociatedClient>() { storedAssociatedClient });
 					}
                 }
@@ -466,7 +467,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         _licenseService.IsAuthorized(storedProduct.Id, ELicensedFeature.BroModeDevice)
                         && !storedProduct.CurrentStatus.IsWaitingForConnection
                         && storedProduct.CurrentStatus.IsReachable
-                        && storedProduct.WaitedConfigurationComponents != EConfigurationComponent.None
+                        && storedProduct.WaitedConfigurationComponents != EProductConfigurationComponents.None
                     );
                 foreach (var storedProduct in storedProducts)
                 {

@@ -164,7 +164,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
                     return;
                 }
 
-                if (assignment.DeploymentState != EDeploymentState.Deployed)
+                if (assignment.DeploymentState != EDeploymentState.UpToDate)
                 {
                     _logger.LogDebug("Assignment {Id} / Product {ProductId} — state is {State}, skipping drift check.",
                         assignment.Id, productId, assignment.DeploymentState);
@@ -276,7 +276,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
                 // versions are saved. The assignment is not moved to Error or Drifted here.
                 if (diff.IsEmpty)
                 {
-                    updated.DeploymentState = EDeploymentState.Deployed;
+                    updated.DeploymentState = EDeploymentState.UpToDate;
                     updated.LastDeploymentError = null;
                 }
 
@@ -467,9 +467,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
                 // An empty diff means the product already matches the target. The assignment is
                 // marked Deployed without creating any update, and an assignment that is already
                 // Deployed is not re-saved.
-                if (scheduledProductAssignmentSnapshot.DeploymentState != EDeploymentState.Deployed)
+                if (scheduledProductAssignmentSnapshot.DeploymentState != EDeploymentState.UpToDate)
                 {
-                    scheduledProductAssignmentSnapshot.DeploymentState = EDeploymentState.Deployed;
+                    scheduledProductAssignmentSnapshot.DeploymentState = EDeploymentState.UpToDate;
                     scheduledProductAssignmentSnapshot.LastDeploymentError = null;
                     updatedAssignments.Add(scheduledProductAssignmentSnapshot);
                     _cache.ApplyAndQueueSave(scheduledProductAssignmentSnapshot);
@@ -549,7 +549,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
             // The schedule is cleared so this assignment no longer matches the due filter on later
             // ticks once it returns to Waiting. The state moves to Deploying even when the
             // template helper skipped creating an update.
-            scheduledProductAssignmentSnapshot.DeploymentState = EDeploymentState.Deploying;
+            scheduledProductAssignmentSnapshot.DeploymentState = EDeploymentState.InProgress;
             scheduledProductAssignmentSnapshot.ScheduledDeploymentDateTime_Utc = null;
             scheduledProductAssignmentSnapshot.LastDeploymentAttemptDateTime_Utc = DateTime.UtcNow;
             scheduledProductAssignmentSnapshot.LastDeploymentError = null;
@@ -618,8 +618,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
                 {
                     ProductId = scheduledProductAssignmentSnapshot.ProductId,
                     GroupAssignmentId = scheduledProductAssignmentSnapshot.Id,
-                    UpdateType = EUpdateType.Firmware,
-                    Status = EUpdateStatus.Pending,
+                    UpdateType = EUpdateType.FirmwareUpdate,
+                    Status = EUpdateStatus.Scheduled,
                     PredictedDateTime_Utc = scheduledAt_Utc,
                     NextAttemptExecutionDateTime_Utc = scheduledAt_Utc,
                     Data = new FirmwareUpdateData
@@ -696,8 +696,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
                 {
                     ProductId = scheduledProductAssignmentSnapshot.ProductId,
                     GroupAssignmentId = scheduledProductAssignmentSnapshot.Id,
-                    UpdateType = EUpdateType.ConfigurationTemplate,
-                    Status = EUpdateStatus.Pending,
+                    UpdateType = EUpdateType.ConfigurationTemplateUpdate,
+                    Status = EUpdateStatus.Scheduled,
                     PredictedDateTime_Utc = scheduledAt_Utc,
                     NextAttemptExecutionDateTime_Utc = scheduledAt_Utc,
                     RequiredUpdate = firmwareUpdate,

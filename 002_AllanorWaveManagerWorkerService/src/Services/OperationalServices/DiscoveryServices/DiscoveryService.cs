@@ -5,7 +5,7 @@ using Allanor.WaveManager.Data.Operational.DiscoveredProducts.Remote;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Tools;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.DiscoveryServices.Local;
+using Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Local;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.DiscoveryServices.Remote;
 using Lextm.SharpSnmpLib;
 using Microsoft.EntityFrameworkCore;
@@ -73,12 +73,12 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
             {
                 List<Task<List<Data.Operational.DiscoveredProducts.DiscoveredProduct>>> tasks = [];
 
-                if (request.DiscoveryMode == Shared.Enums.EDiscoveryMode.Local || request.DiscoveryMode == Shared.Enums.EDiscoveryMode.Mixed)
+                if (request.DiscoveryMode == Shared.Enums.EDiscoveryMode.Local || request.DiscoveryMode == Shared.Enums.EDiscoveryMode.LocalAndRemote)
                 {
                     tasks.Add(GetLocalDiscoveredItems());
                 }
 
-                if (request.DiscoveryMode == Shared.Enums.EDiscoveryMode.Remote || request.DiscoveryMode == Shared.Enums.EDiscoveryMode.Mixed)
+                if (request.DiscoveryMode == Shared.Enums.EDiscoveryMode.Remote || request.DiscoveryMode == Shared.Enums.EDiscoveryMode.LocalAndRemote)
                 {
                     // An invalid start or end address skips the remote scan silently; in Remote
                     // mode the caller then gets an empty list rather than an error.
@@ -133,7 +133,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
                 var pingTasks = distinctDiscoveredProducts.Select(async product =>
                 {
                     var status = await PingAsync(product.IPAddress);
-                    product.Status = status ? EDiscoveredProductStatus.Ready : EDiscoveredProductStatus.Unreachable;
+                    product.Status = status ? EDiscoveredProductStatus.IsReachable : EDiscoveredProductStatus.IsUnreachable;
                 });
 
 
@@ -149,9 +149,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
                 {
                     foreach (var product in group)
                     {
-                        if (product.Status == EDiscoveredProductStatus.Ready)
+                        if (product.Status == EDiscoveredProductStatus.IsReachable)
                         {
-                            product.Status = EDiscoveredProductStatus.IpConflict;
+                            product.Status = EDiscoveredProductStatus.HasIPConflict;
                         }
                     }
                 }

@@ -223,14 +223,14 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 
                     pendingProductLicenses.ForEach(pendingProductLicense =>
                     {
-                        if (pendingProductLicense.PendingLicenseRequest!.Level != ELicenseLevel.NoLicense)
+                        if (pendingProductLicense.PendingLicenseRequest!.Level != ELicenseLevel.Inactive)
                         {
                             multiplePendingProductLicenseActivationRequests.Add(new ActivateProductLicenseInterServiceRequest()
                             {
                                 ProductId = pendingProductLicense.Id,
                                 LicenseLevel = pendingProductLicense.PendingLicenseRequest!.Level,
                                 DurationMonths = pendingProductLicense.PendingLicenseRequest!.DurationMonths,
-                                IsAutomaticRenewalEnabled = pendingProductLicense.PendingLicenseRequest!.AutomaticRenewalState == EState.Active,
+                                IsAutomaticRenewalEnabled = pendingProductLicense.PendingLicenseRequest!.AutomaticRenewalState == EState.Enabled,
                                 UserName = pendingProductLicense.PendingLicenseRequest!.UserName
                             });
                         }
@@ -402,9 +402,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
         {
             switch (licenseLevel)
             {
-                case ELicenseLevel.Premium:
+                case ELicenseLevel.Advanced:
                     return 10;
-                case ELicenseLevel.NoLicense:
+                case ELicenseLevel.Inactive:
                     return 10000;
                 default:
                     return 30;
@@ -421,7 +421,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
             return new ProductLicense()
             {
                 Id = productId,
-                Level = expirationDate > DateTime.UtcNow ? ELicenseLevel.BasicKit : ELicenseLevel.NoLicense,
+                Level = expirationDate > DateTime.UtcNow ? ELicenseLevel.Basic : ELicenseLevel.Inactive,
                 ExpirationDateTime_Utc = expirationDate,
                 ActivatedExpirationDateTime_Utc = expirationDate,
                 ReservedNumber = 0,

@@ -225,7 +225,7 @@ public class NotificationService : INotificationService
 	/// </summary>
 	public void HandleNotificationUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
 	{
-		var (isDeserializationSuccesfull, _) = signalPayload.TryDeserialize<NotificationUpdatedInterServiceSignal>();
+		var (isDeserializationSuccesfull, _, _) = signalPayload.TryDeserialize<NotificationUpdatedInterServiceSignal>();
 
 		if (isDeserializationSuccesfull)
 		{
@@ -235,7 +235,7 @@ public class NotificationService : INotificationService
 
 	public void HandleNotificationSettingUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
 	{
-		var (isDeserializationSuccesfull, _) = signalPayload.TryDeserialize<NotificationSettingUpdatedInterServiceSignal>();
+		var (isDeserializationSuccesfull, _, _) = signalPayload.TryDeserialize<NotificationSettingUpdatedInterServiceSignal>();
 
 		if (isDeserializationSuccesfull)
 		{

@@ -113,10 +113,10 @@ public static class UpdateFilterApplicator
                
                     switch (filter.ConditionalOperator)
                     {
-                        case EUpdateFilterConditionalOperator.Equal:
+                        case EUpdateFilterConditionalOperator.Equals:
                             filterExpression = Expression.Equal(Expression.Property(parameter, propertyName), Expression.Constant(processedValue));
                             break;
-                        case EUpdateFilterConditionalOperator.NotEqual:
+                        case EUpdateFilterConditionalOperator.NotEquals:
                             filterExpression = Expression.NotEqual(Expression.Property(parameter, propertyName), Expression.Constant(processedValue));
                             break;
                         case EUpdateFilterConditionalOperator.Contains:
@@ -163,7 +163,7 @@ public static class UpdateFilterApplicator
                 // A, B and C the result is ((A op B) op C) and AND and OR cannot be mixed in one
                 // list.
                 combinedExpression = 
-                    (filterLogicalOperator == EUpdateFilterLogicalOperator.AND)
+                    (filterLogicalOperator == EUpdateFilterLogicalOperator.And)
                         ? Expression.AndAlso(combinedExpression, lambda.Body)
                         : Expression.Or(combinedExpression, lambda.Body);
             }

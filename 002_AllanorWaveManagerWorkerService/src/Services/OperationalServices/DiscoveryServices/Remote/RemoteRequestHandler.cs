@@ -1,6 +1,6 @@
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts.Remote;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.DiscoveryServices.Tools;
+using Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Local;
 using Lextm.SharpSnmpLib;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;

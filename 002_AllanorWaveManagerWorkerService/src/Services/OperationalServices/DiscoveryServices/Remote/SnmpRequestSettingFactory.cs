@@ -40,9 +40,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
         {
             switch (snmpVersion)
             {
-                case ESnmpVersion.V1: return VersionCode.V1;
-                case ESnmpVersion.V2: return VersionCode.V2;
-                case ESnmpVersion.V3: return VersionCode.V3;
+                case ESnmpVersion.Version1: return VersionCode.V1;
+                case ESnmpVersion.Version2: return VersionCode.V2;
+                case ESnmpVersion.Version3: return VersionCode.V3;
                 default: return VersionCode.V2;
             }
         }
@@ -53,9 +53,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
             {
                 // Every level sets Reportable so that the agent returns reports such as
                 // not-in-time-window, which the engine relies on.
-                case ESnmpSecurityLevel.noAuthNoPriv: return Levels.Reportable;
-                case ESnmpSecurityLevel.authNoPriv: return Levels.Authentication | Levels.Reportable;
-                case ESnmpSecurityLevel.authPriv: return Levels.Authentication | Levels.Privacy | Levels.Reportable;
+                case ESnmpSecurityLevel.None: return Levels.Reportable;
+                case ESnmpSecurityLevel.Authentication: return Levels.Authentication | Levels.Reportable;
+                case ESnmpSecurityLevel.EncryptionAuthentication: return Levels.Authentication | Levels.Privacy | Levels.Reportable;
                 default: return Levels.Reportable;
             }
         }

@@ -69,7 +69,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 						// licence whose month has run out goes down exactly one branch below. It
 						// draws the next month from its own reserve first, then auto-renews from
 						// the available pool, and otherwise it is deactivated.
-						if (storedProductLicense.Level != ELicenseLevel.None && storedProductLicense.ActivatedExpirationDateTime_Utc < DateTime.UtcNow)
+						if (storedProductLicense.Level != ELicenseLevel.Inactive && storedProductLicense.ActivatedExpirationDateTime_Utc < DateTime.UtcNow)
 						{
 							var productTokenNumber = LicenseTools.GetLicenseLevelRequiredTokenNumber(storedProductLicense.Level);
 							if (storedProductLicense.ReservedNumber >= productTokenNumber)
@@ -87,7 +87,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 								newProductLicensesLogs.Add(
 									new LicenseLog()
 									{
-										Operation = ELicenseOperation.PlannedLicenseTokenConsumption,
+										Operation = ELicenseOperation.ConsumeReservedToken,
 										Description = $"{productTokenNumber} reserved tokens are used for the product {storedProductLicense.Id}, using the {storedProductLicense.Level.GetDescription().ToLower()}",
 										CreationDateTime_Utc = DateTime.UtcNow,
 										UserName = "SYSTEM"
@@ -106,7 +106,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 								newProductLicensesLogs.Add(
 									new LicenseLog()
 									{
-										Operation = ELicenseOperation.SubscriptionRenewed,
+										Operation = ELicenseOperation.RenewProductLicense,
 										Description = $"A license for the product {storedProductLicense.Id} has been renewed for one month, using the {storedProductLicense.Level.GetDescription().ToLower()}",
 										CreationDateTime_Utc = DateTime.UtcNow,
 										UserName = "SYSTEM"
@@ -117,7 +117,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 								// Level None excludes the licence from later checks and alarms.
 								// Disabling automatic renewal keeps it from being renewed if it is
 								// reactivated without an explicit choice.
-								storedProductLicense.Level = ELicenseLevel.None;
+								storedProductLicense.Level = ELicenseLevel.Inactive;
 								storedProductLicense.IsAutomaticRenewalEnabled = false;
 								newProductLicensesLogs.Add(
 									new LicenseLog()
@@ -159,7 +159,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 				{
 					var licenseBL = scope.ServiceProvider.GetService<LicenseBL>()!;
 					// Licences at level None are ignored for both alarm kinds.
-					var productLicenses = licenseBL.GetAllProductLicenses().Where(pl => pl.Level != ELicenseLevel.None);
+					var productLicenses = licenseBL.GetAllProductLicenses().Where(pl => pl.Level != ELicenseLevel.Inactive);
 					var licenseStatus = licenseBL.GetCurrentLicenseStatus();
 					var productLicensesWithAutomaticRenewalEnabled = productLicenses.Where(pl => pl.IsAutomaticRenewalEnabled);
 					if (productLicensesWithAutomaticRenewalEnabled.Any())
@@ -254,7 +254,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 						var logBL = scope.ServiceProvider.GetService<LogBL>()!;
 						logBL.AddLog(new LicenseLog()
 						{
-							Operation = ELicenseOperation.LicenseActivation,
+							Operation = ELicenseOperation.ActivateLicense,
 							Description = $"A new license having code {response.Code} has been activated, adding {response.TokenNumber} tokens to the available token pool",
 							CreationDateTime_Utc = DateTime.UtcNow,
 							UserName = request.UserName
@@ -447,7 +447,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 						currentStoredLicenseStatus.AvailableNumber += currentStoredProductLicense.ReservedNumber;
 						currentStoredLicenseStatus.ReservedNumber -= currentStoredProductLicense.ReservedNumber;
 						currentStoredLicenseStatus.LastUpdateDateTime_Utc = DateTime.UtcNow;
-						currentStoredProductLicense.Level = ELicenseLevel.None;
+						currentStoredProductLicense.Level = ELicenseLevel.Inactive;
 						currentStoredProductLicense.PendingLicenseRequest = null;
 						// The Unix epoch serves as the expiration of a deactivated licence, so any
 						// date comparison treats it as long expired.
@@ -528,7 +528,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 							var logBL = scope.ServiceProvider.GetService<LogBL>()!;
 							logBL.AddMultipleLogsAsync(new List<LicenseLog> {
 								new LicenseLog() {
-									Operation = Shared.Enums.ELicenseOperation.LicenseRefund,
+									Operation = Shared.Enums.ELicenseOperation.RefundReservedToken,
 									Description = $"{productLicense.ReservedNumber} reserved tokens are refunded to the available pool due to the deletion of the product {productLicense.Id}",
 									CreationDateTime_Utc = DateTime.UtcNow,
 									UserName = "SYSTEM"

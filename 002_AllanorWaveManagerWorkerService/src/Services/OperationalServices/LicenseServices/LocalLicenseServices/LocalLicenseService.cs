@@ -62,16 +62,16 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                 currentLicenseStatus.UsedNumber = 0;
                 currentStoredProductLicenses.ForEach(productLicense =>
                 {
-                    if (productLicense.Level != ELicenseLevel.Deactivated)
+                    if (productLicense.Level != ELicenseLevel.Inactive)
                     {
                         // The check comes before the decrement, so a licence is deactivated only
                         // once the pool is already empty. A maximum of zero therefore deactivates
                         // every active licence.
                         if (currentLicenseStatus.AvailableNumber <= 0)
                         {
-                            productLicense.Level = ELicenseLevel.Deactivated;
+                            productLicense.Level = ELicenseLevel.Inactive;
                             updatedProductLicenses.Add(productLicense);
-                            newProductLicensesLogs.Add(new LicenseLog() { Operation = ELicenseOperation.AutomaticProductLicenseDeactivation, Description = "The license for the product " + productLicense.Id + " has been deactivated", CreationDateTime_Utc = DateTime.UtcNow, UserName = "SYSTEM" });
+                            newProductLicensesLogs.Add(new LicenseLog() { Operation = ELicenseOperation.DeactivateExpiredProductLicense, Description = "The license for the product " + productLicense.Id + " has been deactivated", CreationDateTime_Utc = DateTime.UtcNow, UserName = "SYSTEM" });
                         }
                         else
                         {
@@ -95,7 +95,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                     {
                         var logBL = scope.ServiceProvider.GetService<LogBL>();
                         _ = logBL.AddMultipleLogsAsync(newProductLicensesLogs);
-                        _ = ReInitialize();
+                        ReInitialize();
                     }
                 }
 
@@ -192,7 +192,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                 var logBL = scope.ServiceProvider.GetService<LogBL>();
                 logBL.AddLog(new LicenseLog()
                 {
-                    Operation = ELicenseOperation.LicenseActivation,
+                    Operation = ELicenseOperation.ActivateLicense,
                     Description = $"A new license has been used, supporting {checkResult.Item2} products",
                     CreationDateTime_Utc = DateTime.UtcNow,
                     UserName = request.UserName
@@ -240,9 +240,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                         // once, apart from the batch store below. That record stays stored even if
                         // the batch store fails.
                         licenseToActivate = ProductLicense.GetDefaultValue(r.ProductId);
-                        _ = licenseBL.AddProductLicense(licenseToActivate);
+                        licenseBL.AddProductLicense(licenseToActivate);
                     }
-                    if (licenseToActivate.Level != ELicenseLevel.Deactivated)
+                    if (licenseToActivate.Level != ELicenseLevel.Inactive)
                     {
                         // Refusals are added during the loop and successes only after the store.
                         // The order of responses therefore does not follow the order of requests.
@@ -256,7 +256,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                         currentLicenseStatus.UsedNumber++;
 
                         updatedProductLicenses.Add(licenseToActivate);
-                        newProductLicensesLogs.Add(new LicenseLog() { Operation = ELicenseOperation.ProductLicenseActivation, Description = "The license for the product " + licenseToActivate.Id + " has been activated", CreationDateTime_Utc = DateTime.UtcNow, UserName = r.UserName });
+                        newProductLicensesLogs.Add(new LicenseLog() { Operation = ELicenseOperation.ActivateProductLicense, Description = "The license for the product " + licenseToActivate.Id + " has been activated", CreationDateTime_Utc = DateTime.UtcNow, UserName = r.UserName });
                     }
                     else
                     {
@@ -273,11 +273,11 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                     _ = logBL.AddMultipleLogsAsync(newProductLicensesLogs);
                     foreach (var updatedProductLicense in updatedProductLicenses)
                         updateOperationResponses.Add(new UpdateOperationInterServiceResponse { ItemId = updatedProductLicense.Id, IsUpdated = true });
-                    _ = ReInitialize();
+                    ReInitialize();
                     if (updatedProductLicenses.Any())
                     {
-                        _ = _collectService.RecheckProductConfigurationStates(updatedProductLicenses.Select(pl => pl.Id).ToList());
-                        _ = _collectService.RecheckProductStorages(updatedProductLicenses.Select(pl => pl.Id).ToList());
+                        _collectService.RecheckProductConfigurationStates(updatedProductLicenses.Select(pl => pl.Id).ToList());
+                        _collectService.RecheckProductStorages(updatedProductLicenses.Select(pl => pl.Id).ToList());
                     }
                 }
                 else
@@ -320,21 +320,21 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                         // An unknown product gets a default record stored at once. Its level then
                         // decides whether it is refused as already deactivated.
                         licenseToDeactivate = ProductLicense.GetDefaultValue(productId);
-                        _ = licenseBL.AddProductLicense(licenseToDeactivate);
+                        licenseBL.AddProductLicense(licenseToDeactivate);
                     }
-                    if (licenseToDeactivate.Level == ELicenseLevel.Deactivated)
+                    if (licenseToDeactivate.Level == ELicenseLevel.Inactive)
                     {
                         updateOperationResponses.Add(new UpdateOperationInterServiceResponse { ItemId = productId, IsUpdated = false, ErrorMessage = "The product license is already deactived" });
                     }
                     else
                     {
-                        licenseToDeactivate.Level = ELicenseLevel.Deactivated;
+                        licenseToDeactivate.Level = ELicenseLevel.Inactive;
                         licenseToDeactivate.PendingLicenseRequest = null;
                         currentLicenseStatus.AvailableNumber++;
                         currentLicenseStatus.UsedNumber--;
 
                         updatedProductLicenses.Add(licenseToDeactivate);
-                        newProductLicensesLogs.Add(new LicenseLog() { Operation = ELicenseOperation.ProductLicenseDeactivation, Description = "The license for the product " + licenseToDeactivate.Id + " has been deactivated", CreationDateTime_Utc = DateTime.UtcNow, UserName = request.UserName });
+                        newProductLicensesLogs.Add(new LicenseLog() { Operation = ELicenseOperation.DeactivateProductLicense, Description = "The license for the product " + licenseToDeactivate.Id + " has been deactivated", CreationDateTime_Utc = DateTime.UtcNow, UserName = request.UserName });
                     }
                 });
 
@@ -347,12 +347,12 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                     {
                         updateOperationResponses.Add(new UpdateOperationInterServiceResponse { ItemId = updatedProductLicense.Id, IsUpdated = true });
                     }
-                    _ = ReInitialize();
+                    ReInitialize();
                     // Collect-side data is reset only for products whose level actually changed.
                     if (updatedProductLicenses.Any())
                     {
-                        _ = _collectService.ResetProductLicensiedData(updatedProductLicenses.Select(pl => pl.Id).ToList());
-                        _ = _collectService.RecheckProductStorages(updatedProductLicenses.Select(a => a.Id).ToList());
+                        _collectService.ResetProductLicensiedData(updatedProductLicenses.Select(pl => pl.Id).ToList());
+                        _collectService.RecheckProductStorages(updatedProductLicenses.Select(a => a.Id).ToList());
                     }
                 }
                 else
@@ -388,16 +388,16 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
                 var existingProductLicense = currentData.Item2.FirstOrDefault(pl => pl.Id == productId);
                 if (existingProductLicense != null)
                 {
-                    if (existingProductLicense.Level != ELicenseLevel.Deactivated)
+                    if (existingProductLicense.Level != ELicenseLevel.Inactive)
                     {
                         currentData.Item1.AvailableNumber += 1;
                         currentData.Item1.UsedNumber -= 1;
                         // The status update runs before the delete, and the delete is attempted
                         // whatever the result of the update.
-                        _ = licenseBL.UpdateLicenseStatus(currentData.Item1);
+                        licenseBL.UpdateLicenseStatus(currentData.Item1);
                     }
-                    _ = licenseBL.DeleteProductLicense(existingProductLicense);
-                    _ = ReInitialize();
+                    licenseBL.DeleteProductLicense(existingProductLicense);
+                    ReInitialize();
                 }
             }
             catch (Exception e)

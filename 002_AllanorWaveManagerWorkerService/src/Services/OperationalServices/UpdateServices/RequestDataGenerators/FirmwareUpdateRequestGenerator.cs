@@ -1,5 +1,6 @@
 using Allanor.WaveManager.Communication.Services.ClientManagerServices;
 using Allanor.WaveManager.Data.Models;
+using Models = Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.MqttData.Updates;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateServices.RequestGenerators;
@@ -53,7 +54,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 string? requestOrigin = GetLocalRequestOrigin();
                 // The configured timeout is multiplied by 60 before it is passed, so a setting of
                 // 10 becomes 600.
-                Communication.Data.FileSharing.PresignedURLGenerationResponse presignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(_firmwareUpdate.Data.ObjectKey, Communication.Data.FileSharing.EFileSharingOperation.Read, "application/octet-stream", commandSetting.PresignedUrlTimeout_S * 60, requestOrigin);
+                Communication.Data.FileSharing.PresignedURLGenerationResponse presignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(_firmwareUpdate.Data.ObjectKey, Communication.Data.FileSharing.EFileSharingOperation.Download, "application/octet-stream", commandSetting.PresignedUrlTimeout_S * 60, requestOrigin);
                 if (!presignedUrlResponse.IsGenerated)
                 {
                     result.IsGenerated = false;

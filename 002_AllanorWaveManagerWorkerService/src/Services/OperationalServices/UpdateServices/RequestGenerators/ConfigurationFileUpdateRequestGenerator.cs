@@ -1,5 +1,6 @@
 using Allanor.WaveManager.Communication.Services.ClientManagerServices;
 using Allanor.WaveManager.Data.Models;
+using Models = Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.MqttData.Updates;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateServices.RequestDataGenerators;
@@ -52,7 +53,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 string? requestOrigin = GetLocalRequestOrigin();
                 // The configured timeout is passed unchanged, so a setting of 10 stays 10. The
                 // firmware generator multiplies the same setting by 60.
-                Communication.Data.FileSharing.PresignedURLGenerationResponse preseignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(_configurationFileUpdate.Data.ObjectKey, Communication.Data.FileSharing.EFileSharingOperation.Read, "application/octet-stream", commandSetting.PresignedUrlTimeout_S, requestOrigin);
+                Communication.Data.FileSharing.PresignedURLGenerationResponse preseignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(_configurationFileUpdate.Data.ObjectKey, Communication.Data.FileSharing.EFileSharingOperation.Download, "application/octet-stream", commandSetting.PresignedUrlTimeout_S, requestOrigin);
                 if (!preseignedUrlResponse.IsGenerated)
                 {
                     result.IsGenerated = false;

@@ -148,7 +148,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
             customizations.Add(
                 new CustomizationUpdateRequest()
                 {
-                    Type = EUpdateType.CustomizationSystem,
+                    Type = EUpdateType.SystemUpdate,
                     Data = new SystemUpdateRequestData()
                     {
                         Hostname = systemCustomization?.Hostname ?? customizableSystem.Hostname,
@@ -201,7 +201,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
             customizations.Add(
                 new CustomizationUpdateRequest()
                 {
-                    Type = EUpdateType.CustomizationWirelessElement,
+                    Type = EUpdateType.WirelessElementUpdate,
                     Data = wirelessReq
                 }
             );
@@ -234,7 +234,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
             customizations.Add(
                 new CustomizationUpdateRequest()
                 {
-                    Type = EUpdateType.CustomizationWirelessInterface,
+                    Type = EUpdateType.WirelessInterfaceUpdate,
                     Data = wirelessReq
                 }
             );
@@ -290,7 +290,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
             customizations.Add(
                new CustomizationUpdateRequest()
                {
-                   Type = EUpdateType.CustomizationNetworkInterface,
+                   Type = EUpdateType.NetworkInterfaceUpdate,
                    Data = networkReq
                }
            );
