@@ -7,7 +7,7 @@ public class AssociateMultipleProductsInterServiceResponse
     public List<AssociateProductInterServiceResponse>? Responses { get; set; }
     
     /// <summary>
-    /// Builds one UNASSOCIATED entry for each id, with the same message on every entry. An empty
+    /// Builds one Failed entry for each id, with the same message on every entry. An empty
     /// input gives an empty list rather than null.
     /// </summary>
     public static AssociateMultipleProductsInterServiceResponse GetErrorResponse(IEnumerable<string> itemIds, string errorMessage)
@@ -19,7 +19,7 @@ public class AssociateMultipleProductsInterServiceResponse
             response.Responses.Add(new AssociateProductInterServiceResponse
             {
                 SerialNumber = itemId,
-                AssociationStatus = EProductAssociationStatus.UNASSOCIATED,
+                AssociationStatus = EProductAssociationStatus.Failed,
                 ErrorMessage = errorMessage
             });
         }

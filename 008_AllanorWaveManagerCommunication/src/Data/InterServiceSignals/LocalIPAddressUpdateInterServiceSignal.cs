@@ -16,7 +16,7 @@ public class LocalIPAddressUpdateInterServiceSignal : IInterServiceSignal
     public string? StatusDetails { get; set; }
 
     /// <summary>
-    /// Success maps to green and Failure to red. Every other status, including any value added
+    /// Done maps to green and InError to red. Every other status, including any value added
     /// later, shows orange.
     /// </summary>
     public string StatusColor
@@ -25,10 +25,10 @@ public class LocalIPAddressUpdateInterServiceSignal : IInterServiceSignal
         {
             switch (Status)
             {
-                case EUpdateStatus.Success:
+                case EUpdateStatus.Done:
                     return "green";
                 
-                case EUpdateStatus.Failure:
+                case EUpdateStatus.InError:
                     return "red";
                
                 default:

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 namespace Allanor.WaveManager.Communication.Services.EmailServices;
 public class EmailService : IEmailService
 {
-    public async Task<(bool success, string message)> TryToSendEmailAsync(string toEmail, string subject, string body, bool isBodyHTML)
+    public async Task<(bool hasEmailBeenSent, string response)> TryToSendEmailAsync(string toEmail, string subject, string body, bool isBodyHTML)
     {
         try
         {

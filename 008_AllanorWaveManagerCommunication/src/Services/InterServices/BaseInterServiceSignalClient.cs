@@ -106,7 +106,7 @@ public abstract class BaseInterServiceSignalClient : IInterServiceSignalClient
         var jsonTryParseResult = message.TryDeserialize<InterServiceSignalMessage>();
         if (jsonTryParseResult.Success)
         {
-            var interServiceSignalMessage = jsonTryParseResult.Result;
+            var interServiceSignalMessage = jsonTryParseResult.Value;
             if(interServiceSignalMessage is not null)
             {
                 string signalId = interServiceSignalMessage.Id;
@@ -127,7 +127,7 @@ public abstract class BaseInterServiceSignalClient : IInterServiceSignalClient
         }
         else
         {
-            _logger.LogWarning($"InterServiceSignalService : error during parsing rabbit mq message, error is : {jsonTryParseResult.Error}");
+            _logger.LogWarning($"InterServiceSignalService : error during parsing rabbit mq message, error is : {jsonTryParseResult.ErrorMessage}");
         }
     }
 

@@ -476,7 +476,7 @@ namespace Allanor.WaveManager.Communication.Services.ClientManagerServices.AwsCl
                     if (success)
                     {
                         AwsPresignedURLGenerationResponse awsResponse = (AwsPresignedURLGenerationResponse)data;
-                        if (awsResponse.StatusCode == EAwsProvisioningOperationState.OK)
+                        if (awsResponse.StatusCode == EAwsFileSharingOperationState.OK)
                         {
                             presignedUrlGenerationResponse.IsGenerated = true;
                             presignedUrlGenerationResponse.PresignedURL = awsResponse.PresignedURL;
@@ -626,7 +626,7 @@ namespace Allanor.WaveManager.Communication.Services.ClientManagerServices.AwsCl
                     if (success)
                     {
                         BaseAwsFileSharingOperationResponse awsResponse = (BaseAwsFileSharingOperationResponse)data;
-                        if (awsResponse.StatusCode == EAwsProvisioningOperationState.OK)
+                        if (awsResponse.StatusCode == EAwsFileSharingOperationState.OK)
                         {
                             fileDeletionResponse.IsDeleted = true;
                         }

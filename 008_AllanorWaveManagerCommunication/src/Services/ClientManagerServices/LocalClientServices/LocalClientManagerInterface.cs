@@ -1,12 +1,10 @@
 using Allanor.WaveManager.Communication.Data.FileSharing;
 using Allanor.WaveManager.Communication.Data.Licenses;
-using Allanor.WaveManager.Communication.Data.ModuleMenu;
 using Allanor.WaveManager.Communication.Data.Provisioning;
 using Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Remote;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Models;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Extensions;

@@ -20,6 +20,8 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
         public static int SO_BINDTODEVICE = 25;
         public static int BrokerPort = 443;
         private static string EmergencyUpgrageProductUdapDistination = "127.0.1.1";
+        // Where UDAP requests are sent; WMAAS_UDAP_DESTINATION_ADDRESS (e.g. 127.0.0.1) overrides the broadcast address for runs and tests.
+        public static IPAddress UdapDestinationAddress = IPAddress.TryParse(Environment.GetEnvironmentVariable("WMAAS_UDAP_DESTINATION_ADDRESS"), out var udapDestinationAddress) ? udapDestinationAddress : IPAddress.Broadcast;
 
         public static async Task<List<LocalDiscoveredItem>> GetLocalDiscoveredItems(ILogger logger, DiscoverySetting discoverySetting)
         {
@@ -147,7 +149,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
 
         private static IEnumerable<(string InterfaceName, string InterfaceIPAddress, string InterfaceIPMask)> GetCurrentUpInterfaces()
         {
-            var networInterfaces = NetworkInterface.GetAllNetworkInterfaces();
+            var networInterfaces = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
             foreach (var interfaceItem in networInterfaces)
             {
                 if (interfaceItem.OperationalStatus == OperationalStatus.Up
@@ -160,7 +162,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                         foreach (var unicastIPAddressInformation in unicastIPAddressInformationCollection)
                         {
                             if (unicastIPAddressInformation.Address.AddressFamily == AddressFamily.InterNetwork
-                                && interfaceItem.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                                && (interfaceItem.NetworkInterfaceType != NetworkInterfaceType.Loopback || IPAddress.IsLoopback(UdapDestinationAddress)))
                             {
                                 yield return (interfaceItem.Name, unicastIPAddressInformation.Address.ToString(),
                                     unicastIPAddressInformation.IPv4Mask.ToString());
@@ -191,7 +193,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                     udapDiscoveryRequest.ListeningPort);
                 try
                 {
-                    serverUDPSocket.SendTo(buffer, new IPEndPoint(IPAddress.Broadcast, 17784));
+                    serverUDPSocket.SendTo(buffer, new IPEndPoint(UdapDestinationAddress, 17784));
                 }
                 catch (SocketException e)
                 {
@@ -267,7 +269,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                     udapIPAddressFetchingRequest.ListeningPort, udapIPAddressFetchingRequest.MACAddress);
                 try
                 {
-                    serverUDPSocket.SendTo(buffer, new IPEndPoint(IPAddress.Broadcast, 17784));
+                    serverUDPSocket.SendTo(buffer, new IPEndPoint(UdapDestinationAddress, 17784));
                 }
                 catch (SocketException e)
                 {
@@ -349,7 +351,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
             result.UdapDatagram.setDestinationAddress(UdapDatagram.AdrEncoding.Ethernet, destinationMACAddress, 0, false);
             result.UdapDatagram.setSourceAddress(UdapDatagram.AdrEncoding.UDP, sourcrIPAddress, Convert.ToUInt16(listeningPort));
             result.UdapDatagram.setSequenceNumber(0); //used in client server request
-            result.UdapDatagram.setType(UdapPacketType.RESPONSE);
+            result.UdapDatagram.setType(UdapDatagram.UDAP_TYPE_UCP);
             result.UcpDatagram.Flags = Convert.ToByte(true);
             result.UcpDatagram.InterfaceClassNumber = 0x00010001;
             result.UcpDatagram.MethodeNumber = 2;
@@ -413,7 +415,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
             result.UdapDatagram.setDestinationAddress(UdapDatagram.AdrEncoding.RAW, "", 0, true);
             result.UdapDatagram.setSourceAddress(UdapDatagram.AdrEncoding.UDP, sourcrIPAddress, Convert.ToUInt16(listeningPort));
             result.UdapDatagram.setSequenceNumber(0); //used in client server request
-            result.UdapDatagram.setType(UdapPacketType.RESPONSE);
+            result.UdapDatagram.setType(UdapDatagram.UDAP_TYPE_UCP);
             result.UcpDatagram.Flags = Convert.ToByte(true);
             result.UcpDatagram.InterfaceClassNumber = 0x00010001;
             result.UcpDatagram.MethodeNumber = 1;
@@ -642,7 +644,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                 AddIPAddressRequestToUdapArguments(ref buffer, udapIPAddressUpdateRequest);
                 try
                 {
-                    int sent = serverUDPSocket.SendTo(buffer, new IPEndPoint(IPAddress.Broadcast, 17784));
+                    int sent = serverUDPSocket.SendTo(buffer, new IPEndPoint(UdapDestinationAddress, 17784));
                     logger.LogDebug($"Send update request : bytes number {sent} at {DateTime.Now.ToString()}");
                 }
                 catch (SocketException se)
@@ -718,7 +720,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
             result.UdapDatagram.setDestinationAddress(UdapDatagram.AdrEncoding.Ethernet, productMACAddress, 17784, false);
             result.UdapDatagram.setSourceAddress(UdapDatagram.AdrEncoding.UDP, sourcrIPAddress, Convert.ToUInt16(listeningPort));
             result.UdapDatagram.setSequenceNumber(0); //used in client server request
-            result.UdapDatagram.setType(UdapPacketType.RESPONSE);
+            result.UdapDatagram.setType(UdapDatagram.UDAP_TYPE_UCP);
             result.UcpDatagram.Flags = Convert.ToByte(true);
             result.UcpDatagram.InterfaceClassNumber = 0x00010001;
             result.UcpDatagram.MethodeNumber = 3;

@@ -255,9 +255,9 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                    
 
                     var udt = new UdapTlv();
-                    udt.Code = (int)Buf[pos];
+                    udt.Code = Buf[pos];
                     pos = pos + 1;
-                    udt.Longueur = (int)Buf[pos];
+                    udt.Longueur = Buf[pos];
                     pos = pos + 1;
                     // A length that runs past the buffer stops parsing and drops that argument;
                     // the arguments before it are kept.
