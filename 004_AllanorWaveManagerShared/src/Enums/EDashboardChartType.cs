@@ -18,4 +18,6 @@ public enum EDashboardChartType
     Bar = 2,
     [Description("Radar")]
     Radar = 3,
+    [Description("Boxplot")]
+    Boxplot = 4,
 }

@@ -74,4 +74,39 @@ public enum EDashboardSettingType
     [DashboardView(nameof(EDashboardViewType.License))]
     [DashboardColumnGrid("col-12")]
     LicenseState = 200,
+
+    [Description("State Boxplot")]
+    [DashboardView(nameof(EDashboardViewType.Product))]
+    [DashboardColumnGrid("col-md-6 col-lg-4 col-xl-3")]
+    StateBoxplot = 5,
+
+    [Description("Update State")]
+    [DashboardView(nameof(EDashboardViewType.Product))]
+    [DashboardColumnGrid("col-md-6 col-lg-4 col-xl-3")]
+    ProductUpdateStateChart = 6,
+
+    [Description("Trace Level")]
+    [DashboardView(nameof(EDashboardViewType.Product))]
+    [DashboardColumnGrid("col-md-6 col-lg-4 col-xl-3")]
+    TraceLevelChart = 7,
+
+    [Description("Hardware Type")]
+    [DashboardView(nameof(EDashboardViewType.Product))]
+    [DashboardColumnGrid("col-md-6 col-lg-4 col-xl-3")]
+    ProductHardwareTypeChart = 8,
+
+    [Description("Application Version")]
+    [DashboardView(nameof(EDashboardViewType.Product))]
+    [DashboardColumnGrid("col-md-6 col-lg-4 col-xl-3")]
+    ApplicationVersionChart = 9,
+
+    [Description("Operating System")]
+    [DashboardView(nameof(EDashboardViewType.Product))]
+    [DashboardColumnGrid("col-md-6 col-lg-4 col-xl-3")]
+    OperatingSystemDistributionChart = 10,
+
+    [Description("Map")]
+    [DashboardView(nameof(EDashboardViewType.Product))]
+    [DashboardColumnGrid("col-md-6 col-lg-4 col-xl-3")]
+    Map = 11,
 }

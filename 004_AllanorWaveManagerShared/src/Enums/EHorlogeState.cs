@@ -11,4 +11,6 @@ public enum EHorlogeState
     NotSynchronized = 0,
     [Description("Synchronized")]
     Synchronized = 1,
+    [Description("Corrected")]
+    Corrected = 2,
 }

@@ -35,7 +35,7 @@ public class AlarmSetting : IOperationalModel, ISettingModel<AlarmSetting>
 
 
     /// <summary>
-    /// For 'LowBeaconSignalStrength'
+    /// For 'LowSignalThreshold'
     /// </summary>
     public int? ThresholdValue { get; set; }
 
@@ -70,7 +70,7 @@ public class AlarmSetting : IOperationalModel, ISettingModel<AlarmSetting>
 
 
     /// <summary>
-    /// Seeds one global LowBeaconSignalStrength alarm, enabled, with threshold 20. No product or
+    /// Seeds one global LowSignalThreshold alarm, enabled, with threshold 20. No product or
     /// group scope is set.
     /// </summary>
     public List<AlarmSetting> GetDefaultValues()
@@ -82,7 +82,7 @@ public class AlarmSetting : IOperationalModel, ISettingModel<AlarmSetting>
         [
             new AlarmSetting
             {
-                Type = EAlarmType.LowBeaconSignalStrength,
+                Type = EAlarmType.LowSignalThreshold,
                 IsEnabled = true,
 
                 ThresholdValue = 20,

@@ -42,9 +42,9 @@ namespace Allanor.WaveManager.Data.Models
                 new()
                 {
                     OrderNumber = 2,
-                    Type = EDashboardSettingType.ProductStateChart,
+                    Type = EDashboardSettingType.ProductState,
                     ChartType = EDashboardChartType.Boxplot,
-                    Title = EDashboardSettingType.ProductStateChart.GetDescription(),
+                    Title = EDashboardSettingType.ProductState.GetDescription(),
                     IsDisplayed = true
                 },
                 new()
@@ -59,7 +59,7 @@ namespace Allanor.WaveManager.Data.Models
                 {
                     OrderNumber = 4,
                     Type = EDashboardSettingType.TraceLevelChart,
-                    ChartType = EDashboardChartType.BarChart,
+                    ChartType = EDashboardChartType.Bar,
                     Title = EDashboardSettingType.TraceLevelChart.GetDescription(),
                     IsDisplayed = true
                 },
@@ -74,16 +74,16 @@ namespace Allanor.WaveManager.Data.Models
                 new()
                 {
                     OrderNumber = 6,
-                    Type = EDashboardSettingType.FirmwareVersionChart,
-                    ChartType = EDashboardChartType.BarChart,
-                    Title = EDashboardSettingType.FirmwareVersionChart.GetDescription(),
+                    Type = EDashboardSettingType.FirmwareVersion,
+                    ChartType = EDashboardChartType.Bar,
+                    Title = EDashboardSettingType.FirmwareVersion.GetDescription(),
                     IsDisplayed = true
                 },
                 new()
                 {
                     OrderNumber = 7,
                     Type = EDashboardSettingType.ApplicationVersionChart,
-                    ChartType = EDashboardChartType.BarChart,
+                    ChartType = EDashboardChartType.Bar,
                     Title = EDashboardSettingType.ApplicationVersionChart.GetDescription(),
                     IsDisplayed = true
                 },
@@ -91,7 +91,7 @@ namespace Allanor.WaveManager.Data.Models
                 {
                     OrderNumber = 8,
                     Type = EDashboardSettingType.OperatingSystemDistributionChart,
-                    ChartType = EDashboardChartType.BarChart,
+                    ChartType = EDashboardChartType.Bar,
                     Title = EDashboardSettingType.OperatingSystemDistributionChart.GetDescription(),
                     IsDisplayed = true
                 },

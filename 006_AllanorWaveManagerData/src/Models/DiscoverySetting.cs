@@ -44,14 +44,14 @@ namespace Allanor.WaveManager.Data.Models
                 {
                     UdapTimeout_S = 2,
                     SnmpPort = 161,
-                    SnmpVersion = ESnmpVersion.v2c,
+                    SnmpVersion = ESnmpVersion.Version2,
                     SnmpReadCommunity = "public",
                     SnmpWriteCommunity = "public",
                     SnmpSecurityName = "admin_allanor_user",
-                    SnmpSecurityLevel = ESnmpSecurityLevel.NoAuthNoPriv,
-                    SnmpAuthenticationAlgorithm = ESnmpAuthenticationAlgorithm.Sha512,
+                    SnmpSecurityLevel = ESnmpSecurityLevel.None,
+                    SnmpAuthenticationAlgorithm = ESnmpAuthenticationAlgorithm.SHA512,
                     SnmpAuthenticationPassphrase = string.Empty,
-                    SnmpPrivacyAlgorithm = ESnmpPrivacyAlgorithm.Aes128,
+                    SnmpPrivacyAlgorithm = ESnmpPrivacyAlgorithm.AES128,
                     SnmpPrivacyPassphrase = string.Empty,
                     SnmpTimeout_S = 2,
                     SnmpRetryNumber = 0
@@ -99,9 +99,9 @@ namespace Allanor.WaveManager.Data.Models
         {
             return snmpVersion switch
             {
-                ESnmpVersion.v1 => VersionCode.V1,
-                ESnmpVersion.v2c => VersionCode.V2,
-                ESnmpVersion.v3 => VersionCode.V3,
+                ESnmpVersion.Version1 => VersionCode.V1,
+                ESnmpVersion.Version2 => VersionCode.V2,
+                ESnmpVersion.Version3 => VersionCode.V3,
                 _ => VersionCode.V2,
             };
         }
@@ -113,9 +113,9 @@ namespace Allanor.WaveManager.Data.Models
         {
             return snmpSecurityLevel switch
             {
-                ESnmpSecurityLevel.NoAuthNoPriv => Levels.Reportable,
-                ESnmpSecurityLevel.AuthNoPriv => Levels.Authentication | Levels.Reportable,
-                ESnmpSecurityLevel.AuthPriv => Levels.Authentication | Levels.Privacy | Levels.Reportable,
+                ESnmpSecurityLevel.None => Levels.Reportable,
+                ESnmpSecurityLevel.Authentication => Levels.Authentication | Levels.Reportable,
+                ESnmpSecurityLevel.EncryptionAuthentication => Levels.Authentication | Levels.Privacy | Levels.Reportable,
                 _ => Levels.Reportable,
             };
         }
@@ -127,9 +127,9 @@ namespace Allanor.WaveManager.Data.Models
         {
             return authenticationAlgorithm switch
             {
-                ESnmpAuthenticationAlgorithm.Sha256 => new SHA256AuthenticationProvider(new OctetString(authenticationPhrase)),
-                ESnmpAuthenticationAlgorithm.Sha384 => new SHA384AuthenticationProvider(new OctetString(authenticationPhrase)),
-                ESnmpAuthenticationAlgorithm.Sha512 => new SHA512AuthenticationProvider(new OctetString(authenticationPhrase)),
+                ESnmpAuthenticationAlgorithm.SHA256 => new SHA256AuthenticationProvider(new OctetString(authenticationPhrase)),
+                ESnmpAuthenticationAlgorithm.SHA384 => new SHA384AuthenticationProvider(new OctetString(authenticationPhrase)),
+                ESnmpAuthenticationAlgorithm.SHA512 => new SHA512AuthenticationProvider(new OctetString(authenticationPhrase)),
                 _ => new SHA512AuthenticationProvider(new OctetString(authenticationPhrase)),
             };
         }
@@ -141,9 +141,9 @@ namespace Allanor.WaveManager.Data.Models
         {
             return privacyAlgorithm switch
             {
-                ESnmpPrivacyAlgorithm.Aes128 => new AESPrivacyProvider(new OctetString(privacyPhrase), authenticationProvider),
-                ESnmpPrivacyAlgorithm.Aes192 => new AES192PrivacyProvider(new OctetString(privacyPhrase), authenticationProvider),
-                ESnmpPrivacyAlgorithm.Aes256 => new AES256PrivacyProvider(new OctetString(privacyPhrase), authenticationProvider),
+                ESnmpPrivacyAlgorithm.AES128 => new AESPrivacyProvider(new OctetString(privacyPhrase), authenticationProvider),
+                ESnmpPrivacyAlgorithm.AES192 => new AES192PrivacyProvider(new OctetString(privacyPhrase), authenticationProvider),
+                ESnmpPrivacyAlgorithm.AES256 => new AES256PrivacyProvider(new OctetString(privacyPhrase), authenticationProvider),
                 _ => new AESPrivacyProvider(new OctetString(privacyPhrase), authenticationProvider)
             };
         }

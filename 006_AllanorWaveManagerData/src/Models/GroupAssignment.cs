@@ -28,10 +28,10 @@ namespace Allanor.WaveManager.Data.Models
         /// also empty.
         /// </summary>
         [NotMapped]
-        public EGroupAssignmentTargetType TargetType => string.IsNullOrWhiteSpace(ProductId) ? EGroupAssignmentTargetType.Pending : EGroupAssignmentTargetType.Product;
+        public EGroupAssignmentTargetType TargetType => string.IsNullOrWhiteSpace(ProductId) ? EGroupAssignmentTargetType.PendingProduct : EGroupAssignmentTargetType.Product;
 
         // Deployment state
-        public EDeploymentState DeploymentState { get; set; } = EDeploymentState.Compliant;
+        public EDeploymentState DeploymentState { get; set; } = EDeploymentState.UpToDate;
 
         // Customization
         public CustomizationUpdateData? CustomizationData { get; set; }

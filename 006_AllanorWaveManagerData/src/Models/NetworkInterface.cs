@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Data.Models.NetworkDatas;
 using Allanor.WaveManager.Data.Models.Statuses;
-using Allanor.WaveManager.Shared.Attributes;
 using Allanor.WaveManager.Shared.Enums;
 using System;
 using System.Collections.Generic;

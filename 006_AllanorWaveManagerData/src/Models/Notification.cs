@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Shared.Attributes;
 using Allanor.WaveManager.Shared.Enums;
 using System;
 using System.ComponentModel.DataAnnotations;

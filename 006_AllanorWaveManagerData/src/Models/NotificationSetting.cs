@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Shared.Attributes;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Data.Models.Licenses;
-using Allanor.WaveManager.Shared.Attributes;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

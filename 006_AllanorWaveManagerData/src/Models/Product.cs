@@ -1,7 +1,6 @@
 using Allanor.WaveManager.Data.Models.HighVolumeDataCollectionOptions;
 using Allanor.WaveManager.Data.Models.Statuses;
 using Allanor.WaveManager.MqttData.Enums;
-using Allanor.WaveManager.Shared.Attributes;
 using Allanor.WaveManager.Shared.Enums;
 using System;
 using System.Collections.Generic;
@@ -259,19 +258,19 @@ namespace Allanor.WaveManager.Data.Models
         /// <see cref="EState"/>
         /// Wireless status collection status, if Enable product stores wireless element status in WaveManager.
         /// </summary>
-        public EState WirelessCollectionState { get; set; } = EState.Stop;
+        public EState WirelessCollectionState { get; set; } = EState.Disabled;
 
         /// <summary>
         /// <see cref="EState"/>
         /// Cellular status collection status, if Enable product stores cellular element status in WaveManager.
         /// </summary>
-        public EState CellularCollectionState { get; set; } = EState.Stop;
+        public EState CellularCollectionState { get; set; } = EState.Disabled;
 
         /// <summary>
         /// <see cref="EState"/>
         /// GNSS status collection status, if Enable product stores GNSS element status in WaveManager.
         /// </summary>
-        public EState GnssCollectionState { get; set; } = EState.Stop;
+        public EState GnssCollectionState { get; set; } = EState.Disabled;
 
         /// <summary>
         /// GNSS server IP address (websocket), if enable product send GNSS messages at the specified IP.

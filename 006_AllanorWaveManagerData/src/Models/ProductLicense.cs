@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Data.Models.Licenses;
-using Allanor.WaveManager.Shared.Attributes;
 using Allanor.WaveManager.Shared.Enums;
 using System;
 using System.ComponentModel.DataAnnotations;
@@ -66,12 +65,12 @@ namespace Allanor.WaveManager.Data.Models
         /// <param name="id">Id of the product.</param>
         public static ProductLicense GetDefaultValue(string id)
         {
-            // A new licence starts at the Demonstration level with both expiration dates at the
+            // A new licence starts at the Inactive level with both expiration dates at the
             // Unix epoch, which is already past. Renewal is off and there is no pending request.
             return new ProductLicense()
             {
                 Id = id,
-                Level = ELicenseLevel.Demonstration,
+                Level = ELicenseLevel.Inactive,
                 ExpirationDateTime_Utc = DateTime.UnixEpoch,
                 ActivatedExpirationDateTime_Utc = DateTime.UnixEpoch,
                 ReservedNumber = 0,

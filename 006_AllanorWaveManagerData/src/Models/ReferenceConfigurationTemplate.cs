@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Data.Models.CustomizableData;
-using Allanor.WaveManager.Shared.Attributes;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json;

@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Shared.Attributes;
 using Allanor.WaveManager.Shared.Enums;
 using System;
 using System.ComponentModel.DataAnnotations;
@@ -62,7 +61,7 @@ namespace Allanor.WaveManager.Data.Models
                     return;
                 }
                 // Any status other than Done or Error raises no callback.
-                if (_status == EUpdateStatus.Error)
+                if (_status == EUpdateStatus.InError)
                     OnUpdateError?.Invoke();
             }
         }

@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Data.Models.ProductItemModels;
 
 namespace Allanor.WaveManager.Data.Models.Comparers
 {

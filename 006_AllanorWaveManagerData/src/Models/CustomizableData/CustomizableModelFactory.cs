@@ -137,7 +137,7 @@ namespace Allanor.WaveManager.Data.Models.CustomizableData
                 Label = !string.IsNullOrEmpty(networkConfiguration.Label) ? networkConfiguration.Label : networkConfiguration.Name,
                 State = networkConfiguration.State.GetValueOrDefault(),
 
-                IPv4Mode = networkConfiguration.IPv4Mode.GetValueOrDefault(EIPv4Mode.Dhcp),
+                IPv4Mode = networkConfiguration.IPv4Mode.GetValueOrDefault(EIPv4Mode.DHCP),
                 IPv4Addresses = networkConfiguration.IPv4Addresses?.Select(ipv4AddressData => new IPv4AddressData
                 {
                     IPv4Address = ipv4AddressData.IPv4Address ?? string.Empty,

@@ -1,11 +1,8 @@
 using Allanor.WaveManager.Data.Models.Statuses;
 using Allanor.WaveManager.MqttData.ConfigurationDatas;
-using Allanor.WaveManager.MqttData.Equipments;
 using Allanor.WaveManager.MqttData.Statuses;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Extensions.EntityExtensions;
-using Allanor.WaveManager.Shared.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,13 +22,13 @@ namespace Allanor.WaveManager.Data.Models.Factories
             // An unknown element type returns null, so callers must check the result before use.
             switch (physicalInterfaceConfiguration.Type)
             {
-                case EElementType.Lan:
+                case EElementType.Ethernet:
                     // Lan falls back to the label "LAN" when the product sends none. Other types
                     // fall back to empty text or the type description.
                     return new Element
                     {
                         Name = physicalInterfaceConfiguration.Name,
-                        Type = EElementType.Lan,
+                        Type = EElementType.Ethernet,
                         State = physicalInterfaceConfiguration.State.GetValueOrDefault(),
                         Label = physicalInterfaceConfiguration.Label ?? "LAN",
                         MacAddress = physicalInterfaceConfiguration.MACAddress, // Read-only, set by product
@@ -103,7 +100,7 @@ namespace Allanor.WaveManager.Data.Models.Factories
             {
                 Name = wirelessConfiguration.Name,
                 WirelessElementName = wirelessConfiguration.PhysicalInterfaceName,
-                Role = wirelessConfiguration.Role ?? EWirelessRole.Station,
+                Role = wirelessConfiguration.Role ?? EWirelessRole.Client,
                 Ssid = wirelessConfiguration.Ssid ?? string.Empty,
                 SecurityMode = wirelessConfiguration.SecurityMode.GetValueOrDefault(),
                 SecurityKey = wirelessConfiguration.SecurityKey ?? string.Empty,
@@ -126,8 +123,8 @@ namespace Allanor.WaveManager.Data.Models.Factories
                 Name = networkConfiguration.Name,
                 Label = (string.IsNullOrEmpty(networkConfiguration.Label)) ? networkConfiguration.Name : networkConfiguration.Label,
                 State = networkConfiguration.State.GetValueOrDefault(),
-                IPv4Mode = networkConfiguration.IPv4Mode ?? EIPv4Mode.Dhcp,
-                IPv6Mode = networkConfiguration.IPv6Mode ?? EIPv6Mode.ZeroConf_SLAAC,
+                IPv4Mode = networkConfiguration.IPv4Mode ?? EIPv4Mode.DHCP,
+                IPv6Mode = networkConfiguration.IPv6Mode ?? EIPv6Mode.SLAAC,
                 AssociatedInterfaceNames = networkConfiguration.AssociatedInterfaceNames ?? [],
                 CurrentStatus = new NetworkInterfaceStatus
                 {

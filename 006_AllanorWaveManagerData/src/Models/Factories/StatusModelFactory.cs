@@ -83,7 +83,7 @@ namespace Allanor.WaveManager.Data.Models.Factories
             var gnssModel = new GnssStatus
             {
                 ProductionDateTime_Utc = gnssStatus.DateTime_Utc,
-                GnssState = gnssStatus.Latitude is not null && gnssStatus.Latitude != 0 ? EGnssState.Fixed : EGnssState.NotFixed,
+                GnssState = gnssStatus.Latitude is not null && gnssStatus.Latitude != 0 ? EGnssState.Valid : EGnssState.NotValid,
                 Latitude = gnssStatus.Latitude,
                 Longitude = gnssStatus.Longitude,
                 Altitude = gnssStatus.Altitude,

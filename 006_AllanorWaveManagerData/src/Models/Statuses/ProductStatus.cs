@@ -126,11 +126,11 @@ namespace Allanor.WaveManager.Data.Models.Statuses
         /// </summary>
         public void DeductStates()
         {
-            // Waiting takes precedence over Unavailable. A product still waiting for connection
+            // Waiting takes precedence over Unreachable. A product still waiting for connection
             // reports Waiting even when IsReachable is false.
-            State = EProductState.Ready;
+            State = EProductState.Online;
             if (IsWaitingForConnection) State = EProductState.Waiting;
-            else if (!IsReachable) State = EProductState.Unavailable;
+            else if (!IsReachable) State = EProductState.Unreachable;
 
             // While waiting, warnings and configuration state keep their previous values rather
             // than being reset.
@@ -139,19 +139,19 @@ namespace Allanor.WaveManager.Data.Models.Statuses
                 // Warnings are rebuilt from scratch each time, so a flag that clears removes its
                 // warning.
                 WarningStates = default;
-                if (!IsSupported) WarningStates |= EProductWarningState.UnsupportedProduct;
-                if (HasIPConflict) WarningStates |= EProductWarningState.IPConflict;
-                if (!IsStatusSettingValid) WarningStates |= EProductWarningState.InvalidConfiguration;
-                // A Corrected clock state counts as a time deviation warning; other clock states
+                if (!IsSupported) WarningStates |= EProductWarningState.UnknownProduct;
+                if (HasIPConflict) WarningStates |= EProductWarningState.HasIPConflict;
+                if (!IsStatusSettingValid) WarningStates |= EProductWarningState.HasInvalidStatusSetting;
+                // A Corrected clock state counts as a not-synchronized warning; other clock states
                 // add nothing.
-                if(HorlogeState == EHorlogeState.Corrected) WarningStates |= EProductWarningState.TimeDeviation;
+                if(HorlogeState == EHorlogeState.Corrected) WarningStates |= EProductWarningState.NotSynchronized;
 
                 // Any warning at all marks the configuration as ignored, even when
-                // IsConfigurationValidated is true. PendingApproval is reported only when there
+                // IsConfigurationValidated is true. HasNewConfiguration is reported only when there
                 // are no warnings.
-                ConfigurationStates = EProductConfigurationState.Ok;
-                if (WarningStates != default) ConfigurationStates = EProductConfigurationState.IgnoredConfiguration;
-                else if(!IsConfigurationValidated) ConfigurationStates = EProductConfigurationState.PendingApproval;
+                ConfigurationStates = EProductConfigurationState.Valid;
+                if (WarningStates != default) ConfigurationStates = EProductConfigurationState.HasWarningState;
+                else if(!IsConfigurationValidated) ConfigurationStates = EProductConfigurationState.HasNewConfiguration;
             }
         }
     }

@@ -10,7 +10,7 @@ public class GnssStatus : BaseStatusModel<GnssStatus>
 	#region Properties
 
 	public EGnssState GnssState { get; set; }
-	public bool IsPositionValid => GnssState == EGnssState.Active;
+	public bool IsPositionValid => GnssState == EGnssState.Valid;
 	public double? Latitude { get; set; }
 	public double? Longitude { get; set; }
 	public double? Altitude { get; set; }

@@ -29,7 +29,7 @@ public static class SignalTools
 	/// - Si le signal n'est pas reçu (null), alors la méthode retourne null
 	/// - Si le signal est en dehors des intervalles acceptés (dbm, rsrp...), la méthode retourne null
 	/// </summary>
-	public static int? NormalizeSignalValue(long? value, long min, long max)
+	public static int? NormalizeSignalValue(this long? value, long min, long max)
 	{
 		// Bounds are inclusive, so min and max themselves are kept. Example: -201 with
 		// MIN_SIGNAL_DBM gives null.

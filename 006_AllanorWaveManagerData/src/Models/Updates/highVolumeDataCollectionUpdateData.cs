@@ -35,8 +35,8 @@ public class HighVolumeDataCollectionUpdateData
 
 			Options = DataType switch
 			{
-				EHighVolumeDataType.Roaming => JsonSerializer.Deserialize<RoamingCollectionOptions>(jsonOption),
-				EHighVolumeDataType.Syslog => JsonSerializer.Deserialize<SyslogCollectionOptions>(jsonOption),
+				EHighVolumeDataType.RoamingData => JsonSerializer.Deserialize<RoamingCollectionOptions>(jsonOption),
+				EHighVolumeDataType.Syslogs => JsonSerializer.Deserialize<SyslogCollectionOptions>(jsonOption),
 				_ => null
 			};
 		}

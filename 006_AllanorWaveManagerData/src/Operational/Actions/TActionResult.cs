@@ -11,7 +11,7 @@ public class TActionResult<DataType> where DataType : class
     public string ProductId { get; set; }
 
     /// <summary>
-    /// Error responses set this to ECommanState.Error. Callers should check State before reading
+    /// Error responses set this to ECommanState.Failed. Callers should check State before reading
     /// Data.
     /// </summary>
     public ECommanState State { get; set; }
@@ -36,7 +36,7 @@ public class TActionResult<DataType> where DataType : class
         return new TActionResult<DataType>
         {
             ProductId = productId,
-            State = ECommanState.Error,
+            State = ECommanState.Failed,
             ErrorMessage = errorMessage
         };
     }

@@ -171,10 +171,10 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts
         /// Imports each batch in its own transaction, so a failed batch does not undo the batches
         /// before it.
         /// </summary>
-        public void ImportJsonData<T>(IEnumerable<List<T>> ienumerableData, string? basicEntityName = null) where T : class
+        public void ImportJsonData<T>(IEnumerable<List<T>> ienumerableData, string? ImportColumnName = null) where T : class
         {
             foreach (var data in ienumerableData)
-                ImportJsonData(data, basicEntityName);
+                ImportJsonData(data, ImportColumnName);
         }
 
         /// <summary>

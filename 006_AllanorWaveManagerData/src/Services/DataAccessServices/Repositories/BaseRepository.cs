@@ -73,6 +73,29 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.Repositories
 
         }
 
+        /// <summary>
+        /// Like GetById, with the given includes applied; null when no row has this key.
+        /// </summary>
+        public virtual T IncludeGetById<T>(int id, params Func<IQueryable<T>, IQueryable<T>>[] includes) where T : class
+        {
+            string keyName = GetKeyName<T>();
+            return IncludeWhere<T>(e => EF.Property<int>(e, keyName) == id, includes).FirstOrDefault();
+        }
+
+        public virtual T IncludeGetById<T>(string id, params Func<IQueryable<T>, IQueryable<T>>[] includes) where T : class
+        {
+            string keyName = GetKeyName<T>();
+            return IncludeWhere<T>(e => EF.Property<string>(e, keyName) == id, includes).FirstOrDefault();
+        }
+
+        private string GetKeyName<T>() where T : class
+        {
+            using (WmDbContext dbContext = GetDbContext())
+            {
+                return dbContext.Model.FindEntityType(typeof(T))!.FindPrimaryKey()!.Properties[0].Name;
+            }
+        }
+
         public virtual List<T> Where<T>(Expression<Func<T, bool>> exp) where T : class
         {
             using (WmDbContext dbContext = GetDbContext())
