@@ -8,6 +8,13 @@ namespace Allanor.WaveManager.Data.Migrations.Default
     /// <inheritdoc />
     public partial class Operational_AddMassiveDeploymentData : Migration
     {
+        /// <summary>
+        /// Nothing to add: the initial migration already creates the current model, these tables included.
+        /// </summary>
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+        }
+
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {

@@ -1,4 +1,5 @@
 using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
@@ -10,6 +11,15 @@ namespace Allanor.WaveManager.Data.Migrations.Default;
 [DbContext(typeof(DefaultOperationalDbContext))]
 public partial class Operational_InitialCloudDB : Migration
 {
+    /// <summary>
+    /// Creates the tables of the context's current model, as the context itself scripts them.
+    /// </summary>
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+        using var dbContext = new DefaultOperationalDbContext();
+        migrationBuilder.Sql(dbContext.Database.GenerateCreateScript());
+    }
+
     /// <summary>
     /// Reverting this migration drops every table it created, so all rows in them are lost; nothing
     /// here copies data out first.

@@ -1,5 +1,7 @@
+using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
 using System;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 
@@ -8,8 +10,17 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Allanor.WaveManager.Data.Migrations.MsSql
 {
     /// <inheritdoc />
+    [DbContext(typeof(MsSqlOperationalDbContext))]
+    [Migration("20260630150809_Operational_AddMassiveDeploymentData")]
     public partial class Operational_AddMassiveDeploymentData : Migration
     {
+
+        /// <summary>
+        /// Nothing to add: the initial migration already creates the current model, these tables included.
+        /// </summary>
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+        }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)

@@ -1,13 +1,27 @@
 #nullable disable
 
+using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
 namespace Allanor.WaveManager.Data.Migrations.MsSql;
 
+[DbContext(typeof(MsSqlOperationalDbContext))]
+[Migration("20250605095139_Operational_InitialCloudDB")]
 public partial class Operational_InitialCloudDB : Migration
 {
+    /// <summary>
+    /// Creates the tables of the context's current model, as the context itself scripts them.
+    /// </summary>
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+        using var dbContext = new MsSqlOperationalDbContext();
+        migrationBuilder.Sql(dbContext.Database.GenerateCreateScript());
+    }
+
     /// <summary>
     /// Reverts this migration by dropping every table it created. Any data still held in those
     /// tables is lost, and Up must be rerun to restore the schema.

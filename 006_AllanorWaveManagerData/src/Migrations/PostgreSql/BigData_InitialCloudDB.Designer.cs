@@ -10,6 +10,15 @@ namespace Allanor.WaveManager.Data.Migrations.PostgreSql
 {
     public partial class BigData_InitialCloudDB : Migration
     {
+        /// <summary>
+        /// Creates the tables of the context's current model, as the context itself scripts them.
+        /// </summary>
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            using var dbContext = new PostgreSqlBigDataDbContext();
+            migrationBuilder.Sql(dbContext.Database.GenerateCreateScript());
+        }
+
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {

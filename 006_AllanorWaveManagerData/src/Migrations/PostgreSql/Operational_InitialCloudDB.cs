@@ -1,3 +1,5 @@
+using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
@@ -6,6 +8,15 @@ namespace Allanor.WaveManager.Data.Migrations.PostgreSql
 {
     public partial class Operational_InitialCloudDB : Migration
     {
+        /// <summary>
+        /// Creates the tables of the context's current model, as the context itself scripts them.
+        /// </summary>
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            using var dbContext = new PostgreSqlOperationalDbContext();
+            migrationBuilder.Sql(dbContext.Database.GenerateCreateScript());
+        }
+
         /// <summary>
         /// Rolls back this migration by dropping every table it creates, so all rows in them are
         /// lost. The order of the drops matters.

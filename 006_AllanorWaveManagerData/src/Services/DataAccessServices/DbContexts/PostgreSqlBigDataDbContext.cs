@@ -22,7 +22,7 @@ public class PostgreSqlBigDataDbContext : DefaultBigDataDbContext
     public PostgreSqlBigDataDbContext(string databaseIdentifier) : base(databaseIdentifier) 
     {
         // To keep support for old not specified datetimekind and avoid npgsql error.
-        AppContext.SetSwitch("EnableLegacyTimestampBehavior", true);
+        AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
     }
 
 

@@ -1,9 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-#nullable disable
-
-namespace Allanor.WaveManager.Data.Migrations.Default;
-/// <inheritdoc />
-public partial class Operational_InitialCloudDB : Migration {
-
-}

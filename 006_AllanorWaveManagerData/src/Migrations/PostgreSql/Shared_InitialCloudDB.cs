@@ -1,0 +1,22 @@
+using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Allanor.WaveManager.Data.Migrations.PostgreSql;
+
+[DbContext(typeof(PostgreSqlSharedDbContext))]
+[Migration("20240913152800_Shared_InitialCloudDB")]
+public partial class Shared_InitialCloudDB : Migration
+{
+    /// <summary>
+    /// Creates the tables of the context's current model, as the context itself scripts them.
+    /// </summary>
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+        using var dbContext = new PostgreSqlSharedDbContext();
+        migrationBuilder.Sql(dbContext.Database.GenerateCreateScript());
+    }
+}
