@@ -1,0 +1,67 @@
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Allanor.WaveManager.Communication.Data.InterServiceSignals;
+using Allanor.WaveManager.Communication.Services.InterServices.LocalInterServices;
+using Allanor.WaveManager.Data.Services.LaunchSettingServices;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Allanor.WaveManager.Tests.Communication;
+
+public class InterServiceSignalTests
+{
+    /// <summary>Connects at once instead of waiting for the client's 15 s retry timer.</summary>
+    private sealed class ConnectingSignalClient(IHubContext<InterServiceAlertHub> hubContext)
+        : SignalRInterServiceSignalClient(NullLogger<SignalRInterServiceSignalClient>.Instance, hubContext)
+    {
+        public Task ConnectAsync() => TryToConnectAsync();
+    }
+
+    private static readonly string AssemblyName = Assembly.GetEntryAssembly()?.GetName().Name ?? SignalRInterServiceSignalClient.GENERIC_ASSEMBLY_NAME;
+
+    /// <summary>Puts LocalInterService:&lt;test host&gt;:RemoteUrl in the LaunchSettings.json the clients read, unless it is there.</summary>
+    private static string EnsureRemoteUrlSetting()
+    {
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LaunchSettings.json");
+        JsonObject settings = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path))!.AsObject() : new JsonObject();
+        JsonObject services = settings["LocalInterService"] as JsonObject ?? (JsonObject)(settings["LocalInterService"] = new JsonObject());
+        if (services[AssemblyName] is null)
+        {
+            services[AssemblyName] = new JsonObject { ["RemoteUrl"] = "http://127.0.0.1:55781" };
+            File.WriteAllText(path, settings.ToJsonString());
+        }
+        return LaunchSettingService.GetInterServiceRemoteEndpointUrl(AssemblyName);
+    }
+
+    [Fact]
+    public async Task SignalSentThroughTheHubReachesTheOtherClientsHandler()
+    {
+        string url = EnsureRemoteUrlSetting();
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseUrls(url);
+        builder.Logging.ClearProviders();
+        builder.Services.AddSignalR();
+        await using var app = builder.Build();
+        app.MapHub<InterServiceAlertHub>(InterServiceAlertHub.INTERSERVICE_ALERT_HUB_ENDPOINT);
+        await app.StartAsync();
+        var hubContext = app.Services.GetRequiredService<IHubContext<InterServiceAlertHub>>();
+
+        var receiver = new ConnectingSignalClient(hubContext);
+        var received = new TaskCompletionSource<(string Payload, string ClientId)>();
+        receiver.RegisterSignalHandler<DatabaseResetInterServiceSignal>((payload, clientId) => received.TrySetResult((payload, clientId)));
+        await receiver.ConnectAsync();
+
+        var sender = new SignalRInterServiceSignalClient(NullLogger<SignalRInterServiceSignalClient>.Instance, hubContext);
+        sender.SendToAll(new InterServiceSignalMessage { Id = nameof(DatabaseResetInterServiceSignal), Payload = "{\"IsBigDataReset\":true}", AssociatedClientId = "client-1" });
+
+        var (payload, clientId) = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("{\"IsBigDataReset\":true}", payload);
+        Assert.Equal("client-1", clientId);
+        await app.StopAsync();
+    }
+}
