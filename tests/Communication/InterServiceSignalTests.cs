@@ -1,5 +1,3 @@
-using System.Reflection;
-using System.Text.Json.Nodes;
 using Allanor.WaveManager.Communication.Data.InterServiceSignals;
 using Allanor.WaveManager.Communication.Services.InterServices.LocalInterServices;
 using Allanor.WaveManager.Data.Services.LaunchSettingServices;
@@ -22,28 +20,14 @@ public class InterServiceSignalTests
         public Task ConnectAsync() => TryToConnectAsync();
     }
 
-    private static readonly string AssemblyName = Assembly.GetEntryAssembly()?.GetName().Name ?? SignalRInterServiceSignalClient.GENERIC_ASSEMBLY_NAME;
-
-    /// <summary>Puts LocalInterService:&lt;test host&gt;:RemoteUrl in the LaunchSettings.json the clients read, unless it is there.</summary>
-    private static string EnsureRemoteUrlSetting()
-    {
-        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LaunchSettings.json");
-        JsonObject settings = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path))!.AsObject() : new JsonObject();
-        JsonObject services = settings["LocalInterService"] as JsonObject ?? (JsonObject)(settings["LocalInterService"] = new JsonObject());
-        if (services[AssemblyName] is null)
-        {
-            services[AssemblyName] = new JsonObject { ["RemoteUrl"] = "http://127.0.0.1:55781" };
-            File.WriteAllText(path, settings.ToJsonString());
-        }
-        return LaunchSettingService.GetInterServiceRemoteEndpointUrl(AssemblyName);
-    }
-
     [Fact]
     public async Task SignalSentThroughTheHubReachesTheOtherClientsHandler()
     {
-        string url = EnsureRemoteUrlSetting();
+        CommunicationLaunchSettings.Ensure();
+        string url = LaunchSettingService.GetInterServiceRemoteEndpointUrl(CommunicationLaunchSettings.AssemblyName);
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseUrls(url);
+        builder.WebHost.UseShutdownTimeout(TimeSpan.FromSeconds(1));
         builder.Logging.ClearProviders();
         builder.Services.AddSignalR();
         await using var app = builder.Build();

@@ -1,0 +1,31 @@
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Allanor.WaveManager.Communication.Services.InterServices.LocalInterServices;
+
+namespace Allanor.WaveManager.Tests.Communication;
+
+/// <summary>
+/// Adds the settings these tests read through LaunchSettingService (inter-service URL of the test host, SMTP sink on
+/// 127.0.0.1) to the LaunchSettings.json next to the test binaries, keeping sections that are already there.
+/// </summary>
+internal static class CommunicationLaunchSettings
+{
+    public static readonly string AssemblyName = Assembly.GetEntryAssembly()?.GetName().Name ?? SignalRInterServiceSignalClient.GENERIC_ASSEMBLY_NAME;
+
+    private static readonly Lazy<bool> Written = new(() =>
+    {
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LaunchSettings.json");
+        JsonObject settings = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path))!.AsObject() : new JsonObject();
+        JsonObject services = settings["LocalInterService"] as JsonObject ?? (JsonObject)(settings["LocalInterService"] = new JsonObject());
+        services[AssemblyName] ??= new JsonObject { ["RemoteUrl"] = "http://127.0.0.1:55781" };
+        settings["SmtpSettings"] ??= new JsonObject
+        {
+            ["MailServer"] = "127.0.0.1", ["MailPort"] = "55782", ["FromEmail"] = "wavemanager@localhost",
+            ["SenderName"] = "wavemanager", ["Password"] = "secret", ["SslEnabled"] = "false",
+        };
+        File.WriteAllText(path, settings.ToJsonString());
+        return true;
+    });
+
+    public static void Ensure() => _ = Written.Value;
+}
