@@ -1,0 +1,62 @@
+using Allanor.WaveManager.Data.Models;
+using Allanor.WaveManager.Data.Operational.Contexts;
+using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Allanor.WaveManager.Data.Services.DatabaseManagerServices;
+using Npgsql;
+using Xunit;
+
+namespace Allanor.WaveManager.Tests.Data;
+
+/// <summary>
+/// Runs against the PostgreSQL cluster of `. .ci/services`; creates and drops whole databases, so
+/// it runs alone.
+/// </summary>
+[CollectionDefinition(nameof(DatabaseCollection), DisableParallelization = true)]
+public class DatabaseCollection
+{
+    public const string CLIENT_ID = "P006TEST";
+
+    static DatabaseCollection()
+    {
+        // The connection strings are filled only when every WMAAS_DATABASE_* variable is set.
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT")))
+            Environment.SetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT", "60");
+    }
+
+    public static void Init() { }
+}
+
+[Collection(nameof(DatabaseCollection))]
+public class DatabaseManagerTests
+{
+    public DatabaseManagerTests() => DatabaseCollection.Init();
+
+    [Fact]
+    public void CreatedDatabasesAreOkAndStoreProducts()
+    {
+        var manager = new DatabaseManager(DatabaseCollection.CLIENT_ID);
+        manager.CreateOrUpdateAllDatabases();
+        Assert.True(manager.AreAllDatabasesOK());
+
+        var repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = DatabaseCollection.CLIENT_ID });
+        var id = Guid.NewGuid().ToString("N");
+        repository.Insert(new Product { Id = id, SerialNumber = "SN-" + id[..8], Model = "AP" });
+
+        Assert.Equal("SN-" + id[..8], repository.GetById<Product>(id).SerialNumber);
+    }
+
+    [Fact]
+    public void RemovedDatabasesAreGoneAndNotOk()
+    {
+        var manager = new DatabaseManager(DatabaseCollection.CLIENT_ID);
+        manager.CreateOrUpdateAllDatabases();
+        manager.RemoveAllDatabases();
+
+        Assert.False(manager.AreAllDatabasesOK());
+        using var connection = new NpgsqlConnection($"Host={Environment.GetEnvironmentVariable("WMAAS_DATABASE_HOST")};Port={Environment.GetEnvironmentVariable("WMAAS_DATABASE_PORT")};Username={Environment.GetEnvironmentVariable("WMAAS_DATABASE_USERNAME")};Password={Environment.GetEnvironmentVariable("WMAAS_DATABASE_PASSWORD")};Database=postgres");
+        connection.Open();
+        using var command = new NpgsqlCommand("SELECT count(*) FROM pg_database WHERE datname LIKE @name", connection);
+        command.Parameters.AddWithValue("name", "%" + DatabaseCollection.CLIENT_ID + "%");
+        Assert.Equal(0L, (long)command.ExecuteScalar()!);
+    }
+}
