@@ -2,6 +2,7 @@ using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
 using Allanor.WaveManager.Data.Services.DatabaseManagerServices;
+using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using Xunit;
 
@@ -16,20 +17,20 @@ public class DatabaseCollection
 {
     public const string CLIENT_ID = "P006TEST";
 
-    static DatabaseCollection()
+    /// <summary>
+    /// The connection strings are filled only when every WMAAS_DATABASE_* variable is set.
+    /// </summary>
+    public static void SetCommandTimeoutIfUnset()
     {
-        // The connection strings are filled only when every WMAAS_DATABASE_* variable is set.
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT")))
             Environment.SetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT", "60");
     }
-
-    public static void Init() { }
 }
 
 [Collection(nameof(DatabaseCollection))]
 public class DatabaseManagerTests
 {
-    public DatabaseManagerTests() => DatabaseCollection.Init();
+    public DatabaseManagerTests() => DatabaseCollection.SetCommandTimeoutIfUnset();
 
     [Fact]
     public void CreatedDatabasesAreOkAndStoreProducts()
@@ -40,9 +41,11 @@ public class DatabaseManagerTests
 
         var repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = DatabaseCollection.CLIENT_ID });
         var id = Guid.NewGuid().ToString("N");
-        repository.Insert(new Product { Id = id, SerialNumber = "SN-" + id[..8], Model = "AP" });
+        repository.Insert(new Product { Id = id, SerialNumber = "SN-" + id[..8], Model = "AP", ProductLicense = ProductLicense.GetDefaultValue(id) });
 
-        Assert.Equal("SN-" + id[..8], repository.GetById<Product>(id).SerialNumber);
+        var stored = repository.IncludeGetById<Product>(id, q => q.Include(p => p.ProductLicense));
+        Assert.Equal("SN-" + id[..8], stored.SerialNumber);
+        Assert.Equal(id, stored.ProductLicense.Id);
     }
 
     [Fact]

@@ -7,7 +7,7 @@ namespace Allanor.WaveManager.Tests.Data;
 [Collection(nameof(DatabaseCollection))]
 public class LaunchSettingServiceTests
 {
-    public LaunchSettingServiceTests() => DatabaseCollection.Init();
+    public LaunchSettingServiceTests() => DatabaseCollection.SetCommandTimeoutIfUnset();
 
     [Fact]
     public void ConnectionStringIsFilledFromTheDatabaseVariables()
