@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Allanor.WaveManager.Communication.Services.InterServices.LocalInterServices;
 
@@ -6,17 +7,21 @@ namespace Allanor.WaveManager.Tests.Communication;
 
 /// <summary>
 /// Adds the settings these tests read through LaunchSettingService (inter-service URL of the test host, SMTP sink on
-/// 127.0.0.1) to the LaunchSettings.json next to the test binaries, keeping sections that are already there.
+/// 127.0.0.1) to the LaunchSettings.json next to the test binaries, keeping sections that are already there. It runs
+/// when the test assembly loads, before any test reads the settings, which LaunchSettingService loads once.
 /// </summary>
 internal static class CommunicationLaunchSettings
 {
     public static readonly string AssemblyName = Assembly.GetEntryAssembly()?.GetName().Name ?? SignalRInterServiceSignalClient.GENERIC_ASSEMBLY_NAME;
 
-    private static readonly Lazy<bool> Written = new(() =>
+    [ModuleInitializer]
+    internal static void Write()
     {
         string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LaunchSettings.json");
         JsonObject settings = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path))!.AsObject() : new JsonObject();
         JsonObject services = settings["LocalInterService"] as JsonObject ?? (JsonObject)(settings["LocalInterService"] = new JsonObject());
+        if (services[AssemblyName] is not null && settings["SmtpSettings"] is not null)
+            return;
         services[AssemblyName] ??= new JsonObject { ["RemoteUrl"] = "http://127.0.0.1:55781" };
         settings["SmtpSettings"] ??= new JsonObject
         {
@@ -24,8 +29,5 @@ internal static class CommunicationLaunchSettings
             ["SenderName"] = "wavemanager", ["Password"] = "secret", ["SslEnabled"] = "false",
         };
         File.WriteAllText(path, settings.ToJsonString());
-        return true;
-    });
-
-    public static void Ensure() => _ = Written.Value;
+    }
 }

@@ -41,7 +41,6 @@ public class EmailServiceTests
     [Fact]
     public async Task MailIsSentThroughTheConfiguredServer()
     {
-        CommunicationLaunchSettings.Ensure();
         var listener = new TcpListener(IPAddress.Parse(LaunchSettingService.GetSmtpMailServer()), LaunchSettingService.GetSmtpMailPort());
         listener.Start();
         Task<string> session = ReceiveOneMailAsync(listener);

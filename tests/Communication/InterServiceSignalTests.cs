@@ -23,7 +23,6 @@ public class InterServiceSignalTests
     [Fact]
     public async Task SignalSentThroughTheHubReachesTheOtherClientsHandler()
     {
-        CommunicationLaunchSettings.Ensure();
         string url = LaunchSettingService.GetInterServiceRemoteEndpointUrl(CommunicationLaunchSettings.AssemblyName);
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseUrls(url);
