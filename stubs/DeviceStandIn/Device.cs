@@ -12,6 +12,8 @@ namespace DeviceStandIn
 
         public DeviceSettings Settings { get; }
 
+        public Task StopAsync() => _link?.StopAsync() ?? Task.CompletedTask;
+
         /// <summary>Connects (again) to the broker of the WaveManager client the device has been associated with.</summary>
         public void Associate(string clientId, string brokerHost, int brokerPort)
         {

@@ -48,6 +48,9 @@ namespace DeviceStandIn
             _cloud[CLOUD_SERVER_PORT] = new Integer32(s.BrokerPort);
         }
 
+        /// <summary>The bound port (SnmpPort 0 lets the system choose one).</summary>
+        public int Port => ((IPEndPoint)_udp.Client.LocalEndPoint).Port;
+
         public async Task RunAsync(CancellationToken token)
         {
             while (!token.IsCancellationRequested)
