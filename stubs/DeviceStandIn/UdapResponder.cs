@@ -12,8 +12,8 @@ namespace DeviceStandIn
         private const int METHOD_DISCOVER = 1, METHOD_GET_IP = 2, METHOD_SET_IP = 3;
         private const byte ARG_MAC = 1, ARG_NAME = 2, ARG_TYPE_NAME = 3, ARG_DHCP = 4, ARG_IP = 5, ARG_MASK = 6, ARG_GATEWAY = 7,
             ARG_PRODUCT_CODE = 9, ARG_ERROR_CODE = 11, ARG_HASH_CODE = 12, ARG_USERNAME = 13, ARG_PASSWORD = 14, ARG_SERIAL_NUMBER = 76;
-        // Error codes of an IP address update answer.
-        public const byte SUCCESS = 0, ANONYMOUS_ACCESS_DENIED = 1, ACCESS_DENIED = 2;
+        // Error codes of an IP address update answer, as the worker's UdapIPAddressUpdateResponse names them.
+        public const byte SUCCESS = 0, INVALID_PASSWORD = 1, EMPTY_PASSWORD = 2;
 
         private readonly List<Device> _devices;
         private readonly UdpClient _udp;
@@ -24,6 +24,9 @@ namespace DeviceStandIn
             _devices = devices;
             _udp = new UdpClient(new IPEndPoint(IPAddress.Parse(listenAddress), port)) { EnableBroadcast = true };
         }
+
+        /// <summary>The bound port (port 0 lets the system choose one).</summary>
+        public int Port => ((IPEndPoint)_udp.Client.LocalEndPoint).Port;
 
         public async Task RunAsync(CancellationToken token)
         {
@@ -123,7 +126,7 @@ namespace DeviceStandIn
                 {
                     // Anonymous changes refused: hand out a challenge the admin password is hashed with.
                     _challenges[device] = RandomNumberGenerator.GetBytes(16);
-                    Add(arguments, ARG_ERROR_CODE, new[] { ANONYMOUS_ACCESS_DENIED });
+                    Add(arguments, ARG_ERROR_CODE, new[] { EMPTY_PASSWORD });
                     Add(arguments, ARG_HASH_CODE, _challenges[device]);
                     return;
                 }
@@ -132,7 +135,7 @@ namespace DeviceStandIn
                     : Encoding.UTF8.GetBytes(device.Settings.UdapPassword);
                 if (password == null || !password.SequenceEqual(expected))
                 {
-                    Add(arguments, ARG_ERROR_CODE, new[] { ACCESS_DENIED });
+                    Add(arguments, ARG_ERROR_CODE, new[] { INVALID_PASSWORD });
                     return;
                 }
             }
