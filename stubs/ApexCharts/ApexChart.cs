@@ -27,7 +27,7 @@ public class ApexChart<TItem> : ComponentBase
 
     public Task UpdateSeriesAsync(bool animate = true) => Task.CompletedTask;
 
-    public Task UpdateOptionsAsync(bool redrawPaths, bool animate, bool updateSyncedCharts, object zoomOptions = null) => Task.CompletedTask;
+    public Task UpdateOptionsAsync(bool redrawPaths = false, bool animate = false, bool updateSyncedCharts = false, object zoomOptions = null) => Task.CompletedTask;
 
     public Task AddXAxisAnnotationAsync(AnnotationsXAxis annotation, bool redraw) => Task.CompletedTask;
 

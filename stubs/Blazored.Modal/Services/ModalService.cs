@@ -11,6 +11,8 @@ public interface IModalService
 
     IModalReference Show<T>(string title, ModalParameters parameters, ModalOptions options) where T : IComponent;
 
+    IModalReference Show(Type component, string title);
+
     IModalReference Show(Type component, string title, ModalParameters parameters);
 }
 
@@ -59,6 +61,8 @@ internal sealed class ModalService : IModalService
     public IModalReference Show<T>(string title, ModalParameters parameters) where T : IComponent => Open(typeof(T), title, parameters, null);
 
     public IModalReference Show<T>(string title, ModalParameters parameters, ModalOptions options) where T : IComponent => Open(typeof(T), title, parameters, options);
+
+    public IModalReference Show(Type component, string title) => Open(component, title, null, null);
 
     public IModalReference Show(Type component, string title, ModalParameters parameters) => Open(component, title, parameters, null);
 
