@@ -24,7 +24,6 @@ namespace WM3Ctrl
             // Check if the application is already running
             if (mutex.WaitOne(TimeSpan.Zero, true))
             {
-                Application.SetHighDpiMode(HighDpiMode.SystemAware);
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 Application.Run(new frmCtrl());

@@ -94,7 +94,7 @@ public class frmCtrl : Form
 	private string DefineProgramPath()
 	{
 		string Path = "";
-		string[] s = Application.StartupPath.Split("\\");
+		string[] s = Application.StartupPath.Split('\\');
 
 		bDev = false;
 		foreach (string c in s)
