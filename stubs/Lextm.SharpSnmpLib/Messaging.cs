@@ -332,12 +332,20 @@ namespace Lextm.SharpSnmpLib.Messaging
             using var socket = new Socket(receiver.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             await socket.SendToAsync(request.ToBytes(), SocketFlags.None, receiver, token);
             var buffer = new byte[65536];
-            while (true)
+            try
             {
-                int count = await socket.ReceiveAsync(buffer, SocketFlags.None, token);
-                var reply = Matching(request, buffer, count);
-                if (reply != null)
-                    return reply;
+                while (true)
+                {
+                    int count = await socket.ReceiveAsync(buffer, SocketFlags.None, token);
+                    var reply = Matching(request, buffer, count);
+                    if (reply != null)
+                        return reply;
+                }
+            }
+            catch (OperationCanceledException e) when (e is not TaskCanceledException)
+            {
+                // Callers tell a cancelled request by TaskCanceledException.
+                throw new TaskCanceledException(e.Message, e, token);
             }
         }
 
