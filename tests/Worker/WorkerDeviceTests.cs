@@ -1,0 +1,62 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using Xunit;
+
+namespace Allanor.WaveManager.Tests.Worker;
+
+/// <summary>
+/// Device jobs of the worker against the access points of the device stand-in. No licence can be had
+/// here, so the jobs a licence gates end in the worker's refusal.
+/// </summary>
+[Collection(nameof(WorkerHostCollection))]
+public class WorkerDeviceTests(WorkerHostFixture host)
+{
+    private async Task<JsonElement> PostAsync(string uri, object body)
+    {
+        var response = await host.Http.PostAsJsonAsync(uri, body);
+        response.EnsureSuccessStatusCode();
+        return await response.Content.ReadFromJsonAsync<JsonElement>();
+    }
+
+    private async Task<JsonElement> DiscoverAsync() => await PostAsync("api/DiscoveryService/GetDiscoveredProducts", new { DiscoveryMode = 0 });
+
+    [Fact]
+    public async Task LocalDiscovery_FindsTheStandInProducts()
+    {
+        var ids = (await DiscoverAsync()).EnumerateArray().Select(p => p.GetProperty("id").GetString()).ToList();
+        Assert.Contains("001a2b3c4d01", ids);
+        Assert.Contains("001a2b3c4d02", ids);
+    }
+
+    [Fact]
+    public async Task Association_ConnectsTheProductToTheBroker()
+    {
+        JsonElement product = (await DiscoverAsync()).EnumerateArray().First(p => p.GetProperty("id").GetString() == "001a2b3c4d01");
+        JsonElement result = await PostAsync("api/CollectService/AssociateDiscoveredProducts", new { DiscoveredProducts = new[] { product } });
+
+        Assert.Equal(1, result.GetProperty("responses")[0].GetProperty("associationStatus").GetInt32());
+        Assert.NotNull(host.Devices[0].Settings.ClientId);
+    }
+
+    [Fact]
+    public async Task Action_ForAProductWithoutLicence_IsRefused()
+    {
+        JsonElement result = await PostAsync("api/ActionService/RunPingTest", new { SourceProductId = "001a2b3c4d01", TargetIPAddress = "127.0.0.1" });
+
+        Assert.Equal(0, result.GetProperty("state").GetInt32());
+        Assert.Contains("not reachable", result.GetProperty("errorMessage").GetString());
+    }
+
+    [Fact]
+    public async Task IPAddressUpdate_ReachesTheStandIn()
+    {
+        JsonElement result = await PostAsync("api/UpdateService/IPAddress", new
+        {
+            RequestItems = new[] { new { Id = "001a2b3c4d02", Code = 12, IPAddress = "127.0.0.4", ListeningInterfaceIPAddress = "127.0.0.1", ListeningInterfaceName = "lo", MACAddress = "00:1A:2B:3C:4D:02" } },
+            GateWay = "127.0.0.1", IsDhcpEnabled = false, Mask = "255.0.0.0"
+        });
+
+        Assert.True(result.GetProperty("createOperationResponses")[0].GetProperty("isCreated").GetBoolean());
+        Assert.Equal("127.0.0.4", host.Devices[1].Settings.IPAddress);
+    }
+}
