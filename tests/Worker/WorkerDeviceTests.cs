@@ -29,6 +29,29 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     }
 
     [Fact]
+    public async Task RangeDiscovery_FindsTheStandInProductBySnmp()
+    {
+        string address = WorkerHostFixture.NetworkAddress;
+        JsonElement products = await PostAsync("api/DiscoveryService/GetDiscoveredProducts", new { DiscoveryMode = 1, StartIPAddress = address, EndIPAddress = address });
+
+        Assert.Equal("SN-0003", Assert.Single(products.EnumerateArray()).GetProperty("serialNumber").GetString());
+    }
+
+    [Fact]
+    public async Task AssociatedProduct_WithoutLicence_IsNotValidated_ButRemoved()
+    {
+        string address = WorkerHostFixture.NetworkAddress;
+        JsonElement products = await PostAsync("api/DiscoveryService/GetDiscoveredProducts", new { DiscoveryMode = 1, StartIPAddress = address, EndIPAddress = address });
+        await PostAsync("api/CollectService/AssociateDiscoveredProducts", new { DiscoveredProducts = products });
+
+        JsonElement validation = await PostAsync("api/CollectService/ValidateMultipleCacheProducts", new { ItemIds = new[] { "001a2b3c4d03" } });
+        JsonElement removal = await PostAsync("api/CollectService/RemoveMultipleCacheProducts", new { ItemIds = new[] { "001a2b3c4d03" } });
+
+        Assert.Equal("Product not licensed", validation.GetProperty("responses")[0].GetProperty("errorMessage").GetString());
+        Assert.True(removal.GetProperty("responses")[0].GetProperty("isUpdated").GetBoolean());
+    }
+
+    [Fact]
     public async Task Association_ConnectsTheProductToTheBroker()
     {
         JsonElement product = (await DiscoverAsync()).EnumerateArray().First(p => p.GetProperty("id").GetString() == "001a2b3c4d01");

@@ -1,3 +1,5 @@
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using DeviceStandIn;
 using Xunit;
 
@@ -24,7 +26,15 @@ public sealed class WorkerHostFixture : IDisposable
     [
         new(new DeviceSettings { ProductId = "001a2b3c4d01", MACAddress = "00:1A:2B:3C:4D:01", Name = "AP-1", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0001", IPAddress = "127.0.0.1" }),
         new(new DeviceSettings { ProductId = "001a2b3c4d02", MACAddress = "00:1A:2B:3C:4D:02", Name = "AP-2", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0002", IPAddress = "127.0.0.3" }),
+        // The SNMP range discovery skips addresses reached through the loopback interface, so this one plays on the
+        // machine's own network address.
+        new(new DeviceSettings { ProductId = "001a2b3c4d03", MACAddress = "00:1A:2B:3C:4D:03", Name = "AP-3", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0003", IPAddress = NetworkAddress }),
     ];
+
+    public static string NetworkAddress { get; } = NetworkInterface.GetAllNetworkInterfaces()
+        .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+        .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+        .First(a => a.AddressFamily == AddressFamily.InterNetwork).ToString();
 
     public WorkerHostFixture()
     {
