@@ -1,5 +1,10 @@
 using System.Net.Http.Json;
 using System.Text.Json;
+using Allanor.WaveManager.Data.Models;
+using Allanor.WaveManager.Data.Models.Updates;
+using Allanor.WaveManager.Data.Operational.Contexts;
+using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Allanor.WaveManager.Shared.Enums;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Worker;
@@ -68,6 +73,28 @@ public class WorkerDeviceTests(WorkerHostFixture host)
 
         Assert.Equal(0, result.GetProperty("state").GetInt32());
         Assert.Contains("not reachable", result.GetProperty("errorMessage").GetString());
+    }
+
+    [Fact]
+    public async Task Update_ForAProductWithoutLicence_IsRefused()
+    {
+        JsonElement product = (await DiscoverAsync()).EnumerateArray().First(p => p.GetProperty("id").GetString() == "001a2b3c4d01");
+        await PostAsync("api/CollectService/AssociateDiscoveredProducts", new { DiscoveredProducts = new[] { product } });
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT")))
+            Environment.SetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT", "60");
+        var repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID });
+        SystemUpdate update = repository.Insert(new SystemUpdate
+        {
+            UpdateType = EUpdateType.SystemUpdate, ProductId = "001a2b3c4d01", UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
+            NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new SystemUpdateData { Hostname = "ap-1" }
+        });
+
+        // The update service takes stored updates on its next pass (every 10 s).
+        Update stored = null;
+        for (int attempt = 0; attempt < 60 && stored?.Status != EUpdateStatus.InError; attempt++, await Task.Delay(500))
+            stored = new OperationalRepository(new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID }).GetById<SystemUpdate>(update.Id);
+        Assert.Equal(EUpdateStatus.InError, stored.Status);
+        Assert.Equal("Product non licensed", stored.StatusDetails);
     }
 
     [Fact]

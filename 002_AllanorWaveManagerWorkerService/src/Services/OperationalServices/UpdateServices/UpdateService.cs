@@ -102,7 +102,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 _updateCheckTimer.AutoReset = true;
                 _updateCheckTimer.Enabled = true;
             }
-            HandleAutomaticUpdateChanges();
+            _ = SendPendingUpdatesAsync();
         }
 
         public void Stop()
@@ -120,32 +120,11 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
         #region IUpdateService
 
         /// <summary>
-        /// Automatic status setting updates are sent at the time the command setting gives (now or
-        /// the next daily slot); then every runnable update is sent.
+        /// Automatic updates (status setting, end of high volume data collection) were stored: the
+        /// runnable ones are sent now.
         /// </summary>
         public void HandleAutomaticUpdateChanges()
         {
-            try
-            {
-                CommandSetting commandSetting = _settingBL.GetCurrentSetting<CommandSetting>();
-                List<Update> scheduledUpdates = [];
-                foreach (StatusSettingUpdate statusSettingUpdate in _updateBL.GetPendingRunnableUpdates<StatusSettingUpdate>()
-                                                                             .Where(u => u.UserName == "SYSTEM" && u.AttemptsNumber == 0))
-                {
-                    DateTime updateDateTime_Utc = commandSetting.GetStatusSettingUpdateDateTime_Utc();
-                    if (statusSettingUpdate.NextAttemptExecutionDateTime_Utc < updateDateTime_Utc)
-                    {
-                        statusSettingUpdate.PredictedDateTime_Utc = updateDateTime_Utc;
-                        statusSettingUpdate.NextAttemptExecutionDateTime_Utc = updateDateTime_Utc;
-                        scheduledUpdates.Add(statusSettingUpdate);
-                    }
-                }
-                _updateBL.UpdateUpdateStatuses(scheduledUpdates);
-            }
-            catch (Exception exception)
-            {
-                _logger.LogError("UpdateService : Cannot schedule automatic updates, error: " + exception.Message);
-            }
             _ = SendPendingUpdatesAsync();
         }
 
@@ -262,9 +241,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
         }
 
         /// <summary>
-        /// Sends every runnable update whose time has come, grouped by product. Updates of products
-        /// that are unreachable, or already awaiting a reply, wait for a later pass; updates the
-        /// product licence does not cover are refused.
+        /// Sends every runnable update whose time has come, grouped by product. Updates the product
+        /// licence does not cover are refused; those of unreachable products, or already awaiting a
+        /// reply, wait for a later pass.
         /// </summary>
         private async Task SendPendingUpdatesAsync()
         {
@@ -284,11 +263,6 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 List<Update> changedUpdates = [];
                 foreach (IGrouping<string, Update> productUpdates in pendingUpdates.GroupBy(u => u.ProductId))
                 {
-                    if (!_collectService.IsProductReachable(productUpdates.Key))
-                    {
-                        continue;
-                    }
-
                     List<(Update, UpdateRequest)> updateRequests = [];
                     foreach (Update update in productUpdates.OrderBy(u => u.Id))
                     {
@@ -297,6 +271,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                             update.Status = EUpdateStatus.InError;
                             update.StatusDetails = "Product non licensed";
                             changedUpdates.Add(update);
+                            continue;
+                        }
+                        if (!_collectService.IsProductReachable(update.ProductId))
+                        {
                             continue;
                         }
 
