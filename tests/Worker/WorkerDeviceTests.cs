@@ -98,6 +98,16 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     }
 
     [Fact]
+    public async Task Retention_DeletesOldRecordsOfAProductWithoutLicence()
+    {
+        var repository = new BigDataRepository(new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID });
+        bool isStored = true;
+        for (int attempt = 0; attempt < 60 && isStored; attempt++, await Task.Delay(500))
+            isStored = repository.Any<Wmlog>(log => log.Id == host.OldWmlogId);
+        Assert.False(isStored);
+    }
+
+    [Fact]
     public async Task IPAddressUpdate_ReachesTheStandIn()
     {
         JsonElement result = await PostAsync("api/UpdateService/IPAddress", new

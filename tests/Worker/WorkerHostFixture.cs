@@ -1,5 +1,9 @@
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using Allanor.WaveManager.Data.Models;
+using Allanor.WaveManager.Data.Operational.Contexts;
+using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Allanor.WaveManager.Shared.Enums;
 using DeviceStandIn;
 using Xunit;
 
@@ -20,6 +24,8 @@ public sealed class WorkerHostFixture : IDisposable
 
     public WorkerProcess Worker { get; }
 
+    public long OldWmlogId { get; }
+
     public HttpClient Http { get; } = new() { BaseAddress = new Uri(WorkerProcess.URL), Timeout = TimeSpan.FromMinutes(3) };
 
     public List<Device> Devices { get; } =
@@ -31,7 +37,7 @@ public sealed class WorkerHostFixture : IDisposable
         new(new DeviceSettings { ProductId = "001a2b3c4d03", MACAddress = "00:1A:2B:3C:4D:03", Name = "AP-3", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0003", IPAddress = NetworkAddress }),
     ];
 
-    public static string NetworkAddress { get; } = NetworkInterface.GetAllNetworkInterfaces()
+    public static string NetworkAddress { get; } = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
         .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
         .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
         .First(a => a.AddressFamily == AddressFamily.InterNetwork).ToString();
@@ -41,6 +47,18 @@ public sealed class WorkerHostFixture : IDisposable
         _ = new UdapResponder(Devices, "0.0.0.0", 17784).RunAsync(_stop.Token);
         foreach (Device device in Devices)
             _ = new SnmpAgent(device).RunAsync(_stop.Token);
+
+        // A product stored before the start, with a log older than the storage depth, for the retention pass run at start.
+        Assert.Equal(0, WorkerProcess.Run("--install"));
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT")))
+            Environment.SetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT", "60");
+        var context = new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID };
+        if (new OperationalRepository(context).GetById<Product>("001a2b3c4d05") == null)
+            new OperationalRepository(context).Insert(new Product { Id = "001a2b3c4d05", SerialNumber = "SN-0005" });
+        OldWmlogId = new BigDataRepository(context).Insert(new Wmlog
+        {
+            ProductId = "001a2b3c4d05", CreationDateTime_Utc = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc), Description = "old", Type = ELogType.Connectivity, Item = ELogItem.Connected, UserName = "test"
+        }).Id;
 
         Worker = new WorkerProcess();
         if (!Worker.WaitForOutput("Application started", TimeSpan.FromMinutes(2)) || !Worker.WaitForOutput("Le client MQTT est connecté.", TimeSpan.FromSeconds(30)))
