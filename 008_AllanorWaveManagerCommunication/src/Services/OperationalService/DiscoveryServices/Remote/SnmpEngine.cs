@@ -3,6 +3,7 @@ using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
 using Lextm.SharpSnmpLib.Security;
 using System.Net;
+using System.Net.Sockets;
 
 namespace Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Remote
 {
@@ -68,6 +69,132 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
         public const string OID_CLOUD_SERVER_IPV4 = "1.3.6.1.4.1.28097.10.14.3.2.0";
         public const string OID_CLOUD_SERVER_PORT = "1.3.6.1.4.1.28097.10.14.3.3.0";
         //####################################################
+
+        /// <summary>
+        /// Returns an empty list, never null, on any failure, so callers cannot tell "no route", a
+        /// timeout and an empty reply apart. interfaceIPAddress is the local address the OS would
+        /// route through, or null when none was found.
+        /// </summary>
+        public static List<Variable>? GetMultiple(
+             IPAddress ipAddress,
+            List<Variable> requestVariables,
+            SnmpRequestSetting snmpRequestSetting,
+            out string interfaceIPAddress)
+        {
+            interfaceIPAddress = null;
+            try
+            {
+                    // Connecting a UDP socket sends nothing; it only makes the OS pick a route,
+                    // which exposes the local interface address used to reach the device.
+                    var receiver = new IPEndPoint(ipAddress, snmpRequestSetting.Port);
+                    using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                    {
+                        socket.Connect(receiver);
+
+                        // Obtenir l'adresse IP de l'interface réseau utilisée pour envoyer le message
+                        var localEndPoint = socket.LocalEndPoint as IPEndPoint;
+                        // A loopback or unspecified local address means there is no usable route,
+                        // so the request is skipped instead of timing out.
+                        if (localEndPoint != null && !IPAddress.IsLoopback(localEndPoint.Address) && !(localEndPoint.Address.Equals(IPAddress.Any)))
+                        {
+                            interfaceIPAddress = localEndPoint.Address.ToString();
+                        }
+                        else
+                        {
+                            Console.WriteLine("No route to connect to destination");
+                            return new List<Variable>();
+                        }
+                    }                    
+                    // v1 and v2c need only the community string; everything below is the v3 path.
+                    if (snmpRequestSetting.VersionCode != VersionCode.V3)
+                    {
+                        return Messenger.Get(snmpRequestSetting.VersionCode, receiver, new OctetString(snmpRequestSetting.Community), requestVariables, snmpRequestSetting.Timeout_ms).ToList();
+                    }
+
+                    if(string.IsNullOrEmpty(snmpRequestSetting.SecurityName))
+                    {
+                        Console.WriteLine("Username need to be specified for v3.");
+                        return new List<Variable>();
+                    }
+
+                    // v3 needs a discovery round first: the report carries the agent's engine ID,
+                    // boots and time, which the request must echo.
+                    Discovery discovery = Messenger.GetNextDiscovery(SnmpType.GetRequestPdu);
+                    ReportMessage report = discovery.GetResponse(snmpRequestSetting.Timeout_ms, receiver);
+
+                    // prepare get request
+                    ISnmpMessage request = new GetRequestMessage(
+                        VersionCode.V3,
+                        Messenger.NextMessageId,
+                        Messenger.NextRequestId,
+                        new OctetString(snmpRequestSetting.SecurityName),
+                        new OctetString(string.Empty),
+                        requestVariables,
+                        snmpRequestSetting.PrivacyProvider,
+                        Messenger.MaxMessageSize,
+                        report);
+
+                    // make request
+                    var reply = request.GetResponse(snmpRequestSetting.Timeout_ms, receiver);
+
+                    // deal with reports
+                    if (reply is ReportMessage message)
+                    {
+                        if (message.Pdu().Variables.Count == 0)
+                        {
+                            Console.WriteLine("wrong report message received");
+                            return new List<Variable>();
+                        }
+
+                        // keep REPORT message contents but set flags for a second request message
+                        // remove authentification and privacy information (workaround for use with Net-SNMP)
+                        var update = message.Pdu().Variables[0].Id;
+                        // Only a not-in-time-window report is retried, once, using the fresh
+                        // engine time carried in the report; any other report (unknown user, wrong
+                        // digest, etc.) ends the call.
+                        if (!update.Equals(Messenger.NotInTimeWindow))
+                        {
+                            var error = Messenger.GetErrorMessage(update);
+                            Console.WriteLine(error);
+                            return new List<Variable>();
+                        }
+
+                        request = new GetRequestMessage(
+                            VersionCode.V3,
+                            Messenger.NextMessageId,
+                            Messenger.NextRequestId,
+                            new OctetString(snmpRequestSetting.SecurityName),
+                            new OctetString(string.Empty),
+                            requestVariables,
+                            snmpRequestSetting.PrivacyProvider,
+                            Messenger.MaxMessageSize,
+                            reply);
+
+                        // get response to a second request message
+                        reply = request.GetResponse(snmpRequestSetting.Timeout_ms, receiver);
+                    }
+                    else if (reply.Pdu().ErrorStatus.ToInt32() != 0)
+                    {
+                        throw ErrorException.Create($"error ${reply.Pdu().ErrorStatus}", receiver.Address, reply);
+                    }
+                    return reply.Pdu().Variables.ToList();
+            }
+            catch (SnmpException e)
+            {
+                Console.WriteLine((e));
+                return new List<Variable>();
+            }
+            catch (SocketException e)
+            {
+                Console.WriteLine((e));
+                return new List<Variable>();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine((e));
+                return new List<Variable>();
+            }
+        }
 
         public static async Task<SnmpResponse> SendAssociationSnmpRequest(IPAddress ipAddress, SnmpRequestSetting snmpRequestSetting, string clientId, string iPVAdresse, int brokerPort)
         {
