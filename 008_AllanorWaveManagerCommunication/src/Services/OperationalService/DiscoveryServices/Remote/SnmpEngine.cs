@@ -93,9 +93,10 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
 
                         // Obtenir l'adresse IP de l'interface réseau utilisée pour envoyer le message
                         var localEndPoint = socket.LocalEndPoint as IPEndPoint;
-                        // A loopback or unspecified local address means there is no usable route,
-                        // so the request is skipped instead of timing out.
-                        if (localEndPoint != null && !IPAddress.IsLoopback(localEndPoint.Address) && !(localEndPoint.Address.Equals(IPAddress.Any)))
+                        // A loopback local address toward a device that is not on loopback, or an
+                        // unspecified one, means there is no usable route, so the request is skipped
+                        // instead of timing out.
+                        if (localEndPoint != null && (!IPAddress.IsLoopback(localEndPoint.Address) || IPAddress.IsLoopback(ipAddress)) && !(localEndPoint.Address.Equals(IPAddress.Any)))
                         {
                             interfaceIPAddress = localEndPoint.Address.ToString();
                         }

@@ -12,7 +12,7 @@ using static Allanor.WaveManager.Communication.Services.OperationalService.Disco
 
 namespace Allanor.WaveManager.Tests.Communication;
 
-public class SnmpAssociationTests
+public class SnmpTests
 {
     /// <summary>SNMP v1/v2c agent on 127.0.0.1: answers GETs from its table and stores SETs into it.</summary>
     private static async Task AnswerAsync(UdpClient agent, Dictionary<string, ISnmpData> table, CancellationToken token)
@@ -26,6 +26,21 @@ public class SnmpAssociationTests
                 .Select(v => new Variable(v.Id, isSet ? (table[v.Id.ToString()] = v.Data) : table[v.Id.ToString()])).ToList();
             await agent.SendAsync(new ResponseMessage(request, ErrorCode.NoError, 0, variables).ToBytes(), datagram.RemoteEndPoint, token);
         }
+    }
+
+    [Fact]
+    public void RemoteDiscoveryReadsADeviceOnLoopback()
+    {
+        using var agent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var stop = new CancellationTokenSource();
+        _ = AnswerAsync(agent, new() { ["1.3.6.1.2.1.1.1.0"] = new OctetString("WAP1 3.2.1") }, stop.Token);
+        var setting = new SnmpRequestSetting { Port = ((IPEndPoint)agent.Client.LocalEndPoint!).Port, VersionCode = VersionCode.V2, Community = "public", Timeout_ms = 2000 };
+
+        var variables = GetMultiple(IPAddress.Loopback, [new Variable(new ObjectIdentifier("1.3.6.1.2.1.1.1.0"))], setting, out string interfaceIPAddress);
+        stop.Cancel();
+
+        Assert.Equal("WAP1 3.2.1", Assert.Single(variables).Data.ToString());
+        Assert.Equal("127.0.0.1", interfaceIPAddress);
     }
 
     [Fact]
