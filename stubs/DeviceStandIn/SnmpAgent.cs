@@ -80,7 +80,7 @@ namespace DeviceStandIn
             {
                 _engine.EngineTime = (int)(DateTime.UtcNow - _started).TotalSeconds;
                 ObjectIdentifier refused = null;
-                if (message.Parameters.EngineId.GetRaw().Length == 0)
+                if (!message.Parameters.EngineId.GetRaw().SequenceEqual(_engine.EngineId.GetRaw()))
                     refused = Messenger.UnknownEngineId;
                 else if (message.Parameters.UserName.ToString() != _device.Settings.V3User)
                     refused = Messenger.UnknownSecurityName;
