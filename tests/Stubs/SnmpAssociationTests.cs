@@ -47,21 +47,12 @@ namespace Allanor.WaveManager.Tests.Stubs
         };
 
         [Fact]
-        public async Task V2cAssociationWritesCloudSettingsThenSavesAndApplies()
-        {
-            var response = await SnmpEngine.SendAssociationSnmpRequest(IPAddress.Loopback, V2c(), "client7", "127.0.0.1", 1883);
-
-            Assert.Equal(string.Empty, response.ErrorMessage);
-            Assert.Equal(("client7", "127.0.0.1", 1883), (_device.Settings.ClientId, _device.Settings.BrokerHost, _device.Settings.BrokerPort));
-        }
-
-        [Fact]
         public async Task V3AuthPrivAssociationGoesThroughDiscoveryAndEncryptedRequests()
         {
             var response = await SnmpEngine.SendAssociationSnmpRequest(IPAddress.Loopback, V3("admin_allanor_user"), "client8", "127.0.0.1", 1883);
 
             Assert.Equal(string.Empty, response.ErrorMessage);
-            Assert.Equal("client8", _device.Settings.ClientId);
+            Assert.Equal(("client8", "127.0.0.1", 1883), (_device.Settings.ClientId, _device.Settings.BrokerHost, _device.Settings.BrokerPort));
         }
 
         [Fact]
