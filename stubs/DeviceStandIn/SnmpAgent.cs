@@ -53,6 +53,8 @@ namespace DeviceStandIn
 
         public async Task RunAsync(CancellationToken token)
         {
+            // The socket is closed when stopped, so the port is free again at once.
+            using var closing = token.Register(_udp.Dispose);
             while (!token.IsCancellationRequested)
             {
                 var received = await _udp.ReceiveAsync(token);

@@ -1,7 +1,7 @@
 using System.Net;
-using System.Net.Sockets;
 using Allanor.WaveManager.Communication.Data.InterServiceRequests;
 using Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Local;
+using Allanor.WaveManager.Data.Models;
 using DeviceStandIn;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -9,95 +9,69 @@ using Xunit;
 namespace Allanor.WaveManager.Tests.Stubs
 {
     /// <summary>
-    /// UDAP frames built by 008 LocalRequestHandler, answered by the device stand-in on 127.0.0.1 and decoded by the same handler.
+    /// UDAP exchanges of 008 LocalRequestHandler, sent to 127.0.0.1 (its destination setting) and answered by the device stand-in on port 17784.
     /// </summary>
-    public class UdapDiscoveryTests : IDisposable
+    [Collection("UDAP port 17784")]
+    public class UdapDeviceExchangeTests : IDisposable
     {
+        private const string MAC = "00:1A:2B:3C:4D:5E";
         private readonly CancellationTokenSource _stop = new();
         private readonly Device _device = new(new DeviceSettings
         {
-            ProductId = "001a2b3c4d5e", MACAddress = "00:1A:2B:3C:4D:5E", Name = "AP-1", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1",
+            ProductId = "001a2b3c4d5e", MACAddress = MAC, Name = "AP-1", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1",
             FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0001", IPAddress = "127.0.0.1", IPMask = "255.0.0.0", IPGateway = "127.0.0.1", UdapPassword = "secret",
         });
-        private readonly UdapResponder _responder;
-        private readonly Socket _socket = new(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ReceiveTimeout = 2000 };
 
-        public UdapDiscoveryTests()
+        public UdapDeviceExchangeTests()
         {
-            _responder = new UdapResponder(new List<Device> { _device }, "127.0.0.1", 0);
-            _ = _responder.RunAsync(_stop.Token);
-            _socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            LocalRequestHandler.UdapDestinationAddress = IPAddress.Loopback;
+            _ = new UdapResponder(new List<Device> { _device }, "127.0.0.1", UdapDatagram.UDAP_DEFAULT_PORT).RunAsync(_stop.Token);
         }
 
-        private int LocalPort => ((IPEndPoint)_socket.LocalEndPoint).Port;
+        public void Dispose() => _stop.Cancel();
 
-        public void Dispose()
+        private static UdapIPAddressUpdateRequest UpdateRequest(string userName, string password) => new()
         {
-            _stop.Cancel();
-            _socket.Dispose();
-        }
+            MACAddress = MAC, InterfaceIPAddress = "127.0.0.1", InterfaceName = "lo", ListeningPort = LocalRequestHandler.GetFreePort(11000), Timeout_S = 1,
+            NewIPAddress = IPAddress.Parse("127.0.0.9"), IPMask = IPAddress.Parse("255.255.255.0"), IPGateway = IPAddress.Parse("127.0.0.1"),
+            UserName = userName, Password = password,
+        };
 
-        private UdapEngine Exchange(byte[] frame)
+        [Fact]
+        public async Task LocalDiscoveryOverLoopbackFindsTheDevice()
         {
-            _socket.SendTo(frame, new IPEndPoint(IPAddress.Loopback, _responder.Port));
-            var buffer = new byte[1501];
-            int received = _socket.Receive(buffer);
-            var engine = new UdapEngine(NullLogger.Instance);
-            engine.setBytes(buffer.AsSpan(0, received).ToArray());
-            return engine;
-        }
+            var items = await LocalRequestHandler.GetLocalDiscoveredItems(NullLogger.Instance, new DiscoverySetting { UdapTimeout_S = 1 });
 
-        private UdapIPAddressUpdateResponse SendUpdate(UdapIPAddressUpdateRequest request)
-        {
-            var frame = LocalRequestHandler.GetIPUpdateFrame(NullLogger.Instance, "127.0.0.1", LocalPort, request.MACAddress);
-            LocalRequestHandler.AddIPAddressRequestToUdapArguments(ref frame, request);
-            return LocalRequestHandler.GetUdapIPAddressUpdateResponseFromUdapArguements(Exchange(frame).UcpDatagram.Arguments);
+            var item = Assert.Single(items, i => i.MACAddress == MAC);
+            Assert.Equal(("001a2b3c4d5e", 12, "SN-0001", "WAP1", "3.2.1"), (item.Id, item.Code, item.SerialNumber, item.FirmwareName, item.FirmwareVersion));
+            Assert.Equal(("127.0.0.1", "lo"), (item.IPAddress, item.ListeningInterfaceName));
         }
 
         [Fact]
-        public void DiscoveryFrameIsAnsweredAndDecodedIntoADiscoveredItem()
+        public void AnonymousUpdateIsRefusedThenTheAdminPasswordHashedWithTheChallengeChangesTheAddress()
         {
-            _socket.SendTo(LocalRequestHandler.GetMACDiscoveryFrame(NullLogger.Instance, "127.0.0.1", LocalPort), new IPEndPoint(IPAddress.Loopback, _responder.Port));
-            var buffer = new byte[1501];
-            int received = _socket.Receive(buffer);
-
-            var item = LocalRequestHandler.GetLocalDiscoveredItemFromUdapResponse(NullLogger.Instance, "127.0.0.1", "lo", buffer.AsSpan(0, received).ToArray());
-
-            Assert.Equal(("001a2b3c4d5e", "00:1A:2B:3C:4D:5E", 12, "SN-0001"), (item.Id, item.MACAddress, item.Code, item.SerialNumber));
-            Assert.Equal(("WAP1", "3.2.1", "127.0.0.1", "255.0.0.0"), (item.FirmwareName, item.FirmwareVersion, item.IPAddress, item.IPMask));
-        }
-
-        [Fact]
-        public void AnonymousUpdateIsRefusedThenAdminPasswordHashedWithTheChallengeChangesTheAddress()
-        {
-            var request = new UdapIPAddressUpdateRequest
-            {
-                MACAddress = "00:1A:2B:3C:4D:5E", NewIPAddress = IPAddress.Parse("127.0.0.9"), IPMask = IPAddress.Parse("255.255.255.0"),
-                IPGateway = IPAddress.Parse("127.0.0.1"), Password = "secret",
-            };
-            var anonymous = SendUpdate(request);
+            var request = UpdateRequest(null, "secret");
+            var anonymous = LocalRequestHandler.SendSetIPAddressRequest(NullLogger.Instance, request);
             Assert.Equal(UdapIPAddressUpdateResponse.EMPTY_PASSWORD_ERROR_CODE, anonymous.ErrorCode);
 
             request.UserName = "Admin";
             request.HashCode = anonymous.HashCode;
-            Assert.Equal(UdapIPAddressUpdateResponse.SUCCESS_CODE, SendUpdate(request).ErrorCode);
+            Assert.Equal(UdapIPAddressUpdateResponse.SUCCESS_CODE, LocalRequestHandler.SendSetIPAddressRequest(NullLogger.Instance, request).ErrorCode);
 
-            var frame = LocalRequestHandler.GetIPDiscoveryFrame(NullLogger.Instance, "127.0.0.1", LocalPort, "00:1A:2B:3C:4D:5E");
-            var fetched = LocalRequestHandler.GetUdapIPAddressFetchingResponseFromUdapArguements(Exchange(frame).UcpDatagram.Arguments);
+            var fetched = LocalRequestHandler.GetIPAddress(NullLogger.Instance, new LocalDiscoveryRequest
+            {
+                MACAddress = MAC, ListeningInterfaceIPAddress = "127.0.0.1", ListeningInterfaceName = "lo", ListeningPort = LocalRequestHandler.GetFreePort(11000), Timeout_S = 1,
+            });
             Assert.Equal(("127.0.0.9", "255.255.255.0"), (fetched.IPAddress, fetched.IPMask));
         }
 
         [Fact]
         public void WrongAdminPasswordIsRefused()
         {
-            var request = new UdapIPAddressUpdateRequest
-            {
-                MACAddress = "00:1A:2B:3C:4D:5E", NewIPAddress = IPAddress.Parse("127.0.0.9"), IPMask = IPAddress.Parse("255.255.255.0"),
-                IPGateway = IPAddress.Parse("127.0.0.1"), UserName = "Admin", Password = "guess",
-            };
-            request.HashCode = SendUpdate(new UdapIPAddressUpdateRequest { MACAddress = request.MACAddress, NewIPAddress = request.NewIPAddress, IPMask = request.IPMask, IPGateway = request.IPGateway }).HashCode;
+            var request = UpdateRequest("Admin", "guess");
+            request.HashCode = LocalRequestHandler.SendSetIPAddressRequest(NullLogger.Instance, UpdateRequest(null, null)).HashCode;
 
-            Assert.Equal(UdapIPAddressUpdateResponse.INVALID_PASSWORD_ERROR_CODE, SendUpdate(request).ErrorCode);
+            Assert.Equal(UdapIPAddressUpdateResponse.INVALID_PASSWORD_ERROR_CODE, LocalRequestHandler.SendSetIPAddressRequest(NullLogger.Instance, request).ErrorCode);
             Assert.Equal("127.0.0.1", _device.Settings.IPAddress);
         }
     }
