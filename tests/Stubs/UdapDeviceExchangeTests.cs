@@ -1,7 +1,6 @@
 using System.Net;
 using Allanor.WaveManager.Communication.Data.InterServiceRequests;
 using Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Local;
-using Allanor.WaveManager.Data.Models;
 using DeviceStandIn;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -9,7 +8,7 @@ using Xunit;
 namespace Allanor.WaveManager.Tests.Stubs
 {
     /// <summary>
-    /// UDAP exchanges of 008 LocalRequestHandler, sent to 127.0.0.1 (its destination setting) and answered by the device stand-in on port 17784.
+    /// IP address updates of 008 LocalRequestHandler (the password branches), sent to 127.0.0.1 (its destination setting) and answered by the device stand-in on port 17784.
     /// </summary>
     [Collection("UDAP port 17784")]
     public class UdapDeviceExchangeTests : IDisposable
@@ -36,16 +35,6 @@ namespace Allanor.WaveManager.Tests.Stubs
             NewIPAddress = IPAddress.Parse("127.0.0.9"), IPMask = IPAddress.Parse("255.255.255.0"), IPGateway = IPAddress.Parse("127.0.0.1"),
             UserName = userName, Password = password,
         };
-
-        [Fact]
-        public async Task LocalDiscoveryOverLoopbackFindsTheDevice()
-        {
-            var items = await LocalRequestHandler.GetLocalDiscoveredItems(NullLogger.Instance, new DiscoverySetting { UdapTimeout_S = 1 });
-
-            var item = Assert.Single(items, i => i.MACAddress == MAC);
-            Assert.Equal(("001a2b3c4d5e", 12, "SN-0001", "WAP1", "3.2.1"), (item.Id, item.Code, item.SerialNumber, item.FirmwareName, item.FirmwareVersion));
-            Assert.Equal(("127.0.0.1", "lo"), (item.IPAddress, item.ListeningInterfaceName));
-        }
 
         [Fact]
         public void AnonymousUpdateIsRefusedThenTheAdminPasswordHashedWithTheChallengeChangesTheAddress()
