@@ -53,6 +53,8 @@ namespace DeviceStandIn
 
         public async Task RunAsync(CancellationToken token)
         {
+            // The socket is closed when stopped, so the port is free again at once.
+            using var closing = token.Register(_udp.Dispose);
             while (!token.IsCancellationRequested)
             {
                 var received = await _udp.ReceiveAsync(token);
@@ -80,7 +82,7 @@ namespace DeviceStandIn
             {
                 _engine.EngineTime = (int)(DateTime.UtcNow - _started).TotalSeconds;
                 ObjectIdentifier refused = null;
-                if (message.Parameters.EngineId.GetRaw().Length == 0)
+                if (!message.Parameters.EngineId.GetRaw().SequenceEqual(_engine.EngineId.GetRaw()))
                     refused = Messenger.UnknownEngineId;
                 else if (message.Parameters.UserName.ToString() != _device.Settings.V3User)
                     refused = Messenger.UnknownSecurityName;
