@@ -1,6 +1,7 @@
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts.Remote;
 using Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Local;
+using Allanor.WaveManager.Communication.Services.OperationalService.DiscoveryServices.Remote;
 using Lextm.SharpSnmpLib;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
