@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Allanor.WaveManager.MqttData.Actions;
+using Allanor.WaveManager.MqttData.Actions.ReferenceConfigurations;
 using Allanor.WaveManager.MqttData.CompressedDatas;
 using Allanor.WaveManager.MqttData.ConfigurationDatas;
 using Allanor.WaveManager.MqttData.ConfigurationStates;
@@ -186,41 +187,59 @@ namespace DeviceStandIn
         {
             var response = new ActionResponse { Id = action.Id, State = ECommanState.Success };
             var data = action.Data is JsonElement element ? element : default;
-            switch (action.Type)
+            try
             {
-                case EActionType.LedTrackingAction:
-                    Console.WriteLine($"MQTT {S.ProductId}: LED tracking {data}");
-                    break;
-                case EActionType.WiFiScanAction:
-                    response.Data = S.WiFiScanItems;
-                    break;
-                case EActionType.PingAction:
-                    var reply = await new Ping().SendPingAsync(data.Deserialize<PingRequestData>().Host, 2000);
-                    response.Data = $"{reply.Status} from {reply.Address} time={reply.RoundtripTime} ms";
-                    break;
-                case EActionType.TracerouteAction:
-                    var lines = new List<string>();
-                    for (int ttl = 1; ttl <= 15; ttl++)
-                    {
-                        var hop = await new Ping().SendPingAsync(data.Deserialize<TracerouteRequestData>().Host, 2000, new byte[32], new PingOptions(ttl, true));
-                        lines.Add($"{ttl} {hop.Address} {hop.Status}");
-                        if (hop.Status == IPStatus.Success) break;
-                    }
-                    response.Data = string.Join("\n", lines);
-                    break;
-                case EActionType.DnsTestAction:
-                    var host = data.Deserialize<DnsTestRequestData>().Host;
-                    response.Data = $"{host}: {string.Join(", ", (IEnumerable<IPAddress>)await Dns.GetHostAddressesAsync(host))}";
-                    break;
-                case EActionType.Reboot:
-                case EActionType.CloudServiceRestartAction:
-                    // Answer first, then drop the broker connection as a restart does; RunAsync reconnects.
-                    _ = Task.Delay(1000).ContinueWith(_ => _client.DisconnectAsync());
-                    break;
-                default:
-                    response.State = ECommanState.Failed;
-                    response.ErrorMessage = $"{action.Type} is not supported by the device stand-in";
-                    break;
+                switch (action.Type)
+                {
+                    case EActionType.LedTrackingAction:
+                        Console.WriteLine($"MQTT {S.ProductId}: LED tracking {data}");
+                        break;
+                    case EActionType.WiFiScanAction:
+                        response.Data = S.WiFiScanItems;
+                        break;
+                    case EActionType.PingAction:
+                        var reply = await new Ping().SendPingAsync(data.Deserialize<PingRequestData>().Host, 2000);
+                        response.Data = $"{reply.Status} from {reply.Address} time={reply.RoundtripTime} ms";
+                        break;
+                    case EActionType.TracerouteAction:
+                        var lines = new List<string>();
+                        for (int ttl = 1; ttl <= 15; ttl++)
+                        {
+                            var hop = await new Ping().SendPingAsync(data.Deserialize<TracerouteRequestData>().Host, 2000, new byte[32], new PingOptions(ttl, true));
+                            lines.Add($"{ttl} {hop.Address} {hop.Status}");
+                            if (hop.Status == IPStatus.Success) break;
+                        }
+                        response.Data = string.Join("\n", lines);
+                        break;
+                    case EActionType.DnsTestAction:
+                        var host = data.Deserialize<DnsTestRequestData>().Host;
+                        response.Data = $"{host}: {string.Join(", ", (IEnumerable<IPAddress>)await Dns.GetHostAddressesAsync(host))}";
+                        break;
+                    case EActionType.ConfigurationFileDownloadAction:
+                    case EActionType.ConfigurationTemplateDownloadAction:
+                        // Upload the configuration to the presigned URL, answer its metadata.
+                        var configuration = GetConfigurationData();
+                        string url = action.Type == EActionType.ConfigurationFileDownloadAction ? data.Deserialize<ConfigurationFileDownloadRequestData>().URL : data.Deserialize<ConfigurationTemplateDownloadRequestData>().BaseConfigurationURL;
+                        using (var http = new HttpClient())
+                            (await http.PutAsync(url, new ByteArrayContent(JsonSerializer.SerializeToUtf8Bytes(configuration, IgnoreNulls)))).EnsureSuccessStatusCode();
+                        var metadata = new ConfigurationMetadata { Hash = Hash(configuration), ProductCode = S.Code, FirmwareVersion = S.FirmwareVersion, CompatibleProductCodes = new() { S.Code } };
+                        response.Data = action.Type == EActionType.ConfigurationFileDownloadAction ? new ConfigurationFileData { Metadata = metadata } : new ConfigurationTemplateData { Metadata = metadata, CustomizableData = configuration };
+                        break;
+                    case EActionType.Reboot:
+                    case EActionType.CloudServiceRestartAction:
+                        // Answer first, then drop the broker connection as a restart does; RunAsync reconnects.
+                        _ = Task.Delay(1000).ContinueWith(_ => _client.DisconnectAsync());
+                        break;
+                    default:
+                        response.State = ECommanState.Failed;
+                        response.ErrorMessage = $"{action.Type} is not supported by the device stand-in";
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                response.State = ECommanState.Failed;
+                response.ErrorMessage = ex.Message;
             }
             return response;
         }
