@@ -16,16 +16,11 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-using Allanor.WaveManager.Communication.Configuration;
-using Allanor.WaveManager.Communication.Configuration.Constants;
-using Allanor.WaveManager.Communication.MQTT;
-using Allanor.WaveManager.Communication.MQTT.Configuration.Configuration;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.MqttData;
 using Allanor.WaveManager.Shared.Constants;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Helpers;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
 #endregion Using directives
@@ -428,14 +423,14 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                 ClearProductItems(product.Id);
 
                 //stop roaming
-                if (product.RoamingCollectionState == EState.enabled)
+                if (product.RoamingCollectionState == EState.Enabled)
                 {
-                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Roaming);
+                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.RoamingData);
                 }
                 //stop syslog
-                if (product.SyslogCollectionState == EState.enabled)
+                if (product.SyslogCollectionState == EState.Enabled)
                 {
-                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslog);
+                    AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslogs);
                 }
 
                 //reset product

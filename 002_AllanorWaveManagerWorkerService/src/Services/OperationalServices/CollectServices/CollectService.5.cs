@@ -2,24 +2,15 @@ using System.Collections.Concurrent;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data;
 using Allanor.WaveManager.Data.Models;
-using Allanor.WaveManager.Data.Models.Configurations;
 using Allanor.WaveManager.Data.Models.Factories;
 using Allanor.WaveManager.Data.Models.Statuses;
 using Allanor.WaveManager.MqttData;
-using Allanor.WaveManager.MqttData.ApiTopics;
 using Allanor.WaveManager.MqttData.Statuses;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Network.Rest.BlackBox.Scan;
-using Allanor.WaveManager.Shared.NtripCaster;
-using Allanor.WaveManager.Shared.Sms;
-using Allanor.WaveManager.WorkerService.Business;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
 using Microsoft.EntityFrameworkCore.Storage;
 using Allanor.WaveManager.Shared.Tools;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.DataManagementServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.InstallerServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
-using MQTTnet.Server;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices;
 
@@ -81,7 +72,7 @@ public partial class CollectService
             try
             {
                 _logger.LogDebug("CollectService : Handle received cellular statuses");
-                List<Element> elements = _formattedId2Elements.Values.Where(element => element.ProductId == storedProduct.Id && element.Type == EElementType.CELLULAR).ToList();
+                List<Element> elements = _formattedId2Elements.Values.Where(element => element.ProductId == storedProduct.Id && element.Type == EElementType.Cellular).ToList();
                 IEnumerable<IGrouping<string?, CellularStatus>> cellularStatusGroups = cellularStatuses.GroupBy(cellularStatus => cellularStatus.PhysicalInterfaceName);
                 List<CellularElement> modifiedCellularElements = new List<CellularElement>();
                 List<CellularElementRecord> cellularRecords = new List<CellularElementRecord>();
@@ -227,7 +218,7 @@ public partial class CollectService
                     if (wirelessInterfaces.SingleOrDefault(wirelessInterface => wirelessInterface.Name == associationStatusesGroup.Key) is {} wirelessInterface)
                     {
                         //Where role is Wifi Access Point / Is only available on Access Points
-                        if (wirelessInterface.Role == EWirelessRole.WIFI_ACCESS_POINT || wirelessInterface.Role == EWirelessRole.MESH_WIFI_ACCESS_POINT)
+                        if (wirelessInterface.Role == EWirelessRole.AccessPoint || wirelessInterface.Role == EWirelessRole.Mesh)
                         {
                             foreach (AssociationStatus associationStatus in associationStatusesGroup)
                             {
