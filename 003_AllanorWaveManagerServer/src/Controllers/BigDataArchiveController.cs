@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Shared.Policies;
 using Allanor.WaveManager.Server.Services.BusinessLogicServices;
 using Allanor.WaveManager.Shared.DTO.BigDataArchives;
 using Allanor.WaveManager.Shared.DTO.Confirmations;

@@ -1,8 +1,5 @@
-using Allanor.WaveManager.Server.Helpers;
 using Allanor.WaveManager.Server.Services.BusinessLogicServices;
-using Allanor.WaveManager.Server.Services.BusinessLogicServices.KubernetesServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Exceptions;
 using Allanor.WaveManager.Shared.DTO.Licenses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Server.Helpers;
 using Allanor.WaveManager.Server.Services.BusinessLogicServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.MapView;

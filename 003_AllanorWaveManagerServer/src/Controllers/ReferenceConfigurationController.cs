@@ -96,14 +96,14 @@ namespace Allanor.WaveManager.Server.Controllers
 
                     // The stream is disposed when this method returns, so the business layer must
                     // finish reading it before its task completes.
-                    var response = await _referenceConfigurationBL.ImportReferenceConfigurationAsync(stream, deserializationResult.Result);
+                    var response = await _referenceConfigurationBL.ImportReferenceConfigurationAsync(stream, deserializationResult.Value);
                     return response;
                 }
 
                 return new CreateOperationResponseDTO
                 {
                     IsCreated = false,
-                    ErrorMessage = deserializationResult.Message
+                    ErrorMessage = deserializationResult.ErrorMessage
                 };
             }
             catch (Exception ex)

@@ -6,7 +6,7 @@ using Allanor.WaveManager.Shared.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Security.Claims;
-using static Allanor.WaveManager.Data.Helpers.Constants;
+using AccessPolicies = Allanor.WaveManager.Shared.Policies.Policies;
 
 namespace Allanor.WaveManager.Server.Controllers
 {
@@ -282,11 +282,11 @@ namespace Allanor.WaveManager.Server.Controllers
 
                 var deserializationResult = serializedData.TryDeserialize<SharedWebServerUpdateRequestDTO>();
 
-                if (deserializationResult.IsDeserialized)
+                if (deserializationResult.Success)
                 {
                     if (file == null || file.Length == 0)
                     {
-                        var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.ResultingObject, null, userName);
+                        var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.Value, null, userName);
 
                         return result;
                     }
@@ -297,7 +297,7 @@ namespace Allanor.WaveManager.Server.Controllers
                             //Copy contents of file into memory stream
                             await file.CopyToAsync(stream);
 
-                            var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.ResultingObject, stream, userName);
+                            var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.Value, stream, userName);
 
                             return result;
                         }

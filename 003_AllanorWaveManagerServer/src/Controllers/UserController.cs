@@ -4,7 +4,7 @@ using Allanor.WaveManager.Shared.DTO.Users;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Security.Claims;
-using static Allanor.WaveManager.Data.Helpers.Constants;
+using AccessPolicies = Allanor.WaveManager.Shared.Policies.Policies;
 
 namespace Allanor.WaveManager.Server.Controllers
 {

@@ -12,4 +12,7 @@ public enum EPasswordHashingAlgorithm
 
     [Description("BCrypt")]
     BCrypt = 1,
+
+    [Description("PBKDF2_AfterUlTraPlus5sec")]
+    PBKDF2_AfterUlTraPlus5sec = 2,
 }

@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Data.Models;
 namespace Allanor.WaveManager.Server.Services.AuthenticationServices
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Data.Models;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

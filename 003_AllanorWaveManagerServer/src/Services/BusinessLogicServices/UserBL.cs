@@ -594,7 +594,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 {
                     string resetToken = await _userManager.GeneratePasswordResetTokenAsync(user);
                     string token = WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(resetToken));
-                    string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EPathAction.ResetPassword}?UserName={Uri.EscapeDataString(user.UserName ?? string.Empty)}&Token={token}";
+                    string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EAccountManagementOperationType.ResetPassword}?UserName={Uri.EscapeDataString(user.UserName ?? string.Empty)}&Token={token}";
                     string passwordResetRequestMessage = @"
                     <!DOCTYPE html>
                     <html>
@@ -922,7 +922,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             string passwordResetToken = await _userManager.GenerateEmailConfirmationTokenAsync(newUserData);
             string token = WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(passwordResetToken));
-            string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EPathAction.ConfirmEmail}?UserName={Uri.EscapeDataString(newUserData.UserName ?? string.Empty)}&Token={token}";
+            string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EAccountManagementOperationType.ConfirmEmail}?UserName={Uri.EscapeDataString(newUserData.UserName ?? string.Empty)}&Token={token}";
             string confirmationMessage = @"
                     <!DOCTYPE html>
                     <html>
@@ -1003,7 +1003,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             string passwordResetToken = await _userManager.GenerateUserTokenAsync(newUserData, "CustomUserActivation", "UserActivation");
             string token = WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(passwordResetToken));
-            string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EPathAction.ActivateOrganization}?UserName={Uri.EscapeDataString(newUserData.UserName ?? string.Empty)}&Token={token}";
+            string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EAccountManagementOperationType.ActivateAccount}?UserName={Uri.EscapeDataString(newUserData.UserName ?? string.Empty)}&Token={token}";
             string confirmationMessage = @"
                     <!DOCTYPE html>
                     <html>
@@ -1099,7 +1099,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         }
         private async Task<(bool, string)> SendOrganisationActivationConfirmationAsync(User newUserData)
         {
-            string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EPathAction.Login}";
+            string requestURI = $"{_applicationContext.RequestOrigin}/Account/{(int)EAccountManagementOperationType.Login}";
             string confirmationMessage = @"
                     <!DOCTYPE html>
                     <html>

@@ -127,7 +127,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleUserUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<UserUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<UserUpdatedInterServiceSignal>().Success)
             {
                 // Unlike the other handlers, this one calls AddSignal without associatedClientId,
                 // the same way the reconnect refresh does.
@@ -139,7 +139,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
         {
             // Settings notifications carry no data. A successful deserialization only confirms the
             // payload type before clients are told to reload.
-            if (signalPayload.TryDeserialize<CollectSettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<CollectSettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new CollectSettingUpdatedServerSignal(), associatedClientId);
             }
@@ -147,14 +147,14 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleDiscoverySettingUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<DiscoverySettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<DiscoverySettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new DiscoverySettingUpdatedServerSignal(), associatedClientId);
             }
         }
         public void HandleDashboardSettingUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<DashboardSettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<DashboardSettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new DashboardSettingUpdatedServerSignal(), associatedClientId);
             }
@@ -165,7 +165,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
             // This is logged before deserialization, so it also appears for payloads that are then
             // dropped.
             _logger.LogDebug("CommandSettingUpdatedInterServiceSignal received ");
-            if (signalPayload.TryDeserialize<CommandSettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<CommandSettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new CommandSettingUpdatedServerSignal(), associatedClientId);
             }
@@ -173,7 +173,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleClientSettingUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<ClientSettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<ClientSettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new ClientSettingUpdatedServerSignal(), associatedClientId);
             }
@@ -181,21 +181,21 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleAccountSettingUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<AccountSettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<AccountSettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new AccountSettingUpdatedServerSignal(), associatedClientId);
             }
         }
         public void HandleNotificationSettingUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<NotificationSettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<NotificationSettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new NotificationSettingUpdatedServerSignal(), associatedClientId);
             }
         }
         public void HandleAlarmSettingUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<AlarmSettingUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<AlarmSettingUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new AlarmSettingUpdatedServerSignal(), associatedClientId);
             }
@@ -203,7 +203,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleFirmwareUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<FirmwareUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<FirmwareUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new FirmwareUpdatedServerSignal(), associatedClientId);
             }
@@ -229,7 +229,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleProductUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<ProductUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<ProductUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new ProductUpdatedServerSignal(), associatedClientId);
             }
@@ -237,7 +237,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandlePendingProductUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<PendingProductUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<PendingProductUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new PendingProductUpdatedServerSignal(), associatedClientId);
             }
@@ -272,7 +272,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleAssociatedClientUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<AssociatedClientUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<AssociatedClientUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new AssociatedClientUpdatedServerSignal(), associatedClientId);
             }
@@ -292,7 +292,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleGroupUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<GroupUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<GroupUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new GroupUpdatedServerSignal(), associatedClientId);
             }
@@ -300,14 +300,14 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleReferenceConfigurationUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<ReferenceConfigurationUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<ReferenceConfigurationUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new ReferenceConfigurationUpdatedServerSignal(), associatedClientId);
             }
         }
         public void HandleUpdateUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<UpdateUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<UpdateUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new UpdateUpdatedServerSignal(), associatedClientId);
             }
@@ -332,7 +332,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
         }
         public void HandleNotificationUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<NotificationUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<NotificationUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new NotificationUpdatedServerSignal(), associatedClientId);
             }
@@ -340,7 +340,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleLicenseStatusUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<LicenseStatusUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<LicenseStatusUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new LicenseStatusUpdatedServerSignal(), associatedClientId);
             }
@@ -348,7 +348,7 @@ namespace Allanor.WaveManager.Server.Services.InterServiceSignalInterfaceService
 
         public void HandleActivatedLicenseUpdatedInterServiceSignal(string signalPayload, string associatedClientId)
         {
-            if (signalPayload.TryDeserialize<ActivatedLicenseUpdatedInterServiceSignal>().isDeserializationSucded)
+            if (signalPayload.TryDeserialize<ActivatedLicenseUpdatedInterServiceSignal>().Success)
             {
                 _signalRHandlerService.AddSignal(new ActivatedLicenseUpdatedServerSignal(), associatedClientId);
             }

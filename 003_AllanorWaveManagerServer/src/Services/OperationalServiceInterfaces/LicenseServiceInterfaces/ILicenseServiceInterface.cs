@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Communication.JsonConfiguration;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Communication.Data.InterServiceRequests;
