@@ -487,7 +487,7 @@ namespace Allanor.WaveManager.Server.Controllers
         [Authorize(Policy = nameof(AccessPolicies.IsEditor))]
         public UpdateOperationResponseDTO RetryUpdate(int id)
         {
-            return _updateBL.RetryUpdate(id, saveChanges: true);
+            return _updateBL.RetryUpdate(id, alert: true);
         }
         /// <summary>
         /// Retry multiple Updates with specfied Ids.
@@ -543,7 +543,7 @@ namespace Allanor.WaveManager.Server.Controllers
         [Authorize(Policy = nameof(AccessPolicies.IsEditor))]
         public DeleteOperationResponseDTO DeleteUpdate(int id)
         {
-            return _updateBL.DeleteUpdate(id, saveChanges: true);
+            return _updateBL.DeleteUpdate(id, alert: true);
         }
 
         /// <summary>

@@ -105,6 +105,15 @@ public class LicenseBL : BaseWmServerBL
     }
 
     /// <summary>
+    /// Gets the activated licenses of the requested ids
+    /// </summary>
+    public IEnumerable<ActivatedLicenseDTO> GetMultipleActivatedLicenseDTOs(MultipleItemRequestDTO multipleLicenseRequestDTO)
+    {
+        string[] licenseIds = multipleLicenseRequestDTO.ItemIds ?? [];
+        return _repository.Where<ActivatedLicense>(license => licenseIds.Contains(license.Id)).Select(license => _mapper.Map<ActivatedLicenseDTO>(license));
+    }
+
+    /// <summary>
     /// Gets the current license status
     /// </summary>
     public async Task<LicenseStatusDTO> GetCurrentLicenseStatusDTOAsync()

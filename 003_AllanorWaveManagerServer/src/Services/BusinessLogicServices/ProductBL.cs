@@ -93,6 +93,16 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             return product != null && !product.CurrentStatus.IsDeletionInProgress ? GetMappedGroupedLicenciedProductDTO(product) : null;
         }
 
+        public IEnumerable<ProductDTO> GetMultipleProductDTOs(MultipleItemRequestDTO multipleProductRequestDTO)
+        {
+            string[] productIds = multipleProductRequestDTO.ItemIds ?? [];
+            List<Product> products = _repository.IncludeWhere<Product>(p => productIds.Contains(p.Id) && !p.IsDeletionInProgress,
+                q => q.Include(p => p.ProductLicense),
+                q => q.Include(p => p.GroupAssignment)
+                        .ThenInclude(ga => ga.Group));
+            return products.Select((p) => GetMappedGroupedLicenciedProductDTO(p));
+        }
+
         /// <summary>
         /// Builds a product DTO that carries the deployment state, the effective licence and the
         /// group.
@@ -140,6 +150,14 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             return product != null && !product.CurrentStatus.IsDeletionInProgress ? GetMappedLicenciedProductStatusDTO(product) : null;
         }
 
+        public IEnumerable<ProductStatusDTO> GetMultipleProductStatusDTOs(MultipleItemRequestDTO multipleProductRequestDTO)
+        {
+            string[] productIds = multipleProductRequestDTO.ItemIds ?? [];
+            List<Product> products = _repository.IncludeWhere<Product>(p => productIds.Contains(p.Id) && !p.IsDeletionInProgress,
+                q => q.Include(p => p.ProductLicense));
+            return products.Select((p) => GetMappedLicenciedProductStatusDTO(p));
+        }
+
         /// <summary>
         /// The status DTO is mapped from CurrentStatus, which does not carry the id, so ProductId
         /// is set here. Status fields are then reduced according to the effective licence level,
@@ -179,6 +197,15 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 return GetMappedGroupedPendingProductDTO(product);
             }
             return null;
+        }
+
+        public IEnumerable<PendingProductDTO> GetMultiplePendingProductDTOs(MultipleItemRequestDTO multipleProductRequestDTO)
+        {
+            string[] productIds = multipleProductRequestDTO.ItemIds ?? [];
+            List<PendingProduct> pendingProducts = _repository.IncludeWhere<PendingProduct>(p => productIds.Contains(p.Id),
+                q => q.Include(p => p.GroupAssignment)
+                        .ThenInclude(ga => ga.Group));
+            return pendingProducts.Select((pp) => GetMappedGroupedPendingProductDTO(pp));
         }
 
         private PendingProductDTO GetMappedGroupedPendingProductDTO(PendingProduct pendingProduct)

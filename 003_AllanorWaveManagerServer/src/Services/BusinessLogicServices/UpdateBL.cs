@@ -52,6 +52,12 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             return _mapper.Map<UpdateDTO>(update);
         }
 
+        public IEnumerable<UpdateDTO> GetMultipleUpdateDTOs(MultipleItemRequestDTO multipleUpdateRequestDTO)
+        {
+            int[] updateIds = multipleUpdateRequestDTO.GetValidIntIds();
+            return _repository.Where<Update>(update => updateIds.Contains(update.Id)).Select(update => _mapper.Map<UpdateDTO>(update));
+        }
+
         public IEnumerable<UpdateDTO> GetFilteredUpdateDTOs(FilteredUpdateRequestDTO updateRequestDTO)
         {
             // Only updates for the requested product are returned. Mapping is deferred until the

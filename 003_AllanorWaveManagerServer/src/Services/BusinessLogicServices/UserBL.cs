@@ -803,7 +803,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         }
         public async Task<UserRefreshTokenResponseDTO> RefreshTokenAsync(UserRefreshTokenRequestDTO userRefreshTokenRequest)
         {
-            UserRefreshTokenResponseDTO userRefreshTokenResponseDTO = new UserRefreshTokenResponseDTO();
+            UserRefreshTokenResponseDTO userRefreshTokenResponseDTO = new UserRefreshTokenResponseDTO() { IsRefreshed = false, RefreshToken = string.Empty };
             try
             {
                 bool isTokenValid = RefreshTokenValidator.IsRefreshTokenValid(userRefreshTokenRequest.RefreshToken);
