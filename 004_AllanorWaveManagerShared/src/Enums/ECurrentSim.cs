@@ -13,5 +13,7 @@ namespace Allanor.WaveManager.Shared.Enums
         Sim1 = 1,
         [Description("Sim Card 2")]
         Sim2 = 2,
+        [Description("Data Sim")]
+        DataSim = 3,
     }
 }

@@ -15,4 +15,7 @@ public enum EUserRole
 
     [Description("Viewer")]
     Viewer = 3,
+
+    [Description("Guest")]
+    Guest = 5,
 }

@@ -728,20 +728,20 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             // ToDateTime_Utc is kept.
             var filteredStoredBandwidthRecords = await _repository.WhereAsync<BandwidthRecord>(br => br.ProductItemId == filterRequestDTO.ProductItemId &&
                                                                                                      br.ProductItemType == filterRequestDTO.ProductItemType &&
-                                                                                                     (filterRequestDTO.FromDateTime_Utc is null || br.ProductionDateTime_Utc >= filterRequestDTO.FromDateTime_Utc) &&
-                                                                                                     (filterRequestDTO.ToDateTime_Utc is null || br.ProductionDateTime_Utc <= filterRequestDTO.ToDateTime_Utc));
+                                                                                                     (filterRequestDTO.FromDateTime_Utc == null || br.ProductionDateTime_Utc >= filterRequestDTO.FromDateTime_Utc) &&
+                                                                                                     (filterRequestDTO.ToDateTime_Utc == null || br.ProductionDateTime_Utc <= filterRequestDTO.ToDateTime_Utc));
 
             // An archive is chosen when its time span overlaps the window. The comparisons are
             // strict: an archive whose ToDateTime_Utc equals the requested From is skipped, and so
             // is one whose FromDateTime_Utc equals the requested To.
-            var filteredArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.BandwidthRecord &&
+            var filteredArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.BandwidthRecords &&
                                                                                        bda.ProductItemId == filterRequestDTO.ProductItemId &&
                                                                                        bda.ProductItemType == filterRequestDTO.ProductItemType &&
                                                                                        (!filterRequestDTO.FromDateTime_Utc.HasValue || bda.ToDateTime_Utc > filterRequestDTO.FromDateTime_Utc.Value) &&
                                                                                        (!filterRequestDTO.ToDateTime_Utc.HasValue || bda.FromDateTime_Utc < filterRequestDTO.ToDateTime_Utc.Value));
 
             // Only the chosen archive ids are loaded. If no archive matches, the id list is empty.
-            var filteredArchivedBandwidthRecords = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<BandwidthRecord>(EBigDataType.BandwidthRecord,
+            var filteredArchivedBandwidthRecords = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<BandwidthRecord>(EBigDataType.BandwidthRecords,
                                                                                                                                    filteredArchives.Select(bra => bra.Id));
 
             // Archives are chosen by overlap, so they can hold records outside the window. For
@@ -787,13 +787,13 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             // Archives are chosen by id only; ProductItemType is not tested here. Records from
             // archives of another type with the same id can come back, and the per-request Where
             // removes them.
-            var filteredArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.BandwidthRecord &&
-                                                                                       bda.ProductItemId is not null &&
+            var filteredArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.BandwidthRecords &&
+                                                                                       bda.ProductItemId != null &&
                                                                                        allProductItemIds.Contains((int)bda.ProductItemId) &&
                                                                                        (!minDateTimeFrom.HasValue || bda.ToDateTime_Utc > minDateTimeFrom.Value) &&
                                                                                        (!maxDateTimeTo.HasValue || bda.FromDateTime_Utc < maxDateTimeTo.Value));
 
-            var filteredArchivedBandwidthRecords = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<BandwidthRecord>(EBigDataType.BandwidthRecord,
+            var filteredArchivedBandwidthRecords = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<BandwidthRecord>(EBigDataType.BandwidthRecords,
                                                                                                                                    filteredArchives.Select(bra => bra.Id));
 
             // Trims archived records to the combined inclusive window. Each request's narrower

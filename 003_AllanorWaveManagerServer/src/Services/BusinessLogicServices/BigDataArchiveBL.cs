@@ -165,7 +165,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
 
                 if (bigDataArchive != null)
                 {
-                    PresignedURLGenerationResponse response = await _clientManagerInterface.GetPresignedUrlAsync(bigDataArchive.ObjectKey, EFileSharingOperation.DOWNLOAD, "application/octet-stream", BigDataArchiveTools.BIG_ARCHIVE_PRESIGNED_URL_EXPIRATION_S, _applicationContext.RequestOrigin);
+                    PresignedURLGenerationResponse response = await _clientManagerInterface.GetPresignedUrlAsync(bigDataArchive.ObjectKey, EFileSharingOperation.Download, "application/octet-stream", BigDataArchiveTools.BIG_ARCHIVE_PRESIGNED_URL_EXPIRATION_S, _applicationContext.RequestOrigin);
                     // A failed URL generation still returns a response, with IsAvailable false and
                     // the service's error message.
                     return new FileExportResponseDTO { Id = id, IsAvailable = response.IsGenerated, PresignedUrl = response.PresignedURL, ErrorMessage = response.ErrorMessage };

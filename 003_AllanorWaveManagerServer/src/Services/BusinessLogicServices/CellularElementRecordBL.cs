@@ -581,12 +581,12 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             // its span crosses the requested window. With the window 10:00–12:00, an archive
             // covering 11:30–13:00 is kept, and one covering 12:00–13:00 is dropped because the
             // comparison is strict.
-            var filteredCellularElementArchiveds = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.CellularElementRecord
+            var filteredCellularElementArchiveds = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.CellularElementRecords
                                                                                                          && filterRequestDTO.ProductItemId == bda.ProductItemId
                                                                                                          && (!filterRequestDTO.FromDateTime_Utc.HasValue || bda.ToDateTime_Utc > filterRequestDTO.FromDateTime_Utc.Value)
                                                                                                          && (!filterRequestDTO.ToDateTime_Utc.HasValue || bda.FromDateTime_Utc < filterRequestDTO.ToDateTime_Utc.Value));
 
-            var filteredStoredCellularElementsCenterOpeningHoursArchived = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<CellularElementRecord>(EBigDataType.CellularElementRecord,
+            var filteredStoredCellularElementsCenterOpeningHoursArchived = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<CellularElementRecord>(EBigDataType.CellularElementRecords,
                                                                                         filteredCellularElementArchiveds.Select(cera => cera.Id));
 
             // A kept archive can hold records outside the window, because only its span had to
@@ -621,13 +621,13 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
 
             // The ProductItemId.HasValue check is needed here because the Contains test reads
             // .Value, and archives without an element id would throw.
-            var filteredCellularElementArchiveds = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.CellularElementRecord
+            var filteredCellularElementArchiveds = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.CellularElementRecords
                                                                                                         && bda.ProductItemId.HasValue 
                                                                                                         && allProductItemIds.Contains(bda.ProductItemId.Value)
                                                                                                         && (!minDateTimeFrom.HasValue || bda.ToDateTime_Utc > minDateTimeFrom.Value)
                                                                                                         && (!maxDateTimeTo.HasValue || bda.FromDateTime_Utc < maxDateTimeTo.Value));
 
-            var filteredStoredCellularElementsRecordsArchived = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<CellularElementRecord>(EBigDataType.CellularElementRecord,
+            var filteredStoredCellularElementsRecordsArchived = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<CellularElementRecord>(EBigDataType.CellularElementRecords,
                                                                                         filteredCellularElementArchiveds.Select(cera => cera.Id));
 
             // This narrows to the combined window only. Each request's own bounds are applied

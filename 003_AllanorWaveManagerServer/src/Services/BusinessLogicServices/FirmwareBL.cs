@@ -66,7 +66,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             var commandSetting = _commandSettingBL.GetCurrentSetting();
             // The link allows GET only, and its lifetime is taken from the current command setting
             // at the time of the call.
-            var presignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(firmware.ObjectKey, EFileSharingOperation.GET, "application/octet-stream", commandSetting.PresignedUrlTimeout_S, _applicationContext.RequestOrigin);
+            var presignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(firmware.ObjectKey, EFileSharingOperation.Download, "application/octet-stream", commandSetting.PresignedUrlTimeout_S, _applicationContext.RequestOrigin);
             return new FileExportResponseDTO
             {
                 Id = id,

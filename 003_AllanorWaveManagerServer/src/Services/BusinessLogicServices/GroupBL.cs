@@ -240,7 +240,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                             // deployed, for example after a change is reverted. A null firmware
                             // compared with a deployed version counts as a difference.
                             bool needsDeployment = firmwareVersion != groupAssignment.LastDeployedFirmwareVersion || customizedConfigurationHash != groupAssignment.LastDeployedCustomizedConfigurationHash;
-                            groupAssignment.DeploymentState = needsDeployment ? EDeploymentState.NeedDeployment : EDeploymentState.UpToDate;
+                            groupAssignment.DeploymentState = needsDeployment ? EDeploymentState.Drifted : EDeploymentState.UpToDate;
                         }
 
                         atomicOperations.Add(
@@ -360,7 +360,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                      GroupId = request.GroupId,
                                      CustomizationVersion = string.Empty,
                                      CustomizationData = null,
-                                     DeploymentState = EDeploymentState.NeedDeployment,
+                                     DeploymentState = EDeploymentState.Drifted,
                                      ScheduledDeploymentDateTime_Utc = null,
                                      AssignmentDateTime_Utc = now
                                  };
@@ -517,7 +517,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 groupAssignment.CustomizationVersion = deploymentData.CustomizationVersion;
                 groupAssignment.CustomizationData = customizationData;
                 // The assignment waits for confirmation; the deployment is not treated as done.
-                groupAssignment.DeploymentState = EDeploymentState.WaitingConfirmation;
+                groupAssignment.DeploymentState = EDeploymentState.PendingConfirmation;
                 groupAssignment.ScheduledDeploymentDateTime_Utc = scheduledDeploymentDateTime_Utc;
 
                 // Saved immediately and on its own, not inside an atomic operation with the other

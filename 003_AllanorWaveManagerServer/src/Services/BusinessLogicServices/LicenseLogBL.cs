@@ -75,12 +75,12 @@ public class LicenseLogBL : BaseLogBL<LicenseLogBL, LicenseLog, LicenseLogDTO>
     public override async Task<IEnumerable<LicenseLog>> GetFilteredArchivedLogsAsync(FilteredLogRequestDTO filterRequestDTO)
     {
         // Get all the archived log information in the given time window
-        IEnumerable<BigDataArchive> BigDataArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.LicenseLog &&
+        IEnumerable<BigDataArchive> BigDataArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.LicenseLogs &&
                                                                                                       bda.ProductId == filterRequestDTO.ProductId &&
                                                                                                       (!filterRequestDTO.FromDateTime_Utc.HasValue || bda.ToDateTime_Utc > filterRequestDTO.FromDateTime_Utc.Value) &&
                                                                                                       (!filterRequestDTO.ToDateTime_Utc.HasValue || bda.FromDateTime_Utc < filterRequestDTO.ToDateTime_Utc.Value));
         // Get all the archived log from the archive files
-        IEnumerable<LicenseLog> licenseLogs = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<LicenseLog>(EBigDataType.LicenseLog, BigDataArchives.Select(la => la.Id));
+        IEnumerable<LicenseLog> licenseLogs = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<LicenseLog>(EBigDataType.LicenseLogs, BigDataArchives.Select(la => la.Id));
 
         // Filter them by he asked time window
         return licenseLogs.Where(ll => (!filterRequestDTO.FromDateTime_Utc.HasValue || ll.CreationDateTime_Utc >= filterRequestDTO.FromDateTime_Utc.Value) &&

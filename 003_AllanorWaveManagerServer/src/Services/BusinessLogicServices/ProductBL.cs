@@ -497,7 +497,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 requests.ForEach((r) => associationResponses.Add(new ProductAssociationResponseDTO()
                 {
                     SerialNumber = r.SerialNumber,
-                    AssociationStatus = EProductAssociationStatus.AssociationFailed,
+                    AssociationStatus = EProductAssociationStatus.Failed,
                     ErrorMessage = ex.Message
                 }));
             }
@@ -595,7 +595,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 productIds.ForEach((productId) => actionResponses.Add(new ActionResultDTO()
                 {
                     ProductId = productId,
-                    State = ECommanState.Error,
+                    State = ECommanState.Failed,
                     ErrorMessage = ex.Message
                 }));
             }
@@ -623,7 +623,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 return new TestActionResultDTO()
                 {
                     ProductId = request.SourceProductId,
-                    State = ECommanState.Error,
+                    State = ECommanState.Failed,
                     ErrorMessage = ex.Message
                 };
             }
@@ -654,7 +654,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 return new TestActionResultDTO()
                 {
                     ProductId = request.ClientProductId,
-                    State = ECommanState.Error,
+                    State = ECommanState.Failed,
                     ErrorMessage = ex.Message
                 };
             }
@@ -697,7 +697,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 productIds.ForEach((productId) => actionResponses.Add(new ActionResultDTO()
                 {
                     ProductId = productId,
-                    State = ECommanState.Error,
+                    State = ECommanState.Failed,
                     ErrorMessage = ex.Message
                 }));
             }
@@ -738,49 +738,49 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 // archives by their end time plus the data type. Both cutoffs are inclusive (<=),
                 // so a record stamped exactly at the cutoff is removed. An empty type list starts
                 // no tasks and still reports success and sends the storage signal.
-                if (bigDataTypes.Contains(EBigDataType.WifiStation))
+                if (bigDataTypes.Contains(EBigDataType.WirelessInterfaceRecords))
                 {
                     clearBigDataTasks.Add(ClearMultipleProductBigDataAsync<WirelessInterfaceRecord>(
                     r => productIds.Contains(r.ProductId) && r.ProductionDateTime_Utc <= priorToDateTime_Utc,
-                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.WifiStation));
+                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.WirelessInterfaceRecords));
                 }
-                if (bigDataTypes.Contains(EBigDataType.WifiRoaming))
+                if (bigDataTypes.Contains(EBigDataType.RoamingRecords))
                 {
                     clearBigDataTasks.Add(ClearMultipleProductBigDataAsync<RoamingRecord>(
                     r => productIds.Contains(r.ProductId) && r.ProductionDateTime_Utc <= priorToDateTime_Utc,
-                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.WifiRoaming));
+                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.RoamingRecords));
                 }
-                if (bigDataTypes.Contains(EBigDataType.Gnss))
+                if (bigDataTypes.Contains(EBigDataType.GnssRecords))
                 {
                     clearBigDataTasks.Add(ClearMultipleProductBigDataAsync<GnssRecord>(
                     r => productIds.Contains(r.ProductId) && r.ProductionDateTime_Utc <= priorToDateTime_Utc,
-                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.Gnss));
+                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.GnssRecords));
                 }
-                if (bigDataTypes.Contains(EBigDataType.Cellular))
+                if (bigDataTypes.Contains(EBigDataType.CellularElementRecords))
                 {
                     clearBigDataTasks.Add(ClearMultipleProductBigDataAsync<CellularElementRecord>(
                     r => productIds.Contains(r.ProductId) && r.ProductionDateTime_Utc <= priorToDateTime_Utc,
-                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.Cellular));
+                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.CellularElementRecords));
                 }
-                if (bigDataTypes.Contains(EBigDataType.Bandwidth))
+                if (bigDataTypes.Contains(EBigDataType.BandwidthRecords))
                 {
                     clearBigDataTasks.Add(ClearMultipleProductBigDataAsync<BandwidthRecord>(
                     r => productIds.Contains(r.ProductId) && r.ProductionDateTime_Utc <= priorToDateTime_Utc,
-                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.Bandwidth));
+                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.BandwidthRecords));
                 }
-                if (bigDataTypes.Contains(EBigDataType.Syslog))
+                if (bigDataTypes.Contains(EBigDataType.Syslogs))
                 {
                     clearBigDataTasks.Add(ClearMultipleProductBigDataAsync<Syslog>(
                     r => productIds.Contains(r.ProductId) && r.ProductionDateTime_Utc <= priorToDateTime_Utc,
-                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.Syslog));
+                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.Syslogs));
                 }
-                if (bigDataTypes.Contains(EBigDataType.WmLog))
+                if (bigDataTypes.Contains(EBigDataType.Wmlogs))
                 {
                     // Log records are filtered on their creation time, not on a production time
                     // like the other record types.
                     clearBigDataTasks.Add(ClearMultipleProductBigDataAsync<Wmlog>(
                     r => productIds.Contains(r.ProductId) && r.CreationDateTime_Utc <= priorToDateTime_Utc,
-                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.WmLog));
+                    a => productIds.Contains(a.ProductId) && a.ToDateTime_Utc <= priorToDateTime_Utc && a.DataType == EBigDataType.Wmlogs));
                 }
                 // The storage signal and the success entries are produced only after this await
                 // completes without an exception.

@@ -62,7 +62,7 @@ public class ProductRecordBL : BaseWmServerBL {
              filterRequestDTO.ToDateTime_Utc));
 
         //Get archived records matching the filter
-        var filteredBigDataArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.GnssRecord &&  
+        var filteredBigDataArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => bda.DataType == EBigDataType.GnssRecords &&  
                                                 filterRequestDTO.ProductId == bda.ProductId &&
                                                 (!filterRequestDTO.FromDateTime_Utc.HasValue || bda.ToDateTime_Utc >
                                              filterRequestDTO.FromDateTime_Utc.Value) && (!filterRequestDTO.ToDateTime_Utc.HasValue || bda.FromDateTime_Utc <
@@ -72,7 +72,7 @@ public class ProductRecordBL : BaseWmServerBL {
         // One archive can still hold records outside the window, so the records are filtered again
         // by production time after they are loaded.
         IEnumerable<GnssRecord> archivedGnssRecords = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<GnssRecord>(
-                        EBigDataType.GnssRecord, filteredBigDataArchives.Select(gra => gra.Id));
+                        EBigDataType.GnssRecords, filteredBigDataArchives.Select(gra => gra.Id));
         
         //Final check to make sure the product matches the filter. We only retrieve the right zip files but the zip files may contain records outside the range
         archivedGnssRecords = archivedGnssRecords.Where(gr => (!filterRequestDTO.FromDateTime_Utc.HasValue || gr.ProductionDateTime_Utc >= filterRequestDTO.FromDateTime_Utc.Value) &&

@@ -107,7 +107,7 @@ public class ReferenceConfigurationBL : BaseWmServerBL
         CommandSetting currentSetting = _commandSettingBL.GetCurrentSetting();
         // A standalone configuration is served directly through a presigned URL to its stored
         // object. Every other type is rebuilt as a template archive.
-        if (referenceConfiguration.Type == EReferenceConfigurationType.Standalone)
+        if (referenceConfiguration.Type == EReferenceConfigurationType.ConfigurationFile)
         {
             PresignedURLGenerationResponse presignedURLGenerationResponse = await _clientManagerInterface.GetPresignedUrlAsync(
                 referenceConfiguration.ObjectKey,
@@ -169,7 +169,7 @@ public class ReferenceConfigurationBL : BaseWmServerBL
         DateTime now = DateTime.UtcNow;
         TemporaryFile temporaryFile = new()
         {
-            Type = ETemporaryFileType.ReferenceConfigurationTemplateExport,
+            Type = ETemporaryFileType.ReferenceConfigurationTemplate,
             ObjectKey =
                 $"{_applicationContext.AssociatedClientId}/tmp-files/ReferenceConfigurationTemplate_{referenceConfigurationTemplate.ProductId}_{now:yyyyMMddHHmmss}.zip",
             CreationDateTime_Utc = now,
@@ -255,9 +255,9 @@ public class ReferenceConfigurationBL : BaseWmServerBL
             CommandSetting currentCommandSetting = _commandSettingBL.GetCurrentSetting();
             switch (request.Type)
             {
-                case EReferenceConfigurationType.Standalone:
+                case EReferenceConfigurationType.ConfigurationFile:
                     return await ImportReferenceConfigurationFileAsync(fileContent, request, currentCommandSetting, objectKey);
-                case EReferenceConfigurationType.TemplateBaseConfiguration:
+                case EReferenceConfigurationType.ConfigurationTemplate:
                     return await ImportReferenceConfigurationTemplateAsync(fileContent, request, currentCommandSetting,
                         objectKey);
                 default:
@@ -370,7 +370,7 @@ public class ReferenceConfigurationBL : BaseWmServerBL
             });
         // Only the Succeeded state counts as created. In that case the action data is returned as
         // the new item id; otherwise the action's error message is returned.
-        bool success = uploadUpdateReferenceConfigurationActionResult.State == ECommanState.Succeeded;
+        bool success = uploadUpdateReferenceConfigurationActionResult.State == ECommanState.Success;
         return new CreateOperationResponseDTO
         {
             ForItemId = productId,
@@ -499,7 +499,7 @@ public class ReferenceConfigurationBL : BaseWmServerBL
                         if (computedCustomizedHash != assignment.LastDeployedCustomizedConfigurationHash)
                         {
                             // Custom values have changed
-                            assignment.DeploymentState = EDeploymentState.Outdated;
+                            assignment.DeploymentState = EDeploymentState.Drifted;
                             assignmentsToUpdate.Add(assignment);
                         }
                     }
@@ -512,7 +512,7 @@ public class ReferenceConfigurationBL : BaseWmServerBL
                         // have already reached another status keep it.
                         var updatesToCancel = _repository.Where<ConfigurationTemplateUpdate>(u =>
                             updatedAssignmentIds.Contains(u.GroupAssignmentId) &&
-                            (u.Status == EUpdateStatus.Idle || u.Status == EUpdateStatus.InProgress));
+                            (u.Status == EUpdateStatus.Scheduled || u.Status == EUpdateStatus.InProgress));
                         foreach (var cancelUpdate in updatesToCancel)
                         {
                             cancelUpdate.Status = EUpdateStatus.Cancelled;

@@ -58,13 +58,13 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             // An archive is kept when its span overlaps the request at all; the bounds are strict,
             // so an archive ending exactly at FromDateTime_Utc is skipped.
             var archives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda =>
-                bda.DataType == EBigDataType.Syslog
+                bda.DataType == EBigDataType.Syslogs
                 && bda.ProductId == filterRequestDTO.ProductId
                 && (!filterRequestDTO.FromDateTime_Utc.HasValue || bda.ToDateTime_Utc > filterRequestDTO.FromDateTime_Utc.Value)
                 && (!filterRequestDTO.ToDateTime_Utc.HasValue || bda.FromDateTime_Utc < filterRequestDTO.ToDateTime_Utc.Value)
             );
             var archivedBigDatas = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<Syslog>(
-                EBigDataType.Syslog,
+                EBigDataType.Syslogs,
                 archives.Select(la => la.Id)
             );
             // Archives that only partly overlap the range hold entries outside it, so each entry
@@ -76,7 +76,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
 
         public async Task<IEnumerable<SyslogDTO>> GetArchivedSyslogDTOsAsync(int archiveId)
         {
-            var syslogs = await _bigDataArchiveBL.GetArchivedBigDataRecordsAsync<Syslog>(EBigDataType.Syslog, archiveId);
+            var syslogs = await _bigDataArchiveBL.GetArchivedBigDataRecordsAsync<Syslog>(EBigDataType.Syslogs, archiveId);
             // Entries are ordered by production time before mapping; the result is lazy, so the
             // mapping runs when it is enumerated.
             return syslogs.OrderBy(s => s.ProductionDateTime_Utc).Select(s => _mapper.Map<SyslogDTO>(s));
@@ -86,7 +86,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             // Only the ids returned by GetValidIntIds are fetched, and entries from all the
             // archives are merged into one time-ordered sequence.
-            var syslogs = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<Syslog>(EBigDataType.Syslog, request.GetValidIntIds());
+            var syslogs = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<Syslog>(EBigDataType.Syslogs, request.GetValidIntIds());
             return syslogs.OrderBy(s => s.ProductionDateTime_Utc).Select(s => _mapper.Map<SyslogDTO>(s));
         }
     }

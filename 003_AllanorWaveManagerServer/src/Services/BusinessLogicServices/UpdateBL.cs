@@ -250,8 +250,8 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 // A certificate is uploaded only when the mode needs HTTPS and a file was
                 // supplied. Otherwise HttpsCertificateObjectKey keeps whatever the mapper produced
                 // from the request data.
-                if (updateRequestDTO.Data.WebServerMode != EWebServerMode.Disabled
-                    && updateRequestDTO.Data.WebServerMode != EWebServerMode.Http
+                if (updateRequestDTO.Data.WebServerMode != EWebServerMode.None
+                    && updateRequestDTO.Data.WebServerMode != EWebServerMode.OnlyHttp
                     && memoryStream is not null)
                 {
                     var uploadResponse = await _clientManagerInterface.UploadFileAsync(memoryStream.ToArray(), objectKey, "application/octet-stream", commandSetting.Timeout_S);
@@ -318,7 +318,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                   _localize["Cannot create configuration template update, error : Reference configuration not found!"]);
             }
             // Only template-type reference configurations are accepted on this path.
-            if (referenceConfiguration.Type != EReferenceConfigurationType.Template)
+            if (referenceConfiguration.Type != EReferenceConfigurationType.ConfigurationTemplate)
             {
                 return BuildMultipleErrorResponse(updateRequestDTO.ProductId2CustomizationDatas.Keys,
                                                   _localize["Cannot create configuration template update, error : Invalid reference configuration template!"]);
@@ -359,9 +359,9 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             // Failed updates are retried as well as waiting ones. ExecutionWaiting updates are
             // left alone, so an update already picked for execution is not reset.
-            var updateIds = GetAllUpdates().Where(u => u.Status == EUpdateStatus.NotExecutedWaiting
-                                                    || u.Status == EUpdateStatus.ExecutionRetryWaiting
-                                                    || u.Status == EUpdateStatus.ExecutionFailed)
+            var updateIds = GetAllUpdates().Where(u => u.Status == EUpdateStatus.Scheduled
+                                                    || u.Status == EUpdateStatus.MustRetry
+                                                    || u.Status == EUpdateStatus.InError)
                                            .Select(u => u.Id);
 
             // Each item passes alert false, and the batch helper sends a single notification at
@@ -449,7 +449,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                 userName,
                                                 update =>
                                                 {
-                                                    update.UpdateType = EUpdateType.Firmware;
+                                                    update.UpdateType = EUpdateType.FirmwareUpdate;
                                                     update.Data = updateData;
                                                 },
                                                 false,
@@ -480,7 +480,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                          userName,
                                                          update =>
                                                          {
-                                                             update.UpdateType = EUpdateType.ConfigurationFile;
+                                                             update.UpdateType = EUpdateType.ConfigurationFileUpdate;
                                                              update.Data = updateData;
                                                          },
                                                          true,
@@ -499,7 +499,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                        userName,
                                                        update =>
                                                        {
-                                                           update.UpdateType = EUpdateType.WirelessElement;
+                                                           update.UpdateType = EUpdateType.WirelessElementUpdate;
                                                            update.Filters = filters;
                                                            update.FilterLogicalOperator = filterLogicalOperator;
                                                            update.Data = updateData;
@@ -520,7 +520,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                          userName,
                                                          update =>
                                                          {
-                                                             update.UpdateType = EUpdateType.WirelessInterface;
+                                                             update.UpdateType = EUpdateType.WirelessInterfaceUpdate;
                                                              update.Filters = filters;
                                                              update.FilterLogicalOperator = filterLogicalOperator;
                                                              update.Data = updateData;
@@ -541,7 +541,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                         userName,
                                                         update =>
                                                         {
-                                                            update.UpdateType = EUpdateType.NetworkInterface;
+                                                            update.UpdateType = EUpdateType.NetworkInterfaceUpdate;
                                                             update.Filters = filters;
                                                             update.FilterLogicalOperator = filterLogicalOperator;
                                                             update.Data = updateData;
@@ -560,7 +560,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                  userName,
                                                  update =>
                                                  {
-                                                     update.UpdateType = EUpdateType.WebServer;
+                                                     update.UpdateType = EUpdateType.WebServerUpdate;
                                                      update.Data = updateData;
                                                  },
                                                  true,
@@ -576,7 +576,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                      userName,
                                                      update =>
                                                      {
-                                                         update.UpdateType = EUpdateType.StatusSetting;
+                                                         update.UpdateType = EUpdateType.StatusSettingUpdate;
                                                      },
                                                      true,
                                                      "A status setting update is already scheduled for this product.");
@@ -592,7 +592,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                               userName,
                                               update =>
                                               {
-                                                  update.UpdateType = EUpdateType.System;
+                                                  update.UpdateType = EUpdateType.SystemUpdate;
                                                   update.Data = updateData;
                                               },
                                               true,
@@ -609,7 +609,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                                 userName,
                                                                 update =>
                                                                 {
-                                                                    update.UpdateType = EUpdateType.HighVolumeDataCollection;
+                                                                    update.UpdateType = EUpdateType.HighVolumeDataCollectionUpdate;
                                                                     update.Data = updateData;
                                                                 },
                                                                 true,
@@ -638,7 +638,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                              userName,
                                                              update =>
                                                              {
-                                                                 update.UpdateType = EUpdateType.ConfigurationTemplate;
+                                                                 update.UpdateType = EUpdateType.ConfigurationTemplateUpdate;
                                                                  update.Data = updateData;
                                                              },
                                                              true,
@@ -654,7 +654,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                       userName,
                                                       update =>
                                                       {
-                                                          update.UpdateType = EUpdateType.ResetToFactory;
+                                                          update.UpdateType = EUpdateType.ResetToFactoryUpdate;
                                                       },
                                                       true,
                                                       "A reset to factory update is already scheduled for this product.");
@@ -752,7 +752,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 // A retry makes the update due immediately, whatever its predicted time was.
                 // AttemptsNumber is left unchanged.
                 update.NextAttemptExecutionDateTime_Utc = DateTime.UtcNow;
-                update.Status = EUpdateStatus.ExecutionRetryWaiting;
+                update.Status = EUpdateStatus.MustRetry;
                 update.StatusDetails = _localize["Update must be retried"];
                 _repository.Update(update);
                 updateOperationResponseDTO.IsUpdated = true;
@@ -802,9 +802,9 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             // An update is active only while in one of the three waiting statuses. Executed,
             // failed or otherwise finished updates never block a new one.
-            return _repository.Where<TUpdate>(update => update.ProductId == productId && (update.Status == EUpdateStatus.NotExecutedWaiting
-                                                                                          || update.Status == EUpdateStatus.ExecutionWaiting
-                                                                                          || update.Status == EUpdateStatus.ExecutionRetryWaiting));
+            return _repository.Where<TUpdate>(update => update.ProductId == productId && (update.Status == EUpdateStatus.Scheduled
+                                                                                          || update.Status == EUpdateStatus.InProgress
+                                                                                          || update.Status == EUpdateStatus.MustRetry));
         }
 
         private bool IsUnitaryConfigurationUpdateScheduled(string productId)
@@ -813,12 +813,12 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             // every kind except firmware and the two configuration kinds. Only the three waiting
             // statuses count as pending.
             return _repository.Any<Update>(update => update.ProductId == productId
-                                                    && update.UpdateType != EUpdateType.Firmware
-                                                    && update.UpdateType != EUpdateType.ConfigurationFile
-                                                    && update.UpdateType != EUpdateType.ConfigurationTemplate
-                                                    && (update.Status == EUpdateStatus.NotExecutedWaiting
-                                                        || update.Status == EUpdateStatus.ExecutionWaiting
-                                                        || update.Status == EUpdateStatus.ExecutionRetryWaiting));
+                                                    && update.UpdateType != EUpdateType.FirmwareUpdate
+                                                    && update.UpdateType != EUpdateType.ConfigurationFileUpdate
+                                                    && update.UpdateType != EUpdateType.ConfigurationTemplateUpdate
+                                                    && (update.Status == EUpdateStatus.Scheduled
+                                                        || update.Status == EUpdateStatus.InProgress
+                                                        || update.Status == EUpdateStatus.MustRetry));
         }
 
         /// <summary>

@@ -97,13 +97,13 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         }
         public async Task<UserStatusResponseDTO> GetUserStatus()
         {
-            EUserStatus userStatus = EUserStatus.Unknown;
+            EUserStatus userStatus = EUserStatus.Uninitiated;
             List<User> users = _userManager.Users.ToList();
             if (users.Any())
             {
                 if (users.Any(u => !IsValidEmail(u.UserName)))
                 {
-                    userStatus = EUserStatus.Corrupt;
+                    userStatus = EUserStatus.Incompatible;
                 }
                 else
                 {
@@ -112,7 +112,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                         string userRole = await GetUserRoleAsync(user);
                         if (userRole == EUserRole.Administrator.GetDescription())
                         {
-                            userStatus = EUserStatus.WithAdmin;
+                            userStatus = EUserStatus.Initiated;
                             break;
                         }
                     }

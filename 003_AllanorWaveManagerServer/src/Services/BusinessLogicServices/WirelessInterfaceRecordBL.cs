@@ -330,11 +330,11 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             // after From and starts before To. The archives are then opened, and their records are
             // trimmed to the exact window below.
             var filteredArchivedBigDataArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda =>
-                                                                                                        bda.DataType == EBigDataType.WirelessInterfaceRecord
+                                                                                                        bda.DataType == EBigDataType.WirelessInterfaceRecords
                                                                                                      && (filterRequestDTO.ProductItemId == bda.ProductItemId)
                                                                                                      && (filterRequestDTO.FromDateTime_Utc == null || bda.ToDateTime_Utc > filterRequestDTO.FromDateTime_Utc)
                                                                                                      && (filterRequestDTO.ToDateTime_Utc == null || bda.FromDateTime_Utc < filterRequestDTO.ToDateTime_Utc));
-            var filteredArchivedCPEConnectionRecord = (await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<WirelessInterfaceRecord>(EBigDataType.WirelessInterfaceRecord, filteredArchivedBigDataArchives.Select(wira => wira.Id)))
+            var filteredArchivedCPEConnectionRecord = (await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<WirelessInterfaceRecord>(EBigDataType.WirelessInterfaceRecords, filteredArchivedBigDataArchives.Select(wira => wira.Id)))
                                                                     .Where(wir => (filterRequestDTO.FromDateTime_Utc == null || wir.ProductionDateTime_Utc >= filterRequestDTO.FromDateTime_Utc) &&
                                                                              (filterRequestDTO.ToDateTime_Utc == null || wir.ProductionDateTime_Utc <= filterRequestDTO.ToDateTime_Utc));
 
@@ -357,12 +357,12 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                                                          && (maxDateTimeTo == null || wir.ProductionDateTime_Utc <= maxDateTimeTo));
 
             var filteredArchivedBigDataArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda =>
-                                                                                                        bda.DataType == EBigDataType.WirelessInterfaceRecord
+                                                                                                        bda.DataType == EBigDataType.WirelessInterfaceRecords
                                                                                                      && bda.ProductItemId != null
                                                                                                      && allProductItemIds.Contains(bda.ProductItemId!.Value)
                                                                                                      && (minDateTimeFrom == null || bda.ToDateTime_Utc > minDateTimeFrom)
                                                                                                      && (maxDateTimeTo == null || bda.FromDateTime_Utc < maxDateTimeTo));
-            var filteredArchivedCPEConnectionRecord = (await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<WirelessInterfaceRecord>(EBigDataType.WirelessInterfaceRecord, filteredArchivedBigDataArchives.Select(wira => wira.Id)))
+            var filteredArchivedCPEConnectionRecord = (await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<WirelessInterfaceRecord>(EBigDataType.WirelessInterfaceRecords, filteredArchivedBigDataArchives.Select(wira => wira.Id)))
                                                                     .Where(wir => (minDateTimeFrom == null || wir.ProductionDateTime_Utc >= minDateTimeFrom) &&
                                                                              (maxDateTimeTo == null || wir.ProductionDateTime_Utc <= maxDateTimeTo));
 
@@ -435,11 +435,11 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                                                          && (filterRequestDTO.ToDateTime_Utc == null || rr.ProductionDateTime_Utc <= filterRequestDTO.ToDateTime_Utc));
 
             var filteredArchivedBigDataArchives = _bigDataArchiveBL.GetFilteredBigDataArchives(bda =>
-                                                                                                        bda.DataType == EBigDataType.RoamingRecord
+                                                                                                        bda.DataType == EBigDataType.RoamingRecords
                                                                                                      && (filterRequestDTO.ProductItemId == bda.ProductItemId)
                                                                                                      && (filterRequestDTO.FromDateTime_Utc == null || bda.ToDateTime_Utc > filterRequestDTO.FromDateTime_Utc)
                                                                                                      && (filterRequestDTO.ToDateTime_Utc == null || bda.FromDateTime_Utc < filterRequestDTO.ToDateTime_Utc));
-            var filteredArchivedRoamingRecord = (await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<RoamingRecord>(EBigDataType.RoamingRecord, filteredArchivedBigDataArchives.Select(rra => rra.Id)))
+            var filteredArchivedRoamingRecord = (await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<RoamingRecord>(EBigDataType.RoamingRecords, filteredArchivedBigDataArchives.Select(rra => rra.Id)))
                                                                     .Where(rr => (filterRequestDTO.FromDateTime_Utc == null || rr.ProductionDateTime_Utc >= filterRequestDTO.FromDateTime_Utc) &&
                                                                              (filterRequestDTO.ToDateTime_Utc == null || rr.ProductionDateTime_Utc <= filterRequestDTO.ToDateTime_Utc));
 
@@ -457,7 +457,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         /// </summary>
         public async Task<IEnumerable<RoamingRecordDTO>> GetArchivedRoamingRecordDTOsAsync(int archiveId)
         {
-            var archivedRoamingRecords = await _bigDataArchiveBL.GetArchivedBigDataRecordsAsync<RoamingRecord>(EBigDataType.RoamingRecord, archiveId);
+            var archivedRoamingRecords = await _bigDataArchiveBL.GetArchivedBigDataRecordsAsync<RoamingRecord>(EBigDataType.RoamingRecords, archiveId);
             return archivedRoamingRecords.OrderBy(rr => rr.ProductionDateTime_Utc).Select(rr => GetMappedRoamingRecordDTO(rr));
         }
 
@@ -467,7 +467,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         /// </summary>
         public async Task<IEnumerable<RoamingRecordDTO>> GetMultipleArchivedRoamingRecordDTOsAsync(MultipleItemRequestDTO request)
         {
-            var archivedRoamingRecords = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<RoamingRecord>(EBigDataType.RoamingRecord, request.GetValidIntIds());
+            var archivedRoamingRecords = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<RoamingRecord>(EBigDataType.RoamingRecords, request.GetValidIntIds());
             return archivedRoamingRecords.Select(rr => GetMappedRoamingRecordDTO(rr));
         }
 

@@ -55,7 +55,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             // intersects the requested range. With a request from 10:00 to 12:00, an archive
             // covering 09:00 to 10:30 is kept. The bounds are strict, so an archive ending exactly
             // at 10:00 is skipped.
-            IEnumerable<BigDataArchive> candidatesResult = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => (EBigDataType)bda.DataType == EBigDataType.Applicationlog &&
+            IEnumerable<BigDataArchive> candidatesResult = _bigDataArchiveBL.GetFilteredBigDataArchives(bda => (EBigDataType)bda.DataType == EBigDataType.Wmlogs &&
                                                       bda.ProductId == filterRequestDTO.ProductId &&
                                                       (!filterRequestDTO.FromDateTime_Utc.HasValue ||
                                                           bda.ToDateTime_Utc > filterRequestDTO.FromDateTime_Utc.Value) &&
@@ -63,7 +63,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                                                           bda.FromDateTime_Utc < filterRequestDTO.ToDateTime_Utc.Value)
                                                           );
 
-            IEnumerable<Wmlog> bdaResult = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<Wmlog>(EBigDataType.Applicationlog,
+            IEnumerable<Wmlog> bdaResult = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<Wmlog>(EBigDataType.Wmlogs,
                 candidatesResult.Select(la => la.Id));
 
             IEnumerable<Wmlog> logs = bdaResult;
@@ -80,7 +80,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
 
         public async Task<IEnumerable<WmlogDTO>> GetArchivedWmlogDTOsAsync(int archiveId)
         {
-            IEnumerable<Wmlog> result = await _bigDataArchiveBL.GetArchivedBigDataRecordsAsync<Wmlog>(EBigDataType.Applicationlog, archiveId);
+            IEnumerable<Wmlog> result = await _bigDataArchiveBL.GetArchivedBigDataRecordsAsync<Wmlog>(EBigDataType.Wmlogs, archiveId);
 
             // Records are sorted oldest first, and mapping runs lazily on enumeration, so the
             // mapper must still be usable when the caller iterates.
@@ -91,7 +91,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             // Only ids accepted by GetValidIntIds are passed on. The records from all archives are
             // merged and then sorted by creation time.
-            IEnumerable<Wmlog> result = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<Wmlog>(EBigDataType.Applicationlog, request.GetValidIntIds());
+            IEnumerable<Wmlog> result = await _bigDataArchiveBL.GetMultipleArchivedBigDataRecordsAsync<Wmlog>(EBigDataType.Wmlogs, request.GetValidIntIds());
 
             return result.OrderBy(s => s.CreationDateTime_Utc).Select(wl => _mapper.Map<WmlogDTO>(wl));
         }

@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Communication.Data.InterServiceRequests;
 using Allanor.WaveManager.Communication.Services.InterServices;
-using Allanor.WaveManager.Communication.Services.InterServices.ActionServices;
 using Allanor.WaveManager.Data.Operational.Actions;
 using Allanor.WaveManager.Data.Operational.Contexts;
 

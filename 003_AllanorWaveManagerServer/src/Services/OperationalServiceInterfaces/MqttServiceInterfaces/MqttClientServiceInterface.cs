@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Communication.Data.InterServiceSignals;
-using Allanor.WaveManager.Communication.Data.Mqtt;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Operational.Mqtt;
