@@ -6,6 +6,11 @@ public class Program
 {
     private static void Main(string[] args)
     {
+        // The PostgreSQL contexts store timestamps of unspecified kind, as 006 PostgreSqlBigDataDbContext
+        // says; the switch is process-wide and must be set before Npgsql first runs, which in this
+        // program is the user context (identity), not the big data one.
+        AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+
         // Runs under the Windows service control manager when started as a service; when started
         // from a console it behaves as a normal console host.
         IHostBuilder hostBuilder = Host.CreateDefaultBuilder(args)
