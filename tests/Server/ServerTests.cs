@@ -1,0 +1,173 @@
+using System.Net;
+using System.Net.Http.Json;
+using Allanor.WaveManager.Shared.DTO.Confirmations;
+using Allanor.WaveManager.Shared.DTO.Settings;
+using Allanor.WaveManager.Shared.DTO.Users;
+using Allanor.WaveManager.Shared.Enums;
+using Allanor.WaveManager.Shared.Extensions;
+using Allanor.WaveManager.Tests.Data;
+using Xunit;
+
+namespace Allanor.WaveManager.Tests.Server;
+
+/// <summary>
+/// Requests through the running server program; shares the database collection because the
+/// fixture recreates the user databases.
+/// </summary>
+[Collection(nameof(DatabaseCollection))]
+public class ServerTests : IClassFixture<ServerHostFixture>
+{
+    private readonly ServerHostFixture _host;
+
+    public ServerTests(ServerHostFixture host)
+    {
+        _host = host;
+    }
+
+    private async Task<string> AdminTokenAsync()
+    {
+        // The first administrator is registered once; later calls only log in.
+        UserStatusResponseDTO status = (await _host.Client.GetFromJsonAsync<UserStatusResponseDTO>("api/user/status"))!;
+        if (status.UserStatus != EUserStatus.Initiated)
+            await RegisterAsync("api/user/register/organization", ServerHostFixture.ADMIN, EUserRole.Administrator, null);
+        return (await _host.LoginAsync(ServerHostFixture.ADMIN, ServerHostFixture.PASSWORD)).AccessToken;
+    }
+
+    private async Task<CreateOperationResponseDTO> RegisterAsync(string url, string userName, EUserRole role, string? adminToken)
+    {
+        UserRegisterRequestDTO request = new UserRegisterRequestDTO
+        {
+            UserName = userName, FirstName = "First", LastName = "Last", CompanyName = "Org",
+            Role = role.GetDescription(), Password = ServerHostFixture.PASSWORD, ConfirmPassword = ServerHostFixture.PASSWORD
+        };
+        HttpResponseMessage response = adminToken == null
+            ? await _host.Client.PostAsJsonAsync(url, request)
+            : await _host.Client.SendAsync(_host.Authorized(HttpMethod.Post, url, adminToken, request));
+        return (await response.Content.ReadFromJsonAsync<CreateOperationResponseDTO>())!;
+    }
+
+    [Fact]
+    public async Task FirstAdministratorLogsInRefreshesAndLogsOut()
+    {
+        UserStatusResponseDTO before = (await _host.Client.GetFromJsonAsync<UserStatusResponseDTO>("api/user/status"))!;
+        if (before.UserStatus != EUserStatus.Initiated)
+        {
+            Assert.Equal(EUserStatus.Uninitiated, before.UserStatus);
+            Assert.True((await RegisterAsync("api/user/register/organization", ServerHostFixture.ADMIN, EUserRole.Administrator, null)).IsCreated);
+        }
+        Assert.Equal(EUserStatus.Initiated, (await _host.Client.GetFromJsonAsync<UserStatusResponseDTO>("api/user/status"))!.UserStatus);
+
+        UserLoginResponseDTO login = await _host.LoginAsync(ServerHostFixture.ADMIN, ServerHostFixture.PASSWORD);
+        Assert.True(login.IsLoginSucceed, login.ErrorMessage);
+
+        HttpResponseMessage refreshed = await _host.Client.PostAsJsonAsync("api/user/refreshToken", new UserRefreshTokenRequestDTO { RefreshToken = login.RefreshToken });
+        UserRefreshTokenResponseDTO refresh = (await refreshed.Content.ReadFromJsonAsync<UserRefreshTokenResponseDTO>())!;
+        Assert.True(refresh.IsRefreshed, refresh.ErrorMessage);
+        Assert.False(string.IsNullOrEmpty(refresh.AccessToken));
+
+        HttpResponseMessage logout = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Post, "api/user/logout", refresh.AccessToken,
+            new UserLogoutRequestDTO { UserName = ServerHostFixture.ADMIN, RefreshToken = login.RefreshToken }));
+        Assert.True((await logout.Content.ReadFromJsonAsync<UserLogoutResponseDTO>())!.IsLogoutSucceed);
+
+        // The refresh token of the closed session is no longer known.
+        HttpResponseMessage afterLogout = await _host.Client.PostAsJsonAsync("api/user/refreshToken", new UserRefreshTokenRequestDTO { RefreshToken = login.RefreshToken });
+        Assert.False((await afterLogout.Content.ReadFromJsonAsync<UserRefreshTokenResponseDTO>())!.IsRefreshed);
+    }
+
+    [Fact]
+    public async Task WrongPasswordIsRefusedUntilTheAccountSettingLocksTheUserOut()
+    {
+        string adminToken = await AdminTokenAsync();
+        Assert.True((await RegisterAsync("api/user/register/associated", "viewer.lockout@example.com", EUserRole.Viewer, adminToken)).IsCreated);
+        AccountSettingDTO accountSetting = (await (await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/accountSetting/current", adminToken)))
+            .Content.ReadFromJsonAsync<AccountSettingDTO>())!;
+
+        UserLoginResponseDTO refused = await _host.LoginAsync("viewer.lockout@example.com", "Wrong0!pass");
+        Assert.False(refused.IsLoginSucceed);
+        Assert.Null(refused.AccessToken);
+        for (int attempt = 1; attempt < accountSetting.MaxFailedAccessAttempts; attempt++)
+            refused = await _host.LoginAsync("viewer.lockout@example.com", "Wrong0!pass");
+        Assert.Contains("locked out", refused.ErrorMessage);
+        // Once locked out, even the right password is refused.
+        Assert.False((await _host.LoginAsync("viewer.lockout@example.com", ServerHostFixture.PASSWORD)).IsLoginSucceed);
+    }
+
+    [Fact]
+    public async Task AdministratorUpdatesLocksAndResetsThePasswordOfAUser()
+    {
+        string adminToken = await AdminTokenAsync();
+        const string user = "editor@example.com";
+        Assert.True((await RegisterAsync("api/user/register/associated", user, EUserRole.Editor, adminToken)).IsCreated);
+
+        HttpResponseMessage updated = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Put, "api/user/advancedData", adminToken,
+            new AdvancedUserDataUpdateRequestDTO { UserName = user, FirstName = "Changed", LastName = "Last", CompanyName = "Org", Role = EUserRole.Viewer.GetDescription() }));
+        Assert.True((await updated.Content.ReadFromJsonAsync<UpdateOperationResponseDTO>())!.IsUpdated);
+
+        HttpResponseMessage reset = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Put, "api/user/admin/resetPassword", adminToken,
+            new UserPasswordResetRequestDTO { UserName = user, NewPassword = "N3w!password", ConfirmNewPassword = "N3w!password" }));
+        Assert.True((await reset.Content.ReadFromJsonAsync<UpdateOperationResponseDTO>())!.IsUpdated);
+        Assert.True((await _host.LoginAsync(user, "N3w!password")).IsLoginSucceed);
+
+        HttpResponseMessage locked = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Put, "api/user/lockout", adminToken,
+            new UserLockoutRequestDTO { UserNames = [user], IsLocked = true, LockoutTimeSpan_D = 1 }));
+        Assert.True((await locked.Content.ReadFromJsonAsync<UpdateMultipleOperationResponseDTO>())!.UpdateOperationResponses.Single().IsUpdated);
+        Assert.False((await _host.LoginAsync(user, "N3w!password")).IsLoginSucceed);
+
+        UserDTO stored = (await (await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/user/" + user, adminToken))).Content.ReadFromJsonAsync<UserDTO>())!;
+        Assert.Equal("Changed", stored.FirstName);
+        Assert.Equal(EUserRole.Viewer.GetDescription(), stored.Role);
+        Assert.True(stored.IsLocked);
+    }
+
+    [Fact]
+    public async Task SettingIsUpdatedAndReset()
+    {
+        string adminToken = await AdminTokenAsync();
+        ClientSettingDTO current = (await (await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/clientSetting/current", adminToken)))
+            .Content.ReadFromJsonAsync<ClientSettingDTO>())!;
+        string defaultFooter = current.Footer!;
+        current.Footer = "Changed footer";
+        HttpResponseMessage updated = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Put, "api/clientSetting", adminToken, current));
+        Assert.True((await updated.Content.ReadFromJsonAsync<UpdateOperationResponseDTO>())!.IsUpdated);
+        Assert.Equal("Changed footer", (await (await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/clientSetting/current", adminToken)))
+            .Content.ReadFromJsonAsync<ClientSettingDTO>())!.Footer);
+
+        await _host.Client.SendAsync(_host.Authorized(HttpMethod.Delete, "api/clientSetting/reset", adminToken));
+        Assert.Equal(defaultFooter, (await (await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/clientSetting/current", adminToken)))
+            .Content.ReadFromJsonAsync<ClientSettingDTO>())!.Footer);
+    }
+
+    [Theory]
+    [InlineData("api/accountSetting/current")]
+    [InlineData("api/alarmSetting")]
+    [InlineData("api/collectSetting/current")]
+    [InlineData("api/commandSetting/current")]
+    [InlineData("api/dashboardSetting")]
+    [InlineData("api/discoverySetting/current")]
+    [InlineData("api/notificationSetting/current")]
+    [InlineData("api/group")]
+    [InlineData("api/firmware")]
+    [InlineData("api/referenceConfiguration")]
+    [InlineData("api/update")]
+    [InlineData("api/notification")]
+    [InlineData("api/license/CurrentStatus")]
+    [InlineData("api/catalog")]
+    [InlineData("api/mapView")]
+    [InlineData("api/product")]
+    [InlineData("api/element")]
+    [InlineData("api/wirelessInterface")]
+    [InlineData("api/networkInterface/Status")]
+    [InlineData("api/health")]
+    public async Task ControllerFamilyAnswersThroughItsBusinessLogic(string url)
+    {
+        string adminToken = await AdminTokenAsync();
+        HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, url, adminToken));
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task RequestsWithoutTokenAreRefused()
+    {
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _host.Client.GetAsync("api/product")).StatusCode);
+    }
+}
