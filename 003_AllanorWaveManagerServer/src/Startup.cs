@@ -174,6 +174,9 @@ public class Startup
             services.AddScoped(blTpe);
         }
 
+        // Product export renderer
+        services.AddSingleton<Services.ExportServices.ExportService>();
+
         // Add jwt service
         services.AddSingleton<JwtService>();
 

@@ -1,6 +1,11 @@
 using System.Net;
 using System.Net.Http.Json;
+using Allanor.WaveManager.Data.Models;
+using Allanor.WaveManager.Data.Operational.Contexts;
+using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Allanor.WaveManager.Data.Services.LaunchSettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
+using Allanor.WaveManager.Shared.DTO.Export;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.DTO.Users;
 using Allanor.WaveManager.Shared.Enums;
@@ -163,6 +168,20 @@ public class ServerTests : IClassFixture<ServerHostFixture>
         string adminToken = await AdminTokenAsync();
         HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, url, adminToken));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task ExportListsTheRequestedProducts()
+    {
+        string adminToken = await AdminTokenAsync();
+        OperationalRepository repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = LaunchSettingService.GetClientId() });
+        string id = "P003-" + Guid.NewGuid().ToString("N")[..8];
+        repository.Insert(new Product { Id = id, SerialNumber = "SN-" + id, Model = "AP", ProductLicense = ProductLicense.GetDefaultValue(id) });
+
+        HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Post, "api/export/Products", adminToken,
+            new ExportProductRequestDTO { Eformat = EExportFormat.Csv, WithGroup = false, ProductIds = [id] }));
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("SN-" + id, await response.Content.ReadAsStringAsync());
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Server.Models;
 using Allanor.WaveManager.Server.Services.BusinessLogicServices;
 using Allanor.WaveManager.Shared.DTO.Export;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
@@ -29,23 +28,23 @@ namespace Allanor.WaveManager.Server.Controllers
             {
                 switch (exportProductRequestDTO.Eformat)
                 {
-                    case EExportFormat.HTML:
+                    case EExportFormat.Html:
                         {
                             // GetBuffer returns the whole internal buffer, which can be longer
                             // than the written Length, so the download may carry trailing bytes
                             // past the content.
                             return File(memoryStream.GetBuffer(), "text/html");
                         }
-                    case EExportFormat.CSV:
+                    case EExportFormat.Csv:
                         {
                             return File( memoryStream.GetBuffer(), "text/csv");
                         }
-                    case EExportFormat.EXCEL2007:
+                    case EExportFormat.Excel:
                         {
                             // Spreadsheet MIME type for the Office Open XML (.xlsx) format.
                             return File(memoryStream.GetBuffer(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
                         }
-                    case EExportFormat.ODT:
+                    case EExportFormat.Odt:
                         {
                             // Not implemented yet
                             return null;

@@ -18,4 +18,12 @@ public enum EExportFormat
 
     [Description("HTML")]
     Html = 30,
+    [Description("Excel")]
+    Excel = 31,
+    [Description("JSON")]
+    Json = 32,
+    [Description("XML")]
+    Xml = 33,
+    [Description("ODT")]
+    Odt = 34,
 }

@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Server.Models;
 using Allanor.WaveManager.Server.Services.ExportServices;
 using Allanor.WaveManager.Shared.DTO.Export;
 using Allanor.WaveManager.Shared.Enums;
@@ -15,7 +14,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
     /// <summary>
     /// Organizes product export BL methods
     /// </summary>
-    public class ExportBL : ISingletonBL, IWmBL
+    public class ExportBL : ISingletonBL, IWmBL, IWmServerBL
     {
         readonly IServiceProvider _rootServiceProvider;
         readonly ILogger<ExportBL> _logger;
@@ -67,11 +66,10 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                 MemoryStream? resultStream = null;
                 IEnumerable? enumerable = null;
 
-                // The scope is disposed here, so the product queries must be materialized before
-                // leaving it for the export below to be able to read them.
-                using (var scope = _rootServiceProvider.CreateScope())
+                // ExportBL is registered scoped: its provider is the request scope, whose
+                // ApplicationContext names the client the products belong to.
                 {
-                    var productBL = scope.ServiceProvider.GetService<ProductBL>()!;
+                    var productBL = _rootServiceProvider.GetService<ProductBL>()!;
 
                     if (exportProductRequestDTO.WithGroup)
                     {
@@ -94,7 +92,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                     {
                         case EExportFormat.Html:
                             resultStream = new MemoryStream();
-                            _exportService.HtmlExport(resultStream, enumerable, _clientSettingBL.GetCurrentClientSetting());
+                            _exportService.HtmlExport(resultStream, enumerable, _clientSettingBL.GetCurrentSetting());
                             break;
 
                         case EExportFormat.Csv:

@@ -979,6 +979,13 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         /// The id list is applied inside the query, and the result is materialized so that later
         /// enumeration does not query the repository again.
         /// </summary>
+        internal IEnumerable<Product> GetMultipleGroupedProducts(IEnumerable<string> productIds)
+        {
+            return _repository.IncludeWhere<Product>(product => productIds.Contains(product.Id),
+                q => q.Include(p => p.GroupAssignment)
+                        .ThenInclude(ga => ga.Group));
+        }
+
         internal IEnumerable<Product> GetMultipleProducts(IEnumerable<string> productIds)
         {
             return _repository.Where<Product>(product => productIds.Contains(product.Id)).ToList();

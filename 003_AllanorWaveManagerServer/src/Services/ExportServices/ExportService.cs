@@ -42,17 +42,17 @@ public class ExportedProductData
     [ExportVisibility(false)]
     public string GroupLabel { get; set; }
 
-    public ExportedProductData(Models.Product product)
+    public ExportedProductData(Data.Models.Product product)
     {
         Description = product.Description;
         Firmware = product.FirmwareId;
-        IPAddress = product.IPAddress;
-        Model = product.FirmwareName;
+        IPAddress = product.CurrentStatus?.DefaultIPAddress;
+        Model = product.Model;
         SerialNumber = product.SerialNumber;
         UniqueId = product.Id;
         Version = product.FirmwareVersion;
         // Products with no group are gathered under a fixed label.
-        GroupLabel = product.Group?.Name ?? "Without group";
+        GroupLabel = product.GroupAssignment?.Group?.Name ?? "Without group";
     }
 
 }
@@ -87,17 +87,17 @@ public class ExportService
             }
             switch (format)
             {
-                case EExportFormat.HTML:
-                case EExportFormat.CSV:
+                case EExportFormat.Html:
+                case EExportFormat.Csv:
                     CreateData(format, item, bodyStringBuilder, layoutElements, subHeaders);
                     break;
-                case EExportFormat.undefined:
+                case EExportFormat.None:
                     break;
-                case EExportFormat.JSON:
+                case EExportFormat.Json:
                     break;
-                case EExportFormat.XLSX:
+                case EExportFormat.Excel:
                     break;
-                case EExportFormat.XML:
+                case EExportFormat.Xml:
                     break;
                 default:
                     break;
@@ -118,18 +118,18 @@ public class ExportService
             DescriptionAttribute? desc = p.GetCustomAttribute<DescriptionAttribute>();
             switch (format)
             {
-                case EExportFormat.undefined:
+                case EExportFormat.None:
                     break;
-                case EExportFormat.JSON:
+                case EExportFormat.Json:
                     break;
-                case EExportFormat.XLSX:
+                case EExportFormat.Excel:
                     break;
-                case EExportFormat.XML:
+                case EExportFormat.Xml:
                     break;
-                case EExportFormat.HTML:
+                case EExportFormat.Html:
                     bodyStringBuilder.Append($"<th>{WebUtility.HtmlEncode(desc?.Description ?? p.Name)}</th>");
                     break;
-                case EExportFormat.CSV:
+                case EExportFormat.Csv:
                     bodyStringBuilder.Append($"{desc?.Description ?? p.Name};");
                     break;
                 default:
@@ -152,12 +152,12 @@ public class ExportService
             var g = subHeaders.Dequeue();
             switch (format)
             {
-                case EExportFormat.HTML:
+                case EExportFormat.Html:
                     // The colspan counts every property, hidden ones included, so it can be wider
                     // than the number of visible columns.
                     bodyStringBuilder.Append($"<tr class=\"group\"><td  colspan={props.Length}>{WebUtility.HtmlEncode(g)}</td></tr>");
                     break;
-                case EExportFormat.CSV:
+                case EExportFormat.Csv:
                     // Each CSV group header takes a line of its own.
                     bodyStringBuilder.Append($"{g};"+Environment.NewLine);
                     break;
@@ -166,7 +166,7 @@ public class ExportService
             }
 
         }
-        if (format == EExportFormat.HTML) bodyStringBuilder.Append("<tr>");
+        if (format == EExportFormat.Html) bodyStringBuilder.Append("<tr>");
         foreach (PropertyInfo p in props)
         {
             var value = p.GetValue(elmnt);
@@ -178,18 +178,18 @@ public class ExportService
             var dfa = p.GetCustomAttribute<DisplayFormatAttribute>();
             switch (format)
             {
-                case EExportFormat.undefined:
+                case EExportFormat.None:
                     continue;
-                case EExportFormat.JSON:
+                case EExportFormat.Json:
                     continue;
-                case EExportFormat.XLSX:
+                case EExportFormat.Excel:
                     continue;
-                case EExportFormat.XML:
+                case EExportFormat.Xml:
                     continue;
-                case EExportFormat.HTML:
+                case EExportFormat.Html:
                     CreateDataHtml(dfa, bodyStringBuilder, value);
                     break;
-                case EExportFormat.CSV:
+                case EExportFormat.Csv:
                     CreateDataCsv(dfa, bodyStringBuilder, value);
                     break;
 
@@ -200,19 +200,19 @@ public class ExportService
         }
         switch (format)
         {
-            case EExportFormat.HTML:
+            case EExportFormat.Html:
                 bodyStringBuilder.Append("</tr>");
                 break;
-            case EExportFormat.CSV:
+            case EExportFormat.Csv:
                 bodyStringBuilder.Append(Environment.NewLine);
                 break;
-            case EExportFormat.JSON:
+            case EExportFormat.Json:
                 break;
-            case EExportFormat.XLSX:
+            case EExportFormat.Excel:
                 break;
-            case EExportFormat.XML:
+            case EExportFormat.Xml:
                 break;
-            case EExportFormat.undefined:
+            case EExportFormat.None:
                 break;
             default:
                 break;
@@ -225,7 +225,7 @@ public class ExportService
     /// element. Every token in the template must have a key, or the lookup throws
     /// KeyNotFoundException.
     /// </summary>
-    public void HtmlExport(MemoryStream ms, System.Collections.IEnumerable items, Models.ClientSetting pref)
+    public void HtmlExport(MemoryStream ms, System.Collections.IEnumerable items, Data.Models.ClientSetting pref)
     {
         Dictionary<string, string> layoutElements = new()
         {
@@ -243,7 +243,7 @@ public class ExportService
             // An empty list gets a message in place of the table body, and no Thead is added.
             if (items.Cast<object>().Any())
             {
-                CreateDataRecursive(items, bodyStringBuilder, EExportFormat.HTML, layoutElements);
+                CreateDataRecursive(items, bodyStringBuilder, EExportFormat.Html, layoutElements);
                 var body = bodyStringBuilder.ToString();
                 // Tokens inside the body are replaced before the body itself becomes the Tbody
                 // element.
@@ -286,7 +286,7 @@ public class ExportService
         using var writer = new StreamWriter(ms, Encoding.UTF8);
         var bodyStringBuilder = new StringBuilder();
         Dictionary<string, string> layoutElements = new();
-        CreateDataRecursive(items, bodyStringBuilder, EExportFormat.CSV, layoutElements);
+        CreateDataRecursive(items, bodyStringBuilder, EExportFormat.Csv, layoutElements);
         writer.WriteLine(layoutElements.GetValueOrDefault("Thead"));
         writer.WriteLine(bodyStringBuilder.ToString());
     }
