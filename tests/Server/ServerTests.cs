@@ -11,6 +11,8 @@ using Allanor.WaveManager.Shared.DTO.Users;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Tests.Data;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Server;
@@ -182,6 +184,22 @@ public class ServerTests : IClassFixture<ServerHostFixture>
             new ExportProductRequestDTO { Eformat = EExportFormat.Csv, WithGroup = false, ProductIds = [id] }));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("SN-" + id, await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task ClientAlertHubAcceptsAnAuthenticatedWebSocket()
+    {
+        string adminToken = await AdminTokenAsync();
+        await using HubConnection connection = new HubConnectionBuilder()
+            .WithUrl(new Uri(_host.Client.BaseAddress!, "clientAlertHub"), options =>
+            {
+                options.SkipNegotiation = true;
+                options.Transports = HttpTransportType.WebSockets;
+                options.AccessTokenProvider = () => Task.FromResult<string?>(adminToken);
+            })
+            .Build();
+        await connection.StartAsync();
+        Assert.Equal(HubConnectionState.Connected, connection.State);
     }
 
     [Fact]
