@@ -59,14 +59,16 @@ namespace Allanor.WaveManager.Server.Services.AuthenticationServices
                 {
                     UserId = userId,
                     Value = CreateToken(claims, accessExpiration, GetAccessSecurityKey()),
-                    ExpirationTime_Utc = accessExpiration
+                    ExpirationTime_Utc = accessExpiration,
+                    Type = EJwtType.Access
                 },
                 RefreshToken = new JwtData
                 {
                     UserId = userId,
                     // A random id keeps two refresh tokens issued in the same second apart.
                     Value = CreateToken(new List<Claim> { new Claim(ClaimTypes.NameIdentifier, userId), new Claim(JwtRegisteredClaimNames.Jti, Guid.NewGuid().ToString()) }, refreshExpiration, GetRefreshSecurityKey()),
-                    ExpirationTime_Utc = refreshExpiration
+                    ExpirationTime_Utc = refreshExpiration,
+                    Type = EJwtType.Refresh
                 }
             };
         }
