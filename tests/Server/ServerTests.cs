@@ -172,6 +172,18 @@ public class ServerTests : IClassFixture<ServerHostFixture>
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
     }
 
+    [Theory]
+    [InlineData("api/wmlog/filtered")]
+    [InlineData("api/syslog/filtered")]
+    [InlineData("api/licenseLog/filtered")]
+    [InlineData("api/bigDataArchive/filtered")]
+    public async Task LogAndArchiveFamilyAnswersAFilter(string url)
+    {
+        string adminToken = await AdminTokenAsync();
+        HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Post, url, adminToken, new { }));
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+
     [Fact]
     public async Task ExportListsTheRequestedProducts()
     {
