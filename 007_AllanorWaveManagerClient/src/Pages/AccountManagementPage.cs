@@ -1,7 +1,5 @@
 using Allanor.WaveManager.Client.Components.UserComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
-using Allanor.WaveManager.Shared.DTO.Settings.Users;
-using Allanor.WaveManager.Shared.DTO.Settings.Users.Requests;
 using Allanor.WaveManager.Shared.Enums;
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Authorization;

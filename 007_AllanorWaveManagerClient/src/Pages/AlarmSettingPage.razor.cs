@@ -2,7 +2,6 @@ using Allanor.WaveManager.Client.Components.AlarmSettingComponents;
 using Allanor.WaveManager.Client.Components.AlarmSettingComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Helpers;
-using Allanor.WaveManager.Client.Services.Helpers;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

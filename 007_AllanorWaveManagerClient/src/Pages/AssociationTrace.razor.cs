@@ -16,13 +16,11 @@ using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Client.Services.HttpServices.RecordServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
-using Allanor.WaveManager.Client.Services.SignalRServices;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.SignalR.SharedSignals;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 
 using Microsoft.Extensions.Localization;

@@ -5,7 +5,6 @@ using Allanor.WaveManager.Client.Services.SignalServices;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.SignalR.Client;
-using Microsoft.AspNetCore.SignalR.Common;
 using Microsoft.JSInterop;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Microsoft.Extensions.Localization;

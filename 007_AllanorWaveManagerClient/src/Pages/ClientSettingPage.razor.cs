@@ -13,7 +13,6 @@ using Blazored.Modal.Services;
 using Blazored.Modal;
 using Blazored.Toast.Services;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Exports;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;

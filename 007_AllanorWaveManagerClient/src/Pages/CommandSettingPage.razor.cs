@@ -1,7 +1,6 @@
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
-using Allanor.WaveManager.Client.Services.HttpServicesWebSocket;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.SignalR;

@@ -9,13 +9,11 @@ using Blazored.Toast.Services;
 using Blazored.Modal.Services;
 using Blazored.Modal;
 using Blazored.LocalStorage;
-using Allanor.WaveManager.Client.KeyboardsHelpers;
 using Allanor.WaveManager.Shared.DTO;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
-using Allanor.WaveManager.Client.Services.HttpServices.DashboardServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 
 namespace Allanor.WaveManager.Client.Pages;

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Allanor.WaveManager.Client.Services.StateContainers;
 using Blazored.Modal;
 using System.ComponentModel;
 

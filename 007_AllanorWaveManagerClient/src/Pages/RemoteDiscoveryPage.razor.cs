@@ -12,6 +12,7 @@ using Allanor.WaveManager.Client.Components.RemoteDiscoveryComponents.ViewModel;
 using Allanor.WaveManager.Client.Helpers;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Client.Components.SharedComponents;
+using PageEventArgs = Allanor.WaveManager.Client.Components.SharedComponents.PageEventArgs;
 using Blazored.Toast.Services;
 using Allanor.WaveManager.Shared.DTO.Tools;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;

@@ -5,7 +5,6 @@ using Allanor.WaveManager.Client.Components.RoamingChartComponents;
 using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
-using Allanor.WaveManager.Shared.TCPData;
 using Blazored.Modal;
 using Blazored.Modal.Services;
 using Blazored.Toast.Services;

@@ -9,7 +9,6 @@ using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Models;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using ApexCharts;
 using Microsoft.AspNetCore.Components;

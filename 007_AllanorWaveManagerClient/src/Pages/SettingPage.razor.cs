@@ -2,7 +2,6 @@ using Allanor.WaveManager.Client.Components.SettingComponents;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Client.Services.SignalServices;
-using Allanor.WaveManager.Shared.DTO.Enums;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
@@ -19,7 +18,7 @@ namespace Allanor.WaveManager.Client.Pages
     /// Only editors can open the page; the users, licences and database tabs additionally need the
     /// IsAdministrator policy further down.
     /// </summary>
-    [Authorize(Policy = nameof(TWebAssemblyPolicies.IsEditor))]
+    [Authorize(Policy = "IsEditor")]
     [Route("/setting")]
     [Route("/setting/{SettingTab:int}")]
     public class SettingPage : WMComponentBase, IListener<ClientSettingUpdatedWebAssemblySignal>

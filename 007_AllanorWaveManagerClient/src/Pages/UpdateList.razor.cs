@@ -1,5 +1,3 @@
-using Allanor.WaveManager.Client.Services.StateContainers;
-using Allanor.WaveManager.Shared.DTO.MassUpdate;
 using Allanor.WaveManager.Shared.Enums;
 using Blazored.Modal;
 using Microsoft.AspNetCore.Components;

@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Client.Services.StateContainers;
 using Microsoft.AspNetCore.Components;
 using System.ComponentModel;
 

@@ -8,16 +8,12 @@ using Allanor.WaveManager.Shared.Extensions;
 using Microsoft.JSInterop;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Allanor.WaveManager.Shared.SignalR;
-using Allanor.WaveManager.Shared.Helpers;
 using Enums = Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.DTO.ACCS;
 using System.Web;
 using Allanor.WaveManager.Client.Components.ChartComponents;
 using Allanor.WaveManager.Client.Components.WiFiScanComponents;
 using Allanor.WaveManager.Client.Components.SharedComponents;
-using Allanor.WaveManager.Shared.DTO.CatsSse;
 using Blazored.Toast.Services;
-using Allanor.WaveManager.Client.Models;
 
 namespace Allanor.WaveManager.Client.Pages
 {

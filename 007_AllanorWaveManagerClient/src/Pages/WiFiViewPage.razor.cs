@@ -2,18 +2,12 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Allanor.WaveManager.Client.Components.ChartComponents;
-using Allanor.WaveManager.Client.Services.PageParameters;
-using Allanor.WaveManager.Shared.Authorizations;
 using Microsoft.Extensions.Configuration;
-using Allanor.WaveManager.Client.Services.AuthenticationServices;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.Enums;
 using Microsoft.JSInterop;
-using Allanor.WaveManager.Client.Components.ChartComponents.Options.Bandwidth;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
-using Allanor.WaveManager.Client.Components.CatsSseViewComponents;
-using Allanor.WaveManager.Shared.DTO.CatsSse;
 using Allanor.WaveManager.Shared.SignalR;
 
 namespace Allanor.WaveManager.Client.Pages

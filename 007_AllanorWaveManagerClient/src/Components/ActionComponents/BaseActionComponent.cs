@@ -1,7 +1,6 @@
 using Allanor.WaveManager.Client.Components.ActionComponents.ViewModels;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
-using Allanor.WaveManager.Client.Services.HttpServices.SystemServices;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;

@@ -2,7 +2,6 @@ using Allanor.WaveManager.Client.Components.ActionComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Models.Commands.ManageProducts;
 
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

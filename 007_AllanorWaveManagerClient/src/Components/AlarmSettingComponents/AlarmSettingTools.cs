@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Mappers;
 using System;
 
 

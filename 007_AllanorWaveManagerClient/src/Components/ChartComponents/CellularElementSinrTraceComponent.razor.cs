@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Client.Services.HttpServices.RecordServices;
-using Allanor.WaveManager.Client.Services.LocalizationTools;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.Enums;

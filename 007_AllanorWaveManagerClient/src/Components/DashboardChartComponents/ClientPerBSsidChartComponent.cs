@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Preferences;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
@@ -45,7 +44,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         {
         }
 
-        protected override async Task RefreshChartItemsAsync()
+        protected override async Task RefreshChartItemsAsync(bool mustUpdateRender = true)
         {
             ProductDTO[] products = await _productService.GetCurrentGroupedProductsAsync();
             IEnumerable<string> productIds = products.Select(p => p.UniqueID);

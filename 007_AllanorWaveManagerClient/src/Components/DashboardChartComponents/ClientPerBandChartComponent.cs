@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Preferences;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
@@ -45,7 +44,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         {
         }
 
-        protected override async Task RefreshChartItemsAsync()
+        protected override async Task RefreshChartItemsAsync(bool mustUpdateRender = true)
         {
             // Scope runs product, then element, then function: elements are kept by product id,
             // and functions by element id.

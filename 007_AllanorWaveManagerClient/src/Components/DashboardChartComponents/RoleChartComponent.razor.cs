@@ -110,7 +110,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         /// Refresh product chart items
         /// </summary>
         /// <returns></returns>
-        protected override async Task RefreshChartItemsAsync()
+        protected override async Task RefreshChartItemsAsync(bool mustUpdateRender = true)
         {
             // get current grouped products
             var currentProducts = await _productService.GetCurrentGroupedProductsAsync();

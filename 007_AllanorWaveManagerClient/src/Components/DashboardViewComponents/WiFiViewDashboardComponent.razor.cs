@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Client.Components.DashboardChartComponents;
-using Allanor.WaveManager.Client.Components.Models;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;

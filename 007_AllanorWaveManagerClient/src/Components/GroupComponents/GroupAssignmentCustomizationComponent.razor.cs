@@ -2,7 +2,6 @@ using Allanor.WaveManager.Client.Components.GroupComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Components.SharedProductDataComponents;
 using Allanor.WaveManager.Client.Components.SharedProductDataComponents.ViewModels;
-using Allanor.WaveManager.Client.Services.Abstractions;
 using Allanor.WaveManager.Shared.DTO.Groups;
 using Blazored.Modal;
 using Blazored.Modal.Services;

@@ -6,7 +6,6 @@ using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Client.Services.HttpServices.ReferenceConfigurationServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Contexts;
 using Allanor.WaveManager.Shared.DTO.CustomizableData;
 using Allanor.WaveManager.Shared.DTO.Groups;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;

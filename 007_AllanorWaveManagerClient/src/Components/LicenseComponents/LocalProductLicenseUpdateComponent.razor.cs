@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Client.Components.LicenseComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
-using Allanor.WaveManager.Client.Models;
 using Allanor.WaveManager.Shared.DTO.Licenses;
 using Allanor.WaveManager.Shared.Enums;
 using Microsoft.AspNetCore.Components;
@@ -8,7 +7,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using static Allanor.WaveManager.Client.Components.LicenseComponents.AboutLicenceComponent;
 
 namespace Allanor.WaveManager.Client.Components.LicenseComponents;
 

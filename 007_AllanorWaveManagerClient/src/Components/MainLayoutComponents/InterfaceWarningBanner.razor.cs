@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Client.Services;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
-using global::Allanor.WaveManager.Shared.DTO.Setting;
 using global::Allanor.WaveManager.Shared.Enums;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.SignalR.Client;

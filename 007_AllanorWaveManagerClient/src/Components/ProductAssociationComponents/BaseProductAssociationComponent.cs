@@ -1,17 +1,12 @@
 using Allanor.WaveManager.Client.Components.ProductAssociationComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
-using Allanor.WaveManager.Client.Utils;
-using Allanor.WaveManager.Shared.Network.Products;
 using System;
 using System.Collections.Generic;
-using static Allanor.WaveManager.Client.Utils.ProductAssociationUtils;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Localization;
-using Allanor.WaveManager.Client.Utils.DependencyInjection;
-using static Allanor.WaveManager.Client.Utils.StringUtilityFunctions;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace Allanor.WaveManager.Client.Components.ProductAssociationComponents

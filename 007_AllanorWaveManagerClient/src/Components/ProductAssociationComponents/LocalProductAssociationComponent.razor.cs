@@ -2,7 +2,6 @@ using Allanor.WaveManager.Client.Components.LocalNetworkInterfaceUpdateComponent
 using Allanor.WaveManager.Client.Components.ProductAssociationComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
-using Allanor.WaveManager.Client.Services.HttpServices.ProductServices;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 
 using Allanor.WaveManager.Client.Services.HttpServices.LoggingServices;
-using Allanor.WaveManager.Client.BasicComponents;
 using Allanor.WaveManager.Shared.DTO.Logging;
 using Microsoft.JSInterop;
 using Allanor.WaveManager.Client.Tools;

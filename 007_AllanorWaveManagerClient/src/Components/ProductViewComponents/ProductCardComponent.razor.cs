@@ -1,7 +1,4 @@
 using Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels;
-using Allanor.WaveManager.Client.Services.HttpServices.CollectionService;
-using Allanor.WaveManager.Shared.DTO.Announcements;
-using Allanor.WaveManager.Shared.DTO.Products;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Microsoft.AspNetCore.Components;

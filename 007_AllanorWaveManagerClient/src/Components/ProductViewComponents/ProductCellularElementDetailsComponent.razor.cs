@@ -10,8 +10,6 @@ using System.Threading.Tasks;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
-using Allanor.WaveManager.Shared.Helpers;
-using Allanor.WaveManager.Client.Common;
 
 namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 {

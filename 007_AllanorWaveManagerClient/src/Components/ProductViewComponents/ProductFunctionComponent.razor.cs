@@ -1,7 +1,5 @@
-using Allanor.WaveManager.Client.Components.ProductElementComponents;
 using Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
-using Allanor.WaveManager.Client.Interfaces;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Blazored.Toast.Services;

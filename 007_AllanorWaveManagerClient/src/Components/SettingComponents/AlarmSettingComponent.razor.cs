@@ -5,7 +5,6 @@ using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Groups;
 using Allanor.WaveManager.Shared.DTO.Settings;
-using Allanor.WaveManager.Shared.SignalR.ClientSignals;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Blazored.Modal;
 using Blazored.Modal.Services;

@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Client.Components.PageComponents.About;
 using Allanor.WaveManager.Shared.Extensions;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;

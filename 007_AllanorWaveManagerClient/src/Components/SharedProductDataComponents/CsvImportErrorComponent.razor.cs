@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Client.Attributes;
 using Allanor.WaveManager.Client.Components.SharedProductDataComponents.CsvTools;
-using Allanor.WaveManager.Client.Settings;
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Products;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

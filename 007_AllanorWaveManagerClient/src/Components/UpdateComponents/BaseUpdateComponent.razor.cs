@@ -4,7 +4,6 @@ using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
 using Allanor.WaveManager.Shared.Constants;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
-using Allanor.WaveManager.Shared.DTO.Products;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.DTO.Updates;
 using Allanor.WaveManager.Shared.Enums;
@@ -20,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Allanor.WaveManager.Client.Components.UpdateComponents
 {

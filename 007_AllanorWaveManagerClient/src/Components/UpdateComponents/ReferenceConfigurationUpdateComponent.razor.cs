@@ -13,12 +13,10 @@ using Allanor.WaveManager.Client.Services.HttpServices.ReferenceConfigurationSer
 using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
 using Allanor.WaveManager.Client.Tools;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Products;
 using Allanor.WaveManager.Shared.DTO.ReferenceConfigurations;
 using Allanor.WaveManager.Shared.DTO.Updates;
 using Allanor.WaveManager.Shared.DTO.Updates.RequestDatas;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.GlobalConstants;
 using Allanor.WaveManager.Shared.Tools;
 
 namespace Allanor.WaveManager.Client.Components.UpdateComponents;

@@ -3,7 +3,6 @@ using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;
 using Allanor.WaveManager.Client.Services.HttpServices;
 using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
 using Allanor.WaveManager.Shared.DTO.Updates;
-using Allanor.WaveManager.Shared.Models.Updates;
 using Blazored.Modal;
 using Blazored.Modal.Services;
 using Microsoft.AspNetCore.Components;

@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;
-using Allanor.WaveManager.Client.Managers;
 using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
 using Allanor.WaveManager.Shared.DTO.Updates;
 using Microsoft.AspNetCore.Components;

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;
 using Allanor.WaveManager.Client.Tools;
-using Allanor.WaveManager.Client.Components.CoreComponents;
 
 namespace Allanor.WaveManager.Client.Components.UpdateComponents
 {

@@ -2,7 +2,6 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 {
 	using Allanor.WaveManager.Shared.DTO.Updates;
 	using Allanor.WaveManager.Client.Components;
-	using Allanor.WaveManager.Client.Entities;
 	using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
 	using Allanor.WaveManager.Client.Services.Tools;
 	using Microsoft.AspNetCore.Components;

@@ -1,7 +1,5 @@
 using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;
-using Allanor.WaveManager.Client.Services.HttpServices.ModelServices;
 using Allanor.WaveManager.Shared.DTO;
-using Allanor.WaveManager.Shared.DTO.Models;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.DTO.Updates;
 using Allanor.WaveManager.Shared.Enums;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using Allanor.WaveManager.Client.Components.SharedComponents;
-using Allanor.WaveManager.Client.Services.HttpServices.RealtimeServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Client.Services.Tools;
 using Allanor.WaveManager.Shared.DTO.Confirmations;

@@ -1,7 +1,6 @@
 using Allanor.WaveManager.Client.Components.Component.UserComponents.ViewModel;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Modal;
 using Allanor.WaveManager.Shared.DTO.Users;
 using BlazorDownloadFile;
 using Blazored.Modal;

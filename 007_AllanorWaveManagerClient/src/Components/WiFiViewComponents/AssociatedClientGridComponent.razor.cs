@@ -3,7 +3,6 @@ using Allanor.WaveManager.Client.Components.FilterComponents.FilterEventArgs;
 using Allanor.WaveManager.Client.Components.WiFiViewComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
-using Allanor.WaveManager.Client.Shared;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;

@@ -54,7 +54,7 @@ public class BandwidthPacketsRecordSerieVM : IRecordSerieVM {
 	/// PADDING_BANDWIDTH_PACKETS_VALUE. With values 10 to 30 and a cap of 5, the range becomes 5 to
 	/// 35.
 	/// </summary>
-	public (decimal minimumValue, decimal maximumValue) GetOffsetMinimumMaximumValues() {
+	public (decimal min, decimal max) GetOffsetMinimumMaximumValues() {
 		// Null values are skipped; if every value is null or Datas is empty, Min and Max yield
 		// null and the default bounds are used.
 		var minimumDataValue = Datas.Where(r => r.Value != null).Select(r => r.Value).Min() ?? TraceConstants.MINIMUM_BANDWIDTH_PACKETS_VALUE;
@@ -149,7 +149,7 @@ public class BandwidthSpeedRecordSerieVM : IRecordSerieVM {
 	/// Same padding rule as the packets serie, using the bandwidth speed bounds and cap. With
 	/// values 100 to 100 the spread is zero, so the fixed padding applies, limited by the cap.
 	/// </summary>
-	public (decimal minimumValue, decimal maximumValue) GetOffsetMinimumMaximumValues() {
+	public (decimal min, decimal max) GetOffsetMinimumMaximumValues() {
 		var minimumDataValue = Datas.Where(r => r.Value != null).Select(r => r.Value).Min() ?? TraceConstants.MINIMUM_BANDWIDTH_SPEED_VALUE;
 		var maximumDataValue = Datas.Where(r => r.Value != null).Select(r => r.Value).Max() ?? TraceConstants.MAXIMUM_BANDWIDTH_SPEED_VALUE;
 

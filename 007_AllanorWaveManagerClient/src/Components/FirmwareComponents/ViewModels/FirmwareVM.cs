@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Client.Attributes;
-using Allanor.WaveManager.Client.Validations;
 using Allanor.WaveManager.Shared.DTO.Firmwares;
 using Allanor.WaveManager.Shared.Extensions;
 using Microsoft.Extensions.Localization;

@@ -1,7 +1,5 @@
 using Allanor.WaveManager.Client.Attributes;
-using Allanor.WaveManager.Client.Models;
 using Allanor.WaveManager.Shared.DTO.Logging;
-using Allanor.WaveManager.Shared.DTO.Versionning;
 using Allanor.WaveManager.Shared.Extensions;
 using System.ComponentModel;
 

@@ -1,4 +1,5 @@
 using Allanor.WaveManager.Client.Components.FilterComponents;
+using FilterTag = Allanor.WaveManager.Client.Components.FilterComponents.FilterTag;
 using Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;

@@ -1,6 +1,4 @@
-using Allanor.WaveManager.Client.Enum;
 using Allanor.WaveManager.Client.Helpers;
-using Allanor.WaveManager.Shared.Enum;
 using Allanor.WaveManager.Shared.Extensions;
 using System;
 using System.Collections.Generic;

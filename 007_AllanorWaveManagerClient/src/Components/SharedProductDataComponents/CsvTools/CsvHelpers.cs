@@ -1,4 +1,3 @@
-using Allanor.WaveManager.Client.Enum;
 using Allanor.WaveManager.Shared.Extensions;
 using System;
 using System.Linq;

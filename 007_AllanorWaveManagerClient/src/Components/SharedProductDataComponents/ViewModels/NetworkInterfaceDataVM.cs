@@ -91,7 +91,7 @@ public class NetworkInterfaceDataVM : BaseProductItemDataVM
     public string? IPv6Address { get; set; }
     public bool IsIPv6AddressValid => IPAddressValidityChecker.IsIPv6AddressValid(IPv6Address);
 
-    [CsvField(AllowedValues = $"integer ({MIN_IPV6_PREFIX}-{MAX_IPV6_PREFIX})", SelectionFlagName = nameof(AreIPv6AddressFieldsSelected))]
+    [CsvField(AllowedValues = "integer (1-128)", SelectionFlagName = nameof(AreIPv6AddressFieldsSelected))]
     public int? IPv6PrefixLength { get; set; }
     /// <summary>
     /// The range is inclusive, 1 to 128, and a null prefix is invalid.

@@ -5,7 +5,6 @@ using Allanor.WaveManager.Shared.Enums;
 using Microsoft.Extensions.Localization;
 using System.ComponentModel.DataAnnotations;
 
-using static Allanor.WaveManager.Client.Components.SharedProductDataComponents.ValidationExtensions;
 
 namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents.ViewModels
 {

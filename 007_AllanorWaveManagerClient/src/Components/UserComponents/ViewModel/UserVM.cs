@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Client.Attributes;
-using Allanor.WaveManager.Client.Enums;
 using Allanor.WaveManager.Client.SelectableItems;
 using Allanor.WaveManager.Shared.DTO.Users;
 

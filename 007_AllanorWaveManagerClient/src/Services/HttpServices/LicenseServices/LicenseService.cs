@@ -8,13 +8,11 @@ using Allanor.WaveManager.Shared.DTO.Logging;
 using Allanor.WaveManager.Shared.DTO.Tools;
 using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Shared.DTO.Records;
-using Allanor.WaveManager.Shared.DTO.Installations;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Microsoft.AspNetCore.Components.Forms;
 using System;
 using System.Text.Json;
 using System.Net.Http.Json;
-using Allanor.WaveManager.Shared.CustomAttributes;
 using Allanor.WaveManager.Shared.DTO.Users;
 using Allanor.WaveManager.Shared.SignalR;
 

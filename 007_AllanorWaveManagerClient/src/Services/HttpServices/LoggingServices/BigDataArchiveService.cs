@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Files;
-using Allanor.WaveManager.Shared.DTO.Installations;
 using Allanor.WaveManager.Shared.DTO.Indexed;
 using Allanor.WaveManager.Shared.DTO.Licenses;
 using Allanor.WaveManager.Shared.DTO.Logging;

@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Installations;
 using Allanor.WaveManager.Shared.DTO.Licenses;
 using Allanor.WaveManager.Shared.DTO.Logging;
 using Allanor.WaveManager.Shared.DTO.Multiple;

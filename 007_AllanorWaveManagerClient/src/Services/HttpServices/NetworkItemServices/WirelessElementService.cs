@@ -8,7 +8,6 @@ using Allanor.WaveManager.Shared.DTO.Logging;
 using Allanor.WaveManager.Shared.DTO.Tools;
 using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Shared.DTO.Records;
-using Allanor.WaveManager.Shared.DTO.Installations;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Microsoft.AspNetCore.Components.Forms;
 using System.Text.Json;

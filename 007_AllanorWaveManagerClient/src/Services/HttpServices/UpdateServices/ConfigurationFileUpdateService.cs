@@ -1,13 +1,7 @@
-using Allanor.WaveManager.Client.Components.SettingComponents.DiscoverySettingComponent;
 using Allanor.WaveManager.Client.Components.SharedComponents;
-using Allanor.WaveManager.Client.Services.LocalizerServices;
 using Allanor.WaveManager.Client.Services.SignalServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.GroupDTOs;
-using Allanor.WaveManager.Shared.DTO.ReferenceConfigurationDTOs;
-using Allanor.WaveManager.Shared.DTO.Requests;
 using Allanor.WaveManager.Shared.DTO.Updates;
-using Allanor.WaveManager.Shared.DTO.UsersDTOs;
 using Allanor.WaveManager.Shared.Extensions;
 using System.Net.Http.Json;
 using System.Reflection.Metadata;
