@@ -14,5 +14,10 @@ namespace Allanor.WaveManager.Shared.Enums
         ResetPassword,
         HandleIncompatible,
         ActivateAccount,
+        ChangePasswordByAdmin,
+        CreateOrganisationAccount,
+        Disconnect,
+        PasswordReset,
+        PasswordUpdateRequest,
     }
 }

@@ -23,5 +23,71 @@ public enum EAlarmType
     [Description("Available product storage threshold")]
     AvailableStorageThreshold = 6,
     [Description("Product reboot")]
-    Reboot = 7
+    Reboot = 7,
+    [Description("Certificate Expires")]
+    CertificateExpires = 8,
+    [Description("Component Expires")]
+    ComponentExpires = 9,
+    [Description("Critical Signal Thres Hold")]
+    CriticalSignalThresHold = 10,
+    [Description("Disk Usage")]
+    DiskUsage = 11,
+    [Description("E100 Percent Datalog Playback Status")]
+    E100PercentDatalogPlaybackStatus = 12,
+    [Description("Firmware Changed")]
+    FirmwareChanged = 13,
+    [Description("Health Storage Drop")]
+    HealthStorageDrop = 14,
+    [Description("High Channel Wave Level")]
+    HighChannelWaveLevel = 15,
+    [Description("High License Duration")]
+    HighLicenseDuration = 16,
+    [Description("High Threshold")]
+    HighThreshold = 17,
+    [Description("Inactivity Period")]
+    InactivityPeriod = 18,
+    [Description("License Expired")]
+    LicenseExpired = 19,
+    [Description("License Is About To Expire")]
+    LicenseIsAboutToExpire = 20,
+    [Description("Low Available Storage")]
+    LowAvailableStorage = 21,
+    [Description("Low Channel Wave Level")]
+    LowChannelWaveLevel = 22,
+    [Description("Low Threshold")]
+    LowThreshold = 23,
+    [Description("Major Signal Thres Hold")]
+    MajorSignalThresHold = 24,
+    [Description("Monitor Misses Information")]
+    MonitorMissesInformation = 25,
+    [Description("Monitor Offline")]
+    MonitorOffline = 26,
+    [Description("Network Configuration Changed")]
+    NetworkConfigurationChanged = 27,
+    [Description("None")]
+    None = 28,
+    [Description("PMeasure Above")]
+    PMeasureAbove = 29,
+    [Description("PMeasure Below")]
+    PMeasureBelow = 30,
+    [Description("Product Connection State Monitoring")]
+    ProductConnectionStateMonitoring = 31,
+    [Description("Product Discovered")]
+    ProductDiscovered = 32,
+    [Description("Product High Level Signal Monitoring")]
+    ProductHighLevelSignalMonitoring = 33,
+    [Description("Product License Is About To Expire")]
+    ProductLicenseIsAboutToExpire = 34,
+    [Description("Product Low Level Signal Monitoring")]
+    ProductLowLevelSignalMonitoring = 35,
+    [Description("Sensor Product Offline")]
+    SensorProductOffline = 36,
+    [Description("Signal Disconnected")]
+    SignalDisconnected = 37,
+    [Description("Subscription Expiration")]
+    SubscriptionExpiration = 38,
+    [Description("Subscription Product Expiration")]
+    SubscriptionProductExpiration = 39,
+    [Description("Telemetry Down Monitoring")]
+    TelemetryDownMonitoring = 40,
 }

@@ -38,6 +38,8 @@ namespace Allanor.WaveManager.Shared.Enums
         Wmlogs = 101,
         [Description("License logs")]
         [TypedBigDataColor("#3342ff")]
-        LicenseLogs = 102
+        LicenseLogs = 102,
+        [Description("ALL")]
+        ALL = 103,
     }
 }

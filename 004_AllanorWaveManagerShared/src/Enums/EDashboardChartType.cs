@@ -18,4 +18,10 @@ public enum EDashboardChartType
     Bar = 2,
     [Description("Radar")]
     Radar = 3,
+    [Description("Histogram")]
+    Histogram = 4,
+    [Description("Line")]
+    Line = 5,
+    [Description("Radial")]
+    Radial = 6,
 }

@@ -74,4 +74,8 @@ public enum EDashboardSettingType
     [DashboardView(nameof(EDashboardViewType.License))]
     [DashboardColumnGrid("col-12")]
     LicenseState = 200,
+    [Description("Device State")]
+    DeviceState = 201,
+    [Description("Role")]
+    Role = 202,
 }

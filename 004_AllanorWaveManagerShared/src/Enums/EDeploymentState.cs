@@ -24,4 +24,6 @@ public enum EDeploymentState
 
     [Description("Error")]
     Error = 6,
+    [Description("Deployed")]
+    Deployed = 7,
 }

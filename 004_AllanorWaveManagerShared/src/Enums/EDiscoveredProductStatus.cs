@@ -15,4 +15,6 @@ public enum EDiscoveredProductStatus
 
     [Description("Has IP Conflict")]
     HasIPConflict = 3,
+    [Description("Ok")]
+    Ok = 4,
 }

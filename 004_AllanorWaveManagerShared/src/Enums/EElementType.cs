@@ -21,4 +21,10 @@ public enum EElementType
 
     [Description("GNSS")]
     Gnss = 4,
+    [Description("Network Interface")]
+    NetworkInterface = 5,
+    [Description("Network Interface Physical Interface")]
+    NetworkInterfacePhysicalInterface = 6,
+    [Description("Radio")]
+    Radio = 7,
 }

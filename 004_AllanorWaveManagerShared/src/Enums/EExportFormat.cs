@@ -18,4 +18,6 @@ public enum EExportFormat
 
     [Description("HTML")]
     Html = 30,
+    [Description("Excel")]
+    Excel = 31,
 }

@@ -12,4 +12,6 @@ public enum EGnssState
 
     [Description("Valid")]
     Valid = 1,
+    [Description("Last Known")]
+    LastKnown = 2,
 }

@@ -6,5 +6,7 @@ namespace Allanor.WaveManager.Shared.Enums;
 public enum EGroupAssignmentTargetType
 {
     Product = 1,
-    PendingProduct = 2
+    PendingProduct = 2,
+    Wave = 3,
+    Waveconfig = 4,
 }

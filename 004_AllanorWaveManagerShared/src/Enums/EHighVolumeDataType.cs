@@ -12,4 +12,6 @@ public enum EHighVolumeDataType
 
     [Description("Syslogs")]
     Syslogs = 2,
+    [Description("Site Survey")]
+    SiteSurvey = 3,
 }

@@ -14,5 +14,11 @@ public enum ELicenseLevel
     Basic = 1,
 
     [Description("Advanced level")]
-    Advanced = 3
+    Advanced = 3,
+    [Description("Enterprise")]
+    Enterprise = 4,
+    [Description("None")]
+    None = 5,
+    [Description("PREMIUM LEVEL")]
+    PREMIUM_LEVEL = 6,
 }

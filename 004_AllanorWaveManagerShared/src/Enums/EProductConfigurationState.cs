@@ -18,4 +18,14 @@ public enum EProductConfigurationState
 
     [Description("Warning configuration")]
     HasWarningState = 4,
+    [Description("Missing Allowed Country")]
+    MissingAllowedCountry = 8,
+    [Description("Missing Regulatory Database File")]
+    MissingRegulatoryDatabaseFile = 16,
+    [Description("No State")]
+    NoState = 32,
+    [Description("Not Configured")]
+    NotConfigured = 64,
+    [Description("Not Defined")]
+    NotDefined = 128,
 }

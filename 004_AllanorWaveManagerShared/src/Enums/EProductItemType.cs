@@ -28,4 +28,8 @@ public enum EProductItemType
 
     [Description("Network Interface")]
     NetworkInterface = 6,
+    [Description("Element")]
+    Element = 7,
+    [Description("Network Interface Physical Interface")]
+    NetworkInterfacePhysicalInterface = 8,
 }

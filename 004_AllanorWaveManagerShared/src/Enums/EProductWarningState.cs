@@ -28,4 +28,8 @@ public enum EProductWarningState
 
     [Description("The deployment is incoherent")]
     DeploymentIncoherency = 16,
+    [Description("Deployment Requested")]
+    DeploymentRequested = 32,
+    [Description("No Warning State")]
+    NoWarningState = 64,
 }

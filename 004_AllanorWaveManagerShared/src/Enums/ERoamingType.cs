@@ -39,4 +39,6 @@ public enum ERoamingType
 
     [Description("Unknown")]
     Unknown = -1,
+    [Description("Link")]
+    Link = 10,
 };

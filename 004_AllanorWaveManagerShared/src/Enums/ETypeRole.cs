@@ -21,6 +21,30 @@ namespace Allanor.WaveManager.Shared.Enums {
         Repeater,
 
         [Description("Isolating Access Point")]
-        AccessPointIsolated
+        AccessPointIsolated,
+        [Description("Alone")]
+        Alone = 1,
+        [Description("As Client")]
+        AsClient = 2,
+        [Description("Is Isolating AP")]
+        IsIsolatingAP = 3,
+        [Description("Master")]
+        Master = 4,
+        [Description("Master Mesh")]
+        MasterMesh = 5,
+        [Description("Probe Master")]
+        ProbeMaster = 6,
+        [Description("Range Extender")]
+        RangeExtender = 7,
+        [Description("Relay")]
+        Relay = 8,
+        [Description("Sensor")]
+        Sensor = 9,
+        [Description("Sensor Bridge")]
+        SensorBridge = 10,
+        [Description("Station")]
+        Station = 11,
+        [Description("Station Shared")]
+        StationShared = 12,
     }
 }

@@ -24,7 +24,11 @@ public enum EUpdateFilterConditionalOperator
     GreaterThan = 4,
 
     [Description("Less Than")]
-    LessThan = 5
+    LessThan = 5,
+    [Description("Equals Ignore Case")]
+    EqualsIgnoreCase = 6,
+    [Description("Or")]
+    Or = 7,
 }
 
 /// <summary>

@@ -28,4 +28,22 @@ public enum EUpdateStatus
 
     [Description("Cancelled")]
     Cancelled = 6,
+    [Description("Aborted")]
+    Aborted = 7,
+    [Description("All")]
+    All = 8,
+    [Description("Ended")]
+    Ended = 9,
+    [Description("Error")]
+    Error = 10,
+    [Description("Failed")]
+    Failed = 11,
+    [Description("Pending")]
+    Pending = 12,
+    [Description("Retry")]
+    Retry = 13,
+    [Description("Succeeded")]
+    Succeeded = 14,
+    [Description("Success")]
+    Success = 15,
 }

@@ -32,5 +32,7 @@ public enum EUpdateWirelessInterfaceFilterKey
     /// WirelessElementLabel is 8, after the other keys, not next to WirelessElementName at 4.
     /// </summary>
     [Description("Wireless Element Label")]
-    WirelessElementLabel = 8
+    WirelessElementLabel = 8,
+    [Description("Element Label")]
+    ElementLabel = 9,
 }

@@ -15,4 +15,6 @@ public enum EUserRole
 
     [Description("Viewer")]
     Viewer = 3,
+    [Description("Operator")]
+    Operator = 4,
 }

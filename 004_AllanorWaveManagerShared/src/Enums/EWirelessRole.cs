@@ -24,7 +24,15 @@ namespace Allanor.WaveManager.Shared.Enums
         [Description("Isolating Access Point")]
         IsolatingAccessPoint = 8,
         [Description("SRCC")]
-        SRCC = 10
+        SRCC = 10,
+        [Description("Access Point VAP")]
+        AccessPointVAP = 11,
+        [Description("Station")]
+        Station = 12,
+        [Description("Wds Master")]
+        WdsMaster = 13,
+        [Description("Work Group Bridge")]
+        WorkGroupBridge = 14,
     }
 
     /// <summary>

@@ -131,7 +131,7 @@ public class AssociationTracePage : WMComponentBase
         /*******************************************************/
 
         _isLive = true; //by default display is live.
-        _rangeDateSelector = EChartDateTimeRange.FIFTEEN_MINUTES;
+        _rangeDateSelector = EChartDateTimeRange.Next15Minutes;
 
         /*******************************************************/
         /* Apex Chart Associations                             */

@@ -129,16 +129,16 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
             case EDashboardSettingType.Role:
                 _modalService.Show<Components.DashboardChartComponents.RoleChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerSsid:
+            case EDashboardSettingType.AssociatedClientPerSsid:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerSsidChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerChannel:
+            case EDashboardSettingType.AssociatedClientPerChannel:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerChannelChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerBand:
+            case EDashboardSettingType.AssociatedClientPerFrequencyBand:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerBandChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerBSsid:
+            case EDashboardSettingType.AssociatedClientPerBSsid:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerBSsidChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
         }
@@ -164,10 +164,10 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
     {
         EDashboardSettingType.ProductState => typeof(Components.DashboardChartComponents.ProductStateChartComponent),
         EDashboardSettingType.Role => typeof(Components.DashboardChartComponents.RoleChartComponent),
-        EDashboardSettingType.ClientPerSsid => typeof(Components.DashboardChartComponents.ClientPerSsidChartComponent),
-        EDashboardSettingType.ClientPerChannel => typeof(Components.DashboardChartComponents.ClientPerChannelChartComponent),
-        EDashboardSettingType.ClientPerBand => typeof(Components.DashboardChartComponents.ClientPerBandChartComponent),
-        EDashboardSettingType.ClientPerBSsid => typeof(Components.DashboardChartComponents.ClientPerBSsidChartComponent),
+        EDashboardSettingType.AssociatedClientPerSsid => typeof(Components.DashboardChartComponents.ClientPerSsidChartComponent),
+        EDashboardSettingType.AssociatedClientPerChannel => typeof(Components.DashboardChartComponents.ClientPerChannelChartComponent),
+        EDashboardSettingType.AssociatedClientPerFrequencyBand => typeof(Components.DashboardChartComponents.ClientPerBandChartComponent),
+        EDashboardSettingType.AssociatedClientPerBSsid => typeof(Components.DashboardChartComponents.ClientPerBSsidChartComponent),
         _ => null
     };
 

@@ -67,7 +67,7 @@ namespace Allanor.WaveManager.Client.Pages
         {
             // Every SNMPv3 field is gated on this flag. When the version is not VERSION3, the
             // user, algorithm and passphrase inputs are rendered disabled.
-            get { return _currentDiscoverySetting!.SnmpVersion == ESnmpVersion.VERSION3; }
+            get { return _currentDiscoverySetting!.SnmpVersion == ESnmpVersion.Version3; }
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Allanor.WaveManager.Client.Pages
         {
             // Authentication needs SNMPv3 and any security level other than SECURITY_NO_LEVEL.
             // Both the authentication algorithm and its passphrase follow this flag.
-            get { return _isSecurityEnabled && _currentDiscoverySetting!.SnmpSecurityLevel != ESnmpSecurityLevel.SECURITY_NO_LEVEL; }
+            get { return _isSecurityEnabled && _currentDiscoverySetting!.SnmpSecurityLevel != ESnmpSecurityLevel.None; }
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace Allanor.WaveManager.Client.Pages
         {
             // Encryption is enabled only for SNMPv3 at SECURITY_AUTH_PRIV_LEVEL. For example,
             // VERSION3 with authentication but no privacy leaves the privacy fields disabled.
-            get { return _isSecurityEnabled && _currentDiscoverySetting!.SnmpSecurityLevel == ESnmpSecurityLevel.SECURITY_AUTH_PRIV_LEVEL; }
+            get { return _isSecurityEnabled && _currentDiscoverySetting!.SnmpSecurityLevel == ESnmpSecurityLevel.EncryptionAuthentication; }
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Allanor.WaveManager.Client.Pages
             // Each refresh overwrites the loaded security level with SECURITY_AUTH_PRIV_LEVEL.
             // Under SNMPv3 this means every authentication and privacy field starts out enabled,
             // whatever the server returned.
-            _currentDiscoverySetting.SnmpSecurityLevel = ESnmpSecurityLevel.SECURITY_AUTH_PRIV_LEVEL;
+            _currentDiscoverySetting.SnmpSecurityLevel = ESnmpSecurityLevel.EncryptionAuthentication;
             // Reloading from the server discards any pending edits, so the Save button goes back
             // to its plain style.
             _isSettingUpdated = false;
@@ -300,7 +300,7 @@ namespace Allanor.WaveManager.Client.Pages
                 _currentDiscoverySetting.SnmpVersion,
                 value => _currentDiscoverySetting!.SnmpVersion = value,
                 () => _currentDiscoverySetting!.SnmpVersion,
-                version => version != ESnmpVersion.VERSION2);
+                version => version != ESnmpVersion.Version2);
 
             RenderTextField(builder, 15, "inputSnmpReadCommunity", "SNMP read community", null, null,
                 _currentDiscoverySetting.SnmpReadCommunity,

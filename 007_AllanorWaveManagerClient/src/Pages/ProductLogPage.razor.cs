@@ -120,7 +120,7 @@ namespace Allanor.WaveManager.Client.Pages
             {
                 this.BuildSyslogView(builder);
             }
-            else if (ProductLogType == (int)EProductLogType.Wmlog)
+            else if (ProductLogType == (int)EProductLogType.WmLog)
             {
                 this.BuildWmlogView(builder);
             }
@@ -165,7 +165,7 @@ namespace Allanor.WaveManager.Client.Pages
             }
 
             builder.OpenComponent<BigDataArchiveGridComponent<SyslogDTO>>(15);
-            builder.AddComponentParameter(16, "DataType", EBigDataType.Syslog);
+            builder.AddComponentParameter(16, "DataType", EBigDataType.Syslogs);
             builder.AddComponentParameter(17, "ProductId", ProductId);
             builder.AddComponentParameter(18, "Description", this._localize["Syslog archives"].Value);
             builder.AddComponentParameter(19, "ViewStoredBigDataArchiveDataRequested",
@@ -189,7 +189,7 @@ namespace Allanor.WaveManager.Client.Pages
             }
 
             builder.OpenComponent<BigDataArchiveGridComponent<WmlogDTO>>(24);
-            builder.AddComponentParameter(25, "DataType", EBigDataType.Wmlog);
+            builder.AddComponentParameter(25, "DataType", EBigDataType.Wmlogs);
             builder.AddComponentParameter(26, "ProductId", ProductId);
             builder.AddComponentParameter(27, "Description", this._localize["WaveManager log archives"].Value);
             builder.AddComponentParameter(28, "ViewStoredBigDataArchiveDataRequested",

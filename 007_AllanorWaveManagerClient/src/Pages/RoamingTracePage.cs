@@ -100,7 +100,7 @@ namespace Allanor.WaveManager.Client.Pages
             }
 
             builder.OpenComponent<BigDataArchiveGridComponent<RoamingRecordDTO>>(14);
-            builder.AddComponentParameter(15, "DataType", EBigDataType.Roaming);
+            builder.AddComponentParameter(15, "DataType", EBigDataType.RoamingRecords);
             builder.AddComponentParameter(16, "ProductId", ProductId);
             // Limits the archive list to roaming archives for this product and wireless interface.
             builder.AddComponentParameter(17, "ProductItemId", (int?)WirelessInterfaceId);

@@ -149,7 +149,7 @@ namespace Allanor.WaveManager.Client.Pages
             _isLive = true;
             // The page always opens live on a fifteen-minute window with roaming details off,
             // whatever was shown before.
-            _rangeDateSelector = EChartDateTimeRange.FifteenMinutes;
+            _rangeDateSelector = EChartDateTimeRange.Next15Minutes;
             _isRoamingDisplayEnabled = false;
             _isRoamingZonesEnabled = false;
 

@@ -108,7 +108,7 @@ namespace Allanor.WaveManager.Client.Pages
                 _apTraceInvolvedItems.Add(new TraceInvolvedItem()
                 {
                     ProductItemId = apWirelessInterface.Id,
-                    ProductItemType = EProductItemType.WirelessINterface,
+                    ProductItemType = EProductItemType.WirelessInterface,
                     ProductItemDescription = $"{apWirelessElement?.Label ?? "WiFi"} - {apWirelessInterface.Ssid}"
                 });
             }

@@ -33,9 +33,9 @@ namespace Allanor.WaveManager.Client.Tools
                 {
                     switch (format)
                     {
-                        case EExportFormat.CSV:
-                        case EExportFormat.PDF:
-                        case EExportFormat.HTML:
+                        case EExportFormat.Csv:
+                        case EExportFormat.Pdf:
+                        case EExportFormat.Html:
                             CreateData(format, item, bodyStringBuilder, layoutElements, subHeaders);
                             break;
                     }
@@ -62,11 +62,11 @@ namespace Allanor.WaveManager.Client.Tools
                 var desc = prop.GetCustomAttribute<DescriptionAttribute>();
                 switch (format)
                 {
-                    case EExportFormat.PDF:
-                    case EExportFormat.HTML:
+                    case EExportFormat.Pdf:
+                    case EExportFormat.Html:
                         headerStringBuilder.Append($"<th>{WebUtility.HtmlEncode(desc?.Description ?? prop.Name)}</th>");
                         break;
-                    case EExportFormat.CSV:
+                    case EExportFormat.Csv:
                         // CSV header text is not escaped; a ';' inside a description shifts the
                         // columns.
                         headerStringBuilder.Append($"{desc?.Description ?? prop.Name};");
@@ -97,13 +97,13 @@ namespace Allanor.WaveManager.Client.Tools
                 var subheader = subHeaders.Dequeue();
                 switch (format)
                 {
-                    case EExportFormat.PDF:
-                    case EExportFormat.HTML:
+                    case EExportFormat.Pdf:
+                    case EExportFormat.Html:
                         // The colspan counts every property, including hidden ones.
                         bodyStringBuilder.Append($"<tr class=\"group\"><td  colspan={propsElmnt.Length}>{WebUtility.HtmlEncode(subheader)}</td></tr>");
                         break;
 
-                    case EExportFormat.CSV:
+                    case EExportFormat.Csv:
                         bodyStringBuilder.Append(subheader + ";" + Environment.NewLine);
                         break;
                 }
@@ -111,7 +111,7 @@ namespace Allanor.WaveManager.Client.Tools
 
             // The opening <tr> is written only for HTML, while the closing </tr> below is written
             // for both PDF and HTML.
-            if (format == EExportFormat.HTML) bodyStringBuilder.Append("<tr>");
+            if (format == EExportFormat.Html) bodyStringBuilder.Append("<tr>");
 
             foreach (var prop in propsElmnt)
             {
@@ -122,12 +122,12 @@ namespace Allanor.WaveManager.Client.Tools
 
                 switch (format)
                 {
-                    case EExportFormat.PDF:
-                    case EExportFormat.HTML:
+                    case EExportFormat.Pdf:
+                    case EExportFormat.Html:
                         CreateDataHtml(dfa, bodyStringBuilder, value);
                         break;
 
-                    case EExportFormat.CSV:
+                    case EExportFormat.Csv:
                         CreateDataCsv(dfa, bodyStringBuilder, value);
                         break;
                 }
@@ -135,12 +135,12 @@ namespace Allanor.WaveManager.Client.Tools
 
             switch (format)
             {
-                case EExportFormat.PDF:
-                case EExportFormat.HTML:
+                case EExportFormat.Pdf:
+                case EExportFormat.Html:
                     bodyStringBuilder.Append("</tr>");
                     break;
 
-                case EExportFormat.CSV:
+                case EExportFormat.Csv:
                     bodyStringBuilder.Append(Environment.NewLine);
                     break;
             }
@@ -269,7 +269,7 @@ namespace Allanor.WaveManager.Client.Tools
                 // replacement below relies on this branch, which is why "Thead" is added here.
                 if (items.Cast<object>().Any())
                 {
-                    CreateDataRecursive(items, bodyStringBuilder, EExportFormat.HTML, layoutElements);
+                    CreateDataRecursive(items, bodyStringBuilder, EExportFormat.Html, layoutElements);
                     var tbody = bodyStringBuilder.ToString();
                     // Placeholders written into cell text are replaced too; a name that is not in
                     // the dictionary throws KeyNotFoundException.
@@ -328,7 +328,7 @@ namespace Allanor.WaveManager.Client.Tools
             {
                 var bodyStringBuilder = new StringBuilder();
                 var layoutElements = new Dictionary<string, string>();
-                CreateDataRecursive(items, bodyStringBuilder, EExportFormat.CSV, layoutElements);
+                CreateDataRecursive(items, bodyStringBuilder, EExportFormat.Csv, layoutElements);
                 // With no rows there is no header, and an empty line is written instead.
                 writer.WriteLine(layoutElements.GetValueOrDefault("Thead"));
                 writer.WriteLine(bodyStringBuilder.ToString());

@@ -44,7 +44,7 @@ public abstract partial class BaseUpdateStatusActionComponent : BaseActionCompon
             IEnumerable<ProductActionVM> selectedProducts = _productActionVMs.Where(p => p.IsSelected);
             if (selectedProducts.Any())
             {
-                if (selectedProducts.Any(p => p.State != EProductState.ONLINE))
+                if (selectedProducts.Any(p => p.State != EProductState.Online))
                 {
                     _toastService.ShowWarning(_localize["Please select only online products"]);
                     return;

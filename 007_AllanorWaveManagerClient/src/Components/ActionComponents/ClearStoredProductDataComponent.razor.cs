@@ -39,7 +39,7 @@ public partial class ClearStoredProductDataComponent : BaseActionComponent
         { 
             switch(eBigDataType)
             {
-                case EBigDataType.NONE:
+                case EBigDataType.None:
                     break;
                 case EBigDataType.ALL:
                     break;

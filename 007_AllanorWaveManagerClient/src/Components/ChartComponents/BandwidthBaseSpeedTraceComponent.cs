@@ -42,7 +42,7 @@ public abstract class BandwidthBaseSpeedTraceComponent : BaseTraceComponent
         var productElements = await _elementService.GetFilteredProductItemsAPI(productId);
 		// Wifi elements are added before LAN elements and wireless interfaces, so the result keeps
 		// that order.
-		foreach(var productElement in productElements.Where(e => e.Type == EElementType.Wifi))
+		foreach(var productElement in productElements.Where(e => e.Type == EElementType.Wireless))
 		{
 			//if the current element is associated to a network interface
 			if(productNetworkInterfaceAssociatedNames.Contains(productElement.Name))
@@ -57,7 +57,7 @@ public abstract class BandwidthBaseSpeedTraceComponent : BaseTraceComponent
 		}
 
         //treat lan elements
-        foreach(var productElement in productElements.Where(e => e.Type == EElementType.Lan))
+        foreach(var productElement in productElements.Where(e => e.Type == EElementType.Ethernet))
         {
             //if the current element is associated to a network interface
             if(productNetworkInterfaceAssociatedNames.Contains(productElement.Name))

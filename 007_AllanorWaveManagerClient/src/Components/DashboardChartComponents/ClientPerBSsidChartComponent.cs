@@ -52,7 +52,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             IEnumerable<int> functionIds = elements.Select(e => e.Id);
             List<DashboardChartItem> chartItems =
                 (await _functionService.GetFilteredItemsAsync(function => functionIds.Contains(function.ElementId))).ToList()
-                    .Where(p => p.Role == ETypeRole.Ap || p.Role == ETypeRole.Mesh)
+                    .Where(p => p.Role == ETypeRole.AccessPoint || p.Role == ETypeRole.Mesh)
                     .ToList()
                     .GroupBy(f => f.BSsid ?? _localize["Unknown"].Value)
                     .Select(fg => new DashboardChartItem()

@@ -55,7 +55,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             // A function is kept only when its role is Ap or Mesh, so other roles never add to any
             // band.
             List<FunctionDTO> functions = (await _functionService.GetFilteredItemsAsync(function => functionIds.Contains(function.ElementId))).ToList()
-                    .Where(p => p.Role == ETypeRole.Ap || p.Role == ETypeRole.Mesh).ToList();
+                    .Where(p => p.Role == ETypeRole.AccessPoint || p.Role == ETypeRole.Mesh).ToList();
 
             List<DashboardChartItem> formattedChartItems = new();
             functions.ForEach(functions =>

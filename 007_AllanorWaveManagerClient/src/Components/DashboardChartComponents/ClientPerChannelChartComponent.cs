@@ -65,7 +65,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             IEnumerable<int> functionIds = elements.Select(e => e.Id);
             List<FunctionDTO> functions =
                 (await _functionService.GetFilteredItemsAsync(function => functionIds.Contains(function.ElementId))).ToList()
-                    .Where(p => p.Role == ETypeRole.Ap || p.Role == ETypeRole.Mesh)
+                    .Where(p => p.Role == ETypeRole.AccessPoint || p.Role == ETypeRole.Mesh)
                     .ToList();
 
             List<DashboardChartItem> formattedChartItems = new();

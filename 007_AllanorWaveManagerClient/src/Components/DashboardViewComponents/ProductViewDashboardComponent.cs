@@ -35,19 +35,19 @@ namespace Allanor.WaveManager.Client.Components.DashboardViewComponents
             {
                 var type = dashboardSettingDTO.Type;
                 switch (type) {
-                    case EDashboardSettingType.Product_State:
+                    case EDashboardSettingType.ProductState:
                         builder.OpenComponent(0, typeof(ProductStateChartComponent));
                         break;
-                    case EDashboardSettingType.Product_Configuration_State:
+                    case EDashboardSettingType.ProductConfigurationState:
                         builder.OpenComponent(0, typeof(ProductConfigurationStateChartComponent));
                         break;
-                    case EDashboardSettingType.Product_License_Level:
+                    case EDashboardSettingType.ProductLicenseLevel:
                         builder.OpenComponent(0, typeof(ProductLicenseLevelChartComponent));
                         break;
-                    case EDashboardSettingType.Product_Firmware_Version:
+                    case EDashboardSettingType.FirmwareVersion:
                         builder.OpenComponent(0, typeof(FirmwareVersionChartComponent));
                         break;
-                    case EDashboardSettingType.Product_Wifi_Roles:
+                    case EDashboardSettingType.WiFiRoles:
                     default:
                         builder.OpenComponent(0, typeof(ProductWiFiRoleChartComponent));
                         break;

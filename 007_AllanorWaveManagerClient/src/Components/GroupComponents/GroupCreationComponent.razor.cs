@@ -41,7 +41,7 @@ public partial class GroupCreationComponent
         _firmwares = firmwares.ToList();
 
         var templates = await _referenceConfigurationService.GetFilteredItemsAsync(rc =>
-            rc.Type == Shared.Enums.EReferenceConfigurationType.ReferenceConfigurationTemplate);
+            rc.Type == Shared.Enums.EReferenceConfigurationType.ConfigurationTemplate);
         _referenceConfigurationTemplates = templates.ToList();
 
         var groupDTO = new GroupDTO();

@@ -53,7 +53,7 @@ public partial class GroupUpdateComponent : ComponentBase
         FirmwareDTO[] firmwares = await _firmwareService.GetAllItemsAsync();
         _firmwares = firmwares.ToList();
         
-        ReferenceConfigurationDTO[] referenceConfigurations = await _referenceConfigurationService.GetFilteredItemsAsync(rc => rc.Type == Shared.Enums.EReferenceConfigurationType.Template);
+        ReferenceConfigurationDTO[] referenceConfigurations = await _referenceConfigurationService.GetFilteredItemsAsync(rc => rc.Type == Shared.Enums.EReferenceConfigurationType.ConfigurationTemplate);
         _referenceConfigurationTemplates = referenceConfigurations.ToList();
 
         // Edits go to a copy, so the caller's GroupVM stays unchanged if the dialog is closed

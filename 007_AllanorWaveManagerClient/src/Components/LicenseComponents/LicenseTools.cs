@@ -40,11 +40,11 @@ namespace Allanor.WaveManager.Client.Components.LicenseComponents
         {
             switch (licenseLevel)
             {
-                case ELicenseLevel.ADVANCED:
+                case ELicenseLevel.Advanced:
                     return ADVANCED_LICENSE_LEVEL_ICON;
-                case ELicenseLevel.BASIC:
+                case ELicenseLevel.Basic:
                     return BASIC_LICENSE_LEVEL_ICON;
-                case ELicenseLevel.INACTIVE:
+                case ELicenseLevel.Inactive:
                 default:
                      return INACTIVE_LICENSE_LEVEL_ICON;
             }
@@ -58,11 +58,11 @@ namespace Allanor.WaveManager.Client.Components.LicenseComponents
         {
             switch (licenseLevel)
             {
-                case ELicenseLevel.ADVANCED:
+                case ELicenseLevel.Advanced:
                     return ADVANCED_LICENSE_LEVEL_COLOR;
-                case ELicenseLevel.BASIC:
+                case ELicenseLevel.Basic:
                     return BASIC_LICENSE_LEVEL_COLOR;
-                case ELicenseLevel.INACTIVE:
+                case ELicenseLevel.Inactive:
                 default:
                      return INACTIVE_LICENSE_LEVEL_COLOR;
             }

@@ -343,12 +343,12 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async Task OnSaveReferenceConfigurationFileClicked()
         {
-            await SaveReferenceConfigurationAsync(EReferenceConfigurationType.ProductConfigurationFile);
+            await SaveReferenceConfigurationAsync(EReferenceConfigurationType.ConfigurationFile);
         }
 
         public async Task OnSaveReferenceConfigurationTemplateClicked()
         {
-            await SaveReferenceConfigurationAsync(EReferenceConfigurationType.ProductConfigurationStandard);
+            await SaveReferenceConfigurationAsync(EReferenceConfigurationType.ConfigurationTemplate);
         }
 
         public async void OnWiFiScanClicked(string wirelessElementName)

@@ -262,7 +262,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
                     builder.AddAttribute(40, "ElementId", _selectedElementId);
                     builder.CloseComponent();
                     break;
-                case EElementType.Gps:
+                case EElementType.Gnss:
                     builder.OpenComponent<ProductGpsElementDetailComponent>(41);
                     builder.AddAttribute(42, "ElementId", _selectedElementId);
                     builder.CloseComponent();

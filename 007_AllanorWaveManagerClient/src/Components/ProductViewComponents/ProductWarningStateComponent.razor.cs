@@ -32,7 +32,7 @@ public class ProductWarningStateComponent : ComponentBase
 
         // With no warning flags set the whole section is left out, so it does not show up as an
         // empty panel.
-        if (ProductVM.WarningStates != EProductWarningState.NONE)
+        if (ProductVM.WarningStates != EProductWarningState.None)
         {
             __builder.OpenComponent<CollapseIconComponent>(2);
             __builder.AddComponentParameter(3, "BeginOpen", true);
@@ -60,7 +60,7 @@ public class ProductWarningStateComponent : ComponentBase
                     {
                         // NONE is skipped because HasFlag(NONE) is true for every value. A value
                         // made of several flags appears as well whenever all of its bits are set.
-                        if (enumValue != EProductWarningState.NONE && ProductVM.WarningStates.HasFlag(enumValue))
+                        if (enumValue != EProductWarningState.None && ProductVM.WarningStates.HasFlag(enumValue))
                         {
                             __builder2.OpenElement(12, "tr");
                             __builder2.OpenElement(13, "td");

@@ -61,7 +61,7 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 ProductCode = ProductCode ?? FIRST_SUPPORTED_PRODUCT_CODE,
                 Name = _localize["RC_" + DateTime.UtcNow.ToString("yyyy-MM-dd")],
                 Description = _localize["Imported reference configuration on " + DateTime.UtcNow.ToString("yyyy-MM-dd")],
-                Type = Shared.Enums.EReferenceConfigurationType.ReferenceConfiguration
+                Type = Shared.Enums.EReferenceConfigurationType.ConfigurationFile
             };
             _editContext = new EditContext(_referenceConfigurationImportVM);
         }

@@ -37,17 +37,17 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
         private DiscoverySettingDTO _currentDiscoverySetting;
         #region Private methods
 
-        private bool _isSecurityEnabled => _currentDiscoverySetting.SnmpVersion == ESnmpVersion.snmpv3;
+        private bool _isSecurityEnabled => _currentDiscoverySetting.SnmpVersion == ESnmpVersion.Version3;
         /// <summary>
         /// Authentication fields apply only under SNMPv3 and only when the level is not
         /// noAuthNoPriv. Under v1 or v2c this is false whatever the level holds.
         /// </summary>
-        private bool _isAuthenticationEnabled => _isSecurityEnabled && _currentDiscoverySetting.SnmpSecurityLevel != ESnmpSecurityLevel.noAuthNoPriv;
+        private bool _isAuthenticationEnabled => _isSecurityEnabled && _currentDiscoverySetting.SnmpSecurityLevel != ESnmpSecurityLevel.None;
         /// <summary>
         /// Privacy fields need both SNMPv3 and authPriv, so they are enabled only when
         /// authentication is enabled too.
         /// </summary>
-        private bool _isEncryptionEnabled => _isSecurityEnabled && _currentDiscoverySetting.SnmpSecurityLevel == ESnmpSecurityLevel.authPriv;
+        private bool _isEncryptionEnabled => _isSecurityEnabled && _currentDiscoverySetting.SnmpSecurityLevel == ESnmpSecurityLevel.EncryptionAuthentication;
 
         /// <summary>
         /// Common method that initializes the component on start
@@ -73,7 +73,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
 
             // The security level is set to authPriv after every load. With SNMPv3 selected, both
             // the authentication and the privacy fields are therefore enabled.
-            _currentDiscoverySetting.SnmpSecurityLevel = ESnmpSecurityLevel.authPriv;
+            _currentDiscoverySetting.SnmpSecurityLevel = ESnmpSecurityLevel.EncryptionAuthentication;
 
             // A fresh load has no pending edits, so the Save button goes back to its neutral
             // style.
@@ -253,7 +253,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
 
             BuildSelectField(builder, 14, "inputSnmpVersion", "SNMP version", "form-select", null,
                 _currentDiscoverySetting.SnmpVersion, value => _currentDiscoverySetting.SnmpVersion = value, () => _currentDiscoverySetting.SnmpVersion,
-                version => version != ESnmpVersion.snmpv2);
+                version => version != ESnmpVersion.Version2);
 
             BuildTextField(builder, 15, "inputSnmpReadCommunity", "SNMP read community", null, null,
                 _currentDiscoverySetting.SnmpReadCommunity, value => _currentDiscoverySetting.SnmpReadCommunity = value, () => _currentDiscoverySetting.SnmpReadCommunity);

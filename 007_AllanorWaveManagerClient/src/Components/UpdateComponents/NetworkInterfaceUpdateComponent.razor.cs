@@ -120,7 +120,7 @@ public partial class NetworkInterfaceUpdateComponent : BaseSortableUpdateCompone
             ProductId2Datas = productDatas,
             PredictedDateTime_Utc = _networkInterfaceUpdateVM!.PredictedDateTime?.ToUniversalTime(),
             Filters = _networkInterfaceUpdateVM!.Filter.GetFilterFields(),
-            FilterLogicalOperator = EUpdateFilterLogicalOperator.AND
+            FilterLogicalOperator = EUpdateFilterLogicalOperator.And
         };  
 
         HandleCreationResponses( await _networkInterfaceUpdateService.CreateNetworkInterfaceUpdatesAPI( requestDTO )  );

@@ -89,7 +89,7 @@ public partial class ReferenceConfigurationUpdateComponent : BaseSortableUpdateC
 
         // Only templates carry customizable data; for any other type it is cleared so stale
         // template data is not sent.
-        if (rc?.Type == EReferenceConfigurationType.Template)
+        if (rc?.Type == EReferenceConfigurationType.ConfigurationTemplate)
             await ApplyReferenceConfigurationTemplateAsync(rc.Id);
         else
             _referenceConfigurationUpdateVM.Data.CustomizableData = null;
@@ -161,10 +161,10 @@ public partial class ReferenceConfigurationUpdateComponent : BaseSortableUpdateC
         // Types other than File and Template send nothing.
         switch (_referenceConfigurationUpdateVM.Data.ReferenceConfigurationType)
         {
-            case EReferenceConfigurationType.File:
+            case EReferenceConfigurationType.ConfigurationFile:
                 await SendReferenceConfigurationFileUpdateRequests();
                 break;
-            case EReferenceConfigurationType.Template:
+            case EReferenceConfigurationType.ConfigurationTemplate:
                 await SendReferenceConfigurationTemplateUpdateRequests();
                 break;
         }

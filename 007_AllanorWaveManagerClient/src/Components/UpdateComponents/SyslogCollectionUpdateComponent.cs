@@ -28,7 +28,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
             _syslogCollectionUpdateVM = new(_localize);
             // The data type is fixed to Syslog because the shared collection update service also
             // handles other high-volume data types.
-            _syslogCollectionUpdateVM.Data.DataType = EHighVolumeDataType.Syslog;
+            _syslogCollectionUpdateVM.Data.DataType = EHighVolumeDataType.Syslogs;
 
             //Init editContext for forms
             _editContext = new EditContext(_syslogCollectionUpdateVM);

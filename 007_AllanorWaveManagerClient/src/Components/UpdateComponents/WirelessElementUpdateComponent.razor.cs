@@ -102,7 +102,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 ProductIds = _productUpdateVMs.Where(p => p.IsSelected).Select(pr => pr.ProductId).ToArray(),
                 PredictedDateTime_Utc = _wirelessElementUpdateVM.PredictedDateTime?.ToUniversalTime(),
                 Filters = _wirelessElementUpdateVM.Filter.GetFilterFields(),
-                FilterLogicalOperator = EUpdateFilterLogicalOperator.AND,
+                FilterLogicalOperator = EUpdateFilterLogicalOperator.And,
                 Data = _wirelessElementUpdateVM.Data.GetUpdateRequestDTO()
             };
 

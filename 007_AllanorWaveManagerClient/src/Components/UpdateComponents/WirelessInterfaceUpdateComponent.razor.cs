@@ -88,7 +88,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 ProductIds = _productUpdateVMs.Where(p => p.IsSelected).Select(pr => pr.ProductId).ToArray(),
                 PredictedDateTime_Utc = _wirelessInterfaceUpdateVM!.PredictedDateTime?.ToUniversalTime(),
                 Filters = _wirelessInterfaceUpdateVM.Filter.GetFilterFields(),
-                FilterLogicalOperator = Shared.Enums.EUpdateFilterLogicalOperator.AND,
+                FilterLogicalOperator = Shared.Enums.EUpdateFilterLogicalOperator.And,
                 Data = _wirelessInterfaceUpdateVM!.Data.GetUpdateRequestDTO()
             };
             // The per-product results returned here fill the state shown in the Result column.

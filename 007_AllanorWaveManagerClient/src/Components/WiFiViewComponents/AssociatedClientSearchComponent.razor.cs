@@ -26,7 +26,7 @@ public class AssociatedClientSearchComponent : SearchComponent
         [
             new AssociatedClientMacAddressFilterTag(string.Empty),
             new AssociatedClientVendorFilterTag(string.Empty),
-            new AssociatedClientStateFilterTag(((int)EConnectionState.Disconnected).ToString()) { HasEnumFixedValue = true },
+            new AssociatedClientStateFilterTag(((int)EConnectionState.NotConnected).ToString()) { HasEnumFixedValue = true },
             new AssociatedClientSsidFilterTag(string.Empty),
             new AssociatedClientBSsidFilterTag(string.Empty),
             new AssociatedClientChannelFilterTag(string.Empty),

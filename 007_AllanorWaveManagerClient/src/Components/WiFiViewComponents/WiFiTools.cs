@@ -30,11 +30,11 @@ public static class WiFiTools
         {
             case ESnrState.NotConnected:
                 return NOT_CONNECTED_SNR_COLOR;
-            case ESnrState.Poor:
+            case ESnrState.PoorSnr:
                 return POOR_SNR_COLOR;
-            case ESnrState.Good:
+            case ESnrState.GoodSnr:
                 return GOOD_SNR_COLOR;
-            case ESnrState.Excellent:
+            case ESnrState.ExcellentSnr:
                 return EXCELENT_SNR_COLOR;
         }
 
@@ -48,11 +48,11 @@ public static class WiFiTools
         {
             case ESnrState.NotConnected:
                 return NOT_CONNECTED_SNR_ICON;
-            case ESnrState.Poor:
+            case ESnrState.PoorSnr:
                 return POOR_SNR_ICON;
-            case ESnrState.Good:
+            case ESnrState.GoodSnr:
                 return GOOD_SNR_ICON;
-            case ESnrState.Excellent:
+            case ESnrState.ExcellentSnr:
                 return EXCELENT_SNR_ICON;
         }
 
@@ -67,11 +67,11 @@ public static class WiFiTools
             return ESnrState.NotConnected;
 
         if (snr <= POOR_SNR_THRESHOLD)
-            return ESnrState.Poor;
+            return ESnrState.PoorSnr;
 
         if (snr <= GOOD_SNR_THRESHOLD)
-            return ESnrState.Good;
+            return ESnrState.GoodSnr;
 
-        return ESnrState.Excellent;
+        return ESnrState.ExcellentSnr;
     }
 }

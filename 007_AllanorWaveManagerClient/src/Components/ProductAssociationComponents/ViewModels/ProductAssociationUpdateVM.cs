@@ -14,14 +14,14 @@ namespace Allanor.WaveManager.Client.Components.ProductAssociationComponents.Vie
         private IStringLocalizer _localize;
 
         public List<ProductAssociationVM> ProductAssociationVMs { get; set; } = new List<ProductAssociationVM>(); 
-        public EState AutomaticLicenseActivationState { get; set; } = EState.ENABLED;
+        public EState AutomaticLicenseActivationState { get; set; } = EState.Enabled;
         /// <summary>
         /// Only ENABLED counts as enabled; any other state reads as false.
         /// </summary>
-        public bool IsAutomaticLicenseActivationEnabled => AutomaticLicenseActivationState == EState.ENABLED;
+        public bool IsAutomaticLicenseActivationEnabled => AutomaticLicenseActivationState == EState.Enabled;
         public ELicenseLevel LicenseLevel { get; set; } = ELicenseLevel.PREMIUM_LEVEL;
         public int LicenseDurationMonths { get; set; } = 1;
-        public EState AutomaticLicenseRenewalState { get; set; } = EState.ENABLED;
+        public EState AutomaticLicenseRenewalState { get; set; } = EState.Enabled;
 
         public ProductAssociationUpdateVM(IStringLocalizer localize) 
         {

@@ -51,7 +51,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
                     {
                         case ETypeRole.InfraClient: return "NC";
                         case ETypeRole.AccessPoint: return "...";
-                        case ETypeRole.Adhoc: return "NC";
+                        case ETypeRole.AdHoc: return "NC";
                         case ETypeRole.IsIsolatingAP: return "...";
                         default: return "";
                     }
@@ -69,7 +69,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
                     // An access point flagged IsIsolatingAP gets the same label as the
                     // IsIsolatingAP role.
                     case ETypeRole.AccessPoint: return _model.IsIsolatingAP ? "IsIsolatingAP Access Point" : "Access Point";
-                    case ETypeRole.Adhoc: return "Ad hoc";
+                    case ETypeRole.AdHoc: return "Ad hoc";
                     case ETypeRole.Mesh: return "Mesh";
                     case ETypeRole.RangeExtender: return "Range-extender";
                     case ETypeRole.IsIsolatingAP: return "IsIsolatingAP Access Point";

@@ -52,7 +52,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
             // matches no product.
             if (product is ProductVM productVM && int.TryParse(Value, out int cmp))
             {
-                if (cmp == (int)ETypeRole.Adhoc && productVM.Role.AdhocFunctionsNumber > 0 ||
+                if (cmp == (int)ETypeRole.AdHoc && productVM.Role.AdhocFunctionsNumber > 0 ||
                     cmp == (int)ETypeRole.AccessPoint && productVM.Role.AccessPointFunctionsNumber > 0 ||
                     cmp == (int)ETypeRole.Mesh && productVM.Role.MeshFunctionsNumber > 0 ||
                     cmp == (int)ETypeRole.InfraClient && productVM.Role.InfraClientFunctionsNumber > 0)

@@ -116,7 +116,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
             get
             {
                 // NONE shows as an empty description instead of its enum text.
-                if (MainConfigurationState == EProductConfigurationState.NONE)
+                if (MainConfigurationState == EProductConfigurationState.None)
                 {
                     return String.Empty;
                 }

@@ -37,12 +37,12 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
 
             // Only these two types are accepted; any other enum value, including the default, is
             // refused.
-            if (Type != EReferenceConfigurationType.NewProduct && Type != EReferenceConfigurationType.ReferenceConfig)
+            if (Type != EReferenceConfigurationType.ConfigurationTemplate && Type != EReferenceConfigurationType.ConfigurationFile)
                 yield return new(_localize["You must specify a valid type"], new[] { nameof(Type) });
 
             // A product code is needed only for a new product; for a reference configuration it
             // may stay null.
-            if(Type == EReferenceConfigurationType.NewProduct)
+            if(Type == EReferenceConfigurationType.ConfigurationTemplate)
             {
                 if (!ProductCode.HasValue)
                     yield return new(_localize["You must specify a valid model"], new[] { nameof(ProductCode) });

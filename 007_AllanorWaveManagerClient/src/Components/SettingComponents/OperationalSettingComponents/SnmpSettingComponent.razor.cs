@@ -24,17 +24,17 @@ public class SnmpSettingComponent : ComponentBase
     /// Every SNMPv3 security control is disabled unless the version is V3, and the stored values
     /// are kept rather than cleared.
     /// </summary>
-    private bool _isSecurityDisabled => CurrentOperationalSetting.SnmpVersion != ESnmpVersion.V3;
+    private bool _isSecurityDisabled => CurrentOperationalSetting.SnmpVersion != ESnmpVersion.Version3;
     /// <summary>
     /// Authentication is off when the level is NoAuthenticationNoPasswordKey or when the version is
     /// not V3, whatever level is stored.
     /// </summary>
-    private bool _isAuthenticationDisabled => CurrentOperationalSetting.SnmpSecurityLevel == ESnmpSecurity.NoAuthenticationNoPasswordKey || _isSecurityDisabled;
+    private bool _isAuthenticationDisabled => CurrentOperationalSetting.SnmpSecurityLevel == ESnmpSecurity.None || _isSecurityDisabled;
     /// <summary>
     /// Encryption is on only for AuthenticationAndEncryption under V3, so it is a strict subset of
     /// the cases where authentication is on.
     /// </summary>
-    private bool _isEncryptionDisabled => CurrentOperationalSetting.SnmpSecurityLevel != ESnmpSecurity.AuthenticationAndEncryption || _isSecurityDisabled;
+    private bool _isEncryptionDisabled => CurrentOperationalSetting.SnmpSecurityLevel != ESnmpSecurity.AuthPrivacy || _isSecurityDisabled;
 
     private bool _isPasswordVisible;
     private bool _isEncryptionPasswordVisible;
@@ -87,9 +87,9 @@ public class SnmpSettingComponent : ComponentBase
         AddSectionTitle(builder, 0, "Version");
         builder.OpenElement(1, "div");
         builder.AddAttribute(2, "class", " m-md-3 m-sm-1");
-        AddVersionOption(builder, 3, ESnmpVersion.V1, "version1");
-        AddVersionOption(builder, 4, ESnmpVersion.V2, "version2");
-        AddVersionOption(builder, 5, ESnmpVersion.V3, "version3");
+        AddVersionOption(builder, 3, ESnmpVersion.Version1, "version1");
+        AddVersionOption(builder, 4, ESnmpVersion.Version2, "version2");
+        AddVersionOption(builder, 5, ESnmpVersion.Version3, "version3");
         builder.CloseElement();
 
         AddSectionTitle(builder, 6, "Community");

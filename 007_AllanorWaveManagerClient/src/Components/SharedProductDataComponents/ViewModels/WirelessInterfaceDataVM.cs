@@ -46,7 +46,7 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents.View
         /// because null is not equal to None.
         /// </summary>
         public bool IsSecurityKeyValid => !IsSecurityEnabled || (!string.IsNullOrWhiteSpace(SecurityKey) && SecurityKey.Length >= 8 && SecurityKey.Length <= 63);
-        public bool IsSecurityEnabled => SecurityMode != EWirelessSecurityMode.None;
+        public bool IsSecurityEnabled => SecurityMode != EWirelessSecurityMode.NONE;
 
         /// <summary>
         /// When selection is not activated, every field counts as selected, so this is always true.

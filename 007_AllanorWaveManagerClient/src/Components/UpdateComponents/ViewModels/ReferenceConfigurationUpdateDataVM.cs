@@ -12,7 +12,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
     /// </summary>
     public class ReferenceConfigurationUpdateDataVM
     {
-        public EReferenceConfigurationType ReferenceConfigurationType { get; set; } = EReferenceConfigurationType.File;
+        public EReferenceConfigurationType ReferenceConfigurationType { get; set; } = EReferenceConfigurationType.ConfigurationFile;
         public int? ReferenceConfigurationId { get; set; }
         public string FirmwareVersion { get; set; }
         public List<int> CompatibleCodes { get; set; }
@@ -28,9 +28,9 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
         {
             switch (ReferenceConfigurationType)
             {
-                case EReferenceConfigurationType.File:
+                case EReferenceConfigurationType.ConfigurationFile:
                     return false;
-                case EReferenceConfigurationType.Template:
+                case EReferenceConfigurationType.ConfigurationTemplate:
                     // Compared with true so that a null CustomizableData counts as false.
                     return CustomizableData?.MustAnyFieldBeSelected() == true;
                 default:
@@ -73,10 +73,10 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
             }
             switch (ReferenceConfigurationType)
             {
-                case EReferenceConfigurationType.File:
+                case EReferenceConfigurationType.ConfigurationFile:
                     break;
 
-                case EReferenceConfigurationType.Template:
+                case EReferenceConfigurationType.ConfigurationTemplate:
                     if (CustomizableData != null)
                     {
                         foreach (var validationResult in CustomizableData.Validate(_localize))

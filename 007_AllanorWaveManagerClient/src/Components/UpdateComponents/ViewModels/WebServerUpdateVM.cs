@@ -19,7 +19,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
         /// <summary>
         /// Selects the access mode to the web server: HTTP or HTTPS or both
         /// </summary>
-        public EWebServerMode WebServerMode { get; set; } = EWebServerMode.HTTP;
+        public EWebServerMode WebServerMode { get; set; } = EWebServerMode.OnlyHttp;
 
         /// <summary>
         /// Indicates if the WebServerMode field is selected in the WebServerUpdateVM.UpdateDataList
@@ -59,9 +59,9 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
         /// <summary>
         /// Both counts as HTTP enabled, so HTTP fields stay relevant when the mode is Both.
         /// </summary>
-        public bool IsHttpEnabled => WebServerMode == EWebServerMode.HTTP || WebServerMode == EWebServerMode.Both;
+        public bool IsHttpEnabled => WebServerMode == EWebServerMode.OnlyHttp || WebServerMode == EWebServerMode.MixedHttpHttps;
 
-        public bool IsHttpsEnabled => WebServerMode == EWebServerMode.HTTPS || WebServerMode == EWebServerMode.Both;
+        public bool IsHttpsEnabled => WebServerMode == EWebServerMode.OnlyHttps || WebServerMode == EWebServerMode.MixedHttpHttps;
 
         public bool HasAnySelectedUpdateField()
         {
