@@ -88,7 +88,7 @@ public class SessionHandler
         _tokenRefreshTimer = null;
         await _signalManager.StopHub();
         // Passing true forces a full page reload, which discards the in-memory client state.
-        _navigationManager.NavigateTo($"/{nameof(Routes.Account)}/{0}", true);
+        _navigationManager.NavigateTo($"/{"Account"}/{0}", true);
     }
 
     /// <summary>

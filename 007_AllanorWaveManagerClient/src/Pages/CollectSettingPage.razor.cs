@@ -124,7 +124,7 @@ namespace Allanor.WaveManager.Client.Pages
             // result goes on to reset the settings.
             if (result != null && !result.Cancelled)
             {
-                if (result.Data?.ToString() == nameof(MessageComponent.OKResult))
+                if (result.Data?.ToString() == nameof(ConfirmationComponent.ModalResult.OKResult))
                 {
                     // After a reset the displayed values are not reloaded here; they change only
                     // when a refresh happens, such as through the update signal.

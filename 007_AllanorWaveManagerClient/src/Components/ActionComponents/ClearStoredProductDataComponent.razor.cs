@@ -89,7 +89,7 @@ public partial class ClearStoredProductDataComponent : BaseActionComponent
             {
                 // Only the OK result proceeds; a closed modal, a cancel or any other returned data
                 // sends nothing.
-                if (modalResult.Data?.ToString() == nameof(BaseConfirmationComponent.ComponentResult.OKResult))
+                if (modalResult.Data?.ToString() == nameof(ConfirmationComponent.ModalResult.OKResult))
                 {
                     UpdateMultipleOperationResponseDTO? actionsResponsesDTO = await _productService.ClearMultipleBigDataAPI(new ClearMultipleBigDataRequestDTO()
                     {

@@ -20,7 +20,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardViewComponents
             _selectedDashboardSettingDTO = null;
             _droppedDashboardSettingDTO = null;
 
-            DashboardSettingDTO[] results = await _dashboardSettingService.GetFilteredItemsAsync(dashboardSetting => dashboardSetting.Type.GetDashboardView() == nameof(EView.WiFi));
+            DashboardSettingDTO[] results = await _dashboardSettingService.GetFilteredItemsAsync(dashboardSetting => dashboardSetting.Type.GetDashboardView() == nameof(EDashboardViewType.WiFi));
 
             // Settings are shown in ascending OrderNumber. Ties keep the order the service
             // returned, because OrderBy is a stable sort.

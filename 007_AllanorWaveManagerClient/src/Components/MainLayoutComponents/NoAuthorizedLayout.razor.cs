@@ -28,7 +28,7 @@ public class NoAuthorizedLayout : Microsoft.AspNetCore.Components.LayoutComponen
         if (!uri.AbsolutePath.ToLowerInvariant().StartsWith($"/{"Account".ToLowerInvariant()}"))
         {
             // Reload is forced so the app restarts in an unauthenticated state on the login route.
-            _navigationManager.NavigateTo($"/{"Account"}/{"Login".ToLowerInvariant()}", true);
+            _navigationManager.NavigateTo($"/{"Account"}/{(int)Allanor.WaveManager.Shared.Enums.EAccountManagementOperationType.Login}", true);
         }
     }
 

@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.ProductLogComponents;
 using System;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.SignalR;
@@ -217,7 +218,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
             {
                 // The route carries the product id and the log type as its integer value, for
                 // example "/ProductLog/{id}/{n}".
-                CloseAndNavigatieTo($"/ProductLog/{_currentSelectedProductVM.UniqueId}/{(int)(LogType.Sysog)}");
+                CloseAndNavigatieTo($"/ProductLog/{_currentSelectedProductVM.UniqueId}/{(int)(EProductLogType.Syslog)}");
             }
             else
             {
@@ -229,7 +230,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         {
             if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ViewWaveManagerAlerts))
             {
-                CloseAndNavigatieTo($"/ProductLog/{_currentSelectedProductVM.UniqueId}/{(int)(LogType.WMAlert)}");
+                CloseAndNavigatieTo($"/ProductLog/{_currentSelectedProductVM.UniqueId}/{(int)(EProductLogType.WmLog)}");
             }
             else
             {
@@ -369,7 +370,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
                         // Navigation happens only when the modal returns data whose text equals
                         // ResultOKText. Cancelling, a null result, or any other data leaves the
                         // user on the current page.
-                        if (result.Data?.ToString() == ModalResultExtension.ResultOKText)
+                        if (result.Data?.ToString() == ConfirmationComponent.ModalResult.OKResult.ToString())
                         {
                             // The scan page is addressed by product id and wireless element name,
                             // for example "/WiFiScan/{id}/{name}".
@@ -433,7 +434,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
                     {
                         // The product is removed only on an explicit OK, using the same rule as
                         // the Wi-Fi scan confirmation.
-                        if (result.Data?.ToString() == ModalResultExtension.ResultOKText)
+                        if (result.Data?.ToString() == ConfirmationComponent.ModalResult.OKResult.ToString())
                         {
                             await _productService.RemoveProductAPI(_currentSelectedProductVM.UniqueId);
                         }

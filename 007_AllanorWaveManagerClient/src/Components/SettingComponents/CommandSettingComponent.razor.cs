@@ -183,7 +183,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
 
             // The reset runs only when the confirmation dialog returned the OK result. Closing or
             // cancelling the dialog does nothing.
-            if (modalResult != null && !modalResult.Cancelled && modalResult.Data?.ToString() == nameof(OperationResult.OKResult))
+            if (modalResult != null && !modalResult.Cancelled && modalResult.Data?.ToString() == nameof(ConfirmationComponent.ModalResult.OKResult))
             {
                 ResetOperationResponseDTO? response = await _commandSettingService.ResetItemAPI();
 

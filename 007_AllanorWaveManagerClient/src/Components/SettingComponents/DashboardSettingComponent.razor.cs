@@ -90,7 +90,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
             ModalResult modalResult = await _modalService.Show<ConfirmationComponent>(_localize["Reset dashboard settings"], parameters).Result;
 
             // Deletion runs only when the confirmation dialog returned the OK result.
-            if (modalResult != null && !modalResult.Cancelled && modalResult.Data?.ToString() == nameof(OperationResult.OKResult))
+            if (modalResult != null && !modalResult.Cancelled && modalResult.Data?.ToString() == nameof(ConfirmationComponent.ModalResult.OKResult))
             {
                 DeleteMultipleOperationResponseDTO? response = await _dashboardSettingService.DeleteAllItemsAPI();
 

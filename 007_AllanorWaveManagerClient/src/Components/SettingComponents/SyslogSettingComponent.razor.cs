@@ -132,7 +132,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
             var result = await messageForm.Result;
             if (!result.Cancelled)
             {
-                if (result.Data.ToString() == nameof(EConfirmationResult.OKResult))
+                if (result.Data.ToString() == nameof(ConfirmationComponent.ModalResult.OKResult))
                 {
                     var confirmationResult = await _syslogSettingService.ResetItemAPI();
                     if (confirmationResult != null)

@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Users;
@@ -204,7 +205,7 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 			builder.OpenElement(26, "div");
 			builder.AddAttribute(27, "class", "account-footer-link");
 			builder.OpenElement(28, "a");
-			builder.AddAttribute(29, "href", $"/{ApplicationPages.Account}/{(int)AccountPages.Login}");
+			builder.AddAttribute(29, "href", $"/{"Account"}/{(int)EAccountManagementOperationType.Login}");
 			builder.AddContent(30, _localize["Login?"].Value);
 			builder.CloseElement();
 			builder.CloseElement();

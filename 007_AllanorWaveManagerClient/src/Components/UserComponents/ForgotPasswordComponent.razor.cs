@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Users;
@@ -219,7 +220,7 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 			builder.OpenElement(35, "div");
 			builder.AddAttribute(36, "class", "account-footer-link");
 			builder.OpenElement(37, "a");
-			builder.AddAttribute(38, "href", $"/{ApplicationPages.Account}/{(int)AccountPages.Login}");
+			builder.AddAttribute(38, "href", $"/{"Account"}/{(int)EAccountManagementOperationType.Login}");
 			builder.AddContent(39, _localize["Login?"].Value);
 			builder.CloseElement();
 			builder.CloseElement();

@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared;
@@ -76,7 +77,7 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 				if (ret.IsDeleted)
 				{
 					// User deletion was successful, redirect to login page
-					_navigationManager.NavigateTo($"/{ApplicationPages.Account}/{(int)AccountPages.Login}", forceLoad: true);
+					_navigationManager.NavigateTo($"/{"Account"}/{(int)EAccountManagementOperationType.Login}", forceLoad: true);
 				}
 				else
 				{

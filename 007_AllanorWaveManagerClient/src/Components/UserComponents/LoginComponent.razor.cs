@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Shared.Enums;
 using System.Linq.Expressions;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Handlers;
@@ -92,7 +93,7 @@ public class LoginComponent : WMComponentBase {
                     // The user name goes into the query string as it stands, so the update page
                     // gets it prefilled; the component stays in the error state in case the
                     // navigation does not leave the page.
-                    _navigationManager?.NavigateTo ($"/{"Account"}/{AccountPage.UpdatePassword}?{"UserName"}={_userLoginRequestDTO.UserName}", false, false);
+                    _navigationManager?.NavigateTo ($"/{"Account"}/{(int)EAccountManagementOperationType.UpdatePassword}?{"UserName"}={_userLoginRequestDTO.UserName}", false, false);
                 }
                 else if (loginResult.IsLoginSucceed) {
                     _loginStep = LoginStep.IsOK; // this transient state shows the "Session activated" waiting UI while the session initializes
@@ -292,7 +293,7 @@ public class LoginComponent : WMComponentBase {
             builder.OpenElement(98, "div");
             builder.AddAttribute(99, "class", "account-footer-link");
             builder.OpenElement(100, "a");
-            builder.AddAttribute(101, "href", "/Account/" + AccountPage.ForgotPassword.ToString());
+            builder.AddAttribute(101, "href", "/Account/" + ((int)EAccountManagementOperationType.ForgotPassword).ToString());
             builder.AddContent(102, localize["Forgot Password?"].Value);
             builder.CloseElement();
             builder.CloseElement();
@@ -304,7 +305,7 @@ public class LoginComponent : WMComponentBase {
             builder.OpenElement(104, "div");
             builder.AddAttribute(105, "class", "account-footer-link");
             builder.OpenElement(106, "a");
-            builder.AddAttribute(107, "href", "/Account/" + AccountPage.Register.ToString());
+            builder.AddAttribute(107, "href", "/Account/" + ((int)EAccountManagementOperationType.Register).ToString());
             builder.AddContent(108, localize["Register?"].Value);
             builder.CloseElement();
             builder.CloseElement();

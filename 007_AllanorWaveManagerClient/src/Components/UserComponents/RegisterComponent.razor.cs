@@ -115,7 +115,7 @@ public partial class RegisterComponent
                 else
                 {
                     // forceLoad makes a full page reload rather than client-side routing.
-                    _navigationManager.NavigateTo($"/{AppRoutes.Account}/{(int)ERoutesType.Login}", true);
+                    _navigationManager.NavigateTo($"/{"Account"}/{(int)EAccountManagementOperationType.Login}", true);
                 }
             }
             else

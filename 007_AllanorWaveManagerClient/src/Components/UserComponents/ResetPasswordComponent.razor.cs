@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Shared.Enums;
 using System;
 using System.Linq.Expressions;
 using Allanor.WaveManager.Client.Components.SharedComponents;
@@ -110,7 +111,7 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 						// Local storage is cleared before navigating, so the sign-in page does not
 						// find the previous session data.
 						await _localStoreService.ClearAsync();
-						_navigationManager.NavigateTo($"/{Constants.AccountEntryPoint}/{Constants.SignInEntryPoint}");
+						_navigationManager.NavigateTo($"/{"Account"}/{(int)EAccountManagementOperationType.Login}");
 					}
 				}
 				else
@@ -320,7 +321,7 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 				builder.OpenElement(103, "div");
 				builder.AddAttribute(104, "class", "account-footer-link");
 				builder.OpenElement(105, "a");
-				builder.AddAttribute(106, "href", $"/{Constants.AccountEntryPoint}/{Constants.SignInEntryPoint}");
+				builder.AddAttribute(106, "href", $"/{"Account"}/{(int)EAccountManagementOperationType.Login}");
 				builder.AddContent(107, _localize["Login?"].Value);
 				builder.CloseElement();
 				builder.CloseElement();
