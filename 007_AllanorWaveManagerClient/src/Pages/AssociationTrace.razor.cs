@@ -754,11 +754,9 @@ public class AssociationTracePage : WMComponentBase
             builder.AddAttribute(11, "class", "overflow-auto flex-grow-1");
             builder.OpenComponent<SortingGrid<CurrentAssociationVM>>(12);
             builder.AddComponentParameter(13, "Items", _currentAssociationVMs);
-            builder.AddComponentParameter(14, "IsHeaderVisible", false);
-            builder.AddComponentParameter(15, "TableClass", "table-sm-sm table-sm-nowrap");
-            builder.AddComponentParameter(16, "IsSortable", false);
-            builder.AddComponentParameter(17, "IsPaginated", false);
-            builder.AddComponentParameter(18, "RowTemplate", (RenderFragment<CurrentAssociationVM>)(association => rowBuilder =>
+            builder.AddComponentParameter(15, "CssTableClass", "table-sm-sm table-sm-nowrap");
+            builder.AddComponentParameter(17, "IsPagingEnabled", false);
+            builder.AddComponentParameter(18, "SortingGridRowRender", (RenderFragment<CurrentAssociationVM>)(association => rowBuilder =>
             {
                 rowBuilder.OpenComponent<CurrentAssociationLineComponent>(0);
                 rowBuilder.AddComponentParameter(1, "CurrentAssociationVM", association);

@@ -137,13 +137,12 @@ namespace Allanor.WaveManager.Client.Pages
                 // Each render wraps the DTOs in new MeshLinkVM objects. Row view models therefore
                 // do not survive a re-render.
                 builder.AddComponentParameter(44, "Items", _currentMeshLinks.Select(link => new MeshLinkVM(link)));
-                builder.AddComponentParameter(45, "ShowFilter", false);
-                builder.AddComponentParameter(46, "TableClass", "table-sm-sm table-sm-nowrap");
-                builder.AddComponentParameter(47, "Paginated", false);
-                builder.AddComponentParameter(48, "Selectable", false);
+                builder.AddComponentParameter(46, "CssTableClass", "table-sm-sm table-sm-nowrap");
+                builder.AddComponentParameter(47, "IsPagingEnabled", false);
+                builder.AddComponentParameter(48, "IsSelectionEnabled", false);
                 // Each row is drawn by MeshLinkLineComponent. The filter, pagination and selection
                 // features are all turned off in the parameters above.
-                builder.AddComponentParameter(49, "RowTemplate", (RenderFragment<MeshLinkVM>)(context => rowBuilder =>
+                builder.AddComponentParameter(49, "SortingGridRowRender", (RenderFragment<MeshLinkVM>)(context => rowBuilder =>
                 {
                     rowBuilder.OpenComponent<MeshLinkLineComponent>(50);
                     rowBuilder.AddComponentParameter(51, "MeshLinkVM", context);

@@ -270,12 +270,12 @@ namespace Allanor.WaveManager.Client.Pages
 
                 builder.OpenComponent<SortingGrid<PendingProductVM>>(42);
                 builder.AddComponentParameter(43, "Items", _pendingProductVMs);
-                builder.AddComponentParameter(44, "TableClass", "table-sm-sm table-sm-nowrap");
-                builder.AddComponentParameter(45, "IsSelectable", true);
-                builder.AddComponentParameter(46, "IsSortable", true);
-                builder.AddComponentParameter(47, "SelectAllClicked",
+                builder.AddComponentParameter(44, "CssTableClass", "table-sm-sm table-sm-nowrap");
+                builder.AddComponentParameter(45, "IsSelectionEnabled", true);
+                builder.AddComponentParameter(0, "IsSelectAllEnabled", true);
+                builder.AddComponentParameter(47, "OnSelectAllRequested",
                     EventCallback.Factory.Create<bool>(this, this.OnSelectAllClicked));
-                builder.AddComponentParameter(48, "RowTemplate", lineTemplate);
+                builder.AddComponentParameter(48, "SortingGridRowRender", lineTemplate);
                 // Captures the grid so OnSelectAllClicked can read IsAllSelected. The capture is
                 // redone on every render of this branch.
                 builder.AddComponentReferenceCapture(51, (object grid) =>

@@ -255,12 +255,12 @@ namespace Allanor.WaveManager.Client.Pages
 
                 builder.OpenComponent<SortingGrid<ReferenceConfigurationVM>>(50);
                 builder.AddComponentParameter(51, "Items", _referenceConfigurationVMs);
-                builder.AddComponentParameter(52, "TableClass", "table-sm-sm table-sm-nowrap");
-                builder.AddComponentParameter(53, "IsSelectable", true);
-                builder.AddComponentParameter(54, "IsSortable", true);
+                builder.AddComponentParameter(52, "CssTableClass", "table-sm-sm table-sm-nowrap");
+                builder.AddComponentParameter(53, "IsSelectionEnabled", true);
                 // The grid reports select-all changes here and the page applies them to the rows.
-                builder.AddComponentParameter(55, "OnSelectAllChanged", EventCallback.Factory.Create<bool>(this, onSelectAllClicked));
-                builder.AddComponentParameter(56, "RowTemplate", lineTemplate);
+                builder.AddComponentParameter(0, "IsSelectAllEnabled", true);
+                builder.AddComponentParameter(55, "OnSelectAllRequested", EventCallback.Factory.Create<bool>(this, onSelectAllClicked));
+                builder.AddComponentParameter(56, "SortingGridRowRender", lineTemplate);
                 builder.AddComponentReferenceCapture(57, grid => _sortingGrid = (SortingGrid<ReferenceConfigurationVM>)grid);
                 builder.CloseComponent();
             }

@@ -262,14 +262,14 @@ namespace Allanor.WaveManager.Client.Pages
 				builder.OpenComponent<SortingGrid<RemoteProductVM>>(17);
 				builder.AddComponentParameter(18, "Items", _remoteProductVMs);
 				builder.AddComponentParameter(19, "CurrentPage", _currentPage);
-				builder.AddComponentParameter(20, "IsPaginated", true);
+				builder.AddComponentParameter(20, "IsPagingEnabled", true);
 				builder.AddComponentParameter(21, "PageSize", _pageSize);
-				builder.AddComponentParameter(22, "TableClass", "table-sm-sm table-sm-nowrap");
-				builder.AddComponentParameter(23, "SortFunction", (Func<string, bool, IEnumerable<RemoteProductVM>, IEnumerable<RemoteProductVM>>)GetSortedProducts);
-				builder.AddComponentParameter(24, "IsSortable", true);
-				builder.AddComponentParameter(25, "IsSelectable", true);
-				builder.AddComponentParameter(26, "OnSelectAllClicked", EventCallback.Factory.Create<bool>(this, onSelectAllClicked));
-				builder.AddComponentParameter(27, "RowTemplate", (RenderFragment<RemoteProductVM>)(product => lineBuilder =>
+				builder.AddComponentParameter(22, "CssTableClass", "table-sm-sm table-sm-nowrap");
+				builder.AddComponentParameter(23, "GetSortedItemsFunc", (Func<string, bool, IEnumerable<RemoteProductVM>, IEnumerable<RemoteProductVM>>)GetSortedProducts);
+				builder.AddComponentParameter(25, "IsSelectionEnabled", true);
+				builder.AddComponentParameter(0, "IsSelectAllEnabled", true);
+				builder.AddComponentParameter(26, "OnSelectAllRequested", EventCallback.Factory.Create<bool>(this, onSelectAllClicked));
+				builder.AddComponentParameter(27, "SortingGridRowRender", (RenderFragment<RemoteProductVM>)(product => lineBuilder =>
 				{
 					// Sequence numbers restart at 0 here because each row template builds its own
 					// fragment.

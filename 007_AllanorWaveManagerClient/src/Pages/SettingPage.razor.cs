@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.LicenseComponents;
 using Allanor.WaveManager.Client.Components.SettingComponents;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
@@ -181,7 +182,7 @@ namespace Allanor.WaveManager.Client.Pages
                     builder.CloseComponent();
                     break;
                 case ESettingTab.License:
-                    builder.OpenComponent<LicenseSettingComponent>(34);
+                    builder.OpenComponent<LocalLicenseManagementComponent>(34);
                     builder.CloseComponent();
                     break;
                 case ESettingTab.Database:

@@ -503,13 +503,13 @@ namespace Allanor.WaveManager.Client.Pages
             builder.OpenComponent<SortingGrid<UpdateVM>>(110);
             builder.AddAttribute(111, "Items", _updateVMs);
             builder.AddAttribute(112, "CurrentPage", _currentPage);
-            builder.AddAttribute(113, "IsPaginated", true);
+            builder.AddAttribute(113, "IsPagingEnabled", true);
             builder.AddAttribute(114, "PageSize", _pageSize);
-            builder.AddAttribute(115, "TableClass", "table-sm-sm table-sm-nowrap");
-            builder.AddAttribute(116, "IsSelectable", true);
-            builder.AddAttribute(117, "IsSortable", true);
-            builder.AddAttribute(118, "OnSelectAllCallback", EventCallback.Factory.Create<bool>(this, onSelectAllClicked));
-            builder.AddAttribute(119, "RowTemplate", rowTemplate);
+            builder.AddAttribute(115, "CssTableClass", "table-sm-sm table-sm-nowrap");
+            builder.AddAttribute(116, "IsSelectionEnabled", true);
+            builder.AddComponentParameter(0, "IsSelectAllEnabled", true);
+            builder.AddAttribute(118, "OnSelectAllRequested", EventCallback.Factory.Create<bool>(this, onSelectAllClicked));
+            builder.AddAttribute(119, "SortingGridRowRender", rowTemplate);
             // The captured reference is what onSelectAllClicked reads IsAllSelected from.
             builder.AddComponentReferenceCapture(120, component => _sortingGrid = (SortingGrid<UpdateVM>)component);
             builder.CloseComponent();

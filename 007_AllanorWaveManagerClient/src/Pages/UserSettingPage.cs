@@ -400,15 +400,14 @@ namespace Allanor.WaveManager.Client.Pages
                 builder.AddAttribute(89, "class", "card-body p-0 overflow-auto");
                 builder.OpenComponent<SortingGrid<UserVM>>(90);
                 builder.AddComponentParameter(91, "Items", _userVMs);
-                builder.AddComponentParameter(92, "Class", "table-sm-sm table-sm-nowrap text-center");
-                builder.AddComponentParameter(93, "IsHoverable", true);
-                builder.AddComponentParameter(94, "IsStriped", true);
+                builder.AddComponentParameter(92, "CssTableClass", "table-sm-sm table-sm-nowrap text-center");
                 // The grid's select-all checkbox calls back with the new state, and SelectAllUsers
                 // applies it to every row currently shown.
-                builder.AddComponentParameter(95, "SelectAllUsers", EventCallback.Factory.Create<bool>(this, SelectAllUsers));
+                builder.AddComponentParameter(0, "IsSelectAllEnabled", true);
+                builder.AddComponentParameter(95, "OnSelectAllRequested", EventCallback.Factory.Create<bool>(this, SelectAllUsers));
                 // Builds one UserLineComponent per row. The row actions call back with the
                 // username, which the handlers above resolve against the full DTO list.
-                builder.AddComponentParameter(96, "SortingGridContent", (RenderFragment<UserVM>)(user => lineBuilder =>
+                builder.AddComponentParameter(96, "SortingGridRowRender", (RenderFragment<UserVM>)(user => lineBuilder =>
                 {
                     lineBuilder.OpenComponent<UserLineComponent>(97);
                     lineBuilder.AddComponentParameter(98, "UserVM", user);

@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.WiFiScanComponents;
 using Allanor.WaveManager.Client.Components.ProductViewComponents;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Components.WifiScanComponents;
@@ -254,7 +255,7 @@ public class WifiScanPage : WMComponentBase
             content.AddAttribute(14, "id", "tab5G");
             content.AddAttribute(15, "role", "tabpanel");
             content.AddAttribute(16, "aria-labelledby", "5GTab");
-            content.OpenComponent<WifiScan5G>(17);
+            content.OpenComponent<WiFiScan5G>(17);
             content.CloseComponent();
             content.CloseElement();
 

@@ -32,6 +32,8 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         [Parameter] public EventCallback<DashboardSettingDTO> OnDashbordChartDropped { get; set; }
         // Parameter representing the dashboard setting
         [Parameter] public DashboardSettingDTO DashboardSetting { get; set; }
+        // Set by the dashboard page when the chart opens enlarged in a modal.
+        [Parameter] public bool IsExpanded { get; set; }
         #endregion
         #region Apexchart Parameters
         private ApexChart<DashboardChartItem> _apexChart = null;
@@ -43,6 +45,8 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         private bool _isInitialized { get; set; }
         protected bool _areLastReceivedDataDisplayed { get; set; }
         protected bool _areLastApexOptionsUsed { get; set; }
+        // Set when a signal changed the data the chart shows; cleared once the items are reloaded.
+        protected bool _isUpdated { get; set; }
         #endregion
         #region Init Methods
         /// <summary>
@@ -173,7 +177,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             _apexChartOptions.Chart.Toolbar = new Toolbar()
             {
                 Show = true,
-                Tools = new Tools()
+                Tools = new ApexCharts.Tools()
                 {
                     Download = true,
                     Selection = false,

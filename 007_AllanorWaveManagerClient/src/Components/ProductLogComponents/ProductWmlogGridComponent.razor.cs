@@ -155,14 +155,13 @@ namespace Allanor.WaveManager.Client.Components.ProductLogComponents
                 builder.OpenComponent<SortingGrid<WmlogVM>>(54);
                 builder.AddComponentParameter(55, "Items", _productWmlogVMs);
                 builder.AddComponentParameter(56, "CurrentPage", _currentPage);
-                builder.AddComponentParameter(57, "IsPaginated", true);
+                builder.AddComponentParameter(57, "IsPagingEnabled", true);
                 builder.AddComponentParameter(58, "PageSize", _pageSize);
-                builder.AddComponentParameter(59, "TableClass", "table-sm-sm table-sm-nowrap");
-                builder.AddComponentParameter(60, "IsSelectable", false);
-                builder.AddComponentParameter(61, "IsMultiSelectable", false);
+                builder.AddComponentParameter(59, "CssTableClass", "table-sm-sm table-sm-nowrap");
+                builder.AddComponentParameter(60, "IsSelectionEnabled", false);
                 // Each row is rendered by ProductWmlogLineComponent, whose cells follow the Date
                 // and time, Type and Description column order.
-                builder.AddComponentParameter(62, "RowTemplate", (RenderFragment<WmlogVM>)(context => builder2 =>
+                builder.AddComponentParameter(62, "SortingGridRowRender", (RenderFragment<WmlogVM>)(context => builder2 =>
                 {
                     builder2.OpenComponent<ProductWmlogLineComponent>(63);
                     builder2.AddComponentParameter(64, "WmlogVM", context);

@@ -172,9 +172,9 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
             {
                 builder.OpenComponent<SortingGrid<DashboardSettingVM>>(18);
                 builder.AddAttribute(19, "Items", _dashboardSettingVMs);
-                builder.AddAttribute(20, "HasLastColumn", true);
-                builder.AddAttribute(21, "LastColumnClass", "cfgelement-lastcol");
-                builder.AddAttribute(22, "RowTemplate", (RenderFragment<DashboardSettingVM>)(dashboardSettingVM => lineBuilder =>
+                builder.AddAttribute(20, "DoesEndWithActions", true);
+                builder.AddAttribute(21, "CssActionsClass", "cfgelement-lastcol");
+                builder.AddAttribute(22, "SortingGridRowRender", (RenderFragment<DashboardSettingVM>)(dashboardSettingVM => lineBuilder =>
                 {
                     lineBuilder.OpenComponent<DashboardSettingLineComponent>(0);
                     lineBuilder.AddAttribute(1, "DashboardSettingVM", dashboardSettingVM);

@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.SharedEditableComponents;
 using System;
 
 using Microsoft.AspNetCore.Components;

@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.SharedEditableComponents;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Components.SharedProductDataComponents;
 using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;

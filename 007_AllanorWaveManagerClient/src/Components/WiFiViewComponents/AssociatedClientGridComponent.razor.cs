@@ -252,13 +252,12 @@ public class AssociatedClientGridComponent : WMComponentBase ,
         {
             builder.OpenComponent<SortingGrid<AssociatedClientVM>>(34);
             builder.AddComponentParameter(35, "Items", _associatedClientVMs);
-            builder.AddComponentParameter(36, "IsSelectable", false);
-            builder.AddComponentParameter(37, "TableClass", "table-sm-sm table-sm-nowrap");
-            builder.AddComponentParameter(38, "HasPagination", false);
-            builder.AddComponentParameter(39, "HasExport", false);
+            builder.AddComponentParameter(36, "IsSelectionEnabled", false);
+            builder.AddComponentParameter(37, "CssTableClass", "table-sm-sm table-sm-nowrap");
+            builder.AddComponentParameter(38, "IsPagingEnabled", false);
             // Each row delegates rendering to a line component and routes its detail request back
             // to this grid.
-            builder.AddComponentParameter(40, "ChildContent", (RenderFragment<AssociatedClientVM>)(context => lineBuilder =>
+            builder.AddComponentParameter(40, "SortingGridRowRender", (RenderFragment<AssociatedClientVM>)(context => lineBuilder =>
             {
                 lineBuilder.OpenComponent<AssociatedClientLineComponent>(41);
                 lineBuilder.AddComponentParameter(42, "AssociatedClientVM", context);
