@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Handlers;
 using System.Reflection;
 using Allanor.WaveManager.Client.Components.DashboardChartComponents;
 using Allanor.WaveManager.Client.Components.LicenseComponents;

@@ -21,7 +21,7 @@ namespace Allanor.WaveManager.Shared.Extensions
         /// Matches the Description text when a field has one, otherwise the field name, and the
         /// match is case sensitive.
         /// </summary>
-        public static T? GetValueFromDescription<T>(string description) where T : Enum
+        public static T? GetValueFromDescription<T>(this string description) where T : Enum
         {
             var type = typeof(T);
             // GetFields also returns the instance field value__, which the name branch could

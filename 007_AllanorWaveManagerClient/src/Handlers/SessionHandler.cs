@@ -144,7 +144,7 @@ public class SessionHandler
         };
 
         // if error is empty, then return true
-        if (error.IsNullOrEmpty())
+        if (string.IsNullOrEmpty(error))
         {
             // Only a successful refresh returns true. Every other status code leads to a logout.
             return true;

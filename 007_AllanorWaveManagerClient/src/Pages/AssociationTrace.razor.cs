@@ -290,7 +290,7 @@ public class AssociationTracePage : WMComponentBase
             var functionClientElement = (await _elementService.GetFilteredItemsAsync(element => element.MACAddress == currentAssocation.MACAddress)).FirstOrDefault();
             if (functionClientElement is not null)
             {
-                functionClientProduct = (await _productService.GetFilteredItemsAsync(product => product.UniqueID == functionClientElement.ProductId)).FirstOrDefault();
+                functionClientProduct = (await _productService.GetFilteredItemsAsync(product => product.Id == functionClientElement.ProductId)).FirstOrDefault();
             }
 
             _currentAssociationVMs.Add(new CurrentAssociationVM(currentAssocation, functionClientProduct));

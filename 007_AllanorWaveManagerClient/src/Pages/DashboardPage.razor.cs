@@ -35,7 +35,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
     protected override void OnInitialized()
     {
         // Opening the dashboard asks any open product detail view to close.
-        _signalManager.Publish(new CloseProductDetailRequestedWebAssemblySignal());
+        _signalManager.PublishWebAssemblySignal(new CloseProductDetailRequestedWebAssemblySignal());
         base.OnInitialized();
     }
 
@@ -54,7 +54,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
         var dashboardSettingDTOs = await _dashboardSettingService.GetAllItemsAsync();
         // OrderBy is stable, so tiles with equal OrderId keep the order the service returned them
         // in.
-        _sortedDashboardSettingDTOs = dashboardSettingDTOs.OrderBy(x => x.OrderId).ToList();
+        _sortedDashboardSettingDTOs = dashboardSettingDTOs.OrderBy(x => x.OrderNumber).ToList();
 
         StateHasChanged();
     }
@@ -88,7 +88,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
             // The comparison uses the OrderIds loaded before this drop. Moving up places the tile
             // before the target; moving down places it after. With tiles 1..5, dragging 2 onto 4
             // gives [1,3,4,2,5], and dragging 4 onto 2 gives [1,4,2,3,5].
-            if (_selectedDashboardSettingDTO.OrderId >= _droppedDashboardSettingDTO.OrderId)
+            if (_selectedDashboardSettingDTO.OrderNumber >= _droppedDashboardSettingDTO.OrderNumber)
             {
                 _sortedDashboardSettingDTOs.Insert(dropIndex, _selectedDashboardSettingDTO!);
             }
@@ -103,7 +103,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
             foreach (var item in _sortedDashboardSettingDTOs!)
             {
                 ++itemIndex;
-                item.OrderId = itemIndex;
+                item.OrderNumber = itemIndex;
                 await _dashboardSettingService.UpdateItemAPI(item);
             }
         }
@@ -212,7 +212,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
         {
             // Disabled tiles stay in the list so reordering keeps their position, but they are not
             // rendered.
-            foreach (var dashboardSettingDTO in _sortedDashboardSettingDTOs.Where(x => x.IsEnabled))
+            foreach (var dashboardSettingDTO in _sortedDashboardSettingDTOs.Where(x => x.IsDisplayed))
             {
                 var componentType = GetDashboardChartComponentType(dashboardSettingDTO.Type);
                 if (componentType == null)

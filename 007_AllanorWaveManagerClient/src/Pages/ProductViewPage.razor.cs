@@ -4,7 +4,6 @@ using System.Web;
 using Allanor.WaveManager.Client.Components.ActionComponents;
 using Allanor.WaveManager.Client.Components.DashboardViewComponents;
 using Allanor.WaveManager.Client.Components.FilterComponents;
-using FilterTag = Allanor.WaveManager.Client.Components.FilterComponents.FilterTag;
 using Allanor.WaveManager.Client.Components.FilterComponents.FilterEventArgs;
 using Allanor.WaveManager.Client.Components.ProductAssociationComponents;
 using Allanor.WaveManager.Client.Components.ProductViewComponents;

@@ -50,7 +50,7 @@ namespace Allanor.WaveManager.Client.Pages
         protected override void OnInitialized()
         {
 			// The product detail panel is asked to close whenever this page opens.
-			_signalManager.Publish(new CloseProductDetailRequestedWebAssemblySignal());
+			_signalManager.PublishWebAssemblySignal(new CloseProductDetailRequestedWebAssemblySignal());
 
 			_remoteDiscoveryVM = new RemoteDiscoveryVM(new RemoteDiscoveryRequestDTO(), _localize);
 			// The EditContext wraps the view model so that the data-annotation rules on its IP

@@ -130,7 +130,7 @@ namespace Allanor.WaveManager.Client.Pages
         protected override void OnInitialized()
         {
             // Cloe signals accepted by the page
-            _signalManager.Publish(new CloseProductDetailRequestedWebAssemblySignal());
+            _signalManager.PublishWebAssemblySignal(new CloseProductDetailRequestedWebAssemblySignal());
 
             base.OnInitialized();
         }
@@ -269,7 +269,7 @@ namespace Allanor.WaveManager.Client.Pages
                 // For All functions available for the site
                 if (FonctionId == null)
                 {
-                    var formattedSelectedProductIds = await _localStoreService.GetFormattedSelectedProductIds();
+                    var formattedSelectedProductIds = await _localStoreService.GetFormattedSelectedProductIdsAsync();
                     // The product card is shown only when exactly one product is selected. A null
                     // list gives false here, but the loop below then throws, and the catch clears
                     // everything.
@@ -491,7 +491,7 @@ namespace Allanor.WaveManager.Client.Pages
             if (functionRecordSerie.Datas.Any())
             {
                 // Retrieving product description to include in chart title
-                ProductDTO productDTO = (await _productService.GetFilteredItemsAsync(product => product.UniqueID == functionRecordSerie.ProductId)).FirstOrDefault();
+                ProductDTO productDTO = (await _productService.GetFilteredItemsAsync(product => product.Id == functionRecordSerie.ProductId)).FirstOrDefault();
 
                 var rssiChart = new RssiChart()
                 {

@@ -51,7 +51,7 @@ public class WifiScanPage : WMComponentBase
     protected override void OnInitialized()
     {
         // Published before anything loads, so the signal goes out on every visit to this page.
-        _signalManager.Publish(new CloseProductDetailRequestedWebAssemblySignal());
+        _signalManager.PublishWebAssemblySignal(new CloseProductDetailRequestedWebAssemblySignal());
 
         base.OnInitialized();
     }

@@ -34,11 +34,11 @@ namespace Allanor.WaveManager.Client.Components.AlarmSettingComponents
         /// <summary>
         /// The alarm type is ignored; every type shares the 0 to 60 minute range.
         /// </summary>
-        public static Int32 GetMinTriggerDelay_M(EAlarmType alarmType)
+        public static Int32 GetMinTriggerDelay_M(this EAlarmType alarmType)
         {
             return MIN_TRIGGER_DELAY_M;
         }
-        public static Int32 GetMaxTriggerDelay_M(EAlarmType alarmType)
+        public static Int32 GetMaxTriggerDelay_M(this EAlarmType alarmType)
         {
             return MAX_TRIGGER_DELAY_M;
         }
@@ -46,7 +46,7 @@ namespace Allanor.WaveManager.Client.Components.AlarmSettingComponents
         /// Only signal alarms get a trigger delay; null tells callers the type has no delay at all,
         /// unlike 0, which is a valid delay.
         /// </summary>
-        public static Int32? GetDefaultTriggerDelay_M(EAlarmType alarmType)
+        public static Int32? GetDefaultTriggerDelay_M(this EAlarmType alarmType)
         {
             switch (alarmType)
             {
@@ -67,7 +67,7 @@ namespace Allanor.WaveManager.Client.Components.AlarmSettingComponents
         /// Types without a lower bound return Int32.MinValue, so a range check against it never
         /// rejects a value.
         /// </summary>
-        public static Int32 GetMinTypedThresholdValue(EAlarmType alarmType)
+        public static Int32 GetMinTypedThresholdValue(this EAlarmType alarmType)
         {
             switch (alarmType)
             {
@@ -91,7 +91,7 @@ namespace Allanor.WaveManager.Client.Components.AlarmSettingComponents
         /// License expiry types have a minimum of 1 day but no maximum, so they fall through to
         /// Int32.MaxValue with the unbounded types.
         /// </summary>
-        public static Int32 GetMaxTypedThresholdValue(EAlarmType alarmType)
+        public static Int32 GetMaxTypedThresholdValue(this EAlarmType alarmType)
         {
             switch (alarmType)
             {
@@ -113,7 +113,7 @@ namespace Allanor.WaveManager.Client.Components.AlarmSettingComponents
         /// Null means the type takes no threshold value; SignalDisconnected and LicenseExpired are
         /// raised without one.
         /// </summary>
-        public static Int32? GetDefaultTypedThresholdValue(EAlarmType alarmType)
+        public static Int32? GetDefaultTypedThresholdValue(this EAlarmType alarmType)
         {
             switch (alarmType)
             {

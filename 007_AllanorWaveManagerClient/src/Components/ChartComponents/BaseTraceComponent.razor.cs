@@ -542,7 +542,7 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
                 }
                 else
                 {
-                    List<string> selectedProductIds = await _localStoreService.GetFormattedSelectedProductIdsAsync();
+                    List<string> selectedProductIds = (await _localStoreService.GetFormattedSelectedProductIdsAsync()).ToList();
                     foreach (string productId in selectedProductIds)
                     {
                         List<TraceInvolvedItem> involvedItems = await GetTraceInvolvedItemsAsync(productId);

@@ -47,7 +47,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         protected override async Task RefreshChartItemsAsync(bool mustUpdateRender = true)
         {
             ProductDTO[] products = await _productService.GetCurrentGroupedProductsAsync();
-            IEnumerable<string> productIds = products.Select(p => p.UniqueID);
+            IEnumerable<string> productIds = products.Select(p => p.Id);
             List<ElementDTO> elements = (await _elementService.GetFilteredItemsAsync(element => productIds.Contains(element.ProductId))).ToList();
             IEnumerable<int> functionIds = elements.Select(e => e.Id);
             List<DashboardChartItem> chartItems =

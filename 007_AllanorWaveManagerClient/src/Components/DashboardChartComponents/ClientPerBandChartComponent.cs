@@ -49,7 +49,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             // Scope runs product, then element, then function: elements are kept by product id,
             // and functions by element id.
             ProductDTO[] products = await _productService.GetCurrentGroupedProductsAsync();
-            IEnumerable<string> productIds = products.Select(p => p.UniqueID);
+            IEnumerable<string> productIds = products.Select(p => p.Id);
             List<ElementDTO> elements = (await _elementService.GetFilteredItemsAsync(element => productIds.Contains(element.ProductId))).ToList();
             IEnumerable<int> functionIds = elements.Select(e => e.Id);
             // A function is kept only when its role is Ap or Mesh, so other roles never add to any

@@ -84,7 +84,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             var currentProducts = await _productService.GetCurrentGroupedProductsAsync();
             // The id sequences are deferred queries, so each Contains call in the filters below
             // re-enumerates them.
-            var productIds = currentProducts.Select(p => p.UniqueID);
+            var productIds = currentProducts.Select(p => p.Id);
             var filteredElements =
                 (await _elementService.GetFilteredItemsAsync(element => productIds.Contains(element.ProductId))).ToList();
             var functionIds = filteredElements.Select(e => e.Id);

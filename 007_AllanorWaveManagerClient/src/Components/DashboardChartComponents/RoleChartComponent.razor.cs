@@ -94,8 +94,8 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
 
                 // Earlier filters are removed first so that the role filter is the only one
                 // applied; the filter value is the numeric enum value stored as a string.
-                await _localStoreService.RemoveDisplayFilters();
-                await _localStoreService.AddDisplayFilter("ProductRoleFilterTag", ((int)selectProductRole).ToString());
+                await _localStoreService.RemoveDisplayFiltersAsync();
+                await _localStoreService.AddDisplayFilterAsync("ProductRoleFilterTag", ((int)selectProductRole).ToString());
 
                 // Listeners are told about the new filter before navigation, so the device list
                 // can pick it up.
@@ -114,7 +114,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         {
             // get current grouped products
             var currentProducts = await _productService.GetCurrentGroupedProductsAsync();
-            var productIds = currentProducts.Select(p => p.UniqueID);
+            var productIds = currentProducts.Select(p => p.Id);
             var filteredElements =
                 (await _elementService.GetFilteredItemsAsync(element => productIds.Contains(element.ProductId))).ToList();
             var functionIds = filteredElements.Select(e => e.Id);

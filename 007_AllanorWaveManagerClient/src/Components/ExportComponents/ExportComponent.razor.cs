@@ -25,7 +25,7 @@ namespace Allanor.WaveManager.Client.Components.ExportComponents
         /// </summary>
         private async void OnExportClicked()
         {
-            _exportProductRequestDTO.ProductIds = Products.Select(p => p.UniqueID).ToArray();
+            _exportProductRequestDTO.ProductIds = Products.Select(p => p.Id).ToArray();
 
             var exportData = await _exportService.GetExportedDataAPI(_exportProductRequestDTO);
             // A null or empty result writes no file, but the modal still closes.

@@ -84,7 +84,7 @@ public class GroupSelectionComponent : WMComponentBase, IListener<GroupProductAs
 	{
 		List<GroupVM> newSortedGroupVMs = new();
 
-		List<GroupDTO> rootGroups = await _groupService.GetFilteredItemsAsync(grp => !grp.ParentId.HasValue);
+		List<GroupDTO> rootGroups = (await _groupService.GetFilteredItemsAsync(grp => !grp.ParentId.HasValue)).ToList();
 
 		foreach (GroupDTO rootGroup in rootGroups)
 		{

@@ -59,7 +59,7 @@ namespace Allanor.WaveManager.Client.Components.LedTrackingComponents
         {
             var response = await _productService.SendMultipleLedTrackingRequestsAPI(new LedTrackingRequestDTO()
             {
-                ProductIds = Products.Select(p => p.UniqueID).ToArray(),
+                ProductIds = Products.Select(p => p.Id).ToArray(),
                 IsActive = _ledTrackingAction == ELedTrackingAction.Activate,
                 Duration = _ledTrackingDuration
             });

@@ -130,7 +130,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
             _selectedElementType = elementVM.ElementType;
             // The selection is published before re-rendering so that other listeners learn about
             // the element id even if this component's render is skipped.
-            _signalManager.Publish(new ProductElementSelectedWebAssemblySignal(elementVM.Id));
+            _signalManager.PublishWebAssemblySignal(new ProductElementSelectedWebAssemblySignal(elementVM.Id));
             StateHasChanged();
         }
 

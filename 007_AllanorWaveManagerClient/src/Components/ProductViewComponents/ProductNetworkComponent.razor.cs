@@ -107,7 +107,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
             _selectedNetworkId = networkVM.Id;
 
             //Pus product network selections signal
-            _signalManager.Publish(new ProductNetworkSelectedWebAssemblySignal(networkVM.Id));
+            _signalManager.PublishWebAssemblySignal(new ProductNetworkSelectedWebAssemblySignal(networkVM.Id));
         }
 
         #endregion Callback

@@ -153,11 +153,11 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
             // Only these five states are counted. Products in any other state appear in no box, so
             // the boxes can add up to less than the group size.
-            _onLineProductsNumber = existingProdutcs.Count(prod => prod.State == EProductState.Online);
-            _unreachableLineProductsNumber = existingProdutcs.Count(prod => prod.State == EProductState.Unreachable);
-            _updatedProductsNumber = existingProdutcs.Count(prod => prod.State == EProductState.Updated);
-            _newProductsNumber = existingProdutcs.Count(prod => prod.State == EProductState.JustInstalled);
-            _warningStateProductsNumber = existingProdutcs.Count(prod => prod.State == EProductState.Warning);
+            _onLineProductsNumber = existingProdutcs.Count(prod => prod.CurrentStatus.State == EProductState.Online);
+            _unreachableLineProductsNumber = existingProdutcs.Count(prod => prod.CurrentStatus.State == EProductState.Unreachable);
+            _updatedProductsNumber = existingProdutcs.Count(prod => prod.CurrentStatus.State == EProductState.Updated);
+            _newProductsNumber = existingProdutcs.Count(prod => prod.CurrentStatus.State == EProductState.JustInstalled);
+            _warningStateProductsNumber = existingProdutcs.Count(prod => prod.CurrentStatus.State == EProductState.Warning);
 
             // Needed because RefreshAsync also runs from signal handlers, where Blazor does not
             // re-render automatically.
@@ -175,15 +175,15 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         private async void OnStateFilterClicked(EProductState State)
         {
             //Remove display filter products
-            await _localStoreService.RemoveDisplayFilters();
+            await _localStoreService.RemoveDisplayFiltersAsync();
 
             // The earlier filters are removed first, so this state filter is the only one left.
             // The state is stored as its integer value in text form under a fixed tag.
-            await _localStoreService.AddDisplayFilter("ProductStateFilterTag", ((int)State).ToString());
+            await _localStoreService.AddDisplayFilterAsync("ProductStateFilterTag", ((int)State).ToString());
 
             // Published only after both storage writes have been awaited, so listeners that read
             // the stored filters see the new state.
-            _signalManager.Publish(new DisplayFilterUpdatedWebAssemblySignal());
+            _signalManager.PublishWebAssemblySignal(new DisplayFilterUpdatedWebAssemblySignal());
            
         }
 

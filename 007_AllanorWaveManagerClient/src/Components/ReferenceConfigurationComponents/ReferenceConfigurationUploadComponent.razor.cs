@@ -132,15 +132,15 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 switch (State)
                 {
                     case EProductState.Ok:
-                        return _clientSettingDTO.NormalBackColor;
+                        return _clientSettingDTO.OnlineColor;
                     case EProductState.Unreachable:
-                        return _clientSettingDTO.UnreachableBackColor;
+                        return _clientSettingDTO.UnreachableColor;
                     case EProductState.Configured:
-                        return _clientSettingDTO.ConfiguredBackColor;
+                        return _clientSettingDTO.ConfiguredColor;
                     case EProductState.New:
-                        return _clientSettingDTO.NewBackColor;
+                        return _clientSettingDTO.WaitingForConnectionColor;
                     case EProductState.Warning:
-                        return _clientSettingDTO.WarningStateBackColor;
+                        return _clientSettingDTO.WarningColor;
                     default:
                         break;
                 }
@@ -288,7 +288,7 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
             builder.CloseElement();
 
             // Order must match _tableHeaders, after the checkbox column.
-            object[] cells = { itm.FirmwareName, itm.ProductId, itm.Description, itm.IPAddress, itm.FirmwareVersion, itm.Result };
+            object[] cells = { itm.Model, itm.ProductId, itm.Description, itm.IPAddress, itm.FirmwareVersion, itm.Result };
             foreach (var cell in cells)
             {
                 builder.OpenElement(87, "td");

@@ -62,7 +62,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
                     groupVM.Parent = currentGroupVMs.SingleOrDefault(grp => grp.Id == groupVM.ParentId);
                 // A group with no children gets an empty list, so the view can iterate it without
                 // a null check.
-                groupVM.ChildGroups = currentGroupVMs.Where(grp => grp.ParentId == groupVM.Id)?.ToList() ?? new List<GroupVM>();
+                groupVM.Childs = currentGroupVMs.Where(grp => grp.ParentId == groupVM.Id)?.ToList() ?? new List<GroupVM>();
                 // Establishment of the number of products present in hierarchy
                 List<int> groupIds = [groupVM.Id];
                 // The count covers the group and all its descendants. For example, a zone holding
@@ -93,7 +93,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
                 // Transition from a parent to a root group
                 if (DragedGroupVM.Parent != null)
                 {
-                    DragedGroupVM.Parent.ChildGroups.Remove(DragedGroupVM);
+                    DragedGroupVM.Parent.Childs.Remove(DragedGroupVM);
                 }
                 DragedGroupVM.ParentId = null;
                 var response = await _groupService.UpdateItemAPI((GroupDTO)DragedGroupVM);

@@ -245,7 +245,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
                 builder.OpenElement(76, "td");
                 // This cell sits under the Model header; the column order must match the thead.
-                builder.AddContent(77, productUpdateVM.FirmwareName);
+                builder.AddContent(77, productUpdateVM.FirmwareVersion);
                 builder.CloseElement();
                 builder.OpenElement(78, "td");
                 builder.AddContent(79, productUpdateVM.ProductId);

@@ -205,7 +205,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 builder.CloseElement();
                 builder.CloseElement();
                 builder.OpenElement(76, "td");
-                builder.AddContent(77, productUpdateVM.FirmwareName);
+                builder.AddContent(77, productUpdateVM.FirmwareVersion);
                 builder.CloseElement();
                 builder.OpenElement(78, "td");
                 builder.AddContent(79, productUpdateVM.ProductId);

@@ -28,7 +28,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices
         /// Null means "not loaded yet"; an empty array means the server returned nothing, so both
         /// states must stay distinct.
         /// </summary>
-        private DTO[]? _cache;
+        protected DTO[]? _cache;
 
         // The constructor injects the HTTP client, the singleton signal service and the logger
         public BaseCachedEnumerableHttpService(IHttpClientFactory http, SignalManager signalManager, ILogger logger) : base(http, signalManager, logger)

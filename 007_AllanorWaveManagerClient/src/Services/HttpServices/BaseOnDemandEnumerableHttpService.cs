@@ -22,5 +22,13 @@ namespace Allanor.WaveManager.Client.Services.HttpServices
             // A missing URL or a null body ends in an empty array, never null.
             return await _http.GetClientWithAuth().GetFromJsonSafeAsync<DTO[]>(GetApiUrl() ?? "") ?? [];
         }
+
+        /// <summary>
+        /// Uncached, so the whole list is read from the server and filtered here.
+        /// </summary>
+        public async Task<DTO[]> GetFilteredItemsAsync(Func<DTO, bool> predicate)
+        {
+            return (await GetAllItemsAPI()).Where(predicate).ToArray();
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace Allanor.WaveManager.Client.Components.AlarmSettingComponents.ViewModel
         /// <summary>
         /// Returns the wrapped instance rather than a new DTO. A null view model gives null.
         /// </summary>
-        public static explicit operator AlarmSettingDTO(AlarmSettingVM vm)
+        public static implicit operator AlarmSettingDTO(AlarmSettingVM vm)
         {
             if (vm == null)
                 return null;

@@ -28,7 +28,7 @@ namespace Allanor.WaveManager.Client.Components.CurrentAssociationComponents.Vie
         /// Rows without a product show an empty id and description, so they sort together.
         /// </summary>
         [SortingGrid("Product Id")]
-        public string ProductId => _productDTO?.UniqueID ?? "";
+        public string ProductId => _productDTO?.Id ?? "";
 
         [SortingGrid("Product Description")]
         public string ProductDescription => _productDTO?.Description ?? "";

@@ -22,7 +22,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardSettingComponents.ViewM
         /// <summary>
         /// A null view model casts to null rather than throwing.
         /// </summary>
-        public static explicit operator DashboardSettingDTO(DashboardSettingVM vm)
+        public static implicit operator DashboardSettingDTO(DashboardSettingVM vm)
         {
             return vm?._model;
         }

@@ -18,7 +18,7 @@ namespace Allanor.WaveManager.Client.Components.GroupComponents.ViewModels
         /// Returns the wrapped DTO by reference, so later edits through this view model show up in
         /// the returned object; a null view model gives null.
         /// </summary>
-        public static explicit operator GroupDTO(GroupVM vm)
+        public static implicit operator GroupDTO(GroupVM vm)
         {
             if (vm == null)
                 return null!;

@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Client.Components.FilterComponents;
-using FilterTag = Allanor.WaveManager.Client.Components.FilterComponents.FilterTag;
 using Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;

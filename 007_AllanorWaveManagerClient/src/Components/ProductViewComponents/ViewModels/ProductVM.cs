@@ -27,7 +27,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
         /// Returns the wrapped DTO itself, so changes made through it are seen by every getter of
         /// this view-model.
         /// </summary>
-        public static explicit operator ProductDTO(ProductVM vm) => vm._model;
+        public static implicit operator ProductDTO(ProductVM vm) => vm._model;
 
 
         /// <summary>

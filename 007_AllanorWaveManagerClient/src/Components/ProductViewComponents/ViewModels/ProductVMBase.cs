@@ -32,7 +32,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
         public string Description => _model?.Description ?? string.Empty;
         public string IPAddress => _model?.CurrentStatus?.DefaultIPAddress ?? string.Empty;
         public string Hostname => _model?.Hostname ?? string.Empty;
-        public string GroupLabel => _model?.GroupLabel ?? string.Empty;
+        public string GroupLabel => _model?.GroupName ?? string.Empty;
         
         public ProductWirelessRoleVM Role { get; protected set; }
         public ProductGnssVM GnssStatus { get; protected set; }

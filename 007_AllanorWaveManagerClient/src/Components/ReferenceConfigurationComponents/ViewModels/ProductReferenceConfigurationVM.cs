@@ -15,6 +15,7 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
         public string ProductId { get { return _productModel.Id; } }
         public string IPAddress { get { return _productModel.CurrentStatus.DefaultIPAddress; } }
         public string FirmwareVersion { get { return _productModel.FirmwareVersion; } }
+        public string Model { get { return _productModel.Model; } }
         public string Hostname { get { return _productModel.Hostname; } }
         public EProductState State { get { return _productModel.CurrentStatus.State; } }
         public string Description { get { return _productModel.Description; } }

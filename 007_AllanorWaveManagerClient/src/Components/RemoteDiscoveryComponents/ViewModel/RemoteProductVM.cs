@@ -10,11 +10,11 @@ namespace Allanor.WaveManager.Client.Components.RemoteDiscoveryComponents.ViewMo
     /// </summary>
     public class RemoteProductVM : IIsSelectable, IHasIp
     {
-        private ProductDTO _model { get; set; }
+        private DiscoveredProductDTO _model { get; set; }
 
-        public static explicit operator ProductDTO(RemoteProductVM vm) => vm._model;
+        public static explicit operator DiscoveredProductDTO(RemoteProductVM vm) => vm._model;
 
-        public RemoteProductVM(ProductDTO produit)
+        public RemoteProductVM(DiscoveredProductDTO produit)
         {
            _model = produit;
         }
@@ -27,7 +27,7 @@ namespace Allanor.WaveManager.Client.Components.RemoteDiscoveryComponents.ViewMo
         {
             get
             {
-                return _model.UniqueID;
+                return _model.Id;
             }
         }
         [SortingGrid("Model")]
@@ -95,7 +95,7 @@ namespace Allanor.WaveManager.Client.Components.RemoteDiscoveryComponents.ViewMo
         {
             get
             {
-                return _model.UniqueID;
+                return _model.Id;
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Allanor.WaveManager.Client.Services.SignalServices;
 using Allanor.WaveManager.Shared.DTO.Catalogs;
 using Allanor.WaveManager.Shared.DTO.Confirmations;

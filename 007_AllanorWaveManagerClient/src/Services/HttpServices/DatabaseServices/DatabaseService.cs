@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Database;
 using Allanor.WaveManager.Shared.Extensions;

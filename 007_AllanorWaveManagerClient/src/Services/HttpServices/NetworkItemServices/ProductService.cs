@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.RemoteDiscoveryComponents.ViewModel;
 using Allanor.WaveManager.Client.Handlers;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Client.Services.SignalServices;
@@ -27,6 +28,11 @@ public class ProductService : BaseCachedEnumerableHttpService<ProductDTO, Produc
                               IListener<ProductLicenseUpdatedServerSignal>,
                               IListener<GroupUpdatedWebAssemblySignal>
 {
+    /// <summary>
+    /// Products found by the last remote discovery.
+    /// </summary>
+    private DiscoveredProductDTO[] _remoteProducts = [];
+
     #region Attributes
     private readonly LocalStoreService _localStoreService;
     private readonly GroupService _groupService;
@@ -181,6 +187,85 @@ public class ProductService : BaseCachedEnumerableHttpService<ProductDTO, Produc
         if (httpResponse.IsSuccessStatusCode)
             return await httpResponse.Content.ReadFromJsonAsync<GetWiFiScanDataResultDTO>();
         return new GetWiFiScanDataResultDTO() { ProductId = wifiScanRequestDTO.ProductId, State = ECommanState.Failed, ErrorMessage = "The WaveManager service is not reachable", Data = [] };
+    }
+
+    /// <summary>
+    /// Wi-Fi scan of a product's first wireless interface, as the rows the scan charts draw. An
+    /// unreachable server or a failed scan gives no rows.
+    /// </summary>
+    public async Task<WifiScanDTO[]> GetWifiScanDataAPI(string productId)
+    {
+        GetWiFiScanDataResultDTO result = await GetWiFiScanDataAPI(new GetWiFiScanDataRequestDTO() { ProductId = productId });
+        return (result?.Data ?? []).Select((item, index) => new WifiScanDTO()
+        {
+            Index = index,
+            Ssid = item.Ssid,
+            BSsid = item.BSsid,
+            Channel = item.Channel,
+            Frequency = (int)Math.Round(item.Frequency_GHz * 1000),
+            HtWidth = item.ChannelWidth,
+            Mode = item.Role.GetDescription(),
+            PhysicalLabel = item.WirelessInterfaceName,
+            Security = item.SecurityMode.GetDescription(),
+            Signal = item.Signal_dBm
+        }).ToArray();
+    }
+
+    /// <summary>
+    /// LED tracking of several products in one request; each product's result comes back as an
+    /// update response (done or not, with the product's error). Null when the server gives no answer.
+    /// </summary>
+    public async Task<UpdateMultipleOperationResponseDTO?> SendMultipleLedTrackingRequestsAPI(Shared.DTO.Tools.LedTrackingRequestDTO ledTrackingRequestDTO)
+    {
+        MultipleActionResultDTO? result = await UpdateMultipleLedTrackingStatusesAPI(new UpdateMultipleLedTrackingStatusesRequestDTO()
+        {
+            ItemIds = ledTrackingRequestDTO.ProductIds,
+            IsActive = ledTrackingRequestDTO.IsActive,
+            Duration_M = ledTrackingRequestDTO.Duration
+        });
+        if (result is null)
+            return null;
+        return new UpdateMultipleOperationResponseDTO()
+        {
+            UpdateOperationResponses = result.ActionResults.Select(actionResult => actionResult.IsDone
+                ? UpdateOperationResponseDTO.GetSuccessResponse(actionResult.ProductId)
+                : UpdateOperationResponseDTO.GetErrorResponse(actionResult.ProductId, actionResult.ErrorMessage)).ToArray()
+        };
+    }
+
+    /// <summary>
+    /// Remote discovery of the products answering in an address range. The result is kept, so the
+    /// products chosen from it can be saved afterwards.
+    /// </summary>
+    public async Task<DiscoveredProductDTO[]> GetRemoteProductsAPI(RemoteDiscoveryVM remoteDiscoveryVM)
+    {
+        Shared.DTO.Tools.RemoteDiscoveryRequestDTO remoteDiscoveryRequestDTO = (Shared.DTO.Tools.RemoteDiscoveryRequestDTO)remoteDiscoveryVM;
+        var response = await _http.GetClientWithAuth().PostAsJsonAsync(DiscoveryService.API_URL, new DiscoveryRequestDTO()
+        {
+            DiscoveryMode = EDiscoveryMode.Remote,
+            StartIPAddress = remoteDiscoveryRequestDTO.BeginningIP,
+            EndIPAddress = remoteDiscoveryRequestDTO.EndingIP
+        });
+        _remoteProducts = response.IsSuccessStatusCode ? (await response.Content.ReadFromJsonAsync<DiscoveredProductDTO[]>()) ?? [] : [];
+        return _remoteProducts;
+    }
+
+    /// <summary>
+    /// Associates the products of the last remote discovery whose ids are given. A product counts
+    /// as saved when the server associated it. Null when the server gives no answer.
+    /// </summary>
+    public async Task<CreateMultipleOperationResponseDTO?> SaveRemoteProductsAPI(MultipleItemRequestDTO multipleItemRequestDTO)
+    {
+        List<DiscoveredProductDTO> remoteProducts = _remoteProducts.Where(p => multipleItemRequestDTO.ItemIds.Contains(p.Id)).ToList();
+        MultipleProductAssociationResponseDTO? result = await AssociateDiscoveredProductsAPI(remoteProducts);
+        if (result is null)
+            return null;
+        return new CreateMultipleOperationResponseDTO()
+        {
+            CreateOperationResponses = result.Responses.Select(response => response.AssociationStatus == EProductAssociationStatus.Associated
+                ? CreateOperationResponseDTO.GetSuccessResponse(response.ProductId, response.ProductId)
+                : CreateOperationResponseDTO.GetErrorResponse(response.ProductId, response.ErrorMessage)).ToArray()
+        };
     }
 
     /// <summary>

@@ -92,7 +92,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.SettingServices
             // Without a stored refresh token the server is never called.
             if (string.IsNullOrEmpty(await _localStoreService.GetRefreshTokenAsync()))
             {
-                return new UserRefreshTokenResponseDTO() { IsRefreshed = false, ErrorMessage = "No refresh token found" };
+                return new UserRefreshTokenResponseDTO() { IsRefreshed = false, RefreshToken = null, ErrorMessage = "No refresh token found" };
             }
 
             // Uses the client without auth because the access token being replaced may already
@@ -119,7 +119,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.SettingServices
             }
             else
             {
-                return new UserRefreshTokenResponseDTO() { IsRefreshed = false, ErrorMessage = "Refresh token error." };
+                return new UserRefreshTokenResponseDTO() { IsRefreshed = false, RefreshToken = null, ErrorMessage = "Refresh token error." };
             }
         }
     
