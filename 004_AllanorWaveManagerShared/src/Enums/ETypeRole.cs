@@ -23,28 +23,28 @@ namespace Allanor.WaveManager.Shared.Enums {
         [Description("Isolating Access Point")]
         AccessPointIsolated,
         [Description("Alone")]
-        Alone = 1,
+        Alone = 9,
         [Description("As Client")]
-        AsClient = 2,
+        AsClient = 10,
         [Description("Is Isolating AP")]
-        IsIsolatingAP = 3,
+        IsIsolatingAP = 11,
         [Description("Master")]
-        Master = 4,
+        Master = 12,
         [Description("Master Mesh")]
-        MasterMesh = 5,
+        MasterMesh = 13,
         [Description("Probe Master")]
-        ProbeMaster = 6,
+        ProbeMaster = 14,
         [Description("Range Extender")]
-        RangeExtender = 7,
+        RangeExtender = 15,
         [Description("Relay")]
-        Relay = 8,
+        Relay = 16,
         [Description("Sensor")]
-        Sensor = 9,
+        Sensor = 17,
         [Description("Sensor Bridge")]
-        SensorBridge = 10,
+        SensorBridge = 18,
         [Description("Station")]
-        Station = 11,
+        Station = 19,
         [Description("Station Shared")]
-        StationShared = 12,
+        StationShared = 20,
     }
 }

@@ -108,7 +108,7 @@ public class AssociationTracePage : WMComponentBase
 
     protected override void OnInitialized() {
         // Asks any open product detail view to close when this page opens.
-        _signalManager.Publish<CloseProductDetailRequestedWebAssemblySignal>(new CloseProductDetailRequestedWebAssemblySignal());
+        _signalManager.PublishWebAssemblySignal<CloseProductDetailRequestedWebAssemblySignal>(new CloseProductDetailRequestedWebAssemblySignal());
 
         base.OnInitialized();
     }
@@ -417,7 +417,7 @@ public class AssociationTracePage : WMComponentBase
                        Toolbar = new Toolbar
                                  {
                                      Show = true,
-                                     Tools = new Tools
+                                     Tools = new ApexCharts.Tools
                                              {
                                                  Download = true,
                                                  Selection = true,

@@ -629,7 +629,7 @@ namespace Allanor.WaveManager.Client.Pages
             apexChartOptions.Chart.Toolbar = new Toolbar
             {
                 Show = true,
-                Tools = new Tools
+                Tools = new ApexCharts.Tools
                 {
                     // Not allowed in Zoom chart foe the apex chart library
                     Download = true,

@@ -830,7 +830,7 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
             chartOptions.Chart.Toolbar = new Toolbar
             {
                 Show = true,
-                Tools = new Tools
+                Tools = new ApexCharts.Tools
                 {
                     // TO DOWNLOAD AS PNG/SVG/CSV
                     Download = true,

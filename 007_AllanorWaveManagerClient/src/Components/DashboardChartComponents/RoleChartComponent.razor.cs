@@ -99,7 +99,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
 
                 // Listeners are told about the new filter before navigation, so the device list
                 // can pick it up.
-                _signalManager.Publish<DisplayFilterUpdatedWebAssemblySignal>(new DisplayFilterUpdatedWebAssemblySignal());
+                _signalManager.PublishWebAssemblySignal<DisplayFilterUpdatedWebAssemblySignal>(new DisplayFilterUpdatedWebAssemblySignal());
 
                 // Navigate to home page
                 _navigationManager.NavigateTo("/", forceLoad: false, replace: false);

@@ -25,6 +25,14 @@ public partial class GroupCreationComponent
     [Inject] private GroupService _groupService { get; set; }
     [Inject] private IToastService _toastService { get; set; }
 
+    // Texts of the creation dialog as the group settings tab opens it (for a group or a zone).
+    [Parameter] public string Subtitle { get; set; }
+    [Parameter] public string Name { get; set; }
+    [Parameter] public string Description { get; set; }
+    [Parameter] public string IconPath { get; set; }
+    [Parameter] public string ValidationMessage { get; set; }
+    [Parameter] public bool IsGroup { get; set; }
+
     private EditContext _editContext;
     private GroupVM _groupVM;
     private List<GroupVM> _currentGroupVMs;
