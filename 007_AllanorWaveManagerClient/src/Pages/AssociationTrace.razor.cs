@@ -287,7 +287,7 @@ public class AssociationTracePage : WMComponentBase
             ProductDTO functionClientProduct = null;
             // Each client is looked up by MAC address as a known element, and then by that
             // element's product id. Clients with no matching element get a null product.
-            var functionClientElement = (await _elementService.GetFilteredItemsAsync(element => element.MACAddress == currentAssocation.MACAddress)).FirstOrDefault();
+            var functionClientElement = (await _elementService.GetFilteredItemsAsync(element => element.MacAddress == currentAssocation.MACAddress)).FirstOrDefault();
             if (functionClientElement is not null)
             {
                 functionClientProduct = (await _productService.GetFilteredItemsAsync(product => product.Id == functionClientElement.ProductId)).FirstOrDefault();

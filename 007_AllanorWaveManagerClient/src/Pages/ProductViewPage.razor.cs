@@ -192,7 +192,7 @@ public partial class ProductViewPage: WMComponentBase,
             // example, 10 products where tag A keeps 6 and tag B keeps 4 of those 6 gives 4 shown.
             foreach (var tg in _currentFilterTags)
             {
-                newProductVMs = newProductVMs.Where(p => tg.WhereRequest(p)).ToList()!;
+                newProductVMs = newProductVMs.Where(p => tg.WhereRequest<ProductVM>(p)).ToList()!;
             }
         }
 

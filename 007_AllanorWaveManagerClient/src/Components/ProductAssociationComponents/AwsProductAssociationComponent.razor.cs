@@ -372,7 +372,7 @@ public partial class AwsProductAssociationComponent : BaseProductAssociationComp
             // The view model is built fresh for each template group, so customizations from one
             // template never leak into another.
             var customizableProductDataVM = CustomizableProductDataVM
-                .MapCustomizableProductData(template.CustomizableData, isAssociationCustomization: true, isEditable: true, ECustomizationMethod.Csv);
+                .MapCustomizableProductData(template.CustomizableData, true, true, ECustomizationMethod.Csv, null);
 
             var customizationRowsInGroup = templateGroup.Select(g => g.CustomizationRow).ToList();
 

@@ -10,6 +10,7 @@ using Allanor.WaveManager.Shared.DTO.Logging;
 using Microsoft.JSInterop;
 using Allanor.WaveManager.Client.Tools;
 using Allanor.WaveManager.Client.Components.SearchComponents;
+using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Components.ProductLogComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.BigDataArchiveComponents.ViewModels;
 

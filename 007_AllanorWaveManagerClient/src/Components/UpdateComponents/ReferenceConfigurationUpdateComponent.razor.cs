@@ -116,7 +116,7 @@ public partial class ReferenceConfigurationUpdateComponent : BaseSortableUpdateC
         // unchanged, and the razor then shows either that value or the failure text.
         if (rct?.CustomizableData != null)
         {
-            _referenceConfigurationUpdateVM.Data.CustomizableData = CustomizableProductDataVM.MapCustomizableProductData(rct.CustomizableData, isCustomizationActivated: true);
+            _referenceConfigurationUpdateVM.Data.CustomizableData = CustomizableProductDataVM.MapCustomizableProductData(rct.CustomizableData, true, false, SharedProductDataComponents.Enums.ECustomizationMethod.Manual, null);
         }
 
         _isCustomizationDataFetchingInProgress = false;

@@ -102,7 +102,7 @@ public class AssociatedClientGridComponent : WMComponentBase ,
         // Filter tags are combined with AND: each tag narrows the result of the previous one.
         if (_currentFilterTags != null)
             foreach (var tg in _currentFilterTags)
-                currentAssociationVMs = currentAssociationVMs.Where(p => tg.WhereRequest(p)).ToList();
+                currentAssociationVMs = currentAssociationVMs.Where(p => tg.WhereRequest<AssociatedClientVM>(p)).ToList();
 
         _associatedClientVMs = currentAssociationVMs;
 

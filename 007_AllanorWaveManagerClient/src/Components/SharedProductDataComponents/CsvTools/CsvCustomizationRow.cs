@@ -44,7 +44,7 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents.CsvT
         /// per-row problems go into each row's FormattingErrors, so callers must still check
         /// IsValid on every row.
         /// </summary>
-        public static (bool, List<CsvCustomizationRow>, string?) TryToGetCsvCustomizationRows(string csv, bool isGroupRequiredForCustomization)
+        public static (bool, List<CsvCustomizationRow>, string?) TryToGetCsvCustomizationRows(string csv, bool isGroupRequiredForCustomization = false)
         {
             try
             {

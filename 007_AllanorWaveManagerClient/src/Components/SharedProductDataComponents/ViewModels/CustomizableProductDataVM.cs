@@ -34,7 +34,7 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents.View
         public string? CustomizationVersion { get; set; } = null;
         public List<CustomizableProductDataVM>? CsvCustomizableProductDataVMs { get; set; } = null;
 
-        public bool MustAnyFieldBeSelected(bool forceCheck)
+        public bool MustAnyFieldBeSelected(bool forceCheck = false)
         {
             // In CSV mode the check is skipped unless forced, because selections come from the
             // imported rows. Returns true when nothing at all is selected, i.e. the "must select"
@@ -104,7 +104,7 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents.View
             }
         }
 
-        public CustomizationUpdateRequestDTO? GetCustomizationUpdateRequestDTO(string? serialNumber, int? updateIndex)
+        public CustomizationUpdateRequestDTO? GetCustomizationUpdateRequestDTO(string? serialNumber, int? updateIndex = null)
         {
             (CustomizableProductDataVM? customizableProductData, int? appliedUpdateIndex) = CustomizationMethod switch
             {
@@ -413,7 +413,7 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents.View
                 .SetValue(target, true);
         }
 
-        public static CustomizationUpdateRequestDTO BuildCustomizationUpdateRequestDTO(CustomizableProductDataVM customizableProductDataVM, int? updateIndex)
+        public static CustomizationUpdateRequestDTO BuildCustomizationUpdateRequestDTO(CustomizableProductDataVM customizableProductDataVM, int? updateIndex = null)
         {
             return new CustomizationUpdateRequestDTO()
             {

@@ -131,6 +131,18 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.SettingServices
             return null;
         }
         /// <summary>
+        /// Sets the products of a group: every given product becomes a product assignment of the
+        /// group. Returns null on a non-success status.
+        /// </summary>
+        public async Task<UpdateOperationResponseDTO?> UpdateGroupProductsAPI(GroupProductsDTO dto)
+        {
+            return await UpdateGroupAssignmentsAPI(new GroupAssignmentUpdateRequestDTO()
+            {
+                GroupId = dto.GroupId,
+                GroupAssignments = dto.ProductIds.Select(productId => new GroupAssignmentUpdateDTO() { Id = productId, TargetType = EGroupAssignmentTargetType.Product }).ToArray()
+            });
+        }
+        /// <summary>
         /// Schedules deployments for several groups in one PUT and returns null on failure.
         /// </summary>
         public async Task<UpdateMultipleOperationResponseDTO?> ScheduleMultipleGroupDeploymentsAPI(MultipleGroupDeploymentUpdateRequestDTO request)
