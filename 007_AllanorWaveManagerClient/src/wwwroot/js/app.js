@@ -72,7 +72,8 @@ const mapView = { lat: 48.80686346108519, lng: 30.585937500000004, zoom: 2 };
 window.isTableVisible = false;
 
 function createPlainMap(container, onClick) {
-    container.innerHTML = '';
+    // Other children of the container stay: Blazor owns them.
+    container.querySelectorAll(':scope > .plain-map').forEach(m => m.remove());
     const map = document.createElement('div');
     map.className = 'plain-map';
     map.addEventListener('click', (e) => {
