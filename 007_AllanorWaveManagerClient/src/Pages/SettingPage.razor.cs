@@ -1,8 +1,8 @@
+using Allanor.WaveManager.Client.Components.LicenseComponents;
 using Allanor.WaveManager.Client.Components.SettingComponents;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Client.Services.SignalServices;
-using Allanor.WaveManager.Shared.DTO.Enums;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
@@ -19,7 +19,7 @@ namespace Allanor.WaveManager.Client.Pages
     /// Only editors can open the page; the users, licences and database tabs additionally need the
     /// IsAdministrator policy further down.
     /// </summary>
-    [Authorize(Policy = nameof(TWebAssemblyPolicies.IsEditor))]
+    [Authorize(Policy = "IsEditor")]
     [Route("/setting")]
     [Route("/setting/{SettingTab:int}")]
     public class SettingPage : WMComponentBase, IListener<ClientSettingUpdatedWebAssemblySignal>
@@ -182,7 +182,7 @@ namespace Allanor.WaveManager.Client.Pages
                     builder.CloseComponent();
                     break;
                 case ESettingTab.License:
-                    builder.OpenComponent<LicenseSettingComponent>(34);
+                    builder.OpenComponent<LocalLicenseManagementComponent>(34);
                     builder.CloseComponent();
                     break;
                 case ESettingTab.Database:

@@ -13,12 +13,10 @@ using Allanor.WaveManager.Client.Services.HttpServices.ReferenceConfigurationSer
 using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
 using Allanor.WaveManager.Client.Tools;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
-using Allanor.WaveManager.Shared.DTO.Products;
 using Allanor.WaveManager.Shared.DTO.ReferenceConfigurations;
 using Allanor.WaveManager.Shared.DTO.Updates;
 using Allanor.WaveManager.Shared.DTO.Updates.RequestDatas;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.GlobalConstants;
 using Allanor.WaveManager.Shared.Tools;
 
 namespace Allanor.WaveManager.Client.Components.UpdateComponents;
@@ -91,7 +89,7 @@ public partial class ReferenceConfigurationUpdateComponent : BaseSortableUpdateC
 
         // Only templates carry customizable data; for any other type it is cleared so stale
         // template data is not sent.
-        if (rc?.Type == EReferenceConfigurationType.Template)
+        if (rc?.Type == EReferenceConfigurationType.ConfigurationTemplate)
             await ApplyReferenceConfigurationTemplateAsync(rc.Id);
         else
             _referenceConfigurationUpdateVM.Data.CustomizableData = null;
@@ -118,7 +116,7 @@ public partial class ReferenceConfigurationUpdateComponent : BaseSortableUpdateC
         // unchanged, and the razor then shows either that value or the failure text.
         if (rct?.CustomizableData != null)
         {
-            _referenceConfigurationUpdateVM.Data.CustomizableData = CustomizableProductDataVM.MapCustomizableProductData(rct.CustomizableData, isCustomizationActivated: true);
+            _referenceConfigurationUpdateVM.Data.CustomizableData = CustomizableProductDataVM.MapCustomizableProductData(rct.CustomizableData, true, false, SharedProductDataComponents.Enums.ECustomizationMethod.Manual, null);
         }
 
         _isCustomizationDataFetchingInProgress = false;
@@ -163,10 +161,10 @@ public partial class ReferenceConfigurationUpdateComponent : BaseSortableUpdateC
         // Types other than File and Template send nothing.
         switch (_referenceConfigurationUpdateVM.Data.ReferenceConfigurationType)
         {
-            case EReferenceConfigurationType.File:
+            case EReferenceConfigurationType.ConfigurationFile:
                 await SendReferenceConfigurationFileUpdateRequests();
                 break;
-            case EReferenceConfigurationType.Template:
+            case EReferenceConfigurationType.ConfigurationTemplate:
                 await SendReferenceConfigurationTemplateUpdateRequests();
                 break;
         }
