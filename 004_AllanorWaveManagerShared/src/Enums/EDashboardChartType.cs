@@ -24,4 +24,6 @@ public enum EDashboardChartType
     Line = 5,
     [Description("Radial")]
     Radial = 6,
+    [Description("Boxplot")]
+    Boxplot = 4,
 }
