@@ -15,10 +15,6 @@ public enum EUserStatus
 
     [Description("Incompatible")]
     Incompatible = 2,
-    [Description("Connected")]
-    Connected = 3,
-    [Description("Disconnected")]
-    Disconnected = 4,
     [Description("Not Connected")]
-    NotConnected = 5,
+    NotConnected = 3,
 }

@@ -214,7 +214,7 @@ namespace Allanor.WaveManager.Client.Pages
             {
                 // Overwritten by the call below. If the call throws, it is set to NotConnected
                 // instead.
-                EUserStatus userStatus = EUserStatus.Disconnected;
+                EUserStatus userStatus = EUserStatus.Uninitiated;
                 try
                 {
                     userStatus = await _userService.GetUserStatusAsync();
@@ -227,9 +227,9 @@ namespace Allanor.WaveManager.Client.Pages
 
                 // Connected gives Disconnect, and Disconnected means no user exists yet, which
                 // gives organisation registration.
-                if (userStatus == EUserStatus.Connected)
+                if (userStatus == EUserStatus.Incompatible)
                     _managementOperationType = EAccountManagementOperationType.Disconnect;
-                else if (userStatus == EUserStatus.Disconnected) // Here no user exists in database, try to register a new one
+                else if (userStatus == EUserStatus.Uninitiated) // Here no user exists in database, try to register a new one
                     _managementOperationType = EAccountManagementOperationType.CreateOrganisationAccount;
                 else // Here Server is currently offline, only allow the user to login
                 {
