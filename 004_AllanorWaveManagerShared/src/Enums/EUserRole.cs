@@ -18,4 +18,6 @@ public enum EUserRole
 
     [Description("Guest")]
     Guest = 5,
+    [Description("Operator")]
+    Operator = 4,
 }

@@ -5,7 +5,6 @@ using Allanor.WaveManager.Client.Components.RoamingChartComponents;
 using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
-using Allanor.WaveManager.Shared.TCPData;
 using Blazored.Modal;
 using Blazored.Modal.Services;
 using Blazored.Toast.Services;
@@ -101,7 +100,7 @@ namespace Allanor.WaveManager.Client.Pages
             }
 
             builder.OpenComponent<BigDataArchiveGridComponent<RoamingRecordDTO>>(14);
-            builder.AddComponentParameter(15, "DataType", EBigDataType.Roaming);
+            builder.AddComponentParameter(15, "DataType", EBigDataType.RoamingRecords);
             builder.AddComponentParameter(16, "ProductId", ProductId);
             // Limits the archive list to roaming archives for this product and wireless interface.
             builder.AddComponentParameter(17, "ProductItemId", (int?)WirelessInterfaceId);

@@ -2,7 +2,6 @@ using Allanor.WaveManager.Client.Components.ActionComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Models.Commands.ManageProducts;
 
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -45,7 +44,7 @@ public abstract partial class BaseUpdateStatusActionComponent : BaseActionCompon
             IEnumerable<ProductActionVM> selectedProducts = _productActionVMs.Where(p => p.IsSelected);
             if (selectedProducts.Any())
             {
-                if (selectedProducts.Any(p => p.State != EProductState.ONLINE))
+                if (selectedProducts.Any(p => p.State != EProductState.Online))
                 {
                     _toastService.ShowWarning(_localize["Please select only online products"]);
                     return;

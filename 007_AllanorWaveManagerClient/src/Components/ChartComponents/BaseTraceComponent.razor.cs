@@ -7,10 +7,10 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using Microsoft.Extensions.Localization;
 using Allanor.WaveManager.Client.Components.ChartComponents.Enums;
+using EChartDateTimeRange = Allanor.WaveManager.Client.Components.ChartComponents.Enums.EChartDateTimeRange;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Client.Components.ChartComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.SharedComponents;
-using Allanor.WaveManager.Client.Shared;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 using Allanor.WaveManager.Client.Services.Tools;
@@ -542,7 +542,7 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
                 }
                 else
                 {
-                    List<string> selectedProductIds = await _localStoreService.GetFormattedSelectedProductIdsAsync();
+                    List<string> selectedProductIds = (await _localStoreService.GetFormattedSelectedProductIdsAsync()).ToList();
                     foreach (string productId in selectedProductIds)
                     {
                         List<TraceInvolvedItem> involvedItems = await GetTraceInvolvedItemsAsync(productId);
@@ -830,7 +830,7 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
             chartOptions.Chart.Toolbar = new Toolbar
             {
                 Show = true,
-                Tools = new Tools
+                Tools = new ApexCharts.Tools
                 {
                     // TO DOWNLOAD AS PNG/SVG/CSV
                     Download = true,
