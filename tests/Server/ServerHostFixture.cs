@@ -47,6 +47,8 @@ public sealed class ServerHostFixture : IDisposable
             RedirectStandardError = true
         };
         startInfo.Environment["WMAAS_DATABASE_COMMAND_TIMEOUT"] = Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT");
+        // As the dotnet run profile: the client's files are served from the build's static web assets.
+        startInfo.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
         _process = Process.Start(startInfo)!;
         _process.OutputDataReceived += (_, _) => { };
         _process.ErrorDataReceived += (_, _) => { };

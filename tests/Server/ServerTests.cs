@@ -215,6 +215,15 @@ public class ServerTests : IClassFixture<ServerHostFixture>
     }
 
     [Fact]
+    public async Task ClientFilesAreServedWithIndexAsFallback()
+    {
+        string index = await _host.Client.GetStringAsync("");
+        Assert.Contains("_framework/blazor.webassembly.js", index);
+        Assert.Equal(HttpStatusCode.OK, (await _host.Client.GetAsync("_framework/blazor.webassembly.js")).StatusCode);
+        Assert.Equal(index, await _host.Client.GetStringAsync("Account/0"));
+    }
+
+    [Fact]
     public async Task RequestsWithoutTokenAreRefused()
     {
         Assert.Equal(HttpStatusCode.Unauthorized, (await _host.Client.GetAsync("api/product")).StatusCode);
