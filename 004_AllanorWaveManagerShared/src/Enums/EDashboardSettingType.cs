@@ -74,6 +74,10 @@ public enum EDashboardSettingType
     [DashboardView(nameof(EDashboardViewType.License))]
     [DashboardColumnGrid("col-12")]
     LicenseState = 200,
+    [Description("Device State")]
+    DeviceState = 201,
+    [Description("Role")]
+    Role = 202,
 
     [Description("State Boxplot")]
     [DashboardView(nameof(EDashboardViewType.Product))]

@@ -30,4 +30,6 @@ public enum EDeploymentState
 
     [Description("Waiting")]
     Waiting = 8,
+    [Description("Deployed")]
+    Deployed = 7,
 }

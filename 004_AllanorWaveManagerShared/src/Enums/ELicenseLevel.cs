@@ -21,4 +21,10 @@ public enum ELicenseLevel
 
     [Description("Big Data")]
     BigData = 5,
+    [Description("Enterprise")]
+    Enterprise = 4,
+    [Description("None")]
+    None = 5,
+    [Description("PREMIUM LEVEL")]
+    PREMIUM_LEVEL = 6,
 }

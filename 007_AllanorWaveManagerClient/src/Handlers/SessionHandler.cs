@@ -88,7 +88,7 @@ public class SessionHandler
         _tokenRefreshTimer = null;
         await _signalManager.StopHub();
         // Passing true forces a full page reload, which discards the in-memory client state.
-        _navigationManager.NavigateTo($"/{nameof(Routes.Account)}/{0}", true);
+        _navigationManager.NavigateTo($"/{"Account"}/{0}", true);
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ public class SessionHandler
         };
 
         // if error is empty, then return true
-        if (error.IsNullOrEmpty())
+        if (string.IsNullOrEmpty(error))
         {
             // Only a successful refresh returns true. Every other status code leads to a logout.
             return true;

@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Preferences;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
@@ -45,18 +44,18 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         {
         }
 
-        protected override async Task RefreshChartItemsAsync()
+        protected override async Task RefreshChartItemsAsync(bool mustUpdateRender = true)
         {
             // Scope runs product, then element, then function: elements are kept by product id,
             // and functions by element id.
             ProductDTO[] products = await _productService.GetCurrentGroupedProductsAsync();
-            IEnumerable<string> productIds = products.Select(p => p.UniqueID);
+            IEnumerable<string> productIds = products.Select(p => p.Id);
             List<ElementDTO> elements = (await _elementService.GetFilteredItemsAsync(element => productIds.Contains(element.ProductId))).ToList();
             IEnumerable<int> functionIds = elements.Select(e => e.Id);
             // A function is kept only when its role is Ap or Mesh, so other roles never add to any
             // band.
             List<FunctionDTO> functions = (await _functionService.GetFilteredItemsAsync(function => functionIds.Contains(function.ElementId))).ToList()
-                    .Where(p => p.Role == ETypeRole.Ap || p.Role == ETypeRole.Mesh).ToList();
+                    .Where(p => p.Role == ETypeRole.AccessPoint || p.Role == ETypeRole.Mesh).ToList();
 
             List<DashboardChartItem> formattedChartItems = new();
             functions.ForEach(functions =>

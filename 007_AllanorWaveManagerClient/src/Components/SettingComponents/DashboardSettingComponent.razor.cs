@@ -90,7 +90,7 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
             ModalResult modalResult = await _modalService.Show<ConfirmationComponent>(_localize["Reset dashboard settings"], parameters).Result;
 
             // Deletion runs only when the confirmation dialog returned the OK result.
-            if (modalResult != null && !modalResult.Cancelled && modalResult.Data?.ToString() == nameof(OperationResult.OKResult))
+            if (modalResult != null && !modalResult.Cancelled && modalResult.Data?.ToString() == nameof(ConfirmationComponent.ModalResult.OKResult))
             {
                 DeleteMultipleOperationResponseDTO? response = await _dashboardSettingService.DeleteAllItemsAPI();
 
@@ -172,9 +172,9 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
             {
                 builder.OpenComponent<SortingGrid<DashboardSettingVM>>(18);
                 builder.AddAttribute(19, "Items", _dashboardSettingVMs);
-                builder.AddAttribute(20, "HasLastColumn", true);
-                builder.AddAttribute(21, "LastColumnClass", "cfgelement-lastcol");
-                builder.AddAttribute(22, "RowTemplate", (RenderFragment<DashboardSettingVM>)(dashboardSettingVM => lineBuilder =>
+                builder.AddAttribute(20, "DoesEndWithActions", true);
+                builder.AddAttribute(21, "CssActionsClass", "cfgelement-lastcol");
+                builder.AddAttribute(22, "SortingGridRowRender", (RenderFragment<DashboardSettingVM>)(dashboardSettingVM => lineBuilder =>
                 {
                     lineBuilder.OpenComponent<DashboardSettingLineComponent>(0);
                     lineBuilder.AddAttribute(1, "DashboardSettingVM", dashboardSettingVM);

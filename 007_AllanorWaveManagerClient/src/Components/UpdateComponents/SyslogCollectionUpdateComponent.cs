@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.SharedEditableComponents;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;
 using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
@@ -28,7 +29,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
             _syslogCollectionUpdateVM = new(_localize);
             // The data type is fixed to Syslog because the shared collection update service also
             // handles other high-volume data types.
-            _syslogCollectionUpdateVM.Data.DataType = EHighVolumeDataType.Syslog;
+            _syslogCollectionUpdateVM.Data.DataType = EHighVolumeDataType.Syslogs;
 
             //Init editContext for forms
             _editContext = new EditContext(_syslogCollectionUpdateVM);

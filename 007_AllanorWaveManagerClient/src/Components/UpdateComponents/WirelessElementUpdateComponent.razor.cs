@@ -1,7 +1,5 @@
 using Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels;
-using Allanor.WaveManager.Client.Services.HttpServices.ModelServices;
 using Allanor.WaveManager.Shared.DTO;
-using Allanor.WaveManager.Shared.DTO.Models;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.DTO.Updates;
 using Allanor.WaveManager.Shared.Enums;
@@ -104,7 +102,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 ProductIds = _productUpdateVMs.Where(p => p.IsSelected).Select(pr => pr.ProductId).ToArray(),
                 PredictedDateTime_Utc = _wirelessElementUpdateVM.PredictedDateTime?.ToUniversalTime(),
                 Filters = _wirelessElementUpdateVM.Filter.GetFilterFields(),
-                FilterLogicalOperator = EUpdateFilterLogicalOperator.AND,
+                FilterLogicalOperator = EUpdateFilterLogicalOperator.And,
                 Data = _wirelessElementUpdateVM.Data.GetUpdateRequestDTO()
             };
 

@@ -1,6 +1,4 @@
-using Allanor.WaveManager.Client.Enum;
 using Allanor.WaveManager.Client.Helpers;
-using Allanor.WaveManager.Shared.Enum;
 using Allanor.WaveManager.Shared.Extensions;
 using System;
 using System.Collections.Generic;
@@ -46,7 +44,7 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents.CsvT
         /// per-row problems go into each row's FormattingErrors, so callers must still check
         /// IsValid on every row.
         /// </summary>
-        public static (bool, List<CsvCustomizationRow>, string?) TryToGetCsvCustomizationRows(string csv, bool isGroupRequiredForCustomization)
+        public static (bool, List<CsvCustomizationRow>, string?) TryToGetCsvCustomizationRows(string csv, bool isGroupRequiredForCustomization = false)
         {
             try
             {
