@@ -25,5 +25,5 @@ public enum EDashboardChartType
     [Description("Radial")]
     Radial = 6,
     [Description("Boxplot")]
-    Boxplot = 4,
+    Boxplot = 7,
 }

@@ -31,5 +31,5 @@ public enum EDeploymentState
     [Description("Waiting")]
     Waiting = 8,
     [Description("Deployed")]
-    Deployed = 7,
+    Deployed = 9,
 }

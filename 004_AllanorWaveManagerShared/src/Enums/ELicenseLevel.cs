@@ -22,9 +22,9 @@ public enum ELicenseLevel
     [Description("Big Data")]
     BigData = 5,
     [Description("Enterprise")]
-    Enterprise = 4,
+    Enterprise = 6,
     [Description("None")]
-    None = 5,
+    None = -1,
     [Description("PREMIUM LEVEL")]
-    PREMIUM_LEVEL = 6,
+    PREMIUM_LEVEL = 7,
 }

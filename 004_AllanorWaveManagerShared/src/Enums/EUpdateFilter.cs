@@ -26,7 +26,7 @@ public enum EUpdateFilterConditionalOperator
     [Description("Less Than")]
     LessThan = 5,
     [Description("Equals Ignore Case")]
-    EqualsIgnoreCase = 6,
+    EqualsIgnoreCase = 10,
     [Description("Or")]
     Or = 7,
 }
@@ -39,8 +39,6 @@ public enum EUpdateFilterLogicalOperator
     [Description("And")]
     And = 1,
 
-    [Description("Or")]
-    Or = 2,
 }
 
 /// <summary>

@@ -35,21 +35,21 @@ public enum EUpdateStatus
     [Description("Waiting")]
     Waiting = 8,
     [Description("Aborted")]
-    Aborted = 7,
+    Aborted = 9,
     [Description("All")]
-    All = 8,
+    All = 10,
     [Description("Ended")]
-    Ended = 9,
+    Ended = 11,
     [Description("Error")]
-    Error = 10,
+    Error = 12,
     [Description("Failed")]
-    Failed = 11,
+    Failed = 13,
     [Description("Pending")]
-    Pending = 12,
+    Pending = 14,
     [Description("Retry")]
-    Retry = 13,
+    Retry = 15,
     [Description("Succeeded")]
-    Succeeded = 14,
+    Succeeded = 16,
     [Description("Success")]
-    Success = 15,
+    Success = 17,
 }
