@@ -21,4 +21,10 @@ public enum ELicenseLevel
 
     [Description("Big Data")]
     BigData = 5,
+    [Description("Enterprise")]
+    Enterprise = 6,
+    [Description("None")]
+    None = -1,
+    [Description("PREMIUM LEVEL")]
+    PREMIUM_LEVEL = 7,
 }

@@ -21,6 +21,30 @@ namespace Allanor.WaveManager.Shared.Enums {
         Repeater,
 
         [Description("Isolating Access Point")]
-        AccessPointIsolated
+        AccessPointIsolated,
+        [Description("Alone")]
+        Alone = 9,
+        [Description("As Client")]
+        AsClient = 10,
+        [Description("Is Isolating AP")]
+        IsIsolatingAP = 11,
+        [Description("Master")]
+        Master = 12,
+        [Description("Master Mesh")]
+        MasterMesh = 13,
+        [Description("Probe Master")]
+        ProbeMaster = 14,
+        [Description("Range Extender")]
+        RangeExtender = 15,
+        [Description("Relay")]
+        Relay = 16,
+        [Description("Sensor")]
+        Sensor = 17,
+        [Description("Sensor Bridge")]
+        SensorBridge = 18,
+        [Description("Station")]
+        Station = 19,
+        [Description("Station Shared")]
+        StationShared = 20,
     }
 }

@@ -24,7 +24,11 @@ public enum EUpdateFilterConditionalOperator
     GreaterThan = 4,
 
     [Description("Less Than")]
-    LessThan = 5
+    LessThan = 5,
+    [Description("Equals Ignore Case")]
+    EqualsIgnoreCase = 10,
+    [Description("Or")]
+    Or = 7,
 }
 
 /// <summary>
@@ -35,8 +39,6 @@ public enum EUpdateFilterLogicalOperator
     [Description("And")]
     And = 1,
 
-    [Description("Or")]
-    Or = 2,
 }
 
 /// <summary>

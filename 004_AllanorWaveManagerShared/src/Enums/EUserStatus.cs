@@ -15,4 +15,6 @@ public enum EUserStatus
 
     [Description("Incompatible")]
     Incompatible = 2,
+    [Description("Not Connected")]
+    NotConnected = 3,
 }

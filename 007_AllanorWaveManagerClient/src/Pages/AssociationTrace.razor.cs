@@ -16,13 +16,11 @@ using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
 using Allanor.WaveManager.Client.Services.HttpServices.RecordServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
-using Allanor.WaveManager.Client.Services.SignalRServices;
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.SignalR.SharedSignals;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 
 using Microsoft.Extensions.Localization;
@@ -110,7 +108,7 @@ public class AssociationTracePage : WMComponentBase
 
     protected override void OnInitialized() {
         // Asks any open product detail view to close when this page opens.
-        _signalManager.Publish<CloseProductDetailRequestedWebAssemblySignal>(new CloseProductDetailRequestedWebAssemblySignal());
+        _signalManager.PublishWebAssemblySignal<CloseProductDetailRequestedWebAssemblySignal>(new CloseProductDetailRequestedWebAssemblySignal());
 
         base.OnInitialized();
     }
@@ -133,7 +131,7 @@ public class AssociationTracePage : WMComponentBase
         /*******************************************************/
 
         _isLive = true; //by default display is live.
-        _rangeDateSelector = EChartDateTimeRange.FIFTEEN_MINUTES;
+        _rangeDateSelector = EChartDateTimeRange.Next15Minutes;
 
         /*******************************************************/
         /* Apex Chart Associations                             */
@@ -289,10 +287,10 @@ public class AssociationTracePage : WMComponentBase
             ProductDTO functionClientProduct = null;
             // Each client is looked up by MAC address as a known element, and then by that
             // element's product id. Clients with no matching element get a null product.
-            var functionClientElement = (await _elementService.GetFilteredItemsAsync(element => element.MACAddress == currentAssocation.MACAddress)).FirstOrDefault();
+            var functionClientElement = (await _elementService.GetFilteredItemsAsync(element => element.MacAddress == currentAssocation.MACAddress)).FirstOrDefault();
             if (functionClientElement is not null)
             {
-                functionClientProduct = (await _productService.GetFilteredItemsAsync(product => product.UniqueID == functionClientElement.ProductId)).FirstOrDefault();
+                functionClientProduct = (await _productService.GetFilteredItemsAsync(product => product.Id == functionClientElement.ProductId)).FirstOrDefault();
             }
 
             _currentAssociationVMs.Add(new CurrentAssociationVM(currentAssocation, functionClientProduct));
@@ -419,7 +417,7 @@ public class AssociationTracePage : WMComponentBase
                        Toolbar = new Toolbar
                                  {
                                      Show = true,
-                                     Tools = new Tools
+                                     Tools = new ApexCharts.Tools
                                              {
                                                  Download = true,
                                                  Selection = true,
@@ -756,11 +754,9 @@ public class AssociationTracePage : WMComponentBase
             builder.AddAttribute(11, "class", "overflow-auto flex-grow-1");
             builder.OpenComponent<SortingGrid<CurrentAssociationVM>>(12);
             builder.AddComponentParameter(13, "Items", _currentAssociationVMs);
-            builder.AddComponentParameter(14, "IsHeaderVisible", false);
-            builder.AddComponentParameter(15, "TableClass", "table-sm-sm table-sm-nowrap");
-            builder.AddComponentParameter(16, "IsSortable", false);
-            builder.AddComponentParameter(17, "IsPaginated", false);
-            builder.AddComponentParameter(18, "RowTemplate", (RenderFragment<CurrentAssociationVM>)(association => rowBuilder =>
+            builder.AddComponentParameter(15, "CssTableClass", "table-sm-sm table-sm-nowrap");
+            builder.AddComponentParameter(17, "IsPagingEnabled", false);
+            builder.AddComponentParameter(18, "SortingGridRowRender", (RenderFragment<CurrentAssociationVM>)(association => rowBuilder =>
             {
                 rowBuilder.OpenComponent<CurrentAssociationLineComponent>(0);
                 rowBuilder.AddComponentParameter(1, "CurrentAssociationVM", association);

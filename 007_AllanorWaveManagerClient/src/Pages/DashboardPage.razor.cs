@@ -9,13 +9,11 @@ using Blazored.Toast.Services;
 using Blazored.Modal.Services;
 using Blazored.Modal;
 using Blazored.LocalStorage;
-using Allanor.WaveManager.Client.KeyboardsHelpers;
 using Allanor.WaveManager.Shared.DTO;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
-using Allanor.WaveManager.Client.Services.HttpServices.DashboardServices;
 using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
 
 namespace Allanor.WaveManager.Client.Pages;
@@ -37,7 +35,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
     protected override void OnInitialized()
     {
         // Opening the dashboard asks any open product detail view to close.
-        _signalManager.Publish(new CloseProductDetailRequestedWebAssemblySignal());
+        _signalManager.PublishWebAssemblySignal(new CloseProductDetailRequestedWebAssemblySignal());
         base.OnInitialized();
     }
 
@@ -56,7 +54,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
         var dashboardSettingDTOs = await _dashboardSettingService.GetAllItemsAsync();
         // OrderBy is stable, so tiles with equal OrderId keep the order the service returned them
         // in.
-        _sortedDashboardSettingDTOs = dashboardSettingDTOs.OrderBy(x => x.OrderId).ToList();
+        _sortedDashboardSettingDTOs = dashboardSettingDTOs.OrderBy(x => x.OrderNumber).ToList();
 
         StateHasChanged();
     }
@@ -90,7 +88,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
             // The comparison uses the OrderIds loaded before this drop. Moving up places the tile
             // before the target; moving down places it after. With tiles 1..5, dragging 2 onto 4
             // gives [1,3,4,2,5], and dragging 4 onto 2 gives [1,4,2,3,5].
-            if (_selectedDashboardSettingDTO.OrderId >= _droppedDashboardSettingDTO.OrderId)
+            if (_selectedDashboardSettingDTO.OrderNumber >= _droppedDashboardSettingDTO.OrderNumber)
             {
                 _sortedDashboardSettingDTOs.Insert(dropIndex, _selectedDashboardSettingDTO!);
             }
@@ -105,7 +103,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
             foreach (var item in _sortedDashboardSettingDTOs!)
             {
                 ++itemIndex;
-                item.OrderId = itemIndex;
+                item.OrderNumber = itemIndex;
                 await _dashboardSettingService.UpdateItemAPI(item);
             }
         }
@@ -131,16 +129,16 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
             case EDashboardSettingType.Role:
                 _modalService.Show<Components.DashboardChartComponents.RoleChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerSsid:
+            case EDashboardSettingType.AssociatedClientPerSsid:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerSsidChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerChannel:
+            case EDashboardSettingType.AssociatedClientPerChannel:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerChannelChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerBand:
+            case EDashboardSettingType.AssociatedClientPerFrequencyBand:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerBandChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
-            case EDashboardSettingType.ClientPerBSsid:
+            case EDashboardSettingType.AssociatedClientPerBSsid:
                 _modalService.Show<Components.DashboardChartComponents.ClientPerBSsidChartComponent>(dashboardSettingDTO.Title, modalParameter);
                 break;
         }
@@ -166,10 +164,10 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
     {
         EDashboardSettingType.ProductState => typeof(Components.DashboardChartComponents.ProductStateChartComponent),
         EDashboardSettingType.Role => typeof(Components.DashboardChartComponents.RoleChartComponent),
-        EDashboardSettingType.ClientPerSsid => typeof(Components.DashboardChartComponents.ClientPerSsidChartComponent),
-        EDashboardSettingType.ClientPerChannel => typeof(Components.DashboardChartComponents.ClientPerChannelChartComponent),
-        EDashboardSettingType.ClientPerBand => typeof(Components.DashboardChartComponents.ClientPerBandChartComponent),
-        EDashboardSettingType.ClientPerBSsid => typeof(Components.DashboardChartComponents.ClientPerBSsidChartComponent),
+        EDashboardSettingType.AssociatedClientPerSsid => typeof(Components.DashboardChartComponents.ClientPerSsidChartComponent),
+        EDashboardSettingType.AssociatedClientPerChannel => typeof(Components.DashboardChartComponents.ClientPerChannelChartComponent),
+        EDashboardSettingType.AssociatedClientPerFrequencyBand => typeof(Components.DashboardChartComponents.ClientPerBandChartComponent),
+        EDashboardSettingType.AssociatedClientPerBSsid => typeof(Components.DashboardChartComponents.ClientPerBSsidChartComponent),
         _ => null
     };
 
@@ -214,7 +212,7 @@ public class DashboardPage : WMComponentBase, Shared.SignalR.IListener<Dashboard
         {
             // Disabled tiles stay in the list so reordering keeps their position, but they are not
             // rendered.
-            foreach (var dashboardSettingDTO in _sortedDashboardSettingDTOs.Where(x => x.IsEnabled))
+            foreach (var dashboardSettingDTO in _sortedDashboardSettingDTOs.Where(x => x.IsDisplayed))
             {
                 var componentType = GetDashboardChartComponentType(dashboardSettingDTO.Type);
                 if (componentType == null)

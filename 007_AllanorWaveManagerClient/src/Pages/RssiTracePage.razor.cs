@@ -9,7 +9,6 @@ using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Models;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using ApexCharts;
 using Microsoft.AspNetCore.Components;
@@ -131,7 +130,7 @@ namespace Allanor.WaveManager.Client.Pages
         protected override void OnInitialized()
         {
             // Cloe signals accepted by the page
-            _signalManager.Publish(new CloseProductDetailRequestedWebAssemblySignal());
+            _signalManager.PublishWebAssemblySignal(new CloseProductDetailRequestedWebAssemblySignal());
 
             base.OnInitialized();
         }
@@ -150,7 +149,7 @@ namespace Allanor.WaveManager.Client.Pages
             _isLive = true;
             // The page always opens live on a fifteen-minute window with roaming details off,
             // whatever was shown before.
-            _rangeDateSelector = EChartDateTimeRange.FifteenMinutes;
+            _rangeDateSelector = EChartDateTimeRange.Next15Minutes;
             _isRoamingDisplayEnabled = false;
             _isRoamingZonesEnabled = false;
 
@@ -270,7 +269,7 @@ namespace Allanor.WaveManager.Client.Pages
                 // For All functions available for the site
                 if (FonctionId == null)
                 {
-                    var formattedSelectedProductIds = await _localStoreService.GetFormattedSelectedProductIds();
+                    var formattedSelectedProductIds = await _localStoreService.GetFormattedSelectedProductIdsAsync();
                     // The product card is shown only when exactly one product is selected. A null
                     // list gives false here, but the loop below then throws, and the catch clears
                     // everything.
@@ -492,7 +491,7 @@ namespace Allanor.WaveManager.Client.Pages
             if (functionRecordSerie.Datas.Any())
             {
                 // Retrieving product description to include in chart title
-                ProductDTO productDTO = (await _productService.GetFilteredItemsAsync(product => product.UniqueID == functionRecordSerie.ProductId)).FirstOrDefault();
+                ProductDTO productDTO = (await _productService.GetFilteredItemsAsync(product => product.Id == functionRecordSerie.ProductId)).FirstOrDefault();
 
                 var rssiChart = new RssiChart()
                 {
@@ -630,7 +629,7 @@ namespace Allanor.WaveManager.Client.Pages
             apexChartOptions.Chart.Toolbar = new Toolbar
             {
                 Show = true,
-                Tools = new Tools
+                Tools = new ApexCharts.Tools
                 {
                     // Not allowed in Zoom chart foe the apex chart library
                     Download = true,

@@ -1,6 +1,5 @@
 using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Preferences;
 using Allanor.WaveManager.Shared.SignalR;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
@@ -45,15 +44,15 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         {
         }
 
-        protected override async Task RefreshChartItemsAsync()
+        protected override async Task RefreshChartItemsAsync(bool mustUpdateRender = true)
         {
             ProductDTO[] products = await _productService.GetCurrentGroupedProductsAsync();
-            IEnumerable<string> productIds = products.Select(p => p.UniqueID);
+            IEnumerable<string> productIds = products.Select(p => p.Id);
             List<ElementDTO> elements = (await _elementService.GetFilteredItemsAsync(element => productIds.Contains(element.ProductId))).ToList();
             IEnumerable<int> functionIds = elements.Select(e => e.Id);
             List<DashboardChartItem> chartItems =
                 (await _functionService.GetFilteredItemsAsync(function => functionIds.Contains(function.ElementId))).ToList()
-                    .Where(p => p.Role == ETypeRole.Ap || p.Role == ETypeRole.Mesh)
+                    .Where(p => p.Role == ETypeRole.AccessPoint || p.Role == ETypeRole.Mesh)
                     .ToList()
                     .GroupBy(f => f.BSsid ?? _localize["Unknown"].Value)
                     .Select(fg => new DashboardChartItem()

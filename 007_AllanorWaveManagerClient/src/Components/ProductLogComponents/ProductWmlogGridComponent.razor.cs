@@ -6,11 +6,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 
 using Allanor.WaveManager.Client.Services.HttpServices.LoggingServices;
-using Allanor.WaveManager.Client.BasicComponents;
 using Allanor.WaveManager.Shared.DTO.Logging;
 using Microsoft.JSInterop;
 using Allanor.WaveManager.Client.Tools;
 using Allanor.WaveManager.Client.Components.SearchComponents;
+using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Components.ProductLogComponents.ViewModels;
 using Allanor.WaveManager.Client.Components.BigDataArchiveComponents.ViewModels;
 
@@ -156,14 +156,13 @@ namespace Allanor.WaveManager.Client.Components.ProductLogComponents
                 builder.OpenComponent<SortingGrid<WmlogVM>>(54);
                 builder.AddComponentParameter(55, "Items", _productWmlogVMs);
                 builder.AddComponentParameter(56, "CurrentPage", _currentPage);
-                builder.AddComponentParameter(57, "IsPaginated", true);
+                builder.AddComponentParameter(57, "IsPagingEnabled", true);
                 builder.AddComponentParameter(58, "PageSize", _pageSize);
-                builder.AddComponentParameter(59, "TableClass", "table-sm-sm table-sm-nowrap");
-                builder.AddComponentParameter(60, "IsSelectable", false);
-                builder.AddComponentParameter(61, "IsMultiSelectable", false);
+                builder.AddComponentParameter(59, "CssTableClass", "table-sm-sm table-sm-nowrap");
+                builder.AddComponentParameter(60, "IsSelectionEnabled", false);
                 // Each row is rendered by ProductWmlogLineComponent, whose cells follow the Date
                 // and time, Type and Description column order.
-                builder.AddComponentParameter(62, "RowTemplate", (RenderFragment<WmlogVM>)(context => builder2 =>
+                builder.AddComponentParameter(62, "SortingGridRowRender", (RenderFragment<WmlogVM>)(context => builder2 =>
                 {
                     builder2.OpenComponent<ProductWmlogLineComponent>(63);
                     builder2.AddComponentParameter(64, "WmlogVM", context);

@@ -130,7 +130,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
             _selectedElementType = elementVM.ElementType;
             // The selection is published before re-rendering so that other listeners learn about
             // the element id even if this component's render is skipped.
-            _signalManager.Publish(new ProductElementSelectedWebAssemblySignal(elementVM.Id));
+            _signalManager.PublishWebAssemblySignal(new ProductElementSelectedWebAssemblySignal(elementVM.Id));
             StateHasChanged();
         }
 
@@ -262,7 +262,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
                     builder.AddAttribute(40, "ElementId", _selectedElementId);
                     builder.CloseComponent();
                     break;
-                case EElementType.Gps:
+                case EElementType.Gnss:
                     builder.OpenComponent<ProductGpsElementDetailComponent>(41);
                     builder.AddAttribute(42, "ElementId", _selectedElementId);
                     builder.CloseComponent();
