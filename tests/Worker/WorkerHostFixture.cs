@@ -26,7 +26,7 @@ public sealed class WorkerHostFixture : IDisposable
 
     public long OldWmlogId { get; }
 
-    public HttpClient Http { get; } = new() { BaseAddress = new Uri(WorkerProcess.URL), Timeout = TimeSpan.FromMinutes(3) };
+    public HttpClient Http { get; } = new() { Timeout = TimeSpan.FromMinutes(3) };
 
     public List<Device> Devices { get; } =
     [
@@ -61,6 +61,7 @@ public sealed class WorkerHostFixture : IDisposable
         }).Id;
 
         Worker = new WorkerProcess();
+        Http.BaseAddress = new Uri(WorkerProcess.URL);
         if (!Worker.WaitForOutput("Application started", TimeSpan.FromMinutes(2)) || !Worker.WaitForOutput("Le client MQTT est connecté.", TimeSpan.FromSeconds(30)))
             throw new InvalidOperationException("The worker did not start:" + Environment.NewLine + Worker.Output);
     }

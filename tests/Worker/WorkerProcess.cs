@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using Xunit;
@@ -16,11 +18,12 @@ public sealed class WorkerProcess : IDisposable
     /// <summary>Client id of the test runs: their databases are named after it.</summary>
     public const string CLIENT_ID = "WORKERTEST";
 
-    public const string URL = "http://127.0.0.1:5199/";
-
     private static readonly Lazy<string> _workerDirectory = new(PrepareWorkerDirectory);
 
     public static string WorkerDirectory => _workerDirectory.Value;
+
+    /// <summary>Kestrel URL of the test runs, on a port free when the folder is prepared.</summary>
+    public static string URL { get; private set; }
 
     /// <summary>
     /// Links the built worker (tests run from tests/bin/Configuration/tfm/, the worker builds into its own bin with
@@ -36,7 +39,7 @@ public sealed class WorkerProcess : IDisposable
             root = root.Parent!;
         string buildDirectory = Path.Combine(root.FullName, "002_AllanorWaveManagerWorkerService", "src", "bin", configuration, framework);
 
-        string directory = Path.Combine(Path.GetTempPath(), "wm-worker-tests");
+        string directory = Path.Combine(Path.GetTempPath(), "wm-worker-tests-" + Environment.ProcessId);
         if (Directory.Exists(directory))
             Directory.Delete(directory, true);
         Directory.CreateDirectory(directory);
@@ -52,6 +55,11 @@ public sealed class WorkerProcess : IDisposable
                 File.CreateSymbolicLink(link, entry);
         }
         JsonObject settings = JsonNode.Parse(File.ReadAllText(Path.Combine(buildDirectory, "LaunchSettings.json")))!.AsObject();
+        using (var listener = new TcpListener(IPAddress.Loopback, 0))
+        {
+            listener.Start();
+            URL = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        }
         settings["ClientId"] = CLIENT_ID;
         settings["Kestrel"]!["Allanor.WaveManager.WorkerService"]!["Endpoints"]!["Http"]!["Url"] = URL.TrimEnd('/');
         File.WriteAllText(Path.Combine(directory, "LaunchSettings.json"), settings.ToJsonString());
