@@ -59,48 +59,126 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     [Fact]
     public async Task Association_ConnectsTheProductToTheBroker()
     {
-        JsonElement product = (await DiscoverAsync()).EnumerateArray().First(p => p.GetProperty("id").GetString() == "001a2b3c4d01");
-        JsonElement result = await PostAsync("api/CollectService/AssociateDiscoveredProducts", new { DiscoveredProducts = new[] { product } });
+        JsonElement result = await AssociateAsync(LICENSED_PRODUCT_ID);
 
         Assert.Equal(1, result.GetProperty("responses")[0].GetProperty("associationStatus").GetInt32());
         Assert.NotNull(host.Devices[0].Settings.ClientId);
     }
 
     [Fact]
+    public async Task Status_OfALicensedProduct_LandsInTheDatabases()
+    {
+        await AssociateAndLicenseAsync();
+
+        bool isConnectionLogged = false, isNetworkInterfaceStored = false;
+        for (int attempt = 0; attempt < 60 && !(isConnectionLogged && isNetworkInterfaceStored); attempt++, await Task.Delay(500))
+        {
+            isConnectionLogged = new BigDataRepository(Context).Any<Wmlog>(log => log.ProductId == LICENSED_PRODUCT_ID && log.Item == ELogItem.Connected);
+            isNetworkInterfaceStored = new OperationalRepository(Context).Any<NetworkInterface>(ni => ni.ProductId == LICENSED_PRODUCT_ID);
+        }
+        Assert.True(isConnectionLogged);
+        Assert.True(isNetworkInterfaceStored);
+    }
+
+    [Fact]
+    public async Task Action_ForALicensedProduct_GetsTheStandInAnswer()
+    {
+        await AssociateAndLicenseAsync();
+
+        // The product counts as reachable from its first status after the licence.
+        JsonElement result = default;
+        for (int attempt = 0; attempt < 30; attempt++, await Task.Delay(1000))
+        {
+            result = await PostAsync("api/ActionService/RunPingTest", new { SourceProductId = LICENSED_PRODUCT_ID, TargetIPAddress = "127.0.0.1" });
+            if (result.GetProperty("state").GetInt32() == 1)
+                break;
+        }
+
+        Assert.Equal(1, result.GetProperty("state").GetInt32());
+        Assert.StartsWith("Success", result.GetProperty("data").GetString());
+    }
+
+    [Fact]
     public async Task Action_ForAProductWithoutLicence_IsRefused()
     {
-        JsonElement result = await PostAsync("api/ActionService/RunPingTest", new { SourceProductId = "001a2b3c4d01", TargetIPAddress = "127.0.0.1" });
+        await AssociateAsync(UNLICENSED_PRODUCT_ID);
+
+        JsonElement result = await PostAsync("api/ActionService/RunPingTest", new { SourceProductId = UNLICENSED_PRODUCT_ID, TargetIPAddress = "127.0.0.1" });
 
         Assert.Equal(0, result.GetProperty("state").GetInt32());
         Assert.Contains("not reachable", result.GetProperty("errorMessage").GetString());
     }
 
     [Fact]
+    public async Task Update_ForALicensedProduct_IsDoneByTheStandIn()
+    {
+        await AssociateAndLicenseAsync();
+
+        Update stored = await StoreSystemUpdateAndWaitAsync(LICENSED_PRODUCT_ID, EUpdateStatus.Done);
+
+        Assert.Equal(EUpdateStatus.Done, stored.Status);
+        Assert.Equal("ap-renamed", host.Devices[0].Settings.Hostname);
+    }
+
+    [Fact]
     public async Task Update_ForAProductWithoutLicence_IsRefused()
     {
-        JsonElement product = (await DiscoverAsync()).EnumerateArray().First(p => p.GetProperty("id").GetString() == "001a2b3c4d01");
-        await PostAsync("api/CollectService/AssociateDiscoveredProducts", new { DiscoveredProducts = new[] { product } });
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT")))
-            Environment.SetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT", "60");
-        var repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID });
-        SystemUpdate update = repository.Insert(new SystemUpdate
-        {
-            UpdateType = EUpdateType.SystemUpdate, ProductId = "001a2b3c4d01", UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
-            NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new SystemUpdateData { Hostname = "ap-1" }
-        });
+        await AssociateAsync(UNLICENSED_PRODUCT_ID);
 
-        // The update service takes stored updates on its next pass (every 10 s).
-        Update stored = null;
-        for (int attempt = 0; attempt < 60 && stored?.Status != EUpdateStatus.InError; attempt++, await Task.Delay(500))
-            stored = new OperationalRepository(new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID }).GetById<SystemUpdate>(update.Id);
+        Update stored = await StoreSystemUpdateAndWaitAsync(UNLICENSED_PRODUCT_ID, EUpdateStatus.InError);
+
         Assert.Equal(EUpdateStatus.InError, stored.Status);
         Assert.Equal("Product non licensed", stored.StatusDetails);
+    }
+
+    private const string LICENSED_PRODUCT_ID = "001a2b3c4d01", UNLICENSED_PRODUCT_ID = "001a2b3c4d04";
+
+    private static ApplicationContext Context
+    {
+        get
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT")))
+                Environment.SetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT", "60");
+            return new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID };
+        }
+    }
+
+    private async Task<JsonElement> AssociateAsync(string productId)
+    {
+        JsonElement product = (await DiscoverAsync()).EnumerateArray().First(p => p.GetProperty("id").GetString() == productId);
+        return await PostAsync("api/CollectService/AssociateDiscoveredProducts", new { DiscoveredProducts = new[] { product } });
+    }
+
+    /// <summary>
+    /// Takes the one product licence seat a client has without a signed licence (ActivatedLicense.GetDefaultNumber);
+    /// a second request finds the licence already active.
+    /// </summary>
+    private async Task AssociateAndLicenseAsync()
+    {
+        await AssociateAsync(LICENSED_PRODUCT_ID);
+        await PostAsync("api/LicenseService/ActivateMultipleProductLicenses", new { Requests = new[] { new { ProductId = LICENSED_PRODUCT_ID, LicenseLevel = ELicenseLevel.Advanced, DurationMonths = 12, UserName = "test" } } });
+    }
+
+    /// <summary>
+    /// The update service takes stored updates on its next pass (every 10 s).
+    /// </summary>
+    private async Task<Update> StoreSystemUpdateAndWaitAsync(string productId, EUpdateStatus expectedStatus)
+    {
+        SystemUpdate update = new OperationalRepository(Context).Insert(new SystemUpdate
+        {
+            UpdateType = EUpdateType.SystemUpdate, ProductId = productId, UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
+            NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new SystemUpdateData { Hostname = "ap-renamed" }
+        });
+        Update stored = null;
+        for (int attempt = 0; attempt < 90 && stored?.Status != expectedStatus; attempt++, await Task.Delay(500))
+            stored = new OperationalRepository(Context).GetById<SystemUpdate>(update.Id);
+        return stored;
     }
 
     [Fact]
     public async Task Retention_DeletesOldRecordsOfAProductWithoutLicence()
     {
-        var repository = new BigDataRepository(new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID });
+        var repository = new BigDataRepository(Context);
         bool isStored = true;
         for (int attempt = 0; attempt < 60 && isStored; attempt++, await Task.Delay(500))
             isStored = repository.Any<Wmlog>(log => log.Id == host.OldWmlogId);

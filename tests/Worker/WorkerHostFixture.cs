@@ -32,6 +32,7 @@ public sealed class WorkerHostFixture : IDisposable
     [
         new(new DeviceSettings { ProductId = "001a2b3c4d01", MACAddress = "00:1A:2B:3C:4D:01", Name = "AP-1", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0001", IPAddress = "127.0.0.1" }),
         new(new DeviceSettings { ProductId = "001a2b3c4d02", MACAddress = "00:1A:2B:3C:4D:02", Name = "AP-2", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0002", IPAddress = "127.0.0.3" }),
+        new(new DeviceSettings { ProductId = "001a2b3c4d04", MACAddress = "00:1A:2B:3C:4D:04", Name = "AP-4", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0004", IPAddress = "127.0.0.6" }),
         // The SNMP range discovery skips loopback addresses, so this one plays on the
         // machine's own network address.
         new(new DeviceSettings { ProductId = "001a2b3c4d03", MACAddress = "00:1A:2B:3C:4D:03", Name = "AP-3", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0003", IPAddress = NetworkAddress }),
