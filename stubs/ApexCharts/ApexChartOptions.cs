@@ -72,6 +72,8 @@ public class Color
 {
     public Color(IEnumerable<string> colors) => Colors = colors.ToList();
 
+    public Color(string color) => Colors = [color];
+
     public List<string> Colors { get; }
 }
 
@@ -182,4 +184,9 @@ public enum Curve
 {
     Smooth,
     Straight,
+}
+
+public static class DateTimeExtensions
+{
+    public static long ToUnixTimeMilliseconds(this DateTime dateTime) => new DateTimeOffset(dateTime).ToUnixTimeMilliseconds();
 }

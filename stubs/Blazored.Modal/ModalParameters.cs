@@ -7,7 +7,11 @@ public class ModalParameters : IEnumerable<KeyValuePair<string, object>>
 {
     private readonly Dictionary<string, object> _parameters = new();
 
-    public void Add(string parameterName, object value) => _parameters[parameterName] = value;
+    public ModalParameters Add(string parameterName, object value)
+    {
+        _parameters[parameterName] = value;
+        return this;
+    }
 
     public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _parameters.GetEnumerator();
 
