@@ -114,10 +114,24 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     {
         await AssociateAndLicenseAsync();
 
-        Update stored = await StoreSystemUpdateAndWaitAsync(LICENSED_PRODUCT_ID, EUpdateStatus.Done);
+        Update stored = await StoreSystemUpdateAndWaitAsync(LICENSED_PRODUCT_ID, "ap-renamed", EUpdateStatus.Done);
 
         Assert.Equal(EUpdateStatus.Done, stored.Status);
         Assert.Equal("ap-renamed", host.Devices[0].Settings.Hostname);
+    }
+
+    [Fact]
+    public async Task Alarm_OnAConfigurationChange_StoresANotification()
+    {
+        await AssociateAndLicenseAsync();
+
+        Assert.Equal(EUpdateStatus.Done, (await StoreSystemUpdateAndWaitAsync(LICENSED_PRODUCT_ID, "ap-alarm", EUpdateStatus.Done)).Status);
+
+        // The changed configuration is read from the product, then the alarm service raises due notifications every 5 s.
+        bool isNotified = false;
+        for (int attempt = 0; attempt < 120 && !isNotified; attempt++, await Task.Delay(500))
+            isNotified = new OperationalRepository(Context).Any<Notification>(n => n.ProductId == LICENSED_PRODUCT_ID && n.AlarmType == EAlarmType.ConfigurationChange);
+        Assert.True(isNotified);
     }
 
     [Fact]
@@ -125,7 +139,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     {
         await AssociateAsync(UNLICENSED_PRODUCT_ID);
 
-        Update stored = await StoreSystemUpdateAndWaitAsync(UNLICENSED_PRODUCT_ID, EUpdateStatus.InError);
+        Update stored = await StoreSystemUpdateAndWaitAsync(UNLICENSED_PRODUCT_ID, "ap-4", EUpdateStatus.InError);
 
         Assert.Equal(EUpdateStatus.InError, stored.Status);
         Assert.Equal("Product non licensed", stored.StatusDetails);
@@ -162,12 +176,12 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     /// <summary>
     /// The update service takes stored updates on its next pass (every 10 s).
     /// </summary>
-    private async Task<Update> StoreSystemUpdateAndWaitAsync(string productId, EUpdateStatus expectedStatus)
+    private async Task<Update> StoreSystemUpdateAndWaitAsync(string productId, string hostname, EUpdateStatus expectedStatus)
     {
         SystemUpdate update = new OperationalRepository(Context).Insert(new SystemUpdate
         {
             UpdateType = EUpdateType.SystemUpdate, ProductId = productId, UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
-            NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new SystemUpdateData { Hostname = "ap-renamed" }
+            NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new SystemUpdateData { Hostname = hostname }
         });
         Update stored = null;
         for (int attempt = 0; attempt < 90 && stored?.Status != expectedStatus; attempt++, await Task.Delay(500))

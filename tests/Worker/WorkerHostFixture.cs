@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Allanor.WaveManager.Data.Services.DatabaseManagerServices;
 using Allanor.WaveManager.Shared.Enums;
 using DeviceStandIn;
 using Xunit;
@@ -54,8 +55,9 @@ public sealed class WorkerHostFixture : IDisposable
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT")))
             Environment.SetEnvironmentVariable("WMAAS_DATABASE_COMMAND_TIMEOUT", "60");
         var context = new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID };
-        if (new OperationalRepository(context).GetById<Product>("001a2b3c4d05") == null)
-            new OperationalRepository(context).Insert(new Product { Id = "001a2b3c4d05", SerialNumber = "SN-0005" });
+        new OperationalRepository(context).Insert(new Product { Id = "001a2b3c4d05", SerialNumber = "SN-0005" });
+        // An alarm on configuration changes of every product (alarm settings are read at start).
+        new OperationalRepository(context).Insert(new AlarmSetting { Type = EAlarmType.ConfigurationChange, IsEnabled = true });
         OldWmlogId = new BigDataRepository(context).Insert(new Wmlog
         {
             ProductId = "001a2b3c4d05", CreationDateTime_Utc = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc), Description = "old", Type = ELogType.Connectivity, Item = ELogItem.Connected, UserName = "test"
@@ -73,5 +75,6 @@ public sealed class WorkerHostFixture : IDisposable
         _stop.Cancel();
         Devices.ForEach(device => device.StopAsync().Wait());
         Http.Dispose();
+        new DatabaseManager(WorkerProcess.CLIENT_ID).RemoveClientRelatedDatabases();
     }
 }

@@ -37,18 +37,11 @@ public class WorkerHostTests(WorkerHostFixture host)
     }
 
     [Fact]
-    public async Task DatabaseService_ResetsTheDatabases()
-    {
-        var response = await host.Http.PostAsJsonAsync("api/DatabaseService/ResetDatabases", new { IsResetOperationalDataEnabled = true, IsResetBigDataEnabled = true });
-        Assert.True((await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("isUpdated").GetBoolean());
-    }
-
-    [Fact]
     public async Task LocalFileManagement_GivesBackAnUploadedFile()
     {
         byte[] content = [1, 2, 3, 42];
-        var upload = await host.Http.PutAsync("api/LocalFileManagement/upload/WORKERTEST/tests/file.bin", new ByteArrayContent(content));
+        var upload = await host.Http.PutAsync($"api/LocalFileManagement/upload/{WorkerProcess.CLIENT_ID}/tests/file.bin", new ByteArrayContent(content));
         upload.EnsureSuccessStatusCode();
-        Assert.Equal(content, await host.Http.GetByteArrayAsync("api/LocalFileManagement/download/WORKERTEST/tests/file.bin"));
+        Assert.Equal(content, await host.Http.GetByteArrayAsync($"api/LocalFileManagement/download/{WorkerProcess.CLIENT_ID}/tests/file.bin"));
     }
 }

@@ -15,8 +15,8 @@ public sealed class WorkerProcess : IDisposable
     private readonly Process _process;
     private readonly StringBuilder _output = new();
 
-    /// <summary>Client id of the test runs: their databases are named after it.</summary>
-    public const string CLIENT_ID = "WORKERTEST";
+    /// <summary>Client id of this test run: its databases are named after it.</summary>
+    public static readonly string CLIENT_ID = "WORKERTEST" + Environment.ProcessId;
 
     private static readonly Lazy<string> _workerDirectory = new(PrepareWorkerDirectory);
 

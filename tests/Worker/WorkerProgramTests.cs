@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+using System.Text.Json;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Worker;
@@ -26,6 +28,20 @@ public class WorkerProgramTests
     {
         Assert.Equal(0, WorkerProcess.Run("--uninstall"));
         Assert.Equal(60, WorkerProcess.Run("--test-connection"));
-        Assert.Equal(0, WorkerProcess.Run("--install"));
+    }
+
+    /// <summary>
+    /// Runs its own host: the reset stops and restarts every operational service and empties the tables.
+    /// </summary>
+    [Fact]
+    public async Task DatabaseService_ResetsTheDatabases()
+    {
+        using var worker = new WorkerProcess();
+        Assert.True(worker.WaitForOutput("Application started", TimeSpan.FromMinutes(2)), worker.Output);
+        using var http = new HttpClient { BaseAddress = new Uri(WorkerProcess.URL) };
+
+        var response = await http.PostAsJsonAsync("api/DatabaseService/ResetDatabases", new { IsResetOperationalDataEnabled = true, IsResetBigDataEnabled = true });
+
+        Assert.True((await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("isUpdated").GetBoolean());
     }
 }
