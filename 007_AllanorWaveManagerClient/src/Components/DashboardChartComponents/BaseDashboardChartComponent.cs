@@ -30,6 +30,8 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         [Parameter] public EventCallback<DashboardSettingDTO> OnDashbordChartSelected { get; set; }
         // Event callback triggered when a dashboard chart is dropped
         [Parameter] public EventCallback<DashboardSettingDTO> OnDashbordChartDropped { get; set; }
+        // Event callback the dashboard page passes to open a chart enlarged in a modal
+        [Parameter] public EventCallback<DashboardSettingDTO> OnDashbordChartExpandRequested { get; set; }
         // Parameter representing the dashboard setting
         [Parameter] public DashboardSettingDTO DashboardSetting { get; set; }
         // Set by the dashboard page when the chart opens enlarged in a modal.

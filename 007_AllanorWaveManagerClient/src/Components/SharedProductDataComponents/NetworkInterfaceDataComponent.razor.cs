@@ -62,18 +62,18 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // Label
       builder.OpenComponent<TInputFieldComponent<string>>(2);
-      builder.AddComponentParameter(3, "Type", "text");
-      builder.AddComponentParameter(4, "Id", "NetworkInterfaceLabel");
-      builder.AddComponentParameter(5, "Label", "Network description");
+      builder.AddComponentParameter(3, "InputType", "text");
+      builder.AddComponentParameter(4, "InputId", "NetworkInterfaceLabel");
+      builder.AddComponentParameter(5, "InputLabel", "Network description");
       builder.AddComponentParameter(6, "IsSelectionActivated", IsSelectionActivated);
       builder.AddComponentParameter(7, "IsSelected", Data.IsLabelFieldSelected);
-      builder.AddComponentParameter(8, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(8, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.IsLabelFieldSelected = isSelected;
       }));
       builder.AddComponentParameter(9, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(10, "Value", Data.Label);
-      builder.AddComponentParameter(11, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(11, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         // The ValueChanged callbacks call value.ToString() directly, so a null value would throw
         // here.
@@ -84,17 +84,17 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // State
       builder.OpenComponent<TSelectFieldComponent<EState?>>(13);
-      builder.AddComponentParameter(14, "Id", "NetworkInterfaceState");
-      builder.AddComponentParameter(15, "Label", "State");
+      builder.AddComponentParameter(14, "InputId", "NetworkInterfaceState");
+      builder.AddComponentParameter(15, "InputLabel", "State");
       builder.AddComponentParameter(16, "IsSelectionActivated", IsSelectionActivated);
       builder.AddComponentParameter(17, "IsSelected", Data.IsStateFieldSelected);
-      builder.AddComponentParameter(18, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(18, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.IsStateFieldSelected = isSelected;
       }));
       builder.AddComponentParameter(19, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(20, "Value", Data.State);
-      builder.AddComponentParameter(21, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(21, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         // TryParse's result is ignored. Text that fails to parse assigns the enum's default value
         // (0) rather than keeping the old state.
@@ -119,18 +119,18 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // Protocol
       builder.OpenComponent<TSelectFieldComponent<EIPMode?>>(28);
-      builder.AddComponentParameter(29, "Id", "NetworkInterfaceIpMode");
-      builder.AddComponentParameter(30, "Label", "Protocol");
+      builder.AddComponentParameter(29, "InputId", "NetworkInterfaceIpMode");
+      builder.AddComponentParameter(30, "InputLabel", "Protocol");
       builder.AddComponentParameter(31, "IsSelectionActivated", IsSelectionActivated);
       builder.AddComponentParameter(32, "IsSelected", Data.IsIPModeFieldSelected);
-      builder.AddComponentParameter(33, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(33, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.IsIPModeFieldSelected = isSelected;
         HandleIPModeChanges();
       }));
       builder.AddComponentParameter(34, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(35, "Value", Data.IPMode);
-      builder.AddComponentParameter(36, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(36, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         // If parsing fails, the mode falls back to default(EIPMode). That value is also excluded
         // from the option list below.
@@ -195,21 +195,21 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // IPv4 address
       builder.OpenComponent<TInputFieldComponent<string>>(59);
-      builder.AddComponentParameter(60, "Type", "text");
-      builder.AddComponentParameter(61, "Id", "NetworkInterfaceIPv4Address");
-      builder.AddComponentParameter(62, "Label", "IPv4 address");
+      builder.AddComponentParameter(60, "InputType", "text");
+      builder.AddComponentParameter(61, "InputId", "NetworkInterfaceIPv4Address");
+      builder.AddComponentParameter(62, "InputLabel", "IPv4 address");
       builder.AddComponentParameter(63, "IsSelectionActivated", IsSelectionActivated);
       // The IPv4 address and mask share the AreIPv4AddressFieldsSelected flag, so selecting either
       // one selects both.
       builder.AddComponentParameter(64, "IsSelected", Data.AreIPv4AddressFieldsSelected);
-      builder.AddComponentParameter(65, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(65, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.AreIPv4AddressFieldsSelected = isSelected;
         HandleStaticSettingChanges(isSelected);
       }));
       builder.AddComponentParameter(66, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(67, "Value", Data.IPv4Address);
-      builder.AddComponentParameter(68, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(68, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         Data.IPv4Address = value.ToString();
       }));
@@ -221,21 +221,21 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // IPv6 address
       builder.OpenComponent<TInputFieldComponent<string>>(71);
-      builder.AddComponentParameter(72, "Type", "text");
-      builder.AddComponentParameter(73, "Id", "NetworkInterfaceIPv6Address");
-      builder.AddComponentParameter(74, "Label", "IPv6 address");
+      builder.AddComponentParameter(72, "InputType", "text");
+      builder.AddComponentParameter(73, "InputId", "NetworkInterfaceIPv6Address");
+      builder.AddComponentParameter(74, "InputLabel", "IPv6 address");
       builder.AddComponentParameter(75, "IsSelectionActivated", IsSelectionActivated);
       // The IPv6 address and prefix length share one selection flag, matching the IPv4
       // address/mask pairing.
       builder.AddComponentParameter(76, "IsSelected", Data.AreIPv6AddressFieldsSelected);
-      builder.AddComponentParameter(77, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(77, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.AreIPv6AddressFieldsSelected = isSelected;
         HandleStaticSettingChanges(isSelected);
       }));
       builder.AddComponentParameter(78, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(79, "Value", Data.IPv6Address);
-      builder.AddComponentParameter(80, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(80, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         Data.IPv6Address = value.ToString();
       }));
@@ -245,19 +245,19 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // IPv4 mask
       builder.OpenComponent<TInputFieldComponent<string>>(83);
-      builder.AddComponentParameter(84, "Type", "text");
-      builder.AddComponentParameter(85, "Id", "NetworkInterfaceIPv4Mask");
-      builder.AddComponentParameter(86, "Label", "IPv4 mask");
+      builder.AddComponentParameter(84, "InputType", "text");
+      builder.AddComponentParameter(85, "InputId", "NetworkInterfaceIPv4Mask");
+      builder.AddComponentParameter(86, "InputLabel", "IPv4 mask");
       builder.AddComponentParameter(87, "IsSelectionActivated", IsSelectionActivated);
       builder.AddComponentParameter(88, "IsSelected", Data.AreIPv4AddressFieldsSelected);
-      builder.AddComponentParameter(89, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(89, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.AreIPv4AddressFieldsSelected = isSelected;
         HandleStaticSettingChanges(isSelected);
       }));
       builder.AddComponentParameter(90, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(91, "Value", Data.IPv4Mask);
-      builder.AddComponentParameter(92, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(92, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         Data.IPv4Mask = value.ToString();
       }));
@@ -267,20 +267,20 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // IPv6 prefix length
       builder.OpenComponent<TInputFieldComponent<int?>>(95);
-      builder.AddComponentParameter(96, "Type", "number");
-      builder.AddComponentParameter(97, "Id", "NetworkInterfaceIPv6PrefixLength");
-      builder.AddComponentParameter(98, "Label", "IPv6 prefix length");
-      builder.AddComponentParameter(99, "Min", 0);
+      builder.AddComponentParameter(96, "InputType", "number");
+      builder.AddComponentParameter(97, "InputId", "NetworkInterfaceIPv6PrefixLength");
+      builder.AddComponentParameter(98, "InputLabel", "IPv6 prefix length");
+      builder.AddComponentParameter(99, "MinIntInput", 0);
       builder.AddComponentParameter(100, "IsSelectionActivated", IsSelectionActivated);
       builder.AddComponentParameter(101, "IsSelected", Data.AreIPv6AddressFieldsSelected);
-      builder.AddComponentParameter(102, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(102, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.AreIPv6AddressFieldsSelected = isSelected;
         HandleStaticSettingChanges(isSelected);
       }));
       builder.AddComponentParameter(103, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(104, "Value", Data.IPv6PrefixLength);
-      builder.AddComponentParameter(105, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(105, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         // Text that does not parse, including an empty input, sets the prefix length to 0 instead
         // of null.
@@ -293,21 +293,21 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // IPv4 gateway
       builder.OpenComponent<TInputFieldComponent<string>>(108);
-      builder.AddComponentParameter(109, "Type", "text");
-      builder.AddComponentParameter(110, "Id", "NetworkInterfaceIPv4Gateway");
-      builder.AddComponentParameter(111, "Label", "IPv4 gateway");
+      builder.AddComponentParameter(109, "InputType", "text");
+      builder.AddComponentParameter(110, "InputId", "NetworkInterfaceIPv4Gateway");
+      builder.AddComponentParameter(111, "InputLabel", "IPv4 gateway");
       builder.AddComponentParameter(112, "IsSelectionActivated", IsSelectionActivated);
       // The gateways have their own flags, but HandleIPModeChanges resets them together with the
       // address flags.
       builder.AddComponentParameter(113, "IsSelected", Data.IsIPv4GatewayFieldSelected);
-      builder.AddComponentParameter(114, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(114, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.IsIPv4GatewayFieldSelected = isSelected;
         HandleStaticSettingChanges(isSelected);
       }));
       builder.AddComponentParameter(115, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(116, "Value", Data.IPv4Gateway);
-      builder.AddComponentParameter(117, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(117, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         Data.IPv4Gateway = value.ToString();
       }));
@@ -317,19 +317,19 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
       // IPv6 gateway
       builder.OpenComponent<TInputFieldComponent<string>>(120);
-      builder.AddComponentParameter(121, "Type", "text");
-      builder.AddComponentParameter(122, "Id", "NetworkInterfaceIPv6Gateway");
-      builder.AddComponentParameter(123, "Label", "IPv6 gateway");
+      builder.AddComponentParameter(121, "InputType", "text");
+      builder.AddComponentParameter(122, "InputId", "NetworkInterfaceIPv6Gateway");
+      builder.AddComponentParameter(123, "InputLabel", "IPv6 gateway");
       builder.AddComponentParameter(124, "IsSelectionActivated", IsSelectionActivated);
       builder.AddComponentParameter(125, "IsSelected", Data.IsIPv6GatewayFieldSelected);
-      builder.AddComponentParameter(126, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+      builder.AddComponentParameter(126, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
       {
         Data.IsIPv6GatewayFieldSelected = isSelected;
         HandleStaticSettingChanges(isSelected);
       }));
       builder.AddComponentParameter(127, "IsEditionActivated", IsEditionActivated);
       builder.AddComponentParameter(128, "Value", Data.IPv6Gateway);
-      builder.AddComponentParameter(129, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
+      builder.AddComponentParameter(129, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
       {
         Data.IPv6Gateway = value.ToString();
       }));

@@ -29,11 +29,11 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
             // The nullable enum type lets the select show no choice until Data.State is set.
             builder.OpenComponent<TSelectFieldComponent<EState?>>(2);
-            builder.AddAttribute(3, "Id", "WirelessElementState");
-            builder.AddAttribute(4, "Label", "State");
+            builder.AddAttribute(3, "InputId", "WirelessElementState");
+            builder.AddAttribute(4, "InputLabel", "State");
             builder.AddAttribute(5, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(6, "IsFieldSelected", Data.IsStateFieldSelected);
-            builder.AddAttribute(7, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsStateFieldSelected = isSelected; }));
+            builder.AddAttribute(6, "IsSelected", Data.IsStateFieldSelected);
+            builder.AddAttribute(7, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsStateFieldSelected = isSelected; }));
             builder.AddAttribute(8, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(9, "Value", Data.State);
             builder.AddAttribute(10, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
@@ -64,11 +64,11 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(16, "\r\n\r\n    ");
 
             builder.OpenComponent<TSelectFieldComponent<EBand?>>(17);
-            builder.AddAttribute(18, "Id", "WirelessElementBand");
-            builder.AddAttribute(19, "Label", "Band");
+            builder.AddAttribute(18, "InputId", "WirelessElementBand");
+            builder.AddAttribute(19, "InputLabel", "Band");
             builder.AddAttribute(20, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(21, "IsFieldSelected", Data.IsBandFieldSelected);
-            builder.AddAttribute(22, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsBandFieldSelected = isSelected; }));
+            builder.AddAttribute(21, "IsSelected", Data.IsBandFieldSelected);
+            builder.AddAttribute(22, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsBandFieldSelected = isSelected; }));
             builder.AddAttribute(23, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(24, "Value", Data.Band);
             builder.AddAttribute(25, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
@@ -99,11 +99,11 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(31, "\r\n\r\n    ");
 
             builder.OpenComponent<TSelectFieldComponent<EWiFiMode?>>(32);
-            builder.AddAttribute(33, "Id", "WirelessElementWiFiMode");
-            builder.AddAttribute(34, "Label", "WiFi mode");
+            builder.AddAttribute(33, "InputId", "WirelessElementWiFiMode");
+            builder.AddAttribute(34, "InputLabel", "WiFi mode");
             builder.AddAttribute(35, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(36, "IsFieldSelected", Data.IsWiFiModeFieldSelected);
-            builder.AddAttribute(37, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsWiFiModeFieldSelected = isSelected; }));
+            builder.AddAttribute(36, "IsSelected", Data.IsWiFiModeFieldSelected);
+            builder.AddAttribute(37, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsWiFiModeFieldSelected = isSelected; }));
             builder.AddAttribute(38, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(39, "Value", Data.WiFiMode);
             builder.AddAttribute(40, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
@@ -131,11 +131,11 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(46, "\r\n\r\n    ");
 
             builder.OpenComponent<TSelectFieldComponent<EChannelWidth?>>(47);
-            builder.AddAttribute(48, "Id", "WirelessElementChannelWidth");
-            builder.AddAttribute(49, "Label", "Channel width");
+            builder.AddAttribute(48, "InputId", "WirelessElementChannelWidth");
+            builder.AddAttribute(49, "InputLabel", "Channel width");
             builder.AddAttribute(50, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(51, "IsFieldSelected", Data.IsChannelWidthFieldSelected);
-            builder.AddAttribute(52, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsChannelWidthFieldSelected = isSelected; }));
+            builder.AddAttribute(51, "IsSelected", Data.IsChannelWidthFieldSelected);
+            builder.AddAttribute(52, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsChannelWidthFieldSelected = isSelected; }));
             builder.AddAttribute(53, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(54, "Value", Data.ChannelWidth);
             builder.AddAttribute(55, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
@@ -163,15 +163,15 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(61, "\r\n\r\n    ");
 
             builder.OpenComponent<TInputFieldComponent<int?>>(62);
-            builder.AddAttribute(63, "Type", "number");
-            builder.AddAttribute(64, "Id", "WirelessElementPrimaryChannel");
-            builder.AddAttribute(65, "Label", "Primary channel");
+            builder.AddAttribute(63, "InputType", "number");
+            builder.AddAttribute(64, "InputId", "WirelessElementPrimaryChannel");
+            builder.AddAttribute(65, "InputLabel", "Primary channel");
             // Only a lower bound of 0 is set; channel numbers above any band's range are not
             // limited here.
-            builder.AddAttribute(66, "Min", (int?)0);
+            builder.AddAttribute(66, "MinIntInput", (int?)0);
             builder.AddAttribute(67, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(68, "IsFieldSelected", Data.IsPrimaryChannelFieldSelected);
-            builder.AddAttribute(69, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsPrimaryChannelFieldSelected = isSelected; }));
+            builder.AddAttribute(68, "IsSelected", Data.IsPrimaryChannelFieldSelected);
+            builder.AddAttribute(69, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsPrimaryChannelFieldSelected = isSelected; }));
             builder.AddAttribute(70, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(71, "Value", Data.PrimaryChannel);
             builder.AddAttribute(72, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
@@ -186,14 +186,14 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(73, "\r\n\r\n    ");
 
             builder.OpenComponent<TInputFieldComponent<int?>>(74);
-            builder.AddAttribute(75, "Type", "number");
-            builder.AddAttribute(76, "Id", "WirelessElementMaximalTransmitPower");
-            builder.AddAttribute(77, "Label", "Maximal transmit power(dBm)");
+            builder.AddAttribute(75, "InputType", "number");
+            builder.AddAttribute(76, "InputId", "WirelessElementMaximalTransmitPower");
+            builder.AddAttribute(77, "InputLabel", "Maximal transmit power(dBm)");
             // Power is whole dBm with a floor of 0; as with the channel, bad input becomes 0.
-            builder.AddAttribute(78, "Min", (int?)0);
+            builder.AddAttribute(78, "MinIntInput", (int?)0);
             builder.AddAttribute(79, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(80, "IsFieldSelected", Data.IsMaximalTransmitPowerFieldSelected);
-            builder.AddAttribute(81, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsMaximalTransmitPowerFieldSelected = isSelected; }));
+            builder.AddAttribute(80, "IsSelected", Data.IsMaximalTransmitPowerFieldSelected);
+            builder.AddAttribute(81, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsMaximalTransmitPowerFieldSelected = isSelected; }));
             builder.AddAttribute(82, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(83, "Value", Data.MaximalTransmitPower_dBm);
             builder.AddAttribute(84, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>

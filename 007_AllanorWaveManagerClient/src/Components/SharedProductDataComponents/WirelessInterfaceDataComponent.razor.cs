@@ -46,11 +46,11 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddAttribute(1, "class", "form-row m-2");
 
             builder.OpenComponent<TSelectFieldComponent<EWirelessRole?>>(2);
-            builder.AddAttribute(3, "Id", "WirelessInterfaceRole");
-            builder.AddAttribute(4, "Label", "Wireless role");
+            builder.AddAttribute(3, "InputId", "WirelessInterfaceRole");
+            builder.AddAttribute(4, "InputLabel", "Wireless role");
             builder.AddAttribute(5, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(6, "IsFieldSelected", Data.IsRoleFieldSelected);
-            builder.AddAttribute(7, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsRoleFieldSelected = isSelected; }));
+            builder.AddAttribute(6, "IsSelected", Data.IsRoleFieldSelected);
+            builder.AddAttribute(7, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsRoleFieldSelected = isSelected; }));
             builder.AddAttribute(8, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(9, "Value", Data.Role);
             builder.AddAttribute(10, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
@@ -77,12 +77,12 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(16, "\r\n\r\n    ");
 
             builder.OpenComponent<TInputFieldComponent<string>>(17);
-            builder.AddAttribute(18, "Type", "text");
-            builder.AddAttribute(19, "Id", "WirelessInterfaceSsid");
-            builder.AddAttribute(20, "Label", "SSID");
+            builder.AddAttribute(18, "InputType", "text");
+            builder.AddAttribute(19, "InputId", "WirelessInterfaceSsid");
+            builder.AddAttribute(20, "InputLabel", "SSID");
             builder.AddAttribute(21, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(22, "IsFieldSelected", Data.IsSsidFieldSelected);
-            builder.AddAttribute(23, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsSsidFieldSelected = isSelected; }));
+            builder.AddAttribute(22, "IsSelected", Data.IsSsidFieldSelected);
+            builder.AddAttribute(23, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsSsidFieldSelected = isSelected; }));
             builder.AddAttribute(24, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(25, "Value", Data.Ssid);
             builder.AddAttribute(26, "OnValueChanged", EventCallback.Factory.Create<object>(this, value => { Data.Ssid = value.ToString(); }));
@@ -91,11 +91,11 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(27, "\r\n                                \r\n    ");
 
             builder.OpenComponent<TSelectFieldComponent<EWirelessSecurityMode?>>(28);
-            builder.AddAttribute(29, "Id", "WirelessInterfaceSecurityMode");
-            builder.AddAttribute(30, "Label", "Security mode");
+            builder.AddAttribute(29, "InputId", "WirelessInterfaceSecurityMode");
+            builder.AddAttribute(30, "InputLabel", "Security mode");
             builder.AddAttribute(31, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(32, "IsFieldSelected", Data.IsSecurityModeFieldSelected);
-            builder.AddAttribute(33, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
+            builder.AddAttribute(32, "IsSelected", Data.IsSecurityModeFieldSelected);
+            builder.AddAttribute(33, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected =>
             {
                 Data.IsSecurityModeFieldSelected = isSelected;
                 // Selecting or clearing the mode field also refreshes the key field's selection so
@@ -130,12 +130,12 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddMarkupContent(42, "\r\n\r\n    ");
 
             builder.OpenComponent<TInputFieldComponent<string>>(43);
-            builder.AddAttribute(44, "Type", "password");
-            builder.AddAttribute(45, "Id", "WirelessInterfaceSecurityKey");
-            builder.AddAttribute(46, "Label", "Security key");
+            builder.AddAttribute(44, "InputType", "password");
+            builder.AddAttribute(45, "InputId", "WirelessInterfaceSecurityKey");
+            builder.AddAttribute(46, "InputLabel", "Security key");
             builder.AddAttribute(47, "IsSelectionActivated", IsSelectionActivated);
-            builder.AddAttribute(48, "IsFieldSelected", Data.IsSecurityKeyFieldSelected);
-            builder.AddAttribute(49, "OnFieldSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsSecurityKeyFieldSelected = isSelected; }));
+            builder.AddAttribute(48, "IsSelected", Data.IsSecurityKeyFieldSelected);
+            builder.AddAttribute(49, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, isSelected => { Data.IsSecurityKeyFieldSelected = isSelected; }));
             builder.AddAttribute(50, "IsEditionActivated", IsEditionActivated);
             builder.AddAttribute(51, "Value", Data.SecurityKey);
             builder.AddAttribute(52, "OnValueChanged", EventCallback.Factory.Create<object>(this, value => { Data.SecurityKey = value.ToString(); }));

@@ -369,13 +369,13 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
             // numbered the same way every time.
             builder.OpenRegion(sequence);
             builder.OpenComponent<TSelectFieldComponent<TValue>>(0);
-            builder.AddComponentParameter(1, "Id", id);
-            builder.AddComponentParameter(2, "Label", label);
-            builder.AddComponentParameter(3, "IsSelectable", true);
+            builder.AddComponentParameter(1, "InputId", id);
+            builder.AddComponentParameter(2, "InputLabel", label);
+            builder.AddComponentParameter(3, "IsSelectionActivated", true);
             builder.AddComponentParameter(4, "IsSelected", isSelected);
-            builder.AddComponentParameter(5, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, onSelectionChanged));
+            builder.AddComponentParameter(5, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, onSelectionChanged));
             builder.AddComponentParameter(6, "Value", value);
-            builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<object>(this, onValueChanged));
+            builder.AddComponentParameter(7, "OnValueChanged", EventCallback.Factory.Create<object>(this, onValueChanged));
             // IsDisabled is added only when a value is given, so a null keeps whatever default the
             // select component has.
             if (isDisabled.HasValue)

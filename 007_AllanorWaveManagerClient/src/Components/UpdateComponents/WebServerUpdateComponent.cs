@@ -161,17 +161,17 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
             // Web server mode
             builder.OpenComponent<TSelectFieldComponent<EWebServerMode>>(7);
-            builder.AddComponentParameter(8, "Id", "WebServerMode");
-            builder.AddComponentParameter(9, "Label", _localize["Web server mode"].Value);
-            builder.AddComponentParameter(10, "IsSelectable", true);
+            builder.AddComponentParameter(8, "InputId", "WebServerMode");
+            builder.AddComponentParameter(9, "InputLabel", _localize["Web server mode"].Value);
+            builder.AddComponentParameter(10, "IsSelectionActivated", true);
             builder.AddComponentParameter(11, "IsSelected", _webServerUpdateVM!.Data!.IsWebServerModeFieldSelected);
-            builder.AddComponentParameter(12, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
+            builder.AddComponentParameter(12, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
             {
                 _webServerUpdateVM!.Data!.IsWebServerModeFieldSelected = isSelected;
                 HandleWebServerModeChanges();
             }));
             builder.AddComponentParameter(13, "Value", _webServerUpdateVM!.Data!.WebServerMode);
-            builder.AddComponentParameter(14, "ValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
+            builder.AddComponentParameter(14, "OnValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
             {
                 // If parsing fails, the mode falls back to default(EWebServerMode). The options
                 // list below never offers that value.
@@ -198,20 +198,20 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
             // HTTP port
             builder.OpenComponent<TInputFieldComponent<int>>(16);
-            builder.AddComponentParameter(17, "Type", "number");
-            builder.AddComponentParameter(18, "Id", "WebServerHttpPort");
-            builder.AddComponentParameter(19, "Label", _localize["HTTP port"].Value);
-            builder.AddComponentParameter(20, "Min", (int?)1);
-            builder.AddComponentParameter(21, "Max", (int?)65535);
-            builder.AddComponentParameter(22, "IsSelectable", true);
+            builder.AddComponentParameter(17, "InputType", "number");
+            builder.AddComponentParameter(18, "InputId", "WebServerHttpPort");
+            builder.AddComponentParameter(19, "InputLabel", _localize["HTTP port"].Value);
+            builder.AddComponentParameter(20, "MinIntInput", (int?)1);
+            builder.AddComponentParameter(21, "MaxIntInput", (int?)65535);
+            builder.AddComponentParameter(22, "IsSelectionActivated", true);
             builder.AddComponentParameter(23, "IsSelected", _webServerUpdateVM!.Data!.IsHttpPortFieldSelected);
-            builder.AddComponentParameter(24, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
+            builder.AddComponentParameter(24, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
             {
                 _webServerUpdateVM!.Data!.IsHttpPortFieldSelected = isSelected;
                 HandleWebServerSettingChanges(isSelected);
             }));
             builder.AddComponentParameter(25, "Value", _webServerUpdateVM!.Data!.HttpPort);
-            builder.AddComponentParameter(26, "ValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
+            builder.AddComponentParameter(26, "OnValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
             {
                 // Input that is not a number becomes 0, which is below the Min of 1 shown on the
                 // field.
@@ -223,20 +223,20 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
             // HTTPS port
             builder.OpenComponent<TInputFieldComponent<int>>(28);
-            builder.AddComponentParameter(29, "Type", "number");
-            builder.AddComponentParameter(30, "Id", "WebServerHttpsPort");
-            builder.AddComponentParameter(31, "Label", _localize["HTTPS port"].Value);
-            builder.AddComponentParameter(32, "Min", (int?)1);
-            builder.AddComponentParameter(33, "Max", (int?)65535);
-            builder.AddComponentParameter(34, "IsSelectable", true);
+            builder.AddComponentParameter(29, "InputType", "number");
+            builder.AddComponentParameter(30, "InputId", "WebServerHttpsPort");
+            builder.AddComponentParameter(31, "InputLabel", _localize["HTTPS port"].Value);
+            builder.AddComponentParameter(32, "MinIntInput", (int?)1);
+            builder.AddComponentParameter(33, "MaxIntInput", (int?)65535);
+            builder.AddComponentParameter(34, "IsSelectionActivated", true);
             builder.AddComponentParameter(35, "IsSelected", _webServerUpdateVM!.Data!.AreHttpsFieldsSelected);
-            builder.AddComponentParameter(36, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
+            builder.AddComponentParameter(36, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
             {
                 _webServerUpdateVM!.Data!.AreHttpsFieldsSelected = isSelected;
                 HandleWebServerSettingChanges(isSelected);
             }));
             builder.AddComponentParameter(37, "Value", _webServerUpdateVM!.Data!.HttpsPort);
-            builder.AddComponentParameter(38, "ValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
+            builder.AddComponentParameter(38, "OnValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
             {
                 // Input that is not a number becomes 0, as for the HTTP port.
                 int.TryParse(value.ToString(), out int httpsPort);
@@ -247,11 +247,11 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
             // HTTPS certificate
             builder.OpenComponent<TFileSelectionFieldComponent<IBrowserFile>>(40);
-            builder.AddComponentParameter(41, "Id", "WebServerHttpsCertificate");
-            builder.AddComponentParameter(42, "Label", _localize["Select a certificate file (.pem)"].Value);
-            builder.AddComponentParameter(43, "IsSelectable", true);
+            builder.AddComponentParameter(41, "InputId", "WebServerHttpsCertificate");
+            builder.AddComponentParameter(42, "InputLabel", _localize["Select a certificate file (.pem)"].Value);
+            builder.AddComponentParameter(43, "IsSelectionActivated", true);
             builder.AddComponentParameter(44, "IsSelected", _webServerUpdateVM!.Data!.AreHttpsFieldsSelected);
-            builder.AddComponentParameter(45, "IsSelectedChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
+            builder.AddComponentParameter(45, "OnSelectionChanged", EventCallback.Factory.Create<bool>(this, (bool isSelected) =>
             {
                 // The HTTPS port and the certificate share the flag AreHttpsFieldsSelected.
                 // Toggling either one toggles both.
@@ -261,7 +261,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
             // The certificate field holds only the browser file reference. The file is read when
             // it is passed to the service on submit.
             builder.AddComponentParameter(46, "Value", _webServerUpdateVM!.Data!.PemCertificationFile);
-            builder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
+            builder.AddComponentParameter(47, "OnValueChanged", EventCallback.Factory.Create<object>(this, (object value) =>
             {
                 _webServerUpdateVM!.Data!.PemCertificationFile = (IBrowserFile)value;
             }));
