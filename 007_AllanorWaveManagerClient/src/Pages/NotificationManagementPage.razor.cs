@@ -127,7 +127,7 @@ namespace Allanor.WaveManager.Client.Pages
         private async Task RefreshNotifications()
         {
             var currentGroupedLicensedProducts = await _productService.
-                GetCurrentGroupedLicensedProductsAsync(Shared.Enums.ELicensedFeature.AlarmManager);
+                GetCurrentGroupedLicensedProductsAsync(Shared.Enums.ELicensedFeature.HANDLE_PRODUCT_NOTIFICATIONS);
             var currentGroupedLicensedProductIds = currentGroupedLicensedProducts.Select(p => p.Id);
             // Only notifications whose ProductId belongs to a product licensed for AlarmManager in
             // the current group are kept. If the group has no such product, the list is empty, not

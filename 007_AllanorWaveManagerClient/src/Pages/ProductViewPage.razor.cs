@@ -474,7 +474,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductFirmwaresRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductFirmwareActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_FIRMWARE_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -492,7 +492,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductSystemSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductSystemActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_SYSTEM_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -509,7 +509,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductNetworkInterfaceSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductNetworkInterfaceActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_NETWORK_INTERFACE_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -526,7 +526,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductWirelessInterfaceSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductWirelessInterfaceActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_WIRELESS_INTERFACE_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -543,7 +543,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductWirelessElementSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductWirelessElementActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_WIRELESS_ELEMENT_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -560,7 +560,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductWebServerAccessSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductWebServerActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_WEB_SERVER_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -577,7 +577,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductRoamingCollectionSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductRoamingCollectionActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_HIGH_VOLUME_DATA_COLLECTION_SETTINGS_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -594,7 +594,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductSyslogCollectionSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductRoamingCollectionActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_HIGH_VOLUME_DATA_COLLECTION_SETTINGS_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -611,7 +611,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductStatusSettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductStatusActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_STATUS_SETTING_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -628,7 +628,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnApplySelectedProductReferenceConfigurationsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductRefConfigActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_REFERENCE_CONFIGURATION_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -645,7 +645,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnResetSelectedProductToFactorySettingsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductResetFactoryActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_RESET_TO_FACTORY_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -662,7 +662,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnDisplaySelectedProductChartsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductDataAnalysisEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_PRODUCT_RECORDS);
         if (selectedLicensiedProductVMs.Any())
         {
             string[] selectedProductVMIds = selectedLicensiedProductVMs.Select(pVM => pVM.UniqueId).ToArray();
@@ -689,7 +689,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnUpdateSelectedProductLedTrackingStatusesRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductLedTrackingActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_UPDATE_LED_TRACKING_STATUS_ACTION);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -706,7 +706,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnRunPingTestRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductPingActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_RUN_PING_TEST_DATA_ACTION);
         if (selectedLicensiedProductVMs.Any())
         {
             // The ping test accepts at most 2 licensed products. The count applies after
@@ -731,7 +731,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnRunBandwidthTestRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductIPerfActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_RUN_BANDWIDTH_TEST_DATA_ACTION);
         if (selectedLicensiedProductVMs.Any())
         {
             // The bandwidth test has the same limit of 2 licensed products as the ping test.
@@ -755,7 +755,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnClearSelectedProductStorageRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductRoamingCollectionActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_HIGH_VOLUME_DATA_COLLECTION_SETTINGS_UPDATE);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -772,7 +772,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnRebootSelectedProductsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductLedTrackingActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_UPDATE_LED_TRACKING_STATUS_ACTION);
         if (selectedLicensiedProductVMs.Any())
         {
             ModalParameters parameters = new();
@@ -789,7 +789,7 @@ public partial class ProductViewPage: WMComponentBase,
 
     private async void OnPingSelectedProductsRequested()
     {
-        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.ProductPingActionEnabled);
+        var selectedLicensiedProductVMs = await GetLicensiedSelectedProductsAsync(ELicensedFeature.HANDLE_RUN_PING_TEST_DATA_ACTION);
         if (selectedLicensiedProductVMs.Any())
         {
             // One request covers all the selected ids, and one toast is shown per answer. A

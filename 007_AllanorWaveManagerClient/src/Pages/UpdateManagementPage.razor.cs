@@ -93,7 +93,7 @@ namespace Allanor.WaveManager.Client.Pages
         /// </summary>
         private async Task RefreshUpdates()
         {
-            var productsOfGroup = await _productService.GetCurrentGroupedLicensedProductsAsync(ELicensedFeature.Update);
+            var productsOfGroup = await _productService.GetCurrentGroupedLicensedProductsAsync(ELicensedFeature.HANDLE_PRODUCT_UPDATES);
             var currentGroupedLicensedProductIds = productsOfGroup.Select(p => p.Id);
 
             var updates = await _updateService.GetFilteredItemsAsync(u => currentGroupedLicensedProductIds.Contains(u.ProductId));

@@ -73,7 +73,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
 
             // Products whose main state is NotDefined are excluded from both the total and the
             // slices.
-            IEnumerable<Shared.DTO.NetworkItems.ProductDTO> currentGroupLicensedProductDTOs = (await _productService.GetCurrentGroupedLicensedProductsAsync(ELicensedFeature.ConfigurationIdentification)).Where(p => p.CurrentStatus.ConfigurationStates.GetMainConfigurationState() != EProductConfigurationState.NotDefined);
+            IEnumerable<Shared.DTO.NetworkItems.ProductDTO> currentGroupLicensedProductDTOs = (await _productService.GetCurrentGroupedLicensedProductsAsync(ELicensedFeature.HANDLE_PRODUCT_CONFIGURATION_STATE)).Where(p => p.CurrentStatus.ConfigurationStates.GetMainConfigurationState() != EProductConfigurationState.NotDefined);
             _total = currentGroupLicensedProductDTOs.Count();
 
             _chartItems.Clear();

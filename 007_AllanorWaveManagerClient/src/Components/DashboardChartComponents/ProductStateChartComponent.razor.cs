@@ -81,7 +81,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             ClientSettingDTO currentClientSettingDTO = await _clientSettingService.GetCurrentItemAsync();
 
             // Get current product list
-            var products = (await _productService.GetCurrentGroupedLicensedProductsAsync(ELicensedFeature.ChangeProductStatics)).Where(p => p.CurrentStatus.State != EProductState.PSU_Unknown);
+            var products = (await _productService.GetCurrentGroupedLicensedProductsAsync(ELicensedFeature.HANDLE_PRODUCT_STATE)).Where(p => p.CurrentStatus.State != EProductState.PSU_Unknown);
             // Unknown states are excluded before counting, so the title total matches the sum of
             // the slices.
             _total = products.Count();

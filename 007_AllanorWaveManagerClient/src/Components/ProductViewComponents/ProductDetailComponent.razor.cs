@@ -214,7 +214,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
             // Every action follows the same rule: it is allowed only when the product's licence
             // level authorises the matching feature. Otherwise an error toast names the product,
             // and nothing is sent or opened.
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ViewSyslogs))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_PRODUCT_SYSLOGS))
             {
                 // The route carries the product id and the log type as its integer value, for
                 // example "/ProductLog/{id}/{n}".
@@ -228,7 +228,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public void OnOpenWmlogClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ViewWaveManagerAlerts))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_PRODUCT_WMLOGS))
             {
                 CloseAndNavigatieTo($"/ProductLog/{_currentSelectedProductVM.UniqueId}/{(int)(EProductLogType.WmLog)}");
             }
@@ -266,7 +266,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnPingClicked()
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ProductPingTest))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_RUN_PING_TEST_DATA_ACTION))
             {
                 var requestDTO = new MultipleItemRequestDTO()
                 {
@@ -305,7 +305,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         {
             try
             {
-                if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UploadProductReferenceConfiguration))
+                if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_DOWNLOAD_CONFIGURATION_FILE_ACTION))
                 {
                     var productReferenceConfigurationUploadResponse = await _referenceConfigurationService.UploadProductReferenceConfigurationAPI(new ProductReferenceConfigurationUploadRequestDTO()
                     {
@@ -354,7 +354,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnWiFiScanClicked(string wirelessElementName)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ProcessWifiScan))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_GET_CURRENT_WIFI_SCAN_DATA_ACTION))
             {
                 var modalParameters = new ModalParameters();
                 // The user must confirm first, because the message warns that the Wi-Fi is
@@ -387,7 +387,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnRebootClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.Reboot))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_REBOOT_PRODUCT_ACTION))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -451,7 +451,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateFirmwareClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateFirmware))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_FIRMWARE_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -467,7 +467,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateReferenceConfigurationClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateReferenceConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_REFERENCE_CONFIGURATION_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -483,7 +483,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateWebServerAccessSettingsClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateWebConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_WEB_SERVER_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -499,7 +499,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateSystemSettingsClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateSystemConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_SYSTEM_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -515,7 +515,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnResetToFactorySettingsClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ResetToFactoryConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_RESET_TO_FACTORY_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -531,7 +531,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateNetworkInterfaceSettingsClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateEthernetConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_NETWORK_INTERFACE_UPDATE))
             {                
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -547,7 +547,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateWirelessElementSettingsClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateWirelessElementConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_WIRELESS_ELEMENT_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -563,7 +563,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateWirelessInterfaceSettingsClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateWirelessInterfaceConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_WIRELESS_INTERFACE_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -579,7 +579,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         public async void OnUpdateStatusSettingsClicked(MouseEventArgs args)
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateStatusConfiguration))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_STATUS_SETTING_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -594,7 +594,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         }
         private async void OnUpdateRoamingCollectionSettingsClicked()
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateRoamingCollectionSettings))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_HIGH_VOLUME_DATA_COLLECTION_SETTINGS_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -609,7 +609,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         }
         private async void OnUpdateSyslogCollectionSettingsClicked()
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateRoamingCollectionSettings))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_HIGH_VOLUME_DATA_COLLECTION_SETTINGS_UPDATE))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -642,7 +642,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         }
         private async void OnUpdateLedTrackingStatusClicked()
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.UpdateLedTrackingStatus))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_UPDATE_LED_TRACKING_STATUS_ACTION))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -658,7 +658,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         private async void OnRunPingTestClicked()
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ProductPingTest))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_RUN_PING_TEST_DATA_ACTION))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });
@@ -674,7 +674,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
 
         private async void OnRunBandwidthTestClicked()
         {
-            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.ProductBandwidthTest))
+            if (_licensedFeatureManager.IsFeatureAuthorized(_currentSelectedProductVM.LicenseLevel, ELicensedFeature.HANDLE_RUN_BANDWIDTH_TEST_DATA_ACTION))
             {
                 var modalParameters = new ModalParameters();
                 modalParameters.Add("Products", new ProductDTO[] { (ProductDTO)_currentSelectedProductVM });

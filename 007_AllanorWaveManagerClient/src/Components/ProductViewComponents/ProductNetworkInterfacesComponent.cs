@@ -55,7 +55,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         {
             // Interfaces are only fetched when the license allows the network feature; otherwise
             // the list stays null and the table below is replaced by a message.
-            if (_licensedFeatureManager.IsFeatureAuthorized(ProductVM.LicenseLevel,ELicensedFeature.Network))
+            if (_licensedFeatureManager.IsFeatureAuthorized(ProductVM.LicenseLevel,ELicensedFeature.HANDLE_PRODUCT_NETWORK_STATUSES))
                 await RefreshNetworksAsync();
         }
 
@@ -138,7 +138,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         {
             // The license is checked again at render time, so a product without the network
             // feature shows the message even if interfaces were loaded earlier.
-            if (!_licensedFeatureManager.IsFeatureAuthorized(ProductVM.LicenseLevel, ELicensedFeature.Network))
+            if (!_licensedFeatureManager.IsFeatureAuthorized(ProductVM.LicenseLevel, ELicensedFeature.HANDLE_PRODUCT_NETWORK_STATUSES))
             {
                 builder.OpenElement(0, "div");
                 builder.AddContent(1, _localize["The product license does not permit displaying this data"].Value);
