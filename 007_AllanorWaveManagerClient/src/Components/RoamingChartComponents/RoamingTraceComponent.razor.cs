@@ -66,7 +66,7 @@ namespace Allanor.WaveManager.Client.Components.RoamingChartComponents
         #endregion
 
         #region Input values
-        private ClientSettingDTO _currentClientSettingDTO;
+        private ClientSettingDTO _currentClientSettingDTO = new(); // defaults until the current settings arrive (the first render comes before them)
 
         private int _highThresholdValue
         {
