@@ -6,7 +6,7 @@ using Allanor.WaveManager.Shared.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System.Security.Claims;
-using static Allanor.WaveManager.Data.Helpers.Constants;
+using AccessPolicies = Allanor.WaveManager.Shared.Policies.Policies;
 
 namespace Allanor.WaveManager.Server.Controllers
 {
@@ -282,11 +282,11 @@ namespace Allanor.WaveManager.Server.Controllers
 
                 var deserializationResult = serializedData.TryDeserialize<SharedWebServerUpdateRequestDTO>();
 
-                if (deserializationResult.IsDeserialized)
+                if (deserializationResult.Success)
                 {
                     if (file == null || file.Length == 0)
                     {
-                        var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.ResultingObject, null, userName);
+                        var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.Value, null, userName);
 
                         return result;
                     }
@@ -297,7 +297,7 @@ namespace Allanor.WaveManager.Server.Controllers
                             //Copy contents of file into memory stream
                             await file.CopyToAsync(stream);
 
-                            var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.ResultingObject, stream, userName);
+                            var result = await _updateBL.CreateMultipleWebServerUpdatesAsync(deserializationResult.Value, stream, userName);
 
                             return result;
                         }
@@ -487,7 +487,7 @@ namespace Allanor.WaveManager.Server.Controllers
         [Authorize(Policy = nameof(AccessPolicies.IsEditor))]
         public UpdateOperationResponseDTO RetryUpdate(int id)
         {
-            return _updateBL.RetryUpdate(id, saveChanges: true);
+            return _updateBL.RetryUpdate(id, alert: true);
         }
         /// <summary>
         /// Retry multiple Updates with specfied Ids.
@@ -543,7 +543,7 @@ namespace Allanor.WaveManager.Server.Controllers
         [Authorize(Policy = nameof(AccessPolicies.IsEditor))]
         public DeleteOperationResponseDTO DeleteUpdate(int id)
         {
-            return _updateBL.DeleteUpdate(id, saveChanges: true);
+            return _updateBL.DeleteUpdate(id, alert: true);
         }
 
         /// <summary>

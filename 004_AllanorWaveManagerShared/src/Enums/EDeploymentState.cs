@@ -24,6 +24,12 @@ public enum EDeploymentState
 
     [Description("Error")]
     Error = 6,
+
+    [Description("Pending")]
+    Pending = 7,
+
+    [Description("Waiting")]
+    Waiting = 8,
     [Description("Deployed")]
-    Deployed = 7,
+    Deployed = 9,
 }

@@ -20,4 +20,10 @@ public enum EExportFormat
     Html = 30,
     [Description("Excel")]
     Excel = 31,
+    [Description("JSON")]
+    Json = 32,
+    [Description("XML")]
+    Xml = 33,
+    [Description("ODT")]
+    Odt = 34,
 }

@@ -15,10 +15,16 @@ public enum ELicenseLevel
 
     [Description("Advanced level")]
     Advanced = 3,
+
+    [Description("Standard")]
+    Standard = 4,
+
+    [Description("Big Data")]
+    BigData = 5,
     [Description("Enterprise")]
-    Enterprise = 4,
+    Enterprise = 6,
     [Description("None")]
-    None = 5,
+    None = -1,
     [Description("PREMIUM LEVEL")]
-    PREMIUM_LEVEL = 6,
+    PREMIUM_LEVEL = 7,
 }

@@ -15,6 +15,9 @@ public enum EUserRole
 
     [Description("Viewer")]
     Viewer = 3,
+
+    [Description("Guest")]
+    Guest = 5,
     [Description("Operator")]
     Operator = 4,
 }

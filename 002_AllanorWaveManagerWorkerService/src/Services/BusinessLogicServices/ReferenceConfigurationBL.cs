@@ -1,5 +1,4 @@
 using Allanor.WaveManager.Communication.Data.InterServiceSignals;
-using Allanor.WaveManager.Communication.Data.Messages;
 using Allanor.WaveManager.Communication.Services.ClientManagerServices;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Microsoft.Extensions.Localization;
@@ -66,7 +65,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                 {
                     Name = _localize["RC_"+ productIdentifier + "_" + DateTime.UtcNow.ToString("yyyy-MM-dd")],
                     Description = _localize["Product reference configuration file for " + productIdentifier + " on " + DateTime.UtcNow.ToString("yyyy-MM-dd")],
-                    Type = EReferenceConfigurationType.File,
+                    Type = EReferenceConfigurationType.ConfigurationFile,
                     CreationDateTime_Utc = DateTime.UtcNow,
                     ProductId = productId,
                     ProductCode = productCode,
@@ -98,7 +97,7 @@ namespace Allanor.WaveManager.WorkerService.Services.BusinessLogicServices
                 {
                     Name = _localize["RC_" + productIdentifier + "_" + DateTime.UtcNow.ToString("yyyy-MM-dd")],
                     Description = _localize["Product reference configuration template for " + productIdentifier + " on " + DateTime.UtcNow.ToString("yyyy-MM-dd")],
-                    Type = EReferenceConfigurationType.Template,
+                    Type = EReferenceConfigurationType.ConfigurationTemplate,
                     CreationDateTime_Utc = DateTime.UtcNow,
                     ProductId = productId,
                     ProductCode = productCode,

@@ -10,21 +10,8 @@ using Allanor.WaveManager.Data.Models.Statuses;
 using Allanor.WaveManager.MqttData.ConfigurationDatas;
 using Allanor.WaveManager.MqttData.ConfigurationStates;
 using Allanor.WaveManager.MqttData.Enums;
-using Allanor.WaveManager.MqttData.StatusDatas;
-using Allanor.WaveManager.MqttData.StatusStates;
-using Allanor.WaveManager.MqttData.StatusStates.ClassificationStates;
-using Allanor.WaveManager.MqttData.StatusStates.CommunicationStates;
-using Allanor.WaveManager.MqttData.StatusStates.InfrastructureStates;
-using Allanor.WaveManager.MqttData.StatusStates.ServiceStates;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Infra.Exceptions;
-using Allanor.WaveManager.Shared.Infra.Services;
-using Allanor.WaveManager.Shared.Infra.Validations;
-using Allanor.WaveManager.Shared.Logging;
-using Allanor.WaveManager.Shared.Models.System.NetworkInterfaces;
-using Allanor.WaveManager.Shared.Models.System.WirelessInterfaces;
-using Allanor.WaveManager.WorkerService.Infra.Services;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
@@ -325,7 +312,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             // dictionary values as they are at that moment.
             foreach (var product in productsWithRemainingRoamingCollection)
             {
-                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Roaming);
+                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.RoamingData);
             }
         }
         catch (Exception e)
@@ -362,7 +349,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
 
             foreach (var product in productsWithRemainingSyslogCollection)
             {
-                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslog);
+                AddAutomaticStoppingHighVolumeDataCollectionUpdate(product.Id, EHighVolumeDataType.Syslogs);
             }
         }
         catch (Exception e)
@@ -562,7 +549,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
                                 AssignmentDateTime_Utc = groupAssignmentRef.AssignmentDateTime_Utc,
                                 CustomizationData = groupAssignmentRef.CustomizationData,
                                 CustomizationVersion = groupAssignmentRef.CustomizationVersion,
-                                DeploymentState =  EDeploymentState.ScheduledToDeploy,
+                                DeploymentState =  EDeploymentState.Scheduled,
                                 ScheduledDeploymentDateTime_Utc = null
                             });
                         }
@@ -570,7 +557,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
                         //create product lincense
                         ProductLicense productLicense = clientAssociationResponse.CertificateStatus switch
                         {
-                           EMqttCertificateSatus.Free => LicenseTools.GetFreeProductLicense(clientAssociationResponse.Id, clientAssociationResponse.FreeServiceExpirationDatetime_Utc),
+                           EMqttCertificateSatus.INACTIVE => LicenseTools.GetFreeProductLicense(clientAssociationResponse.Id, clientAssociationResponse.FreeServiceExpirationDatetime_Utc),
                            _ => ProductLicense.GetDefaultValue(clientAssociationResponse.Id)
                         };
                         
@@ -631,7 +618,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             var result = messagePayload.TryDeserialize<ProductConfigurationState>();
             if (result.Success)
             {
-                var productConfigurationState = result.Instance;
+                var productConfigurationState = result.Value;
 
                 Product storedProduct = null;
                 bool foundProduct = _productId2Products.TryGetValue(productConfigurationState.ProductId, out storedProduct);
@@ -705,7 +692,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             }
             else
             {
-                _logger.LogWarning($"CollectService : error during parsing configuration state message, error is : {result.Error}");
+                _logger.LogWarning($"CollectService : error during parsing configuration state message, error is : {result.ErrorMessage}");
             }
         }
         catch (Exception e)
@@ -728,27 +715,27 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
 
         if (storedProduct.SystemConfigurationHash != productConfigurationState.SystemConfigurationHash)
         {
-            result |= EProductConfigurationComponents.System;
+            result |= EProductConfigurationComponents.SystemConfiguration;
         }
 
         if (storedProduct.PhysicalInterfaceConfigurationsHash != productConfigurationState.PhysicalInterfaceConfigurationsHash)
         {
-            result |= EProductConfigurationComponents.PhysicalInterfaces;
+            result |= EProductConfigurationComponents.PhysicalInterfaceConfigurations;
         }
 
         if (storedProduct.WirelessConfigurationsHash != productConfigurationState.WirelessConfigurationsHash)
         {
-            result |= EProductConfigurationComponents.WirelessInterfaces;
+            result |= EProductConfigurationComponents.WirelessConfigurations;
         }
 
         if (storedProduct.NetworkConfigurationsHash != productConfigurationState.NetworkConfigurationsHash)
         {
-            result |= EProductConfigurationComponents.NetworkInterfaces;
+            result |= EProductConfigurationComponents.NetworkConfigurations;
         }
 
         if (storedProduct.StatusServiceConfigurationHash != productConfigurationState.StatusServiceConfigurationHash)
         {
-            result |= EProductConfigurationComponents.StatusService;
+            result |= EProductConfigurationComponents.StatusServiceConfiguration;
         }
         
         return result;
@@ -765,7 +752,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             var result = messagePayload.TryDeserialize<ProductConfigurationData>();
             if (result.Success)
             {
-                var productConfigurationData = result.Instance;
+                var productConfigurationData = result.Value;
 
                 Product storedProduct = null;
                 bool foundProduct = _productId2Products.TryGetValue(productConfigurationData.ProductId, out storedProduct);
@@ -840,7 +827,7 @@ public partial class CollectService : BaseMqttMessageConsumer, ICollectService, 
             }
             else
             {
-                _logger.LogWarning($"CollectService : error during parsing configuration data message, error is : {result.Error}");
+                _logger.LogWarning($"CollectService : error during parsing configuration data message, error is : {result.ErrorMessage}");
             }
         }
         catch (Exception e)

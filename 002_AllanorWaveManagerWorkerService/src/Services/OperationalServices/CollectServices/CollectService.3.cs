@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using Allanor.WaveManager.Communication.Services.ClientServices;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.MqttData.CompressedDatas;
 using Allanor.WaveManager.MqttData.ConfigurationDatas;
 using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.MqttData.Statuses;
 using Allanor.WaveManager.Shared.Extensions;
-using Allanor.WaveManager.Shared.Services.SettingsManagers;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.KeepAliveManagmentServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.RegistrationServices;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices
 {
@@ -287,7 +283,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                 // Clearing this bit marks the system component as received. It is reached only if
                 // every assignment above succeeded, so after a failure the component stays waited
                 // for.
-                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.System;
+                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.SystemConfiguration;
             }
             catch (Exception exception)
             {
@@ -302,7 +298,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                 _logger.LogDebug($"CollectService : Update product capability configuration");
                 // Only the waited flag is cleared. Nothing from the capability configuration is
                 // stored on the product.
-                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.Capabilities;
+                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.CapabilityConfiguration;
             }
             catch (Exception exception)
             {
@@ -398,7 +394,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
                 // Cleared even when nothing changed. It is skipped if any step above threw, so the
                 // component is requested again.
-                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.PhysicalInterfaces;
+                storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.PhysicalInterfaceConfigurations;
             }
             catch (Exception exception)
             {

@@ -1,11 +1,7 @@
 using System.Text.Json;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.PortServices;
-using Allanor.WaveManager.WorkerService.Helpers;
 using Allanor.WaveManager.Data.Models.Statuses;
-using Allanor.WaveManager.Data.Models.SixsGroupSetups;
-using Allanor.WaveManager.Data.Models.PapilioneSetups;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Data.Models.Factories;
 using Allanor.WaveManager.Data.Models.Comparers;
@@ -15,25 +11,12 @@ using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.MqttData.ConfigurationDatas;
 using Allanor.WaveManager.MqttData.Statuses;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.NotificationServices;
-using Allanor.WaveManager.WorkerService.Helpers.VocalBridgeCommunications;
-using Allanor.WaveManager.Shared.Helpers.UnitConverters;
-using Allanor.WaveManager.MqttData.Documents;
 using Microsoft.EntityFrameworkCore.Query;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
-using Allanor.WaveManager.Data.Models.LicenseChecks;
-using Allanor.WaveManager.Data.Models.LicenseChecks.LicenseRestrictions;
 using System.Linq.Expressions;
-using Allanor.WaveManager.MqttData.Wlogs;
-using Allanor.WaveManager.Data.Models.Debuggings;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Shared.Constants;
-using Allanor.WaveManager.MqttData.Commands;
 using Allanor.WaveManager.MqttData.Topics;
-using Allanor.WaveManager.Data.Models.Filters;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.InterServiceCommunicationServices;
-using Allanor.WaveManager.WorkerService.Services.OperationalServices.AdministrationServices;
-using Allanor.WaveManager.Communication.ViewModels.RealTime;
-using Allanor.WaveManager.Communication.Mappers;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices {
   public partial class CollectService : BaseMqttMessageConsumer, ICollectService {
@@ -108,13 +91,13 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
         // what those calls left there rather than the received list.
         List<WirelessInterface> storedWirelessInterfaces = _formattedId2WirelessInterfaces.Values.Where(wirelessInterface => wirelessInterface.ProductId == storedProduct.Id).ToList();
         // Station interfaces are counted together with access points.
-        storedProduct.AccessPointWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.AccessPoint || f.Role == EWirelessRole.Station);
+        storedProduct.AccessPointWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.AccessPoint || f.Role == EWirelessRole.Client);
         storedProduct.ClientWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.Client);
         storedProduct.MeshWirelessInterfacesNumber = storedWirelessInterfaces.Count(f => f.Role == EWirelessRole.Mesh);
 
         // Clearing this flag marks the wireless part as received. It is cleared only when no
         // exception occurred, so after a failure it stays pending.
-        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.Wireless;
+        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.WirelessConfigurations;
       } catch (Exception e) {
         _logger.LogError("CollectService : Cannot update product wireless configurations, error: " + e.Message);
       }
@@ -156,7 +139,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
         if (removedNetworkInterfaces.Any()) { RemoveStoredNetworkInterfaces(removedNetworkInterfaces); }
 
         // The flag is cleared only after the store calls return without throwing.
-        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.Network;
+        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.NetworkConfigurations;
       } catch (Exception e) {
         _logger.LogError("CollectService : Cannot update product network configurations, error: " + e.Message);
       }
@@ -181,7 +164,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
         // The flag is cleared before the log entry step, so a failure in AddStatusSettingWmlogs
         // does not leave the status service marked as pending.
-        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.StatusService;
+        storedProduct.WaitedConfigurationComponents &= ~EProductConfigurationComponents.StatusServiceConfiguration;
 
         // Status setting log entries are written only when status settings management is licensed.
         // The values themselves are stored either way.

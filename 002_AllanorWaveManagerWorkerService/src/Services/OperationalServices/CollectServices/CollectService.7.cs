@@ -1,24 +1,11 @@
-using Allanor.WaveManager.Communication.Clients.TransferClient.Messages;
 using Allanor.WaveManager.Communication.Data.InterServiceRequests;
 using Allanor.WaveManager.Communication.Data.InterServiceResponses;
 using Allanor.WaveManager.Communication.Data.Provisioning;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data;
-using Allanor.WaveManager.Data.Dtos.State;
 using Allanor.WaveManager.Data.Models;
-using Allanor.WaveManager.Data.Models.Customization;
-using Allanor.WaveManager.Data.Models.Themes;
-using Allanor.WaveManager.Data.Mqtt.Metrics;
-using Allanor.WaveManager.Data.Mqtt.Supervision;
 using Allanor.WaveManager.Data.Operational.DiscoveredProducts;
-using Allanor.WaveManager.Data.Operational.MqttBrokerStatistics;
-using Allanor.WaveManager.MqttData.Api.Services;
-using Allanor.WaveManager.Shared.Data;
-using Allanor.WaveManager.Shared.Data.Messages;
-using Allanor.WaveManager.Shared.Data.Messages.Up;
-using Allanor.WaveManager.Shared.Data.Messages.Wmsp;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.WorkerService.Properties;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.LicenseServices;
@@ -26,7 +13,6 @@ using Allanor.WaveManager.WorkerService.Services.OperationalServices.MqttService
 using AutoMapper;
 using MQTTnet;
 using System.Collections.Concurrent;
-using TimeDateSyncConstants = Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdaterServices.TimeDateSyncConstants;
 
 namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices
 {
@@ -67,11 +53,11 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             // features.
             if (!storedProduct.CurrentStatus.HasAvailableStorageSpace)
             {
-                if (storedProduct.RoamingCollectionState == EState.STARTED)
+                if (storedProduct.RoamingCollectionState == EState.Enabled)
                 {
                     storedProduct.RoamingCollectionEndDateTime_Utc = null;
                 }
-                if (storedProduct.SyslogCollectionState == EState.STARTED)
+                if (storedProduct.SyslogCollectionState == EState.Enabled)
                 {
                     storedProduct.SyslogCollectionEndDateTime_Utc = null;
                 }
@@ -143,7 +129,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         {
                             SerialNumber = serialNumber,
                             ProductId = existingProduct?.Id,
-                            AssociationStatus = EProductAssociationStatus.FAILED,
+                            AssociationStatus = EProductAssociationStatus.Failed,
                             ErrorMessage = "The product is already associated"
                         });
                     }
@@ -153,7 +139,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         {
                             SerialNumber = serialNumber,
                             ProductId = null,
-                            AssociationStatus = EProductAssociationStatus.FAILED,
+                            AssociationStatus = EProductAssociationStatus.Failed,
                             ErrorMessage = "The pending product is already associated"
                         });
                     }
@@ -186,10 +172,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         SerialNumber = mqttResponse.SerialNumber,
                         ProductId = mqttResponse.Id,
                         AssociationStatus = mqttResponse.IsAssociated
-                            ? EProductAssociationStatus.ASSOCIATED
+                            ? EProductAssociationStatus.Associated
                             : mqttResponse.IsEligibleForPreAssociation
-                                ? EProductAssociationStatus.PRE_ASSOCIATED
-                                : EProductAssociationStatus.FAILED,
+                                ? EProductAssociationStatus.PreAssociated
+                                : EProductAssociationStatus.Failed,
                         ErrorMessage = mqttResponse.IsAssociated || mqttResponse.IsEligibleForPreAssociation
                             ? string.Empty
                             : mqttResponse.ErrorMessage
@@ -253,7 +239,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         if (!_productId2Products.TryAdd(updatedProduct.Id, updatedProduct) &&
                             responseByProductId.TryGetValue(updatedProduct.Id, out AssociateProductInterServiceResponse failedResponse))
                         {
-                            failedResponse.AssociationStatus = EProductAssociationStatus.FAILED;
+                            failedResponse.AssociationStatus = EProductAssociationStatus.Failed;
                             failedResponse.ErrorMessage = "The product was persisted but could not be cached.";
                         }
                     }
@@ -327,7 +313,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         AssignmentDateTime_Utc = associationDateTimeUtc,
                         CustomizationData = associationRequest.CustomizationData,
                         CustomizationVersion = associationRequest.CustomizationVersion,
-                        DeploymentState = EDeploymentState.PENDING_CUSTOMIZATION,
+                        DeploymentState = EDeploymentState.PendingConfirmation,
                         ScheduledDeploymentDateTime_Utc = null,
                     });
                 }
@@ -335,7 +321,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
 
             // A broker certificate reported as expired gives the product a free licence with the
             // broker's free-service expiry; any other status gets the default licence.
-            ProductLicense licenseToAdd = mqttResponse.CertificateStatus == EMqttCertificateSatus.EEXPIRED
+            ProductLicense licenseToAdd = mqttResponse.CertificateStatus == EMqttCertificateSatus.INACTIVE
                 ? LicenseTools.GetFreeProductLicense(mqttResponse.Id, mqttResponse.FreeServiceExpirationDatetime_Utc)
                 : ProductLicense.GetDefaultValue(mqttResponse.Id);
 
@@ -373,7 +359,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     AssignmentDateTime_Utc = associationDateTimeUtc,
                     CustomizationData = associationRequest.CustomizationData,
                     CustomizationVersion = associationRequest.CustomizationVersion,
-                    DeploymentState = EDeploymentState.PENDING_CUSTOMIZATION,
+                    DeploymentState = EDeploymentState.PendingConfirmation,
                     ScheduledDeploymentDateTime_Utc = null,
                 });
             }
@@ -411,7 +397,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         {
                             SerialNumber = dp.SerialNumber,
                             ProductId = dp.Id,
-                            AssociationStatus = EProductAssociationStatus.FAILED,
+                            AssociationStatus = EProductAssociationStatus.Failed,
                             ErrorMessage = "The product is already associated"
                         });
                     }
@@ -442,10 +428,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         SerialNumber = mqttResponse.SerialNumber,
                         ProductId = mqttResponse.Id,
                         AssociationStatus = mqttResponse.IsAssociated
-                            ? EProductAssociationStatus.ASSOCIATED
+                            ? EProductAssociationStatus.Associated
                             : mqttResponse.IsEligibleForPreAssociation
-                                ? EProductAssociationStatus.PRE_ASSOCIATED
-                                : EProductAssociationStatus.FAILED,
+                                ? EProductAssociationStatus.PreAssociated
+                                : EProductAssociationStatus.Failed,
                         ErrorMessage = mqttResponse.ErrorMessage
                     };
 
@@ -491,7 +477,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         if (!_productId2Products.TryAdd(updatedProduct.Id, updatedProduct) &&
                             responseByProductId.TryGetValue(updatedProduct.Id, out AssociateProductInterServiceResponse failedResponse))
                         {
-                            failedResponse.AssociationStatus = EProductAssociationStatus.FAILED;
+                            failedResponse.AssociationStatus = EProductAssociationStatus.Failed;
                             failedResponse.ErrorMessage = "The product was persisted but could not be cached.";
                         }
                     }

@@ -1,19 +1,12 @@
 using System.Collections.Concurrent;
-using Allanor.WaveManager.Communication.Connectivity.Mqtt.Clients;
 using Allanor.WaveManager.Communication.Data.InterServiceRequests;
 using Allanor.WaveManager.Communication.Data.InterServiceResponses;
-using Allanor.WaveManager.Communication.Data.Mqtt;
 using Allanor.WaveManager.Communication.Data.Provisioning;
-using Allanor.WaveManager.Communication.Resources.PayloadDtos.Products.Efficiency;
-using Allanor.WaveManager.Communication.Resources.PayloadDtos.Products.Notification;
-using Allanor.WaveManager.Communication.Resources.PayloadDtos.Products.Settings;
 using Allanor.WaveManager.Communication.Services.InterServices;
-using Allanor.WaveManager.Data.DbContexts;
 using Allanor.WaveManager.Data.Models;
+using HighVolumeDataCollectionOptions = Allanor.WaveManager.Data.Models.HighVolumeDataCollectionOptions;
 using Allanor.WaveManager.MqttData;
 using Allanor.WaveManager.Shared.Enums;
-using Allanor.WaveManager.Shared.Interfaces;
-using Allanor.WaveManager.Shared.Models;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using AutoMapper;
 using Microsoft.Extensions.DependencyInjection;
@@ -100,7 +93,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     if (_licenseService.IsAuthorized(storedProduct.Id, ELicensedFeature.HighVolumeDataCollection))
                     {
                         AddHighVolumeDataCollectionSatausUpdateWmlogs(storedProduct
-                                                                    , EHighVolumeDataType.Roaming
+                                                                    , EHighVolumeDataType.RoamingData
                                                                     , roamingCollectionState
                                                                     , username);
                     }
@@ -141,7 +134,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     if (_licenseService.IsAuthorized(storedProduct.Id, ELicensedFeature.HighVolumeDataCollection))
                     {
                         AddHighVolumeDataCollectionSatausUpdateWmlogs(storedProduct
-                                                                    , EHighVolumeDataType.Syslog
+                                                                    , EHighVolumeDataType.Syslogs
                                                                     , syslogCollectionState
                                                                     , username);
                     }

@@ -9,7 +9,6 @@ using Allanor.WaveManager.MqttData.Enums;
 using Allanor.WaveManager.Shared.Enums;
 using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Shared.LicensedFeatureManagers;
-using Allanor.WaveManager.Shared.NotificationTools;
 using Allanor.WaveManager.WorkerService.Services.BusinessLogicServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmServices;
 using Allanor.WaveManager.WorkerService.Services.OperationalServices.CollectServices;
@@ -224,14 +223,14 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
 
                     pendingProductLicenses.ForEach(pendingProductLicense =>
                     {
-                        if (pendingProductLicense.PendingLicenseRequest!.Level != ELicenseLevel.NoLicense)
+                        if (pendingProductLicense.PendingLicenseRequest!.Level != ELicenseLevel.Inactive)
                         {
                             multiplePendingProductLicenseActivationRequests.Add(new ActivateProductLicenseInterServiceRequest()
                             {
                                 ProductId = pendingProductLicense.Id,
                                 LicenseLevel = pendingProductLicense.PendingLicenseRequest!.Level,
                                 DurationMonths = pendingProductLicense.PendingLicenseRequest!.DurationMonths,
-                                IsAutomaticRenewalEnabled = pendingProductLicense.PendingLicenseRequest!.AutomaticRenewalState == EState.Active,
+                                IsAutomaticRenewalEnabled = pendingProductLicense.PendingLicenseRequest!.AutomaticRenewalState == EState.Enabled,
                                 UserName = pendingProductLicense.PendingLicenseRequest!.UserName
                             });
                         }
@@ -403,9 +402,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
         {
             switch (licenseLevel)
             {
-                case ELicenseLevel.Premium:
+                case ELicenseLevel.Advanced:
                     return 10;
-                case ELicenseLevel.NoLicense:
+                case ELicenseLevel.Inactive:
                     return 10000;
                 default:
                     return 30;
@@ -422,7 +421,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.License
             return new ProductLicense()
             {
                 Id = productId,
-                Level = expirationDate > DateTime.UtcNow ? ELicenseLevel.BasicKit : ELicenseLevel.NoLicense,
+                Level = expirationDate > DateTime.UtcNow ? ELicenseLevel.Basic : ELicenseLevel.Inactive,
                 ExpirationDateTime_Utc = expirationDate,
                 ActivatedExpirationDateTime_Utc = expirationDate,
                 ReservedNumber = 0,
