@@ -34,22 +34,6 @@ public enum EUpdateStatus
 
     [Description("Waiting")]
     Waiting = 8,
-    [Description("Aborted")]
-    Aborted = 9,
     [Description("All")]
-    All = 10,
-    [Description("Ended")]
-    Ended = 11,
-    [Description("Error")]
-    Error = 12,
-    [Description("Failed")]
-    Failed = 13,
-    [Description("Pending")]
-    Pending = 14,
-    [Description("Retry")]
-    Retry = 15,
-    [Description("Succeeded")]
-    Succeeded = 16,
-    [Description("Success")]
-    Success = 17,
+    All = 9,
 }

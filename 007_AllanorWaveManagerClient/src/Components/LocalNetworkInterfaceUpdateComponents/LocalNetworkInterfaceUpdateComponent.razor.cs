@@ -346,7 +346,7 @@ namespace Allanor.WaveManager.Client.Components.LocalNetworkInterfaceUpdateCompo
                     // being placed in markup rendered as raw HTML.
                     var statusColor = WebUtility.HtmlEncode(signal.StatusColor);
                     item.StateDetails = $"<span style='color: {statusColor};'>{WebUtility.HtmlEncode(signal.StatusDetails)}</span>";
-                    if (signal.Status == EUpdateStatus.Succeeded)
+                    if (signal.Status == EUpdateStatus.Done)
                     {
                         // After this line, NewIPAddress holds markup rather than a bare address.
                         item.NewIPAddress = $"<span style='color: {statusColor};'> {(signal.IsDhcpEnabled ? WebUtility.HtmlEncode(signal.NewIPAddress) : item.NewIPAddress)}</span>";

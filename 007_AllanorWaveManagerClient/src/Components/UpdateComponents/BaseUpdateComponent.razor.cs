@@ -274,7 +274,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                     {
                         // For these statuses the server's detail text is shown; for any other
                         // status only its description is shown.
-                        if(correspondingUpdate.Status==EUpdateStatus.InProgress || correspondingUpdate.Status == EUpdateStatus.Ended || correspondingUpdate.Status == EUpdateStatus.Error)
+                        if(correspondingUpdate.Status==EUpdateStatus.InProgress || correspondingUpdate.Status == EUpdateStatus.Done || correspondingUpdate.Status == EUpdateStatus.InError)
                         {
                             productUpdateVM.StateDetails = correspondingUpdate.StatusDetails;
                         }

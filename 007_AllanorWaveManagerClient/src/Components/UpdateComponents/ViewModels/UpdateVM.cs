@@ -53,15 +53,15 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
                 {
                     case EUpdateStatus.All:
                         return false;
-                    case EUpdateStatus.Pending:
+                    case EUpdateStatus.Scheduled:
                         return false;
-                    case EUpdateStatus.Retry:
+                    case EUpdateStatus.MustRetry:
                         return false;
-                    case EUpdateStatus.Failed:
+                    case EUpdateStatus.InError:
                         return false;
-                    case EUpdateStatus.Success:
+                    case EUpdateStatus.Done:
                         return true;
-                    case EUpdateStatus.Aborted:
+                    case EUpdateStatus.Cancelled:
                         return true;
                     default:
                         return false;
