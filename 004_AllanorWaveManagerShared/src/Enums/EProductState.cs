@@ -26,22 +26,14 @@ public enum EProductState
     New = 6,
     [Description("Not Available")]
     NotAvailable = 7,
-    [Description("Offline")]
-    Offline = 8,
     [Description("Ok")]
     Ok = 9,
     [Description("PSU Unknown")]
     PSU_Unknown = 10,
-    [Description("Reachable")]
-    Reachable = 11,
     [Description("Updated")]
     Updated = 12,
     [Description("Updating")]
     Updating = 13,
-    [Description("Wait Connexion")]
-    WaitConnexion = 14,
-    [Description("Waiting For Connection")]
-    WaitingForConnection = 15,
     [Description("Warning")]
     Warning = 16,
 }

@@ -144,7 +144,7 @@ namespace Allanor.WaveManager.Client.Components.ActionComponents
 
                     case EProductState.Online: return _clientSettingDTO.OnlineColor;
                     case EProductState.Unreachable: return _clientSettingDTO.UnreachableColor;
-                    case EProductState.WaitConnexion: return _clientSettingDTO.WaitingForConnectionColor;
+                    case EProductState.Waiting: return _clientSettingDTO.WaitingForConnectionColor;
                     default: return "";
                 }
 

@@ -172,7 +172,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                         return this._clientSettingDTO.OnlineColor;
                     case EProductState.Unreachable:
                         return this._clientSettingDTO.UnreachableColor;
-                    case EProductState.WaitingForConnection:
+                    case EProductState.Waiting:
                         return this._clientSettingDTO.WaitingForConnectionColor;
                     default:
                         return "";

@@ -226,7 +226,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 // This runs on every render, so an offline product is unchecked again even if the
                 // user ticks it. It is done before the checkbox is emitted so the box reflects the
                 // cleared value.
-                if (productUpdateVM.State == EProductState.Offline)
+                if (productUpdateVM.State == EProductState.Unreachable)
                 {
                     productUpdateVM.IsSelected = false;
                 }

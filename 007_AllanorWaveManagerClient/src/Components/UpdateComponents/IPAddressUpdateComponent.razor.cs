@@ -427,7 +427,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
                 // Offline rows are forced to unselected during each render, so they are left out
                 // of address assignment and of the request.
-                if (productUpdateVM.State == EProductState.Offline)
+                if (productUpdateVM.State == EProductState.Unreachable)
                 {
                     productUpdateVM.IsSelected = false;
                 }

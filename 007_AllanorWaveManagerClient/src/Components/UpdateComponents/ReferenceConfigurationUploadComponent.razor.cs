@@ -331,7 +331,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 // Offline rows are forced back to unselected on every render, even if the box was
                 // ticked. Because OnStartClicked reads IsSelected, offline devices never get an
                 // "In progress..." result and are never put into the request.
-                if (itm.State == EProductState.Offline)
+                if (itm.State == EProductState.Unreachable)
                 {
                     itm.IsSelected = false;
                 }

@@ -190,7 +190,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 builder.AddAttribute(70, "style", "color:" + GetFrontColor(productUpdateVM.State));
                 // Offline products are forced out of the selection on every render, so they can
                 // never be submitted even if they were ticked earlier.
-                if (productUpdateVM.State == EProductState.Offline)
+                if (productUpdateVM.State == EProductState.Unreachable)
                 {
                     productUpdateVM.IsSelected = false;
                 }

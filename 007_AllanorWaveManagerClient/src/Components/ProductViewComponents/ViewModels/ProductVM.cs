@@ -99,7 +99,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
         /// unreachable.
         /// </summary>
         [SortingGrid("IsReachable", IsVisible = false)]
-        public bool IsReachable => _model.CurrentStatus.State == EProductState.Reachable;
+        public bool IsReachable => _model.CurrentStatus.State == EProductState.Online;
         [SortingGrid("FormattedId", IsVisible = false)]
         public string FormattedId => _model.Id;
         [SortingGrid("GnssStatus", IsVisible = false)]

@@ -57,7 +57,7 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents.ViewModels
         [SortingGrid("Code", IsVisible = false)]
         public int Code => _model?.Code ?? 0;
         [SortingGrid("IsReachable", IsVisible = false)]
-        public bool IsReachable => _model?.CurrentStatus?.State == EProductState.Reachable;
+        public bool IsReachable => _model?.CurrentStatus?.State == EProductState.Online;
         public virtual string Version => _model?.FirmwareVersion ?? string.Empty;
         public virtual string FirmwareId => _model?.FirmwareId ?? string.Empty;
         #endregion

@@ -39,7 +39,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.SettingServices
             {
                 case EProductState.Online:
                 case EProductState.Unreachable:
-                case EProductState.WaitingForConnection: return "fas fa-lightbulb";
+                case EProductState.Waiting: return "fas fa-lightbulb";
                 default: return "";
             }
         }
@@ -53,7 +53,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.SettingServices
             {
                 case EProductState.Online:
                     return currentClientSettingDTO.OnlineColor;
-                case EProductState.WaitingForConnection:
+                case EProductState.Waiting:
                     return currentClientSettingDTO.WaitingForConnectionColor;
                 case EProductState.Unreachable:
                     return currentClientSettingDTO.UnreachableColor;
