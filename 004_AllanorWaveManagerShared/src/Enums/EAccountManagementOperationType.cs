@@ -17,7 +17,5 @@ namespace Allanor.WaveManager.Shared.Enums
         ChangePasswordByAdmin,
         CreateOrganisationAccount,
         Disconnect,
-        PasswordReset,
-        PasswordUpdateRequest,
     }
 }

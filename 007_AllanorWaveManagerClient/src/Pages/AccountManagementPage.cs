@@ -44,8 +44,8 @@ namespace Allanor.WaveManager.Client.Pages
                             // or password flows are kept; every other value becomes Login.
                             case EAccountManagementOperationType.ConfirmEmail:
                             case EAccountManagementOperationType.ActivateAccount:
-                            case EAccountManagementOperationType.PasswordUpdateRequest:
-                            case EAccountManagementOperationType.PasswordReset:
+                            case EAccountManagementOperationType.ForgotPassword:
+                            case EAccountManagementOperationType.ResetPassword:
                                 break;
                             default:
                                 newValue = EAccountManagementOperationType.Login;
@@ -191,7 +191,7 @@ namespace Allanor.WaveManager.Client.Pages
                 _token = tokenQuery;
 
             // These screens need a user name and go back to Login without one.
-            if (_managementOperationType == EAccountManagementOperationType.ChangePasswordByAdmin || _managementOperationType == EAccountManagementOperationType.PasswordReset)
+            if (_managementOperationType == EAccountManagementOperationType.ChangePasswordByAdmin || _managementOperationType == EAccountManagementOperationType.ResetPassword)
             {
                 if (String.IsNullOrEmpty(_username))
                     _managementOperationType = EAccountManagementOperationType.Login;
@@ -275,11 +275,11 @@ namespace Allanor.WaveManager.Client.Pages
                     builder.AddComponentParameter(15, "Token", _token);
                     builder.CloseComponent();
                     break;
-                case EAccountManagementOperationType.PasswordUpdateRequest:
+                case EAccountManagementOperationType.ForgotPassword:
                     builder.OpenComponent<ForgotPasswordComponent>(16);
                     builder.CloseComponent();
                     break;
-                case EAccountManagementOperationType.PasswordReset:
+                case EAccountManagementOperationType.ResetPassword:
                     builder.OpenComponent<ResetPasswordComponent>(17);
                     builder.AddComponentParameter(18, "Username", _username);
                     builder.AddComponentParameter(19, "Token", _token);
