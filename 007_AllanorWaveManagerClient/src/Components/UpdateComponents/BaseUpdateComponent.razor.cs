@@ -172,7 +172,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                         return this._clientSettingDTO.OnlineColor;
                     case EProductState.Unreachable:
                         return this._clientSettingDTO.UnreachableColor;
-                    case EProductState.WaitingForConnection:
+                    case EProductState.Waiting:
                         return this._clientSettingDTO.WaitingForConnectionColor;
                     default:
                         return "";
@@ -274,7 +274,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                     {
                         // For these statuses the server's detail text is shown; for any other
                         // status only its description is shown.
-                        if(correspondingUpdate.Status==EUpdateStatus.InProgress || correspondingUpdate.Status == EUpdateStatus.Ended || correspondingUpdate.Status == EUpdateStatus.Error)
+                        if(correspondingUpdate.Status==EUpdateStatus.InProgress || correspondingUpdate.Status == EUpdateStatus.Done || correspondingUpdate.Status == EUpdateStatus.InError)
                         {
                             productUpdateVM.StateDetails = correspondingUpdate.StatusDetails;
                         }
