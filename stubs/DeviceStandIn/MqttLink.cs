@@ -161,8 +161,10 @@ namespace DeviceStandIn
                 else if (topic.StartsWith(MqttTopics.COMMAND_UPDATE_TOPIC_PREFIX))
                 {
                     var request = JsonSerializer.Deserialize<MultipleUpdateRequest>(payload);
-                    var results = (request.UpdateCommands ?? Array.Empty<UpdateRequest>()).Select(Update).ToArray();
-                    await PublishAsync(MqttTopics.COMMAND_UPDATE_TOPIC_PREFIX, new MultipleUpdateResponse { ProductId = S.ProductId, Id = request.Id.ToString(), UpdateResults = results });
+                    var results = new List<UpdateResponse>();
+                    foreach (var update in request.UpdateCommands ?? Array.Empty<UpdateRequest>())
+                        results.Add(await UpdateAsync(update));
+                    await PublishAsync(MqttTopics.COMMAND_UPDATE_TOPIC_PREFIX, new MultipleUpdateResponse { ProductId = S.ProductId, Id = request.Id.ToString(), UpdateResults = results.ToArray() });
                     await PublishAsync(MqttTopics.CONFIGURATION_STATE_TOPIC_PREFIX, GetConfigurationState());
                 }
             }
@@ -225,6 +227,9 @@ namespace DeviceStandIn
                         var metadata = new ConfigurationMetadata { Hash = Hash(configuration), ProductCode = S.Code, FirmwareVersion = S.FirmwareVersion, CompatibleProductCodes = new() { S.Code } };
                         response.Data = action.Type == EActionType.ConfigurationFileDownloadAction ? new ConfigurationFileData { Metadata = metadata } : new ConfigurationTemplateData { Metadata = metadata, CustomizableData = configuration };
                         break;
+                    case EActionType.BandwidthTestAction:
+                        response.Data = await RunBandwidthTestAsync(data.Deserialize<BandwidthTestRequestData>());
+                        break;
                     case EActionType.Reboot:
                     case EActionType.CloudServiceRestartAction:
                         // Answer first, then drop the broker connection as a restart does; RunAsync reconnects.
@@ -244,7 +249,50 @@ namespace DeviceStandIn
             return response;
         }
 
-        private UpdateResponse Update(UpdateRequest update)
+        private const int BANDWIDTH_TEST_PORT = 5201;
+
+        /// <summary>
+        /// TCP bandwidth test: the server accepts and drains connections on port 5201 for Delay_S seconds (answered at once);
+        /// the client sends to the server for Delay_S seconds, at most Rate_MBS megabits per second, and answers the rate reached.
+        /// </summary>
+        private async Task<string> RunBandwidthTestAsync(BandwidthTestRequestData test)
+        {
+            if (test.Protocol != EBandwidthTestProtocol.TCP)
+                throw new NotSupportedException($"{test.Protocol} bandwidth test is not supported by the device stand-in");
+            if (test.Mode == EBandwidthTestMode.Server)
+            {
+                var listener = new System.Net.Sockets.TcpListener(IPAddress.Parse(S.IPAddress), BANDWIDTH_TEST_PORT);
+                listener.Start();
+                var window = new CancellationTokenSource(TimeSpan.FromSeconds(test.Delay_S));
+                window.Token.Register(listener.Stop);
+                _ = Task.Run(async () =>
+                {
+                    while (!window.IsCancellationRequested)
+                    {
+                        var connection = await listener.AcceptTcpClientAsync(window.Token);
+                        _ = connection.GetStream().CopyToAsync(Stream.Null).ContinueWith(_ => connection.Dispose());
+                    }
+                });
+                return $"Server listening on {S.IPAddress}:{BANDWIDTH_TEST_PORT} for {test.Delay_S} s";
+            }
+            using var client = new System.Net.Sockets.TcpClient();
+            await client.ConnectAsync(test.ServerIPAddress, BANDWIDTH_TEST_PORT);
+            var stream = client.GetStream();
+            var buffer = new byte[64 * 1024];
+            long sent = 0;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < test.Delay_S)
+            {
+                await stream.WriteAsync(buffer);
+                sent += buffer.Length;
+                // Waits while ahead of the requested rate.
+                if (test.Rate_MBS is int rate && rate > 0 && sent * 8 / 1e6 > rate * watch.Elapsed.TotalSeconds)
+                    await Task.Delay(10);
+            }
+            return $"Sent {sent / 1e6:0.0} MB in {watch.Elapsed.TotalSeconds:0.0} s: {sent * 8 / 1e6 / watch.Elapsed.TotalSeconds:0.0} Mbit/s to {test.ServerIPAddress}";
+        }
+
+        private async Task<UpdateResponse> UpdateAsync(UpdateRequest update)
         {
             var data = update.Data is JsonElement element ? element : default;
             switch (update.Type)
@@ -254,6 +302,20 @@ namespace DeviceStandIn
                     S.Hostname = system.Hostname ?? S.Hostname;
                     S.Name = system.Description ?? S.Name;
                     return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
+                case EUpdateType.ConfigurationFileUpdate:
+                    // Downloads the configuration (as uploaded by the configuration file action) and applies its system part.
+                    try
+                    {
+                        using var http = new HttpClient();
+                        var file = JsonSerializer.Deserialize<ProductConfigurationData>(await http.GetByteArrayAsync(data.Deserialize<ConfigurationFileUpdateRequestData>().URL));
+                        S.Hostname = file.SystemConfiguration?.Hostname ?? S.Hostname;
+                        S.Name = file.SystemConfiguration?.Description ?? S.Name;
+                        return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
+                    }
+                    catch (Exception ex)
+                    {
+                        return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = ex.Message };
+                    }
                 case EUpdateType.StatusSettingUpdate:
                     S.StatusInterval_S = data.Deserialize<StatusSettingUpdateRequestData>().OutputInterval_S;
                     return new UpdateResponse { Id = update.Id, State = ECommanState.Success };

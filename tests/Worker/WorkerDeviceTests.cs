@@ -83,19 +83,54 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     [Fact]
     public async Task Action_ForALicensedProduct_GetsTheStandInAnswer()
     {
-        await AssociateAndLicenseAsync();
-
-        // The product counts as reachable from its first status after the licence.
-        JsonElement result = default;
-        for (int attempt = 0; attempt < 30; attempt++, await Task.Delay(1000))
-        {
-            result = await PostAsync("api/ActionService/RunPingTest", new { SourceProductId = LICENSED_PRODUCT_ID, TargetIPAddress = "127.0.0.1" });
-            if (result.GetProperty("state").GetInt32() == 1)
-                break;
-        }
+        JsonElement result = await AssociateAndPingUntilReachableAsync();
 
         Assert.Equal(1, result.GetProperty("state").GetInt32());
         Assert.StartsWith("Success", result.GetProperty("data").GetString());
+    }
+
+    [Fact]
+    public async Task OtherActions_ForALicensedProduct_GetTheStandInAnswers()
+    {
+        await AssociateAndPingUntilReachableAsync();
+
+        JsonElement scan = await PostAsync("api/ActionService/GetCurrentWiFiScanData", new { ProductId = LICENSED_PRODUCT_ID, WirelessInterfaceName = "wlan0" });
+        JsonElement led = (await PostAsync("api/ActionService/UpdateMultipleLedTrackingStatuses", new { ItemIds = new[] { LICENSED_PRODUCT_ID }, IsActive = true, Duration_M = 1 }))[0];
+        JsonElement traceroute = await PostAsync("api/ActionService/RunTracerouteTest", new { ProductId = LICENSED_PRODUCT_ID, Host = "127.0.0.1" });
+        JsonElement dns = await PostAsync("api/ActionService/RunDnsTest", new { ProductId = LICENSED_PRODUCT_ID, Host = "localhost" });
+        // The one licensed product is both server and client of the bandwidth test.
+        JsonElement bandwidth = await PostAsync("api/ActionService/RunBandwidthTest", new
+        {
+            ClientProductId = LICENSED_PRODUCT_ID, ServerProductId = LICENSED_PRODUCT_ID, ServerIPAddress = "127.0.0.1", Protocol = EBandwidthTestProtocol.TCP, Rate_MBS = 10, Duration_S = 1, Display_S = 1
+        });
+        JsonElement reboot = (await PostAsync("api/ActionService/RebootMultipleProducts", new { ItemIds = new[] { LICENSED_PRODUCT_ID } }))[0];
+
+        Assert.Equal("lab", scan.GetProperty("data")[0].GetProperty("ssid").GetString());
+        Assert.Equal(1, led.GetProperty("state").GetInt32());
+        Assert.Contains("127.0.0.1 Success", traceroute.GetProperty("data").GetString());
+        Assert.Contains("127.0.0.1", dns.GetProperty("data").GetString());
+        Assert.Contains("Mbit/s", bandwidth.GetProperty("data").GetString());
+        Assert.Equal(1, reboot.GetProperty("state").GetInt32());
+    }
+
+    [Fact]
+    public async Task ReferenceConfiguration_Uploaded_IsRestoredByAConfigurationFileUpdate()
+    {
+        await AssociateAndPingUntilReachableAsync();
+        DeviceStandIn.DeviceSettings device = host.Devices[0].Settings;
+        string hostname = device.Hostname ?? device.Name;
+
+        JsonElement upload = await PostAsync("api/ActionService/UploadReferenceConfiguration", new { Type = EReferenceConfigurationType.ConfigurationFile, ProductId = LICENSED_PRODUCT_ID });
+        ReferenceConfiguration reference = new OperationalRepository(Context).GetById<ReferenceConfiguration>(int.Parse(upload.GetProperty("data").GetString()));
+        device.Hostname = "ap-drifted";
+        Update stored = await StoreUpdateAndWaitAsync(new ConfigurationFileUpdate
+        {
+            UpdateType = EUpdateType.ConfigurationFileUpdate, ProductId = LICENSED_PRODUCT_ID, UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
+            NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new ConfigurationFileUpdateData { ReferenceConfigurationId = reference.Id, ObjectKey = reference.ObjectKey }
+        }, EUpdateStatus.Done);
+
+        Assert.Equal(EUpdateStatus.Done, stored.Status);
+        Assert.Equal(hostname, device.Hostname);
     }
 
     [Fact]
@@ -132,6 +167,12 @@ public class WorkerDeviceTests(WorkerHostFixture host)
         for (int attempt = 0; attempt < 120 && !isNotified; attempt++, await Task.Delay(500))
             isNotified = new OperationalRepository(Context).Any<Notification>(n => n.ProductId == LICENSED_PRODUCT_ID && n.AlarmType == EAlarmType.ConfigurationChange);
         Assert.True(isNotified);
+
+        // The first occurrence is also sent by e-mail to the recipient of the notification setting.
+        string mail = null;
+        for (int attempt = 0; attempt < 20 && mail == null; attempt++, await Task.Delay(500))
+            mail = host.Smtp.Messages.FirstOrDefault(m => m.Contains("To: admin@localhost"));
+        Assert.Contains("This is to notify you that", mail);
     }
 
     [Fact]
@@ -174,18 +215,36 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     }
 
     /// <summary>
+    /// The product counts as reachable from its first status after the licence (or after a restart).
+    /// </summary>
+    private async Task<JsonElement> AssociateAndPingUntilReachableAsync()
+    {
+        await AssociateAndLicenseAsync();
+        JsonElement result = default;
+        for (int attempt = 0; attempt < 30; attempt++, await Task.Delay(1000))
+        {
+            result = await PostAsync("api/ActionService/RunPingTest", new { SourceProductId = LICENSED_PRODUCT_ID, TargetIPAddress = "127.0.0.1" });
+            if (result.GetProperty("state").GetInt32() == 1)
+                break;
+        }
+        return result;
+    }
+
+    private Task<Update> StoreSystemUpdateAndWaitAsync(string productId, string hostname, EUpdateStatus expectedStatus) => StoreUpdateAndWaitAsync(new SystemUpdate
+    {
+        UpdateType = EUpdateType.SystemUpdate, ProductId = productId, UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
+        NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new SystemUpdateData { Hostname = hostname }
+    }, expectedStatus);
+
+    /// <summary>
     /// The update service takes stored updates on its next pass (every 10 s).
     /// </summary>
-    private async Task<Update> StoreSystemUpdateAndWaitAsync(string productId, string hostname, EUpdateStatus expectedStatus)
+    private async Task<Update> StoreUpdateAndWaitAsync<T>(T update, EUpdateStatus expectedStatus) where T : Update
     {
-        SystemUpdate update = new OperationalRepository(Context).Insert(new SystemUpdate
-        {
-            UpdateType = EUpdateType.SystemUpdate, ProductId = productId, UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
-            NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new SystemUpdateData { Hostname = hostname }
-        });
+        new OperationalRepository(Context).Insert(update);
         Update stored = null;
         for (int attempt = 0; attempt < 90 && stored?.Status != expectedStatus; attempt++, await Task.Delay(500))
-            stored = new OperationalRepository(Context).GetById<SystemUpdate>(update.Id);
+            stored = new OperationalRepository(Context).GetById<T>(update.Id);
         return stored;
     }
 
@@ -197,6 +256,17 @@ public class WorkerDeviceTests(WorkerHostFixture host)
         for (int attempt = 0; attempt < 60 && isStored; attempt++, await Task.Delay(500))
             isStored = repository.Any<Wmlog>(log => log.Id == host.OldWmlogId);
         Assert.False(isStored);
+    }
+
+    [Fact]
+    public async Task Archiving_ArchivesRecordsOlderThanTheCurrentHour()
+    {
+        var repository = new BigDataRepository(Context);
+        bool isArchived = false;
+        for (int attempt = 0; attempt < 60 && !isArchived; attempt++, await Task.Delay(500))
+            isArchived = repository.Any<BigDataArchive>(a => a.ProductId == "001a2b3c4d05" && a.DataType == EBigDataType.Wmlogs);
+        Assert.True(isArchived);
+        Assert.False(repository.Any<Wmlog>(log => log.Id == host.RecentWmlogId));
     }
 
     [Fact]

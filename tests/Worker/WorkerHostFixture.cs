@@ -27,11 +27,16 @@ public sealed class WorkerHostFixture : IDisposable
 
     public long OldWmlogId { get; }
 
+    public long RecentWmlogId { get; }
+
+    public SmtpSink Smtp { get; } = new();
+
     public HttpClient Http { get; } = new() { Timeout = TimeSpan.FromMinutes(3) };
 
     public List<Device> Devices { get; } =
     [
-        new(new DeviceSettings { ProductId = "001a2b3c4d01", MACAddress = "00:1A:2B:3C:4D:01", Name = "AP-1", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0001", IPAddress = "127.0.0.1" }),
+        new(new DeviceSettings { ProductId = "001a2b3c4d01", MACAddress = "00:1A:2B:3C:4D:01", Name = "AP-1", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0001", IPAddress = "127.0.0.1",
+            WiFiScanItems = [System.Text.Json.JsonDocument.Parse("{\"Ssid\":\"lab\",\"Channel\":6}").RootElement] }),
         new(new DeviceSettings { ProductId = "001a2b3c4d02", MACAddress = "00:1A:2B:3C:4D:02", Name = "AP-2", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0002", IPAddress = "127.0.0.3" }),
         new(new DeviceSettings { ProductId = "001a2b3c4d04", MACAddress = "00:1A:2B:3C:4D:04", Name = "AP-4", Model = "WAP1", FirmwareId = "0101", FirmwareVersion = "3.2.1", FirmwareExtension = "S", Code = 12, SerialNumber = "SN-0004", IPAddress = "127.0.0.6" }),
         // The SNMP range discovery skips loopback addresses, so this one plays on the
@@ -49,6 +54,7 @@ public sealed class WorkerHostFixture : IDisposable
         _ = new UdapResponder(Devices, "0.0.0.0", 17784).RunAsync(_stop.Token);
         foreach (Device device in Devices)
             _ = new SnmpAgent(device).RunAsync(_stop.Token);
+        _ = Smtp.RunAsync(_stop.Token);
 
         // A product stored before the start, with a log older than the storage depth, for the retention pass run at start.
         Assert.Equal(0, WorkerProcess.Run("--install"));
@@ -58,9 +64,15 @@ public sealed class WorkerHostFixture : IDisposable
         new OperationalRepository(context).Insert(new Product { Id = "001a2b3c4d05", SerialNumber = "SN-0005" });
         // An alarm on configuration changes of every product (alarm settings are read at start).
         new OperationalRepository(context).Insert(new AlarmSetting { Type = EAlarmType.ConfigurationChange, IsEnabled = true });
+        new OperationalRepository(context).Insert(new NotificationSetting { IsNotificationEnabled = true, IsDesktopNotificationEnabled = true, IsEmailNotificationEnabled = true, SmtpEmailTo = "admin@localhost" });
         OldWmlogId = new BigDataRepository(context).Insert(new Wmlog
         {
             ProductId = "001a2b3c4d05", CreationDateTime_Utc = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc), Description = "old", Type = ELogType.Connectivity, Item = ELogItem.Connected, UserName = "test"
+        }).Id;
+        // A log within the storage depth but older than the current hour, for the archiving pass run at start.
+        RecentWmlogId = new BigDataRepository(context).Insert(new Wmlog
+        {
+            ProductId = "001a2b3c4d05", CreationDateTime_Utc = DateTime.UtcNow.AddHours(-2), Description = "recent", Type = ELogType.Connectivity, Item = ELogItem.Connected, UserName = "test"
         }).Id;
 
         Worker = new WorkerProcess();
