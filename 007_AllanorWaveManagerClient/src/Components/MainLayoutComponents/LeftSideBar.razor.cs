@@ -1,3 +1,4 @@
+using Allanor.WaveManager.Client.Components.SettingComponents;
 using Allanor.WaveManager.Shared.DeploymentManagers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -76,7 +77,7 @@ public class LeftSideBar : ComponentBase, IDisposable
             new() { Title = "Alarms", Href = "/Settings/Alarms", Icon = "fa-bell", PolicyName = "IsEditor" },
             new() { Title = "Notifications", Href = "/Settings/Notifications", Icon = "fa-envelope", PolicyName = "IsEditor" },
             new() { Title = "Users", Href = "/Settings/Users", Icon = "fa-users", PolicyName = "IsAdministrator" },
-            new() { Title = "Licenses", Href = "/Settings/Licenses", Icon = "fa-key", PolicyName = "IsAdministrator" }
+            new() { Title = "Licenses", Href = $"/setting/{(int)ESettingTab.License}", Icon = "fa-key", PolicyName = "IsAdministrator" }
         });
 
         if (_deploymentManager.IsOnPremiseActivated)
