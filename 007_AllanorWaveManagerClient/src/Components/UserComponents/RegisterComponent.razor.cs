@@ -132,7 +132,7 @@ public partial class RegisterComponent
     private void InitializeData()
     {
         _userRegisterRequestDTO = new UserRegisterRequestDTO();
-        _userRegisterRequestDTO.Role = EUserRole.Operator.GetDescription();
+        _userRegisterRequestDTO.Role = EUserRole.Editor.GetDescription();
         // Organisation registration always uses Administrator; the role choice is not rendered in
         // that case.
         if (IsForOrganizationRegistration)
