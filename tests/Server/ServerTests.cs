@@ -228,4 +228,13 @@ public class ServerTests : IClassFixture<ServerHostFixture>
     {
         Assert.Equal(HttpStatusCode.Unauthorized, (await _host.Client.GetAsync("api/product")).StatusCode);
     }
+
+    [Fact]
+    public async Task ProductPhotoIsServedFromThePhotosFolder()
+    {
+        // -1 is the catalog's Unknown entry, the photo the client's <img onerror> falls back to.
+        HttpResponseMessage response = await _host.Client.GetAsync("api/Photo/large/-1");
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal("image/png", response.Content.Headers.ContentType!.MediaType);
+    }
 }
