@@ -18,6 +18,4 @@ public enum EUserRole
 
     [Description("Guest")]
     Guest = 5,
-    [Description("Operator")]
-    Operator = 4,
 }
