@@ -11,6 +11,8 @@ public class BlazoredModal : ComponentBase, IDisposable
 
     [Inject] private IModalService ModalService { get; set; }
 
+    [Inject] private NavigationManager Navigation { get; set; }
+
     // Set when a CascadingBlazoredModal above already hosts the modals; this one then stays idle.
     [CascadingParameter] private CascadingBlazoredModal OuterHost { get; set; }
 
@@ -22,6 +24,14 @@ public class BlazoredModal : ComponentBase, IDisposable
             return;
         Service.Shown += OnShown;
         Service.Closed += OnClosed;
+        Navigation.LocationChanged += OnLocationChanged;
+    }
+
+    // Modals belong to the page they were shown on: a navigation cancels them.
+    private void OnLocationChanged(object sender, Microsoft.AspNetCore.Components.Routing.LocationChangedEventArgs e)
+    {
+        foreach (var reference in _shown.ToList())
+            reference.Close(ModalResult.Cancel());
     }
 
     private void OnShown(ModalReference reference)
@@ -53,5 +63,6 @@ public class BlazoredModal : ComponentBase, IDisposable
             return;
         Service.Shown -= OnShown;
         Service.Closed -= OnClosed;
+        Navigation.LocationChanged -= OnLocationChanged;
     }
 }
