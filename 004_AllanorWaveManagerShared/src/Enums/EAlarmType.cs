@@ -34,8 +34,6 @@ public enum EAlarmType
     DiskUsage = 11,
     [Description("E100 Percent Datalog Playback Status")]
     E100PercentDatalogPlaybackStatus = 12,
-    [Description("Firmware Changed")]
-    FirmwareChanged = 13,
     [Description("Health Storage Drop")]
     HealthStorageDrop = 14,
     [Description("High Channel Wave Level")]
@@ -62,24 +60,14 @@ public enum EAlarmType
     MonitorMissesInformation = 25,
     [Description("Monitor Offline")]
     MonitorOffline = 26,
-    [Description("Network Configuration Changed")]
-    NetworkConfigurationChanged = 27,
     [Description("None")]
     None = 28,
     [Description("PMeasure Above")]
     PMeasureAbove = 29,
     [Description("PMeasure Below")]
     PMeasureBelow = 30,
-    [Description("Product Connection State Monitoring")]
-    ProductConnectionStateMonitoring = 31,
-    [Description("Product Discovered")]
-    ProductDiscovered = 32,
-    [Description("Product High Level Signal Monitoring")]
-    ProductHighLevelSignalMonitoring = 33,
     [Description("Product License Is About To Expire")]
     ProductLicenseIsAboutToExpire = 34,
-    [Description("Product Low Level Signal Monitoring")]
-    ProductLowLevelSignalMonitoring = 35,
     [Description("Sensor Product Offline")]
     SensorProductOffline = 36,
     [Description("Signal Disconnected")]
@@ -88,6 +76,4 @@ public enum EAlarmType
     SubscriptionExpiration = 38,
     [Description("Subscription Product Expiration")]
     SubscriptionProductExpiration = 39,
-    [Description("Telemetry Down Monitoring")]
-    TelemetryDownMonitoring = 40,
 }

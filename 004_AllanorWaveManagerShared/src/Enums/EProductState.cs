@@ -18,22 +18,10 @@ public enum EProductState
 
     [Description("Waiting for connection")]
     Waiting = 3,
-    [Description("Configured")]
-    Configured = 4,
-    [Description("Just Installed")]
-    JustInstalled = 5,
-    [Description("New")]
-    New = 6,
     [Description("Not Available")]
     NotAvailable = 7,
-    [Description("Ok")]
-    Ok = 9,
     [Description("PSU Unknown")]
     PSU_Unknown = 10,
-    [Description("Updated")]
-    Updated = 12,
     [Description("Updating")]
     Updating = 13,
-    [Description("Warning")]
-    Warning = 16,
 }

@@ -22,18 +22,10 @@ namespace Allanor.WaveManager.Shared.Enums {
 
         [Description("Isolating Access Point")]
         AccessPointIsolated,
-        [Description("Alone")]
-        Alone = 9,
         [Description("As Client")]
         AsClient = 10,
         [Description("Is Isolating AP")]
         IsIsolatingAP = 11,
-        [Description("Master")]
-        Master = 12,
-        [Description("Master Mesh")]
-        MasterMesh = 13,
-        [Description("Probe Master")]
-        ProbeMaster = 14,
         [Description("Range Extender")]
         RangeExtender = 15,
         [Description("Relay")]
