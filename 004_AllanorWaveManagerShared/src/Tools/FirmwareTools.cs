@@ -61,7 +61,7 @@ public static class FirmwareTools
     }
 
     /// <summary>
-    /// Layout: 6 bytes magic, 2 decimal major, 2 decimal minor, 2 hex hardware id, 2 hex mask, 14
+    /// Layout: 7 bytes magic, 2 decimal major, 2 decimal minor, 2 hex hardware id, 2 hex mask, 14
     /// bytes firmware id padded with NUL or space.
     /// </summary>
     private static FirmwareImageHeader ReadFirmwareHeader(byte[] firmwareFileData)
@@ -70,7 +70,7 @@ public static class FirmwareTools
         using (var reader = new BinaryReader(ms))
         {
             FirmwareImageHeader header = new FirmwareImageHeader();
-            header.Magic = Encoding.ASCII.GetString(reader.ReadBytes(6));
+            header.Magic = Encoding.ASCII.GetString(reader.ReadBytes(7));
             // int.Parse throws on non-numeric text or on a file shorter than the field; the caller
             // turns that into a null result.
             header.HeadMaj = int.Parse(Encoding.ASCII.GetString(reader.ReadBytes(2)));
