@@ -4,6 +4,7 @@ using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Models.Updates;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Allanor.WaveManager.Shared.DTO.NetworkItems;
 using Allanor.WaveManager.Shared.Enums;
 using Xunit;
 
@@ -40,6 +41,17 @@ public class WorkerDeviceTests(WorkerHostFixture host)
         JsonElement products = await PostAsync("api/DiscoveryService/GetDiscoveredProducts", new { DiscoveryMode = 1, StartIPAddress = address, EndIPAddress = address });
 
         Assert.Equal("SN-0003", Assert.Single(products.EnumerateArray()).GetProperty("serialNumber").GetString());
+    }
+
+    [Fact]
+    public async Task DiscoveredProducts_LocalAndByRange_AreOk_WhichTheClientAssociates()
+    {
+        string address = WorkerHostFixture.NetworkAddress;
+        JsonElement byRange = await PostAsync("api/DiscoveryService/GetDiscoveredProducts", new { DiscoveryMode = 1, StartIPAddress = address, EndIPAddress = address });
+        var products = (await DiscoverAsync()).EnumerateArray().Concat(byRange.EnumerateArray()).Select(p => p.Deserialize<DiscoveredProductDTO>(JsonSerializerOptions.Web)).ToList();
+
+        Assert.Equal(5, products.Count);
+        Assert.All(products, p => Assert.Equal(EDiscoveredProductStatus.Ok, p.Status));
     }
 
     [Fact]

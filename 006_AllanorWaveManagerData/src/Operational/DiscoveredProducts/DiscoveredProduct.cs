@@ -6,7 +6,7 @@ namespace Allanor.WaveManager.Data.Operational.DiscoveredProducts
 {
     /// <summary>
     /// A device found on the network, built from a local or a remote discovery item. Every record
-    /// built from either item starts with the IsReachable status.
+    /// built from either item starts with the Ok status.
     /// </summary>
     public class DiscoveredProduct
     {
@@ -70,7 +70,7 @@ namespace Allanor.WaveManager.Data.Operational.DiscoveredProducts
             IPGateway = localDiscoveredItem.IPGateway;
             IPMask = localDiscoveredItem.IPMask;
             IsDhcpEnabled = localDiscoveredItem.IsDhcpEnabled;
-            Status = EDiscoveredProductStatus.IsReachable;
+            Status = EDiscoveredProductStatus.Ok;
         }
 
         /// <summary>
@@ -93,8 +93,8 @@ namespace Allanor.WaveManager.Data.Operational.DiscoveredProducts
             IPGateway = remoteDiscoveredItem.IPGateway;
             IPMask = remoteDiscoveredItem.IPMask;
             IsDhcpEnabled = remoteDiscoveredItem.IsDhcpEnabled;
-            // Records from remote discovery also start with the IsReachable status.
-            Status = EDiscoveredProductStatus.IsReachable;
+            // Records from remote discovery also start with the Ok status.
+            Status = EDiscoveredProductStatus.Ok;
         }
     }
 }

@@ -133,12 +133,12 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
                 var pingTasks = distinctDiscoveredProducts.Select(async product =>
                 {
                     var status = await PingAsync(product.IPAddress);
-                    product.Status = status ? EDiscoveredProductStatus.IsReachable : EDiscoveredProductStatus.IsUnreachable;
+                    product.Status = status ? EDiscoveredProductStatus.Ok : EDiscoveredProductStatus.IsUnreachable;
                 });
 
 
                 // Statuses must all be set before the conflict check, because only products
-                // already Ready are switched to IpConflict.
+                // already Ok are switched to HasIPConflict.
                 await Task.WhenAll(pingTasks);
 
                 // check for IP conflict
@@ -149,7 +149,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
                 {
                     foreach (var product in group)
                     {
-                        if (product.Status == EDiscoveredProductStatus.IsReachable)
+                        if (product.Status == EDiscoveredProductStatus.Ok)
                         {
                             product.Status = EDiscoveredProductStatus.HasIPConflict;
                         }
