@@ -385,12 +385,12 @@ namespace Allanor.WaveManager.Client.Components.ProductAssociationComponents
 
                                     if (product != null)
                                     {
-                                        if (response.AssociationStatus == EProductAssociationStatus.Success)
+                                        if (response.AssociationStatus == EProductAssociationStatus.Associated)
                                         {
                                             product.StateDetails = "The product is well associated";
                                             product.StateColor = PRODUCT_ASSOCIATION_SUCCESS_COLOR;
                                         }
-                                        else if (response.AssociationStatus == EProductAssociationStatus.Partial)
+                                        else if (response.AssociationStatus == EProductAssociationStatus.PreAssociated)
                                         {
                                             product.StateDetails = "The product is pre-associated";
                                             product.StateColor = PRODUCT_ASSOCIATION_WARNING_COLOR;
