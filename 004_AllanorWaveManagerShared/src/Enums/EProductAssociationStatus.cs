@@ -15,8 +15,4 @@ public enum EProductAssociationStatus
 
     [Description("PreAssociated")]
     PreAssociated = 2,
-    [Description("Partial")]
-    Partial = 3,
-    [Description("Success")]
-    Success = 4,
 }
