@@ -46,6 +46,7 @@ namespace Allanor.WaveManager.Client.Pages
                             case EAccountManagementOperationType.ActivateAccount:
                             case EAccountManagementOperationType.ForgotPassword:
                             case EAccountManagementOperationType.ResetPassword:
+                            case EAccountManagementOperationType.UpdatePassword:
                                 break;
                             default:
                                 newValue = EAccountManagementOperationType.Login;
@@ -191,7 +192,7 @@ namespace Allanor.WaveManager.Client.Pages
                 _token = tokenQuery;
 
             // These screens need a user name and go back to Login without one.
-            if (_managementOperationType == EAccountManagementOperationType.ChangePasswordByAdmin || _managementOperationType == EAccountManagementOperationType.ResetPassword)
+            if (_managementOperationType == EAccountManagementOperationType.UpdatePassword || _managementOperationType == EAccountManagementOperationType.ResetPassword)
             {
                 if (String.IsNullOrEmpty(_username))
                     _managementOperationType = EAccountManagementOperationType.Login;
@@ -234,8 +235,8 @@ namespace Allanor.WaveManager.Client.Pages
                 else // Here Server is currently offline, only allow the user to login
                 {
                     // Any other status is treated as the server being offline. Only Login and
-                    // ChangePasswordByAdmin are kept in that case.
-                    if (_managementOperationType != EAccountManagementOperationType.Login && _managementOperationType != EAccountManagementOperationType.ChangePasswordByAdmin)
+                    // UpdatePassword are kept in that case.
+                    if (_managementOperationType != EAccountManagementOperationType.Login && _managementOperationType != EAccountManagementOperationType.UpdatePassword)
                         _managementOperationType = EAccountManagementOperationType.Login;
                 }
             }
@@ -286,10 +287,9 @@ namespace Allanor.WaveManager.Client.Pages
                     builder.AddComponentParameter(20, "IsResetByAdministrator", false);
                     builder.CloseComponent();
                     break;
-                case EAccountManagementOperationType.ChangePasswordByAdmin:
+                case EAccountManagementOperationType.UpdatePassword:
                     builder.OpenComponent<UpdatePasswordComponent>(21);
                     builder.AddComponentParameter(22, "Username", _username);
-                    // Despite the case name, both administrator flags passed here are false.
                     builder.AddComponentParameter(23, "IsUpdateByAdministrator", false);
                     builder.CloseComponent();
                     break;
