@@ -14,7 +14,6 @@ namespace Allanor.WaveManager.Shared.Enums
         ResetPassword,
         HandleIncompatible,
         ActivateAccount,
-        ChangePasswordByAdmin,
         CreateOrganisationAccount,
         Disconnect,
     }
