@@ -24,6 +24,13 @@ namespace DeviceStandIn
     public class MqttLink
     {
         private static readonly JsonSerializerOptions IgnoreNulls = new() { DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull };
+        /// <summary>MqttData's status value converter only reads ("N/A" or a number), so the stand-in writes those members as plain numbers.</summary>
+        private static readonly JsonSerializerOptions StatusWriting = new(IgnoreNulls)
+        {
+            TypeInfoResolver = new System.Text.Json.Serialization.Metadata.DefaultJsonTypeInfoResolver { Modifiers = { info => { foreach (var property in info.Properties.Where(p => p.CustomConverter is DynamicStatusValueConverter)) property.CustomConverter = null; } } },
+        };
+        /// <summary>Statuses waiting for the next status message (bandwidth test samples).</summary>
+        private readonly List<BaseStatus> _pendingStatuses = new();
         private readonly Device _device;
         private readonly IMqttClient _client = new MqttClientFactory().CreateMqttClient();
         private readonly CancellationTokenSource _stop = new();
@@ -83,16 +90,42 @@ namespace DeviceStandIn
         private async Task PublishStatusAsync()
         {
             var now = DateTime.UtcNow;
+            var statuses = new List<BaseStatus>
+            {
+                new SystemStatus { Type = EStatusType.SystemStatus, DateTime_Utc = now, SystemDateTime_Utc = now, SystemUpTime_S = (long)(now - _started).TotalSeconds },
+                new NetworkStatus { Type = EStatusType.NetworkStatus, DateTime_Utc = now, NetworkInterfaceName = "lan", MACAddress = S.MACAddress,
+                    IPv4Addresses = new() { new IPv4AddressItem { IPv4Address = S.IPAddress, IPv4Mask = S.IPMask } }, IPv4Gateway = S.IPGateway },
+            };
+            foreach (var radio in S.WirelessElements)
+                foreach (var wifi in radio.Interfaces)
+                {
+                    int signal = wifi.Clients.Count > 0 ? (int)wifi.Clients.Average(c => c.Signal_dBm) : wifi.Signal_dBm;
+                    statuses.Add(new WirelessStatus { Type = EStatusType.WirelessStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, ConnectionState = EConnectionState.Connected, BSsid = wifi.BSsid,
+                        ChannelWidth = radio.ChannelWidth, PrimaryChannel = radio.Channel, AssociatedClientsNumber = wifi.Clients.Count, Signal_dBm = signal, SignalQuality = Quality(signal), Noise_dBm = wifi.Noise_dBm, SNR = signal - wifi.Noise_dBm });
+                    statuses.AddRange(wifi.Clients.Select(c => new AssociationStatus { Type = EStatusType.AssociationStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, Ssid = wifi.Ssid, BSsid = wifi.BSsid,
+                        Channel = radio.Channel, Signal_dBm = c.Signal_dBm, SignalQuality = Quality(c.Signal_dBm), Noise_dBm = c.Noise_dBm, SNR = c.Signal_dBm - c.Noise_dBm, ClientMACAddress = c.MACAddress }));
+                    statuses.AddRange(wifi.MeshLinks.Select(m => new MeshLinkStatus { Type = EStatusType.MeshLinkStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, State = EMeshState.Active, MeshId = m.MeshId,
+                        Metric = m.Metric, DestinationMACAddress = m.DestinationMACAddress, NextHopMACAddress = m.NextHopMACAddress }));
+                    if (S.RoamingCollectionState == EState.Enabled && wifi.RoamingAccessPoints.Count > 0)
+                        statuses.Add(new RoamingStatus { Type = EStatusType.RoamingStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, TopAccessPoints = wifi.RoamingAccessPoints, CompatibleAccessPointsNumber = wifi.RoamingAccessPoints.Count });
+                    if (S.SyslogCollectionState == EState.Enabled && S.SyslogMinimumSeverityLevel >= ESyslogSeverityLevel.Info)
+                        statuses.AddRange(wifi.Clients.Select(c => new SyslogStatus { Type = EStatusType.SyslogStatus, DateTime_Utc = now, Message = $"{ESyslogFacility.Network}|{ESyslogSeverityLevel.Info}|{wifi.Name}: station {c.MACAddress} associated, signal {c.Signal_dBm} dBm" }));
+                }
+            if (S.Cellular is { } cellular)
+                statuses.Add(new CellularStatus { Type = EStatusType.CellularStatus, DateTime_Utc = now, PhysicalInterfaceName = cellular.Name, CurrentSim = ECurrentSim.Sim1, Signal_dBm = cellular.Signal_dBm, RSRP_dBm = cellular.RSRP_dBm,
+                    RSRQ_dB = cellular.RSRQ_dB, SINR_dB = cellular.SINR_dB, DataCount = (ulong)(now - _started).TotalSeconds * 1000, RegisterState = ERegisterState.Registered, Operator = cellular.Operator, IMEI = cellular.IMEI, CellularModel = cellular.CellularModel });
+            if (S.Gnss is { } gnss)
+                statuses.Add(new GNSSStatus { Type = EStatusType.GNSSStatus, DateTime_Utc = now, PhysicalInterfaceName = gnss.Name, GNSSState = EGnssState.Valid, Latitude = gnss.Latitude, Longitude = gnss.Longitude, Altitude = gnss.Altitude, Speed_Kmh = 0 });
+            lock (_pendingStatuses)
+            {
+                statuses.AddRange(_pendingStatuses);
+                _pendingStatuses.Clear();
+            }
             var status = new GenericProductStatus
             {
                 ProductId = S.ProductId,
                 MessageOrder = ++_messageOrder,
-                Data = new List<JsonObject>
-                {
-                    JsonSerializer.SerializeToNode(new SystemStatus { Type = EStatusType.SystemStatus, DateTime_Utc = now, SystemDateTime_Utc = now, SystemUpTime_S = (long)(now - _started).TotalSeconds }, IgnoreNulls).AsObject(),
-                    JsonSerializer.SerializeToNode(new NetworkStatus { Type = EStatusType.NetworkStatus, DateTime_Utc = now, NetworkInterfaceName = "lan", MACAddress = S.MACAddress,
-                        IPv4Addresses = new() { new IPv4AddressItem { IPv4Address = S.IPAddress, IPv4Mask = S.IPMask } }, IPv4Gateway = S.IPGateway }, IgnoreNulls).AsObject(),
-                },
+                Data = statuses.Select(entry => JsonSerializer.SerializeToNode(entry, entry.GetType(), StatusWriting).AsObject()).ToList(),
             };
             if (!S.CompressStatus)
             {
@@ -105,17 +138,28 @@ namespace DeviceStandIn
             await PublishAsync(MqttTopics.COMPRESSED_STATUS_TOPIC_PREFIX, new CompressedData { CompressionAlgorithm = ECompressionAlgorithm.Gzip, Data = Convert.ToBase64String(compressed.ToArray()) });
         }
 
+        /// <summary>Signal quality in percent: -100 dBm is 0, -50 dBm and above 100.</summary>
+        private static int Quality(int signal_dBm) => Math.Clamp(2 * (signal_dBm + 100), 0, 100);
+
         private ProductConfigurationData GetConfigurationData()
         {
             return new ProductConfigurationData
             {
                 ProductId = S.ProductId,
                 SystemConfiguration = new SystemConfiguration { Hostname = S.Hostname ?? S.Name, Description = S.Name, Version = S.FirmwareVersion, FirmwareId = S.FirmwareId, FirmwareVersion = S.FirmwareVersion, FirmwareExtension = S.FirmwareExtension },
-                PhysicalInterfaceConfigurations = new() { new PhysicalInterfaceConfiguration { Name = "eth0", Label = "eth0", State = EState.Enabled, MACAddress = S.MACAddress } },
+                PhysicalInterfaceConfigurations = new List<PhysicalInterfaceConfiguration> { new() { Name = "eth0", Type = EElementType.Ethernet, Label = "eth0", State = EState.Enabled, MACAddress = S.MACAddress } }
+                    .Concat(S.WirelessElements.Select(r => new PhysicalInterfaceConfiguration { Name = r.Name, Type = EElementType.Wireless, Label = r.Label, State = r.State, Band = r.Band, WiFiMode = r.WiFiMode,
+                        ChannelWidth = r.ChannelWidth, PrimaryChannel = r.Channel, MaximalTransmitPower_dBm = r.MaximalTransmitPower_dBm, MACAddress = r.MACAddress }))
+                    .Concat(S.Cellular == null ? [] : [new PhysicalInterfaceConfiguration { Name = S.Cellular.Name, Type = EElementType.Cellular, Label = S.Cellular.Operator, State = EState.Enabled }])
+                    .Concat(S.Gnss == null ? [] : [new PhysicalInterfaceConfiguration { Name = S.Gnss.Name, Type = EElementType.Gnss, State = EState.Enabled }]).ToList(),
+                CapabilityConfiguration = new CapabilityConfiguration { CountryCode = "FR", WirelessCapabilities = S.WirelessElements.Select(r => new WirelessCapability { PhysicalInterfaceName = r.Name, SupportedBands = new() { new SupportedBand { Band = r.Band,
+                    SupportedWiFiModes = new() { new SupportedWiFiMode { WiFiMode = r.WiFiMode, SupportedChannelWidths = new() { new SupportedChannelWidth { ChannelWidth = r.ChannelWidth, SupportedPrimaryChannels = r.SupportedChannels.Select(c => new SupportedChannel
+                    { Channel = c, Description = $"ch{c}", MaximalTransmitPower_dBm = r.MaximalTransmitPower_dBm, Frequency_GHz = (r.Band == EBand.Band24 ? 2.407 : r.Band == EBand.Band6 ? 5.95 : 5) + 0.005 * c }).ToList() } } } } } } }).ToList() },
                 NetworkConfigurations = new() { new NetworkConfiguration { Name = "lan", Label = "LAN", State = EState.Enabled, IPv4Mode = S.Dhcp ? EIPv4Mode.DHCP : EIPv4Mode.Static,
-                    IPv4Addresses = new() { new IPv4AddressItem { IPv4Address = S.IPAddress, IPv4Mask = S.IPMask } }, IPv4Gateway = S.IPGateway, AssociatedInterfaceNames = new() { "eth0" } } },
-                WirelessConfigurations = new(),
-                StatusServiceConfiguration = new StatusServiceConfiguration { SamplingInterval_S = S.StatusInterval_S, OutputInterval_S = S.StatusInterval_S },
+                    IPv4Addresses = new() { new IPv4AddressItem { IPv4Address = S.IPAddress, IPv4Mask = S.IPMask } }, IPv4Gateway = S.IPGateway, AssociatedInterfaceNames = S.WirelessElements.SelectMany(r => r.Interfaces).Select(w => w.Name).Prepend("eth0").ToList() } },
+                WirelessConfigurations = S.WirelessElements.SelectMany(r => r.Interfaces.Select(w => new WirelessConfiguration { PhysicalInterfaceName = r.Name, Name = w.Name, Role = w.Role, Ssid = w.Ssid, SecurityMode = w.SecurityMode, SecurityKey = w.SecurityKey })).ToList(),
+                StatusServiceConfiguration = new StatusServiceConfiguration { SamplingInterval_S = S.StatusInterval_S, OutputInterval_S = S.StatusInterval_S, WirelessCollectionState = EState.Enabled,
+                    RoamingCollectionState = S.RoamingCollectionState, SyslogCollectionState = S.SyslogCollectionState, CellularCollectionState = S.Cellular == null ? EState.Disabled : EState.Enabled, GNSSCollectionState = S.Gnss == null ? EState.Disabled : EState.Enabled },
             };
         }
 
@@ -254,6 +298,8 @@ namespace DeviceStandIn
         /// <summary>
         /// TCP bandwidth test: the server accepts and drains connections on port 5201 for Delay_S seconds (answered at once);
         /// the client sends to the server for Delay_S seconds, at most Rate_MBS megabits per second, and answers the rate reached.
+        /// The rates (bytes per second: the client's each second, the server's per connection) go with the next status
+        /// as bandwidth statuses of the device's first wireless interface, or of eth0 without one.
         /// </summary>
         private async Task<string> RunBandwidthTestAsync(BandwidthTestRequestData test)
         {
@@ -270,7 +316,17 @@ namespace DeviceStandIn
                     while (!window.IsCancellationRequested)
                     {
                         var connection = await listener.AcceptTcpClientAsync(window.Token);
-                        _ = connection.GetStream().CopyToAsync(Stream.Null).ContinueWith(_ => connection.Dispose());
+                        _ = Task.Run(async () =>
+                        {
+                            using (connection)
+                            {
+                                var watch = System.Diagnostics.Stopwatch.StartNew();
+                                long received = 0;
+                                for (int read; (read = await connection.GetStream().ReadAsync(new byte[64 * 1024])) > 0;)
+                                    received += read;
+                                AddBandwidthStatus((long)(received / watch.Elapsed.TotalSeconds), 0);
+                            }
+                        });
                     }
                 });
                 return $"Server listening on {S.IPAddress}:{BANDWIDTH_TEST_PORT} for {test.Delay_S} s";
@@ -279,17 +335,32 @@ namespace DeviceStandIn
             await client.ConnectAsync(test.ServerIPAddress, BANDWIDTH_TEST_PORT);
             var stream = client.GetStream();
             var buffer = new byte[64 * 1024];
-            long sent = 0;
+            long sent = 0, sentBefore = 0;
+            int second = 0;
             var watch = System.Diagnostics.Stopwatch.StartNew();
             while (watch.Elapsed.TotalSeconds < test.Delay_S)
             {
                 await stream.WriteAsync(buffer);
                 sent += buffer.Length;
+                if (watch.Elapsed.TotalSeconds >= second + 1)
+                {
+                    AddBandwidthStatus(0, sent - sentBefore);
+                    sentBefore = sent;
+                    second++;
+                }
                 // Waits while ahead of the requested rate.
                 if (test.Rate_MBS is int rate && rate > 0 && sent * 8 / 1e6 > rate * watch.Elapsed.TotalSeconds)
                     await Task.Delay(10);
             }
             return $"Sent {sent / 1e6:0.0} MB in {watch.Elapsed.TotalSeconds:0.0} s: {sent * 8 / 1e6 / watch.Elapsed.TotalSeconds:0.0} Mbit/s to {test.ServerIPAddress}";
+        }
+
+        private void AddBandwidthStatus(long rxSpeed_Bs, long txSpeed_Bs)
+        {
+            var wifi = S.WirelessElements.SelectMany(r => r.Interfaces).FirstOrDefault();
+            lock (_pendingStatuses)
+                _pendingStatuses.Add(new BandwidthStatus { Type = EStatusType.BandwidthStatus, DateTime_Utc = DateTime.UtcNow, InterfaceName = wifi?.Name ?? "eth0",
+                    InterfaceType = wifi == null ? EProductItemType.EthernetElement : EProductItemType.WirelessInterface, RXSpeed_Bs = rxSpeed_Bs, TXSpeed_Bs = txSpeed_Bs });
         }
 
         private async Task<UpdateResponse> UpdateAsync(UpdateRequest update)
@@ -316,6 +387,19 @@ namespace DeviceStandIn
                     {
                         return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = ex.Message };
                     }
+                case EUpdateType.HighVolumeDataCollectionUpdate:
+                    var collection = data.Deserialize<Allanor.WaveManager.MqttData.Updates.HighVolumeDataCollectionRequestData>();
+                    if (collection.DataType == EHighVolumeDataType.RoamingData)
+                        S.RoamingCollectionState = collection.State;
+                    else if (collection.DataType == EHighVolumeDataType.Syslogs)
+                    {
+                        S.SyslogCollectionState = collection.State;
+                        if (collection.Options is JsonElement options && options.ValueKind == JsonValueKind.Object && options.TryGetProperty(nameof(SyslogCollectionRequestOptions.MinimumSeverityLevel), out var level) && level.ValueKind == JsonValueKind.Number)
+                            S.SyslogMinimumSeverityLevel = (ESyslogSeverityLevel)level.GetInt32();
+                    }
+                    else
+                        return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = $"{collection.DataType} collection is not supported by the device stand-in" };
+                    return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
                 case EUpdateType.StatusSettingUpdate:
                     S.StatusInterval_S = data.Deserialize<StatusSettingUpdateRequestData>().OutputInterval_S;
                     return new UpdateResponse { Id = update.Id, State = ECommanState.Success };

@@ -1,5 +1,7 @@
 // Device stand-in: settings of the access points it plays (devices.json next to the binary, or the path given as first argument).
 using System.Text.Json;
+using System.Text.Json.Serialization;
+using Allanor.WaveManager.Shared.Enums;
 
 namespace DeviceStandIn
 {
@@ -11,7 +13,7 @@ namespace DeviceStandIn
 
         public static StandInSettings Load(string path)
         {
-            var settings = JsonSerializer.Deserialize<StandInSettings>(File.ReadAllText(path));
+            var settings = JsonSerializer.Deserialize<StandInSettings>(File.ReadAllText(path), new JsonSerializerOptions { Converters = { new JsonStringEnumConverter() } });
             foreach (var device in settings.Devices)
                 device.ProductId ??= device.MACAddress.Replace(":", "").ToLower();
             return settings;
@@ -52,10 +54,87 @@ namespace DeviceStandIn
         public string BrokerHost { get; set; }
         public int BrokerPort { get; set; } = 443;
         public List<JsonElement> WiFiScanItems { get; set; } = new();
+        public List<WirelessElementSettings> WirelessElements { get; set; } = new();
+        public CellularSettings Cellular { get; set; }
+        public GnssSettings Gnss { get; set; }
+        /// <summary>High volume data collection (roaming, syslog) as last told by the device's updates.</summary>
+        public EState RoamingCollectionState { get; set; }
+        public EState SyslogCollectionState { get; set; }
+        public ESyslogSeverityLevel SyslogMinimumSeverityLevel { get; set; } = ESyslogSeverityLevel.Debug;
 
         /// <summary>sysDescr / UDAP device type name: Model_FirmwareId_FirmwareVersion_Extension.</summary>
         public string DeviceTypeName => $"{Model}_{FirmwareId}_{FirmwareVersion}_{FirmwareExtension}";
 
         public byte[] MacBytes => MACAddress.Split(':', '-').Select(b => Convert.ToByte(b, 16)).ToArray();
+    }
+
+    /// <summary>A radio: its settings, the channels it supports and the wireless interfaces (SSIDs) on it.</summary>
+    public class WirelessElementSettings
+    {
+        public string Name { get; set; }
+        public string Label { get; set; }
+        public string MACAddress { get; set; }
+        public EState State { get; set; } = EState.Enabled;
+        public EBand Band { get; set; }
+        public EWiFiMode WiFiMode { get; set; }
+        public EChannelWidth ChannelWidth { get; set; }
+        public int Channel { get; set; }
+        public int MaximalTransmitPower_dBm { get; set; } = 20;
+        public List<int> SupportedChannels { get; set; } = new();
+        public List<WirelessInterfaceSettings> Interfaces { get; set; } = new();
+    }
+
+    /// <summary>
+    /// An SSID on a radio. An access point or mesh lists its associated clients and mesh links; a client gives the
+    /// signal of its access point and the access points its roaming scan sees ("BSSID|Type|Channel|Signal|Quality|Noise|SNR|Throughput").
+    /// </summary>
+    public class WirelessInterfaceSettings
+    {
+        public string Name { get; set; }
+        public EWirelessRole Role { get; set; }
+        public string Ssid { get; set; }
+        public string BSsid { get; set; }
+        public EWirelessSecurityMode SecurityMode { get; set; }
+        public string SecurityKey { get; set; }
+        public int Signal_dBm { get; set; } = -60;
+        public int Noise_dBm { get; set; } = -95;
+        public List<AssociatedClientSettings> Clients { get; set; } = new();
+        public List<MeshLinkSettings> MeshLinks { get; set; } = new();
+        public List<string> RoamingAccessPoints { get; set; } = new();
+    }
+
+    public class AssociatedClientSettings
+    {
+        public string MACAddress { get; set; }
+        public int Signal_dBm { get; set; }
+        public int Noise_dBm { get; set; } = -95;
+    }
+
+    public class MeshLinkSettings
+    {
+        public string MeshId { get; set; }
+        public string DestinationMACAddress { get; set; }
+        public string NextHopMACAddress { get; set; }
+        public int Metric { get; set; }
+    }
+
+    public class CellularSettings
+    {
+        public string Name { get; set; } = "wwan0";
+        public string Operator { get; set; }
+        public string IMEI { get; set; }
+        public string CellularModel { get; set; }
+        public long Signal_dBm { get; set; }
+        public long RSRP_dBm { get; set; }
+        public long RSRQ_dB { get; set; }
+        public long SINR_dB { get; set; }
+    }
+
+    public class GnssSettings
+    {
+        public string Name { get; set; } = "gnss0";
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public double Altitude { get; set; }
     }
 }
