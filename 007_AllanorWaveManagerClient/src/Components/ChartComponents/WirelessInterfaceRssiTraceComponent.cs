@@ -33,14 +33,14 @@ public class WirelessInterfaceRssiTraceComponent : BaseTraceComponent {
 	}
 
 	/// <summary>
-	/// Only station interfaces are charted here, since RSSI is measured on the receiving side.
+	/// Only client (station) interfaces are charted here, since RSSI is measured on the receiving side.
 	/// </summary>
 	protected override async Task<List<TraceInvolvedItem>> GetTraceInvolvedItemsAsync(string productId) {
 		var involvedItems = new List<TraceInvolvedItem>();
 
 		var productWirelessInterfaces = await _wirelessInterfaceService.GetFilteredProductItemsAPI(productId);
 
-		var productClientWirelessInterfaces = productWirelessInterfaces.Where(wi => wi.Role == EWirelessRole.Station);
+		var productClientWirelessInterfaces = productWirelessInterfaces.Where(wi => wi.Role == EWirelessRole.Client);
 
 		var productElements = await _elementService.GetFilteredProductItemsAPI(productId);
 
