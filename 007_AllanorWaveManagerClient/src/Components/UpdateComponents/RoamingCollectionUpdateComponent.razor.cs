@@ -24,8 +24,8 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
             _roamingCollectionUpdateVM = new RoamingCollectionUpdateVM(_localize);
 
-            // Every request from this screen is tagged as site survey data.
-            _roamingCollectionUpdateVM.Data.DataType = WaveManager.Shared.Enums.EHighVolumeDataType.SiteSurvey;
+            // Every request from this screen is tagged as roaming data.
+            _roamingCollectionUpdateVM.Data.DataType = WaveManager.Shared.Enums.EHighVolumeDataType.RoamingData;
 
             // The form renders only once this is set; until then the spinner shows.
             _editContext = new EditContext(_roamingCollectionUpdateVM);
