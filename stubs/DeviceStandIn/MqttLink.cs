@@ -107,10 +107,12 @@ namespace DeviceStandIn
                     statuses.AddRange(wifi.MeshLinks.Select(m => new MeshLinkStatus { Type = EStatusType.MeshLinkStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, State = EMeshState.Active, MeshId = m.MeshId,
                         Metric = m.Metric, DestinationMACAddress = m.DestinationMACAddress, NextHopMACAddress = m.NextHopMACAddress }));
                     if (S.RoamingCollectionState == EState.Enabled && wifi.RoamingAccessPoints.Count > 0)
-                        statuses.Add(new RoamingStatus { Type = EStatusType.RoamingStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, TopAccessPoints = wifi.RoamingAccessPoints, CompatibleAccessPointsNumber = wifi.RoamingAccessPoints.Count });
-                    if (S.SyslogCollectionState == EState.Enabled && S.SyslogMinimumSeverityLevel >= ESyslogSeverityLevel.Info)
-                        statuses.AddRange(wifi.Clients.Select(c => new SyslogStatus { Type = EStatusType.SyslogStatus, DateTime_Utc = now, Message = $"{ESyslogFacility.Network}|{ESyslogSeverityLevel.Info}|{wifi.Name}: station {c.MACAddress} associated, signal {c.Signal_dBm} dBm" }));
+                        statuses.Add(new RoamingStatus { Type = EStatusType.RoamingStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, TopAccessPoints = wifi.RoamingAccessPoints.Take(S.RoamingMaximumTopAccessPoints).ToList(), CompatibleAccessPointsNumber = wifi.RoamingAccessPoints.Count });
                 }
+            // Syslog lines at or above the minimum severity (Emergency = 0 ... Debug = 7).
+            if (S.SyslogCollectionState == EState.Enabled)
+                statuses.AddRange(S.SyslogMessages.Where(m => Enum.TryParse(m.Split('|')[1], out ESyslogSeverityLevel level) && level <= S.SyslogMinimumSeverityLevel)
+                    .Select(m => new SyslogStatus { Type = EStatusType.SyslogStatus, DateTime_Utc = now, Message = m }));
             if (S.Cellular is { } cellular)
                 statuses.Add(new CellularStatus { Type = EStatusType.CellularStatus, DateTime_Utc = now, PhysicalInterfaceName = cellular.Name, CurrentSim = ECurrentSim.Sim1, Signal_dBm = cellular.Signal_dBm, RSRP_dBm = cellular.RSRP_dBm,
                     RSRQ_dB = cellular.RSRQ_dB, SINR_dB = cellular.SINR_dB, DataCount = (ulong)(now - _started).TotalSeconds * 1000, RegisterState = ERegisterState.Registered, Operator = cellular.Operator, IMEI = cellular.IMEI, CellularModel = cellular.CellularModel });
@@ -389,13 +391,20 @@ namespace DeviceStandIn
                     }
                 case EUpdateType.HighVolumeDataCollectionUpdate:
                     var collection = data.Deserialize<Allanor.WaveManager.MqttData.Updates.HighVolumeDataCollectionRequestData>();
+                    // Options as the worker sends them: MaximumTopAccessPoints, MinimumSeverityLevel; either may be null.
+                    var options = collection.Options is JsonElement o && o.ValueKind == JsonValueKind.Object ? o : default;
+                    JsonElement option = default;
                     if (collection.DataType == EHighVolumeDataType.RoamingData)
+                    {
                         S.RoamingCollectionState = collection.State;
+                        if (options.ValueKind == JsonValueKind.Object && options.TryGetProperty(nameof(RoamingCollectionRequestOptions.MaximumTopAccessPoints), out option) && option.ValueKind == JsonValueKind.Number)
+                            S.RoamingMaximumTopAccessPoints = option.GetInt32();
+                    }
                     else if (collection.DataType == EHighVolumeDataType.Syslogs)
                     {
                         S.SyslogCollectionState = collection.State;
-                        if (collection.Options is JsonElement options && options.ValueKind == JsonValueKind.Object && options.TryGetProperty(nameof(SyslogCollectionRequestOptions.MinimumSeverityLevel), out var level) && level.ValueKind == JsonValueKind.Number)
-                            S.SyslogMinimumSeverityLevel = (ESyslogSeverityLevel)level.GetInt32();
+                        if (options.ValueKind == JsonValueKind.Object && options.TryGetProperty(nameof(SyslogCollectionRequestOptions.MinimumSeverityLevel), out option) && option.ValueKind == JsonValueKind.Number)
+                            S.SyslogMinimumSeverityLevel = (ESyslogSeverityLevel)option.GetInt32();
                     }
                     else
                         return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = $"{collection.DataType} collection is not supported by the device stand-in" };

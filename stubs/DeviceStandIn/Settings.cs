@@ -57,8 +57,11 @@ namespace DeviceStandIn
         public List<WirelessElementSettings> WirelessElements { get; set; } = new();
         public CellularSettings Cellular { get; set; }
         public GnssSettings Gnss { get; set; }
+        /// <summary>Syslog lines sent each status interval while syslog collection is on: "Facility|Severity|Text".</summary>
+        public List<string> SyslogMessages { get; set; } = new();
         /// <summary>High volume data collection (roaming, syslog) as last told by the device's updates.</summary>
         public EState RoamingCollectionState { get; set; }
+        public int RoamingMaximumTopAccessPoints { get; set; } = 10;
         public EState SyslogCollectionState { get; set; }
         public ESyslogSeverityLevel SyslogMinimumSeverityLevel { get; set; } = ESyslogSeverityLevel.Debug;
 
