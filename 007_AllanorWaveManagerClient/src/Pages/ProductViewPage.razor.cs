@@ -251,7 +251,7 @@ public partial class ProductViewPage: WMComponentBase,
             // Only products that have a GNSS status get a marker, and at least one of longitude or
             // latitude must be other than "N/A". A product with just one known coordinate is still
             // sent.
-            await _jsRuntime.InvokeVoidAsync("RefreshProductMarkers", productVMsWithIcon.Where(product => product.Product.GnssStatus != null && (!product.Product.GnssStatus.Longitude.Equals("N/A") || !product.Product.GnssStatus.Latitude.Equals("N/A"))));
+            await _jsRuntime.InvokeVoidAsync("RefreshProductMarkers", productVMsWithIcon.Where(product => product.Product.GnssStatus?.Latitude != null && (!product.Product.GnssStatus.Longitude.Equals("N/A") || !product.Product.GnssStatus.Latitude.Equals("N/A"))));
         }
     }
 
