@@ -25,12 +25,23 @@ public sealed class ServerHostFixture : IDisposable
     private readonly string _folder;
     public HttpClient Client { get; }
 
-    public ServerHostFixture()
+    public ServerHostFixture() : this(null)
+    {
+    }
+
+    /// <summary>
+    /// With a client id, the server reads the databases of that client as they are (those the worker of
+    /// WorkerHostFixture fills); none is recreated.
+    /// </summary>
+    public ServerHostFixture(string? clientId)
     {
         DatabaseCollection.SetCommandTimeoutIfUnset();
-        DatabaseManager databaseManager = new DatabaseManager(LaunchSettingService.GetClientId());
-        databaseManager.RemoveGlobalDatabases();
-        databaseManager.CreateOrUpdateAllDatabases();
+        if (clientId == null)
+        {
+            DatabaseManager databaseManager = new DatabaseManager(LaunchSettingService.GetClientId());
+            databaseManager.RemoveGlobalDatabases();
+            databaseManager.CreateOrUpdateAllDatabases();
+        }
 
         _folder = Path.Combine(Path.GetTempPath(), "wm-server-" + Guid.NewGuid().ToString("N")[..8]);
         CopyFolder(GetServerOutputFolder(), _folder);
@@ -38,6 +49,8 @@ public sealed class ServerHostFixture : IDisposable
         string settingsPath = Path.Combine(_folder, "LaunchSettings.json");
         JsonNode settings = JsonNode.Parse(File.ReadAllText(settingsPath))!;
         settings["Kestrel"]!["Allanor.WaveManager.Server"]!["Endpoints"]!["Http"]!["Url"] = $"http://127.0.0.1:{port}";
+        if (clientId != null)
+            settings["ClientId"] = clientId;
         File.WriteAllText(settingsPath, settings.ToJsonString());
 
         ProcessStartInfo startInfo = new ProcessStartInfo("dotnet", "Allanor.WaveManager.Server.dll")

@@ -5,6 +5,7 @@ using Allanor.WaveManager.Data.Models.Updates;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
 using Allanor.WaveManager.Shared.Enums;
+using Allanor.WaveManager.Tests.Server;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Worker;
@@ -281,4 +282,136 @@ public class WorkerDeviceTests(WorkerHostFixture host)
         Assert.True(result.GetProperty("createOperationResponses")[0].GetProperty("isCreated").GetBoolean());
         Assert.Equal("127.0.0.4", host.Devices[1].Settings.IPAddress);
     }
+
+    // Data families of the licensed product, from the stand-in through the worker's collect path into the databases, read from
+    // the server's endpoint that the screen reads.
+
+    [Fact]
+    public async Task WirelessStatus_OfAClientRadio_IsChartedAsRssi()
+    {
+        await AssociateAndLicenseAsync();
+        JsonElement series = await ReadUntilAsync(HttpMethod.Post, "api/WirelessInterfaceRecord/rssi/filtered/multiple", HasPoints, RecordRequest(EProductItemType.WirelessInterface, await WirelessInterfaceIdAsync("sta0")));
+
+        Assert.Equal(-61, series[0].GetProperty("datas")[0].GetProperty("value").GetInt32());
+    }
+
+    [Fact]
+    public async Task AssociationStatus_ListsTheClientWithItsVendor()
+    {
+        await AssociateAndLicenseAsync();
+        JsonElement clients = await ReadUntilAsync(HttpMethod.Get, "api/wirelessInterface/AssociatedClient", c => c.GetArrayLength() > 0);
+
+        Assert.Equal("Apple, Inc.", clients.EnumerateArray().Single(c => c.GetProperty("macAddress").GetString() == "00:03:93:11:22:33").GetProperty("vendor").GetString());
+    }
+
+    [Fact]
+    public async Task MeshLinkStatus_ShowsOnTheMeshPage()
+    {
+        await AssociateAndLicenseAsync();
+        JsonElement links = await ReadUntilAsync(HttpMethod.Get, $"api/wirelessInterface/{await WirelessInterfaceIdAsync("mesh0")}/MeshLink", l => l.GetArrayLength() > 0);
+
+        Assert.Equal("00:1A:2B:3C:4D:21", links[0].GetProperty("destinationMacAddress").GetString());
+    }
+
+    [Fact]
+    public async Task CellularStatus_IsChartedAsRssi()
+    {
+        await AssociateAndLicenseAsync();
+        JsonElement elements = await ReadUntilAsync(HttpMethod.Post, "api/element/cellular/filtered", e => e.GetArrayLength() > 0, new { ProductId = LICENSED_PRODUCT_ID });
+        JsonElement series = await ReadUntilAsync(HttpMethod.Post, "api/CellularElementRecord/Rssi/filtered/multiple", HasPoints, RecordRequest(EProductItemType.CellularElement, elements[0].GetProperty("id").GetInt32()));
+
+        Assert.Equal(-71, series[0].GetProperty("datas")[0].GetProperty("value").GetInt32());
+    }
+
+    [Fact]
+    public async Task GnssStatus_PositionsTheProduct()
+    {
+        await AssociateAndLicenseAsync();
+        JsonElement product = await ReadUntilAsync(HttpMethod.Get, $"api/product/{LICENSED_PRODUCT_ID}", p => p.GetProperty("currentStatus").GetProperty("gnssStatus").ValueKind == JsonValueKind.Object);
+
+        Assert.Equal(48.8566, product.GetProperty("currentStatus").GetProperty("gnssStatus").GetProperty("latitude").GetDouble());
+    }
+
+    [Fact]
+    public async Task RoamingStatus_WhileCollectionIsOn_IsRecorded()
+    {
+        await AssociateAndLicenseAsync();
+        int stationId = await WirelessInterfaceIdAsync("sta0");
+        Assert.Equal(EUpdateStatus.Done, (await StoreCollectionUpdateAndWaitAsync(EHighVolumeDataType.RoamingData)).Status);
+
+        JsonElement records = await ReadUntilAsync(HttpMethod.Post, "api/WirelessInterfaceRecord/roaming/filtered/indexed", r => r.GetProperty("data").GetArrayLength() > 0,
+            new { ProductItemId = stationId, FromDateTime_Utc = DateTime.UtcNow.AddHours(-1), ToDateTime_Utc = DateTime.UtcNow.AddHours(1), StartIndex = 0, Count = 100 });
+
+        Assert.Equal("00:1A:2B:3C:4D:20", records.GetProperty("data")[0].GetProperty("topAccessPoints")[0].GetProperty("bSsid").GetString());
+    }
+
+    [Fact]
+    public async Task SyslogStatus_WhileCollectionIsOn_IsListed()
+    {
+        await AssociateAndLicenseAsync();
+        Assert.Equal(EUpdateStatus.Done, (await StoreCollectionUpdateAndWaitAsync(EHighVolumeDataType.Syslogs)).Status);
+
+        JsonElement logs = await ReadUntilAsync(HttpMethod.Post, "api/Syslog/filtered", l => l.GetArrayLength() > 0,
+            new { ProductId = LICENSED_PRODUCT_ID, FromDateTime_Utc = DateTime.UtcNow.AddHours(-1), ToDateTime_Utc = DateTime.UtcNow.AddHours(1) });
+
+        Assert.Equal("wlan0: authentication failed", logs[0].GetProperty("textLog").GetString());
+    }
+
+    [Fact]
+    public async Task BandwidthStatus_OfABandwidthTest_IsCharted()
+    {
+        // The test's actions reach the product once it answers again after its association.
+        await AssociateAndPingUntilReachableAsync();
+        int accessPointId = await WirelessInterfaceIdAsync("wlan0");
+        await PostAsync("api/ActionService/RunBandwidthTest", new
+        {
+            ClientProductId = LICENSED_PRODUCT_ID, ServerProductId = LICENSED_PRODUCT_ID, ServerIPAddress = "127.0.0.1", Protocol = EBandwidthTestProtocol.TCP, Rate_MBS = 10, Duration_S = 2, Display_S = 1
+        });
+
+        JsonElement series = await ReadUntilAsync(HttpMethod.Post, "api/BandwidthRecord/TXSpeed/filtered/multiple", s => s[0].GetProperty("datas").EnumerateArray().Any(d => d.GetProperty("value").GetInt64() > 0),
+            RecordRequest(EProductItemType.WirelessInterface, accessPointId));
+
+        Assert.True(series[0].GetProperty("datas").EnumerateArray().Max(d => d.GetProperty("value").GetInt64()) > 100_000);
+    }
+
+    private static object RecordRequest(EProductItemType type, int id) => new
+    {
+        FilteredProductItemRecordRequests = new[] { new { ProductItemType = type, ProductItemId = id, FromDateTime_Utc = DateTime.UtcNow.AddHours(-1), ToDateTime_Utc = DateTime.UtcNow.AddHours(1) } }
+    };
+
+    private static bool HasPoints(JsonElement series) => series.EnumerateArray().Any(s => s.GetProperty("datas").GetArrayLength() > 0);
+
+    private async Task<int> WirelessInterfaceIdAsync(string name) => (await ReadUntilAsync(HttpMethod.Post, "api/wirelessInterface/filtered",
+        w => w.EnumerateArray().Any(i => i.GetProperty("name").GetString() == name), new { ProductId = LICENSED_PRODUCT_ID })).EnumerateArray().First(i => i.GetProperty("name").GetString() == name).GetProperty("id").GetInt32();
+
+    /// <summary>
+    /// Asks the server (as its administrator, registered on the first call) until the data collected from the licensed
+    /// product shows: its configuration is requested every 10 s, its statuses come every 10 s and are saved every 10 s.
+    /// </summary>
+    private async Task<JsonElement> ReadUntilAsync(HttpMethod method, string uri, Func<JsonElement, bool> isShown, object body = null)
+    {
+        ServerHostFixture server = host.Server;
+        if ((await server.Client.GetFromJsonAsync<JsonElement>("api/user/status")).GetProperty("userStatus").GetInt32() == (int)EUserStatus.Uninitiated)
+            await server.Client.PostAsJsonAsync("api/user/register/organization", new
+            {
+                UserName = ServerHostFixture.ADMIN, FirstName = "First", LastName = "Last", CompanyName = "Org", Role = "Administrator", Password = ServerHostFixture.PASSWORD, ConfirmPassword = ServerHostFixture.PASSWORD
+            });
+        string token = (await server.LoginAsync(ServerHostFixture.ADMIN, ServerHostFixture.PASSWORD)).AccessToken;
+        JsonElement result = default;
+        for (int attempt = 0; attempt < 90; attempt++, await Task.Delay(1000))
+        {
+            HttpResponseMessage response = await server.Client.SendAsync(server.Authorized(method, uri, token, body));
+            response.EnsureSuccessStatusCode();
+            result = await response.Content.ReadFromJsonAsync<JsonElement>();
+            if (isShown(result))
+                break;
+        }
+        return result;
+    }
+
+    private Task<Update> StoreCollectionUpdateAndWaitAsync(EHighVolumeDataType dataType) => StoreUpdateAndWaitAsync(new HighVolumeDataCollectionUpdate
+    {
+        UpdateType = EUpdateType.HighVolumeDataCollectionUpdate, ProductId = LICENSED_PRODUCT_ID, UserName = "test", PredictedDateTime_Utc = DateTime.UtcNow,
+        NextAttemptExecutionDateTime_Utc = DateTime.UtcNow, Data = new HighVolumeDataCollectionUpdateData { DataType = dataType, State = EState.Enabled, Duration_H = 1 }
+    }, EUpdateStatus.Done);
 }
