@@ -33,7 +33,7 @@ public sealed class ServerHostFixture : IDisposable
     /// With a client id, the server reads the databases of that client as they are (those the worker of
     /// WorkerHostFixture fills); none is recreated.
     /// </summary>
-    public ServerHostFixture(string? clientId)
+    internal ServerHostFixture(string? clientId)
     {
         DatabaseCollection.SetCommandTimeoutIfUnset();
         if (clientId == null)
