@@ -12,6 +12,4 @@ public enum EHighVolumeDataType
 
     [Description("Syslogs")]
     Syslogs = 2,
-    [Description("Site Survey")]
-    SiteSurvey = 3,
 }
