@@ -114,7 +114,15 @@ public static class UpdateFilterApplicator
                     switch (filter.ConditionalOperator)
                     {
                         case EUpdateFilterConditionalOperator.Equals:
+                        // The client's network interface filters send Or: each compares its key with its value, the
+                        // request's logical operator joins them.
+                        case EUpdateFilterConditionalOperator.Or:
                             filterExpression = Expression.Equal(Expression.Property(parameter, propertyName), Expression.Constant(processedValue));
+                            break;
+                        case EUpdateFilterConditionalOperator.EqualsIgnoreCase:
+                            filterExpression = propertyType == typeof(string)
+                                ? Expression.Call(typeof(string), nameof(string.Equals), null, Expression.Property(parameter, propertyName), Expression.Constant(processedValue), Expression.Constant(StringComparison.OrdinalIgnoreCase))
+                                : Expression.Equal(Expression.Property(parameter, propertyName), Expression.Constant(processedValue));
                             break;
                         case EUpdateFilterConditionalOperator.NotEquals:
                             filterExpression = Expression.NotEqual(Expression.Property(parameter, propertyName), Expression.Constant(processedValue));
