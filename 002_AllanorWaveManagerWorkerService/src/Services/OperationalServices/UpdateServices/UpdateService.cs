@@ -2,6 +2,7 @@ using Allanor.WaveManager.Communication.Data.InterServiceSignals;
 using Allanor.WaveManager.Communication.Services.ClientManagerServices;
 using Allanor.WaveManager.Communication.Services.InterServices;
 using Allanor.WaveManager.Data.Models;
+using Allanor.WaveManager.Data.Models.HighVolumeDataCollectionOptions;
 using Allanor.WaveManager.MqttData.Topics;
 using Allanor.WaveManager.MqttData.Updates;
 using Allanor.WaveManager.Shared.Enums;
@@ -186,6 +187,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 {
                     update.Status = EUpdateStatus.Done;
                     update.StatusDetails = "Success";
+                    if (update is HighVolumeDataCollectionUpdate highVolumeDataCollectionUpdate)
+                    {
+                        HandleHighVolumeDataCollectionChanges(highVolumeDataCollectionUpdate);
+                    }
                 }
                 else
                 {
@@ -196,6 +201,24 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
             _updateBL.UpdateUpdateStatuses(settledUpdates);
             HandleDeploymentUpdateTerminations(settledUpdates);
             _ = SendPendingUpdatesAsync();
+        }
+
+        /// <summary>
+        /// A done collection update gives the product its collection state, options and end time
+        /// (after its duration), at which the collect service stops the collection.
+        /// </summary>
+        private void HandleHighVolumeDataCollectionChanges(HighVolumeDataCollectionUpdate update)
+        {
+            update.Data.DeductOptions();
+            DateTime? endDateTime_Utc = update.Data.Duration_H is int duration_H ? DateTime.UtcNow.AddHours(duration_H) : null;
+            if (update.Data.DataType == EHighVolumeDataType.RoamingData)
+            {
+                _collectService.HandleProductRoamingCollectionChanges(update.ProductId, update.Data.State, update.Data.Options as RoamingCollectionOptions, endDateTime_Utc, update.UserName);
+            }
+            else if (update.Data.DataType == EHighVolumeDataType.Syslogs)
+            {
+                _collectService.HandleProductSyslogCollectionChanges(update.ProductId, update.Data.State, update.Data.Options as SyslogCollectionOptions, endDateTime_Utc, update.UserName);
+            }
         }
 
         private int GetUpdateRequestId()
