@@ -100,7 +100,7 @@ namespace DeviceStandIn
                 foreach (var wifi in radio.Interfaces)
                 {
                     int signal = wifi.Clients.Count > 0 ? (int)wifi.Clients.Average(c => c.Signal_dBm) : wifi.Signal_dBm;
-                    statuses.Add(new WirelessStatus { Type = EStatusType.WirelessStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, ConnectionState = EConnectionState.Connected, BSsid = wifi.BSsid,
+                    statuses.Add(new WirelessStatus { Type = EStatusType.WirelessStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, ConnectionState = radio.State == EState.Enabled ? EConnectionState.Connected : EConnectionState.NotConnected, BSsid = wifi.BSsid,
                         ChannelWidth = radio.ChannelWidth, PrimaryChannel = radio.Channel, AssociatedClientsNumber = wifi.Clients.Count, Signal_dBm = signal, SignalQuality = Quality(signal), Noise_dBm = wifi.Noise_dBm, SNR = signal - wifi.Noise_dBm });
                     statuses.AddRange(wifi.Clients.Select(c => new AssociationStatus { Type = EStatusType.AssociationStatus, DateTime_Utc = now, WirelessInterfaceName = wifi.Name, Ssid = wifi.Ssid, BSsid = wifi.BSsid,
                         Channel = radio.Channel, Signal_dBm = c.Signal_dBm, SignalQuality = Quality(c.Signal_dBm), Noise_dBm = c.Noise_dBm, SNR = c.Signal_dBm - c.Noise_dBm, ClientMACAddress = c.MACAddress }));
@@ -148,7 +148,8 @@ namespace DeviceStandIn
             return new ProductConfigurationData
             {
                 ProductId = S.ProductId,
-                SystemConfiguration = new SystemConfiguration { Hostname = S.Hostname ?? S.Name, Description = S.Name, Version = S.FirmwareVersion, FirmwareId = S.FirmwareId, FirmwareVersion = S.FirmwareVersion, FirmwareExtension = S.FirmwareExtension },
+                SystemConfiguration = new SystemConfiguration { Hostname = S.Hostname ?? S.Name, Description = S.Name, Version = S.FirmwareVersion, FirmwareId = S.FirmwareId, FirmwareVersion = S.FirmwareVersion, FirmwareExtension = S.FirmwareExtension,
+                    NTPServerNames = S.NtpServerNames, NTPServerPort = S.NtpServerPort },
                 PhysicalInterfaceConfigurations = new List<PhysicalInterfaceConfiguration> { new() { Name = "eth0", Type = EElementType.Ethernet, Label = "eth0", State = EState.Enabled, MACAddress = S.MACAddress } }
                     .Concat(S.WirelessElements.Select(r => new PhysicalInterfaceConfiguration { Name = r.Name, Type = EElementType.Wireless, Label = r.Label, State = r.State, Band = r.Band, WiFiMode = r.WiFiMode,
                         ChannelWidth = r.ChannelWidth, PrimaryChannel = r.Channel, MaximalTransmitPower_dBm = r.MaximalTransmitPower_dBm, MACAddress = r.MACAddress }))
@@ -157,7 +158,7 @@ namespace DeviceStandIn
                 CapabilityConfiguration = new CapabilityConfiguration { CountryCode = "FR", WirelessCapabilities = S.WirelessElements.Select(r => new WirelessCapability { PhysicalInterfaceName = r.Name, SupportedBands = new() { new SupportedBand { Band = r.Band,
                     SupportedWiFiModes = new() { new SupportedWiFiMode { WiFiMode = r.WiFiMode, SupportedChannelWidths = new() { new SupportedChannelWidth { ChannelWidth = r.ChannelWidth, SupportedPrimaryChannels = r.SupportedChannels.Select(c => new SupportedChannel
                     { Channel = c, Description = $"ch{c}", MaximalTransmitPower_dBm = r.MaximalTransmitPower_dBm, Frequency_GHz = (r.Band == EBand.Band24 ? 2.407 : r.Band == EBand.Band6 ? 5.95 : 5) + 0.005 * c }).ToList() } } } } } } }).ToList() },
-                NetworkConfigurations = new() { new NetworkConfiguration { Name = "lan", Label = "LAN", State = EState.Enabled, IPv4Mode = S.Dhcp ? EIPv4Mode.DHCP : EIPv4Mode.Static,
+                NetworkConfigurations = new() { new NetworkConfiguration { Name = "lan", Label = S.NetworkLabel, State = S.NetworkState, IPv4Mode = S.Dhcp ? EIPv4Mode.DHCP : EIPv4Mode.Static,
                     IPv4Addresses = new() { new IPv4AddressItem { IPv4Address = S.IPAddress, IPv4Mask = S.IPMask } }, IPv4Gateway = S.IPGateway, AssociatedInterfaceNames = S.WirelessElements.SelectMany(r => r.Interfaces).Select(w => w.Name).Prepend("eth0").ToList() } },
                 WirelessConfigurations = S.WirelessElements.SelectMany(r => r.Interfaces.Select(w => new WirelessConfiguration { PhysicalInterfaceName = r.Name, Name = w.Name, Role = w.Role, Ssid = w.Ssid, SecurityMode = w.SecurityMode, SecurityKey = w.SecurityKey })).ToList(),
                 StatusServiceConfiguration = new StatusServiceConfiguration { SamplingInterval_S = S.StatusInterval_S, OutputInterval_S = S.StatusInterval_S, WirelessCollectionState = EState.Enabled,
@@ -184,7 +185,7 @@ namespace DeviceStandIn
                 NetworkConfigurationsHash = Hash(data.NetworkConfigurations),
                 StatusServiceConfigurationHash = Hash(data.StatusServiceConfiguration),
                 ProtocolVersion = "1.0",
-                ConfigurationTemplateHash = string.Empty,
+                ConfigurationTemplateHash = S.ConfigurationTemplateHash ?? string.Empty,
             };
         }
 
@@ -374,15 +375,24 @@ namespace DeviceStandIn
                     var system = data.Deserialize<SystemUpdateRequestData>();
                     S.Hostname = system.Hostname ?? S.Hostname;
                     S.Name = system.Description ?? S.Name;
+                    S.NtpServerNames = system.NTPServerNames ?? S.NtpServerNames;
+                    S.NtpServerPort = system.NTPServerPort ?? S.NtpServerPort;
                     return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
                 case EUpdateType.ConfigurationFileUpdate:
-                    // Downloads the configuration (as uploaded by the configuration file action) and applies its system part.
+                case EUpdateType.ConfigurationTemplateUpdate:
+                    // Downloads the configuration (as uploaded by the configuration file or template action) and applies its system part;
+                    // a template then applies its customizations (system, radio, SSID and network updates) and reports its hash.
                     try
                     {
+                        var template = update.Type == EUpdateType.ConfigurationTemplateUpdate ? data.Deserialize<ConfigurationTemplateUpdateRequestData>() : null;
                         using var http = new HttpClient();
-                        var file = JsonSerializer.Deserialize<ProductConfigurationData>(await http.GetByteArrayAsync(data.Deserialize<ConfigurationFileUpdateRequestData>().URL));
+                        var file = JsonSerializer.Deserialize<ProductConfigurationData>(await http.GetByteArrayAsync(template?.BaseConfigurationURL ?? data.Deserialize<ConfigurationFileUpdateRequestData>().URL));
                         S.Hostname = file.SystemConfiguration?.Hostname ?? S.Hostname;
                         S.Name = file.SystemConfiguration?.Description ?? S.Name;
+                        foreach (var customization in template?.Customizations ?? [])
+                            if (await UpdateAsync(new UpdateRequest { Id = update.Id, Type = customization.Type, Data = customization.Data }) is { State: not ECommanState.Success } failed)
+                                return failed;
+                        S.ConfigurationTemplateHash = template?.ConfigurationTemplateHash;
                         return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
                     }
                     catch (Exception ex)
@@ -408,6 +418,64 @@ namespace DeviceStandIn
                     }
                     else
                         return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = $"{collection.DataType} collection is not supported by the device stand-in" };
+                    return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
+                case EUpdateType.NetworkInterfaceUpdate:
+                    foreach (var network in data.Deserialize<NetworkInterfaceUpdateRequestData[]>())
+                    {
+                        if (network.Name != "lan")
+                            return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = $"Unknown network interface {network.Name}" };
+                        S.NetworkLabel = network.Label ?? S.NetworkLabel;
+                        S.NetworkState = network.State ?? S.NetworkState;
+                        S.Dhcp = network.IPv4Mode is { } mode ? mode == EIPv4Mode.DHCP : S.Dhcp;
+                        S.IPAddress = network.IPv4Addresses?.FirstOrDefault()?.IPv4Address ?? S.IPAddress;
+                        S.IPMask = network.IPv4Addresses?.FirstOrDefault()?.IPv4Mask ?? S.IPMask;
+                        S.IPGateway = network.IPv4Gateway ?? S.IPGateway;
+                    }
+                    return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
+                case EUpdateType.WirelessElementUpdate:
+                    foreach (var radioUpdate in data.Deserialize<WirelessElementUpdateRequestData[]>())
+                    {
+                        if (S.WirelessElements.FirstOrDefault(r => r.Name == radioUpdate.Name) is not { } radio)
+                            return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = $"Unknown wireless element {radioUpdate.Name}" };
+                        radio.State = radioUpdate.State ?? radio.State;
+                        radio.Label = radioUpdate.Label ?? radio.Label;
+                        radio.Band = radioUpdate.Band ?? radio.Band;
+                        radio.WiFiMode = radioUpdate.WiFiMode ?? radio.WiFiMode;
+                        radio.ChannelWidth = radioUpdate.ChannelWidth ?? radio.ChannelWidth;
+                        radio.Channel = radioUpdate.PrimaryChannel ?? radio.Channel;
+                        radio.MaximalTransmitPower_dBm = radioUpdate.MaximalTransmitPower_dBm ?? radio.MaximalTransmitPower_dBm;
+                    }
+                    return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
+                case EUpdateType.WirelessInterfaceUpdate:
+                    foreach (var wifiUpdate in data.Deserialize<WirelessInterfaceUpdateRequestData[]>())
+                    {
+                        if (S.WirelessElements.SelectMany(r => r.Interfaces).FirstOrDefault(w => w.Name == wifiUpdate.Name) is not { } wifi)
+                            return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = $"Unknown wireless interface {wifiUpdate.Name}" };
+                        wifi.Role = wifiUpdate.Role ?? wifi.Role;
+                        wifi.Ssid = wifiUpdate.Ssid ?? wifi.Ssid;
+                        wifi.SecurityMode = wifiUpdate.SecurityMode ?? wifi.SecurityMode;
+                        wifi.SecurityKey = wifiUpdate.SecurityKey ?? wifi.SecurityKey;
+                    }
+                    return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
+                case EUpdateType.WebServerUpdate:
+                    var webServer = data.Deserialize<WebServerUpdateRequestData>();
+                    // The HTTPS certificate, when one is given, is downloaded from its link.
+                    try
+                    {
+                        using var http = new HttpClient();
+                        if (webServer.HTTPSCertificateURL != null)
+                            await http.GetByteArrayAsync(webServer.HTTPSCertificateURL);
+                    }
+                    catch (Exception ex)
+                    {
+                        return new UpdateResponse { Id = update.Id, State = ECommanState.Failed, ErrorMessage = $"HTTPS certificate: {ex.Message}" };
+                    }
+                    S.WebServerMode = webServer.WebServerMode ?? S.WebServerMode;
+                    S.HttpPort = webServer.HTTPPort ?? S.HttpPort;
+                    S.HttpsPort = webServer.HTTPSPort ?? S.HttpsPort;
+                    return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
+                case EUpdateType.ResetToFactoryUpdate:
+                    _device.ResetToFactory();
                     return new UpdateResponse { Id = update.Id, State = ECommanState.Success };
                 case EUpdateType.StatusSettingUpdate:
                     S.StatusInterval_S = data.Deserialize<StatusSettingUpdateRequestData>().OutputInterval_S;

@@ -37,6 +37,8 @@ namespace DeviceStandIn
         public string IPGateway { get; set; } = "127.0.0.1";
         public bool Dhcp { get; set; }
         public string Hostname { get; set; }
+        public List<string> NtpServerNames { get; set; }
+        public int NtpServerPort { get; set; } = 123;
         public int SnmpPort { get; set; } = 161;
         public string ReadCommunity { get; set; } = "public";
         public string WriteCommunity { get; set; } = "public";
@@ -64,6 +66,14 @@ namespace DeviceStandIn
         public int RoamingMaximumTopAccessPoints { get; set; } = 10;
         public EState SyslogCollectionState { get; set; }
         public ESyslogSeverityLevel SyslogMinimumSeverityLevel { get; set; } = ESyslogSeverityLevel.Debug;
+        /// <summary>The network "lan" that eth0 and the SSIDs are on (its address, mask, gateway and Dhcp above).</summary>
+        public string NetworkLabel { get; set; } = "LAN";
+        public EState NetworkState { get; set; } = EState.Enabled;
+        public EWebServerMode WebServerMode { get; set; } = EWebServerMode.OnlyHttp;
+        public int HttpPort { get; set; } = 80;
+        public int HttpsPort { get; set; } = 443;
+        /// <summary>Hash of the configuration template last applied (configuration/state).</summary>
+        public string ConfigurationTemplateHash { get; set; }
 
         /// <summary>sysDescr / UDAP device type name: Model_FirmwareId_FirmwareVersion_Extension.</summary>
         public string DeviceTypeName => $"{Model}_{FirmwareId}_{FirmwareVersion}_{FirmwareExtension}";
