@@ -18,7 +18,7 @@ namespace Allanor.WaveManager.Tests.Worker;
 [Collection(nameof(WorkerHostCollection))]
 public class WorkerDeviceTests(WorkerHostFixture host)
 {
-    private async Task<JsonElement> PostAsync(string uri, object body)
+    internal async Task<JsonElement> PostAsync(string uri, object body)
     {
         var response = await host.Http.PostAsJsonAsync(uri, body);
         response.EnsureSuccessStatusCode();
@@ -72,9 +72,10 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     [Fact]
     public async Task Association_ConnectsTheProductToTheBroker()
     {
-        JsonElement result = await AssociateAsync(LICENSED_PRODUCT_ID);
+        JsonElement response = (await AssociateAsync(LICENSED_PRODUCT_ID)).GetProperty("responses")[0];
 
-        Assert.Equal(1, result.GetProperty("responses")[0].GetProperty("associationStatus").GetInt32());
+        // The update tests of the collection may have associated it first.
+        Assert.True(response.GetProperty("associationStatus").GetInt32() == 1 || response.GetProperty("errorMessage").GetString() == "The product is already associated");
         Assert.NotNull(host.Devices[0].Settings.ClientId);
     }
 
@@ -199,9 +200,9 @@ public class WorkerDeviceTests(WorkerHostFixture host)
         Assert.Equal("Product non licensed", stored.StatusDetails);
     }
 
-    private const string LICENSED_PRODUCT_ID = "001a2b3c4d01", UNLICENSED_PRODUCT_ID = "001a2b3c4d04";
+    internal const string LICENSED_PRODUCT_ID = "001a2b3c4d01", UNLICENSED_PRODUCT_ID = "001a2b3c4d04";
 
-    private static ApplicationContext Context
+    internal static ApplicationContext Context
     {
         get
         {
@@ -230,7 +231,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     /// <summary>
     /// The product counts as reachable from its first status after the licence (or after a restart).
     /// </summary>
-    private async Task<JsonElement> AssociateAndPingUntilReachableAsync()
+    internal async Task<JsonElement> AssociateAndPingUntilReachableAsync()
     {
         await AssociateAndLicenseAsync();
         JsonElement result = default;
@@ -252,7 +253,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     /// <summary>
     /// The update service takes stored updates on its next pass (every 10 s).
     /// </summary>
-    private async Task<Update> StoreUpdateAndWaitAsync<T>(T update, EUpdateStatus expectedStatus) where T : Update
+    internal async Task<Update> StoreUpdateAndWaitAsync<T>(T update, EUpdateStatus expectedStatus) where T : Update
     {
         new OperationalRepository(Context).Insert(update);
         Update stored = null;
@@ -355,6 +356,8 @@ public class WorkerDeviceTests(WorkerHostFixture host)
             new { ProductItemId = stationId, FromDateTime_Utc = DateTime.UtcNow.AddHours(-1), ToDateTime_Utc = DateTime.UtcNow.AddHours(1), StartIndex = 0, Count = 100 });
 
         Assert.Equal("00:1A:2B:3C:4D:20", records.GetProperty("data")[0].GetProperty("topAccessPoints")[0].GetProperty("bSsid").GetString());
+        // The collection lasts its duration (1 h): the worker's periodic check stops it at that end time.
+        Assert.True(new OperationalRepository(Context).GetById<Product>(LICENSED_PRODUCT_ID).RoamingCollectionEndDateTime_Utc > DateTime.UtcNow.AddMinutes(50));
     }
 
     [Fact]
@@ -400,7 +403,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     /// Asks the server (as its administrator, registered on the first call) until the data collected from the licensed
     /// product shows: its configuration is requested every 10 s, its statuses come every 10 s and are saved every 10 s.
     /// </summary>
-    private async Task<JsonElement> ReadUntilAsync(HttpMethod method, string uri, Func<JsonElement, bool> isShown, object body = null)
+    internal async Task<JsonElement> ReadUntilAsync(HttpMethod method, string uri, Func<JsonElement, bool> isShown, object body = null)
     {
         ServerHostFixture server = host.Server;
         if ((await server.Client.GetFromJsonAsync<JsonElement>("api/user/status")).GetProperty("userStatus").GetInt32() == (int)EUserStatus.Uninitiated)
