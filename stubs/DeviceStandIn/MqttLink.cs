@@ -21,7 +21,7 @@ using MQTTnet.Protocol;
 
 namespace DeviceStandIn
 {
-    public class MqttLink
+    public partial class MqttLink
     {
         private static readonly JsonSerializerOptions IgnoreNulls = new() { DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull };
         /// <summary>MqttData's status value converter only reads ("N/A" or a number), so the stand-in writes those members as plain numbers.</summary>
@@ -370,6 +370,8 @@ namespace DeviceStandIn
             var data = update.Data is JsonElement element ? element : default;
             switch (update.Type)
             {
+                case EUpdateType.FirmwareUpdate:
+                    return await UpdateFirmwareAsync(update.Id, data.Deserialize<FirmwareUpdateRequestData>());
                 case EUpdateType.SystemUpdate:
                     var system = data.Deserialize<SystemUpdateRequestData>();
                     S.Hostname = system.Hostname ?? S.Hostname;

@@ -69,6 +69,8 @@ namespace DeviceStandIn
         public string DeviceTypeName => $"{Model}_{FirmwareId}_{FirmwareVersion}_{FirmwareExtension}";
 
         public byte[] MacBytes => MACAddress.Split(':', '-').Select(b => Convert.ToByte(b, 16)).ToArray();
+        /// <summary>Hardware id a firmware image must fit (its hardware id mask applied to this gives its hardware id), e.g. 35 (0x23).</summary>
+        public int HardwareId { get; set; }
     }
 
     /// <summary>A radio: its settings, the channels it supports and the wireless interfaces (SSIDs) on it.</summary>

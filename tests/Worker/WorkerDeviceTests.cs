@@ -16,7 +16,7 @@ namespace Allanor.WaveManager.Tests.Worker;
 /// here, so the jobs a licence gates end in the worker's refusal.
 /// </summary>
 [Collection(nameof(WorkerHostCollection))]
-public class WorkerDeviceTests(WorkerHostFixture host)
+public partial class WorkerDeviceTests(WorkerHostFixture host)
 {
     private async Task<JsonElement> PostAsync(string uri, object body)
     {
