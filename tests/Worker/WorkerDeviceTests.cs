@@ -16,9 +16,9 @@ namespace Allanor.WaveManager.Tests.Worker;
 /// here, so the jobs a licence gates end in the worker's refusal.
 /// </summary>
 [Collection(nameof(WorkerHostCollection))]
-public class WorkerDeviceTests(WorkerHostFixture host)
+public partial class WorkerDeviceTests(WorkerHostFixture host)
 {
-    internal async Task<JsonElement> PostAsync(string uri, object body)
+    private async Task<JsonElement> PostAsync(string uri, object body)
     {
         var response = await host.Http.PostAsJsonAsync(uri, body);
         response.EnsureSuccessStatusCode();
@@ -74,7 +74,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     {
         JsonElement response = (await AssociateAsync(LICENSED_PRODUCT_ID)).GetProperty("responses")[0];
 
-        // The update tests of the collection may have associated it first.
+        // The other tests of the class may have associated it first.
         Assert.True(response.GetProperty("associationStatus").GetInt32() == 1 || response.GetProperty("errorMessage").GetString() == "The product is already associated");
         Assert.NotNull(host.Devices[0].Settings.ClientId);
     }
@@ -200,9 +200,9 @@ public class WorkerDeviceTests(WorkerHostFixture host)
         Assert.Equal("Product non licensed", stored.StatusDetails);
     }
 
-    internal const string LICENSED_PRODUCT_ID = "001a2b3c4d01", UNLICENSED_PRODUCT_ID = "001a2b3c4d04";
+    private const string LICENSED_PRODUCT_ID = "001a2b3c4d01", UNLICENSED_PRODUCT_ID = "001a2b3c4d04";
 
-    internal static ApplicationContext Context
+    private static ApplicationContext Context
     {
         get
         {
@@ -231,7 +231,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     /// <summary>
     /// The product counts as reachable from its first status after the licence (or after a restart).
     /// </summary>
-    internal async Task<JsonElement> AssociateAndPingUntilReachableAsync()
+    private async Task<JsonElement> AssociateAndPingUntilReachableAsync()
     {
         await AssociateAndLicenseAsync();
         JsonElement result = default;
@@ -253,7 +253,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     /// <summary>
     /// The update service takes stored updates on its next pass (every 10 s).
     /// </summary>
-    internal async Task<Update> StoreUpdateAndWaitAsync<T>(T update, EUpdateStatus expectedStatus) where T : Update
+    private async Task<Update> StoreUpdateAndWaitAsync<T>(T update, EUpdateStatus expectedStatus) where T : Update
     {
         new OperationalRepository(Context).Insert(update);
         Update stored = null;
@@ -403,7 +403,7 @@ public class WorkerDeviceTests(WorkerHostFixture host)
     /// Asks the server (as its administrator, registered on the first call) until the data collected from the licensed
     /// product shows: its configuration is requested every 10 s, its statuses come every 10 s and are saved every 10 s.
     /// </summary>
-    internal async Task<JsonElement> ReadUntilAsync(HttpMethod method, string uri, Func<JsonElement, bool> isShown, object body = null)
+    private async Task<JsonElement> ReadUntilAsync(HttpMethod method, string uri, Func<JsonElement, bool> isShown, object body = null)
     {
         ServerHostFixture server = host.Server;
         if ((await server.Client.GetFromJsonAsync<JsonElement>("api/user/status")).GetProperty("userStatus").GetInt32() == (int)EUserStatus.Uninitiated)

@@ -13,27 +13,23 @@ namespace Allanor.WaveManager.Tests.Worker;
 /// service and applied by the stand-in to the licensed product. Filtered updates select the product's items the worker
 /// collected, with the filters the client sends.
 /// </summary>
-[Collection(nameof(WorkerHostCollection))]
-public class WorkerUpdateTests(WorkerHostFixture host)
+public partial class WorkerDeviceTests
 {
-    private const string LICENSED_PRODUCT_ID = WorkerDeviceTests.LICENSED_PRODUCT_ID;
-    private readonly WorkerDeviceTests _devices = new(host);
-
     private DeviceStandIn.DeviceSettings LicensedDevice => host.Devices[0].Settings;
 
     private Task<Update> StoreLicensedUpdateAndWaitAsync<T>(T update, EUpdateType type) where T : Update
     {
         (update.UpdateType, update.ProductId, update.UserName) = (type, LICENSED_PRODUCT_ID, "test");
         update.PredictedDateTime_Utc = update.NextAttemptExecutionDateTime_Utc = DateTime.UtcNow;
-        return _devices.StoreUpdateAndWaitAsync(update, EUpdateStatus.Done);
+        return StoreUpdateAndWaitAsync(update, EUpdateStatus.Done);
     }
 
     /// <summary>The licensed product answers, and the worker has collected the items a filtered update selects.</summary>
     private async Task AssociateAndCollectAsync(string uri = null)
     {
-        await _devices.AssociateAndPingUntilReachableAsync();
+        await AssociateAndPingUntilReachableAsync();
         if (uri != null)
-            await _devices.ReadUntilAsync(HttpMethod.Post, uri, items => items.GetArrayLength() > 0, new { ProductId = LICENSED_PRODUCT_ID });
+            await ReadUntilAsync(HttpMethod.Post, uri, items => items.GetArrayLength() > 0, new { ProductId = LICENSED_PRODUCT_ID });
     }
 
     [Fact]
@@ -46,7 +42,7 @@ public class WorkerUpdateTests(WorkerHostFixture host)
             Filters = [new() { Key = EUpdateNetworkInterfaceFilterKey.Label, Value = "LAN", ConditionalOperator = EUpdateFilterConditionalOperator.Or }],
             FilterLogicalOperator = EUpdateFilterLogicalOperator.And, Data = new NetworkInterfaceUpdateData { Label = "LAN office", IPv4Gateway = "127.0.0.254" }
         }, EUpdateType.NetworkInterfaceUpdate);
-        JsonElement networks = await _devices.ReadUntilAsync(HttpMethod.Post, "api/networkInterface/filtered", n => n[0].GetProperty("label").GetString() == "LAN office", new { ProductId = LICENSED_PRODUCT_ID });
+        JsonElement networks = await ReadUntilAsync(HttpMethod.Post, "api/networkInterface/filtered", n => n[0].GetProperty("label").GetString() == "LAN office", new { ProductId = LICENSED_PRODUCT_ID });
 
         Assert.Equal(EUpdateStatus.Done, stored.Status);
         Assert.Equal("127.0.0.254", LicensedDevice.IPGateway);
@@ -100,8 +96,8 @@ public class WorkerUpdateTests(WorkerHostFixture host)
     public async Task ConfigurationTemplateUpdate_AppliesTheTemplateWithItsCustomization()
     {
         await AssociateAndCollectAsync();
-        JsonElement upload = await _devices.PostAsync("api/ActionService/UploadReferenceConfiguration", new { Type = EReferenceConfigurationType.ConfigurationTemplate, ProductId = LICENSED_PRODUCT_ID });
-        ReferenceConfiguration template = new OperationalRepository(WorkerDeviceTests.Context).GetById<ReferenceConfiguration>(int.Parse(upload.GetProperty("data").GetString()));
+        JsonElement upload = await PostAsync("api/ActionService/UploadReferenceConfiguration", new { Type = EReferenceConfigurationType.ConfigurationTemplate, ProductId = LICENSED_PRODUCT_ID });
+        ReferenceConfiguration template = new OperationalRepository(Context).GetById<ReferenceConfiguration>(int.Parse(upload.GetProperty("data").GetString()));
 
         Update stored = await StoreLicensedUpdateAndWaitAsync(new ConfigurationTemplateUpdate
         {
