@@ -81,6 +81,18 @@ public partial class WorkerDeviceTests
         Assert.Equal("office-key", LicensedDevice.WirelessElements[0].Interfaces[0].SecurityKey);
     }
 
+    /// <summary>The server marks an update made in Delayed Mode postponed; it is sent once its time has come.</summary>
+    [Fact]
+    public async Task DelayedUpdate_IsSentOnceItsTimeHasCome()
+    {
+        await AssociateAndCollectAsync();
+
+        Update stored = await StoreLicensedUpdateAndWaitAsync(new SystemUpdate { IsPostponed = true, Data = new SystemUpdateData { Hostname = "ap-delayed" } }, EUpdateType.SystemUpdate);
+
+        Assert.Equal(EUpdateStatus.Done, stored.Status);
+        Assert.Equal("ap-delayed", LicensedDevice.Hostname);
+    }
+
     [Fact]
     public async Task WebServerUpdate_IsApplied()
     {

@@ -280,7 +280,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 DateTime now_Utc = DateTime.UtcNow;
                 HashSet<int> sentUpdateIds = _updateRequestId2SentUpdateRequests.Values.SelectMany(r => r.Updates).Select(u => u.Id).ToHashSet();
                 List<Update> pendingUpdates = GetPendingRunnableUpdates()
-                    .Where(u => !u.IsPostponed && u.NextAttemptExecutionDateTime_Utc <= now_Utc && !sentUpdateIds.Contains(u.Id))
+                    .Where(u => u.NextAttemptExecutionDateTime_Utc <= now_Utc && !sentUpdateIds.Contains(u.Id))
                     .ToList();
 
                 List<Update> changedUpdates = [];
