@@ -314,7 +314,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
 
                     if (updateRequests.Any())
                     {
-                        changedUpdates.AddRange(SendUpdateRequests(productUpdates.Key, updateRequests));
+                        SendUpdateRequests(productUpdates.Key, updateRequests);
                     }
                 }
                 _updateBL.UpdateUpdateStatuses(changedUpdates);
@@ -330,7 +330,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
             }
         }
 
-        private List<Update> SendUpdateRequests(string productId, List<(Update, UpdateRequest)> updateRequests)
+        private void SendUpdateRequests(string productId, List<(Update, UpdateRequest)> updateRequests)
         {
             MultipleUpdateRequest multipleUpdateRequest = new()
             {
@@ -346,6 +346,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 update.ExecutionDateTime_Utc = now_Utc;
                 update.AttemptsNumber++;
             });
+            // Stored before publishing, so it does not overwrite the status a fast reply stores.
+            _updateBL.UpdateUpdateStatuses(sentUpdates);
 
             // The awaiter is added before publishing, so a fast reply finds it.
             _updateRequestId2SentUpdateRequests[multipleUpdateRequest.Id] = new SentUpdateRequest()
@@ -359,7 +361,6 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull
             }));
             _logger.LogInformation($"UpdateService : update request {multipleUpdateRequest.Id} sent to product {productId} ({string.Join(", ", sentUpdates.Select(u => u.UpdateType.GetDescription()))})");
-            return sentUpdates;
         }
 
         /// <summary>
