@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Configuration;
+using System.Data.Common;
 using System.Net.NetworkInformation;
 using System.ServiceProcess;
 using System.Collections.Generic;
@@ -149,13 +150,26 @@ public class frmCtrl : Form
 		try
 		{
 			service.Start();
-			// WaitForStatus has no timeout, so the UI blocks until the service reports Running.
-			service.WaitForStatus(ServiceControllerStatus.Running);
+			// The UI blocks until the service reports Running, or gives up once it falls back to
+			// Stopped.
+			while (true)
+			{
+				try
+				{
+					service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(timer1.Interval));
+					break;
+				}
+				catch (System.ServiceProcess.TimeoutException) when (service.Status != ServiceControllerStatus.Stopped)
+				{
+				}
+			}
 			// Only a successful start arms the auto-restart in timer1_Tick.
 			IsManuallyStopped = false;
 		}
 		catch (Exception ex)
 		{
+			// A failed start disarms the auto-restart, so ticks do not retry while the message is shown.
+			IsManuallyStopped = true;
 			MessageBox.Show("Could not start the WaveManagerV3 service. Exception: " + ex.Message);
 		}
 	}
@@ -175,7 +189,7 @@ public class frmCtrl : Form
 		try
 		{
 			service.Stop();
-			// No timeout here either; the UI blocks until the service reports Stopped.
+			// No timeout here; the UI blocks until the service reports Stopped.
 			service.WaitForStatus(ServiceControllerStatus.Stopped);
 		}
 		catch (Exception ex)
@@ -215,6 +229,7 @@ public class frmCtrl : Form
 			{
 				e.Cancel = true;
 				Nfi.Visible = true;
+				timer1.Enabled = true;
 			}
 		}
 
@@ -473,8 +488,8 @@ public class frmCtrl : Form
 				configuredDatabaseServerGroupBox.Enabled = true;
 				newDatabaseServerGroupBox.Enabled = true;
 				// Auto-restart: once this tool has started the service, any Stopped state seen
-				// here starts it again unless the Stop button was used. The restart blocks the UI
-				// until the service reports Running.
+				// here starts it again unless the Stop button was used or a start failed. The
+				// restart blocks the UI until the service reports Running or falls back to Stopped.
 				if (!IsManuallyStopped)
 					StartWaveManagerService();
 				break;
@@ -752,8 +767,8 @@ public class frmCtrl : Form
 			engine = "PostgreSql";
 			osRelatedConnectionSettings = "Host=" + databaseSettingsHostInput.Text +
 											";Port=" + databaseSettingsPortInput.Text +
-											";Username=" + databaseSettingsUsernameInput.Text +
-											";Password=" + databaseSettingsPasswordInput.Text;
+											";" + ConnectionStringPair("Username", databaseSettingsUsernameInput.Text) +
+											";" + ConnectionStringPair("Password", databaseSettingsPasswordInput.Text);
 			globalConnectionSettings = "Database=" + databaseSettingsDatabaseNameInput.Text +
 											";Timeout=30;Command Timeout=30;";
 
@@ -762,8 +777,8 @@ public class frmCtrl : Form
 		{
 			engine = "MsSql";
 			osRelatedConnectionSettings = "Data Source=" + databaseSettingsHostInput.Text + "," + databaseSettingsPortInput.Text +
-											";User ID=" + databaseSettingsUsernameInput.Text +
-											";Password=" + databaseSettingsPasswordInput.Text;
+											";" + ConnectionStringPair("User ID", databaseSettingsUsernameInput.Text) +
+											";" + ConnectionStringPair("Password", databaseSettingsPasswordInput.Text);
 			globalConnectionSettings = "Initial Catalog=" + databaseSettingsDatabaseNameInput.Text +
 											";Connect Timeout=30;Command Timeout=30;Encrypt=False;TrustServerCertificate=False;" +
 											"ApplicationIntent=ReadWrite;MultiSubnetFailover=False;";
@@ -781,6 +796,13 @@ public class frmCtrl : Form
 		root["ConnectionStrings"] = newCnSettings;
 
 		File.WriteAllText(DatabaseConfigFilePath, root.ToString());
+	}
+
+	private static string ConnectionStringPair(string key, string value)
+	{
+		var builder = new StringBuilder();
+		DbConnectionStringBuilder.AppendKeyValuePair(builder, key, value);
+		return builder.ToString();
 	}
 
 	/// <summary>
@@ -815,7 +837,14 @@ public class frmCtrl : Form
 
 		var process = new Process { StartInfo = startInfo };
 
-		process.Start();
+		try
+		{
+			process.Start();
+		}
+		catch (Exception)
+		{
+			return false;
+		}
 		process.WaitForExit();
 
 		return process.ExitCode == 0;

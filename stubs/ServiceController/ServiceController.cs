@@ -69,6 +69,17 @@ namespace System.ServiceProcess
 				Thread.Sleep(250);
 		}
 
+		public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+		{
+			DateTime end = DateTime.UtcNow + timeout;
+			while (Status != desiredStatus)
+			{
+				if (DateTime.UtcNow >= end)
+					throw new TimeoutException("Time out has expired and the operation has not been completed.");
+				Thread.Sleep(250);
+			}
+		}
+
 		/// <summary>The id of the service's live process, or 0 when it is not running.</summary>
 		private int RunningPid()
 		{
@@ -79,6 +90,13 @@ namespace System.ServiceProcess
 			if (!File.Exists(stat) || File.ReadAllText(stat).Split(')')[1].Trim().StartsWith("Z"))
 				return 0;
 			return pid;
+		}
+	}
+
+	public class TimeoutException : SystemException
+	{
+		public TimeoutException(string message) : base(message)
+		{
 		}
 	}
 
