@@ -51,10 +51,16 @@ namespace Allanor.WaveManager.WorkerService.Services.DatabaseServices
             {
                 // pause service 
                 _operationalSchedulerService.Stop();
-                // reset the database
-                ResetDatabaseTables(request);
-                // resume service
-                _operationalSchedulerService.Start();
+                try
+                {
+                    // reset the database
+                    ResetDatabaseTables(request);
+                }
+                finally
+                {
+                    // resume service
+                    _operationalSchedulerService.Start();
+                }
                 // fire interservice event for DB reset
                 var signal = new DatabaseResetInterServiceSignal()
                 {
