@@ -104,7 +104,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
             // Clearing the handlers means no further action replies are routed after Stop. Callers
             // still waiting then complete only through their timeout.
             _mqqtMessageTopicPrefix2MessageHandlers.Clear();
-            _multipleActionId2MultipleActionResultTasks.Clear();
+            lock (_multipleActionId2MultipleActionResultTasks)
+            {
+                _multipleActionId2MultipleActionResultTasks.Clear();
+            }
         }
 
         #endregion
@@ -128,9 +131,12 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
                 int multipleActionResponseId = Convert.ToInt32(multipleActionResponse.Id);
                 // Replies with no pending awaiter are dropped silently. This covers timed-out
                 // requests and Ids this instance never sent.
-                if (_multipleActionId2MultipleActionResultTasks.TryGetValue(multipleActionResponseId, out TaskCompletionSource<MultipleActionResponse> actionResultTask))
+                lock (_multipleActionId2MultipleActionResultTasks)
                 {
-                    actionResultTask.SetResult(multipleActionResponse);
+                    if (_multipleActionId2MultipleActionResultTasks.TryGetValue(multipleActionResponseId, out TaskCompletionSource<MultipleActionResponse> actionResultTask))
+                    {
+                        actionResultTask.SetResult(multipleActionResponse);
+                    }
                 }
             }
             else
@@ -171,7 +177,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
                     };
 
                     // add the command result awaiter
-                    _multipleActionId2MultipleActionResultTasks[multipleActionRequest.Id] = commandResultTask;
+                    lock (_multipleActionId2MultipleActionResultTasks)
+                    {
+                        _multipleActionId2MultipleActionResultTasks[multipleActionRequest.Id] = commandResultTask;
+                    }
 
                     // send the command
                     _mqttClientService.Publish($"command/action/{_clientManagerInterface.GetClientId()}/{storedProductId}/request", JsonSerializer.Serialize(multipleActionRequest, new JsonSerializerOptions()
@@ -194,7 +203,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.ActionS
                     Task<MultipleActionResponse> firstTask = await Task.WhenAny(commandResultTask.Task, delayTask);
                     // The awaiter is removed whichever task wins. A reply that arrives after the
                     // timeout then finds no entry and is ignored by the message handler.
-                    _multipleActionId2MultipleActionResultTasks.Remove(actionRequest.Id);
+                    lock (_multipleActionId2MultipleActionResultTasks)
+                    {
+                        _multipleActionId2MultipleActionResultTasks.Remove(actionRequest.Id);
+                    }
 
                     // A reply with an empty ActionResults makes First throw. The catch below turns
                     // that into an ERROR response.
