@@ -167,7 +167,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.AlarmSe
                 // A reload drops every pending notification, including delayed ones still waiting.
                 // Those only come back when the matching state change is reported again, and their
                 // delay then starts over.
-                _potentialNotifications.Clear();
+                lock (PotentialNotificationLockObject)
+                {
+                    _potentialNotifications.Clear();
+                }
                 _productId2AlarmSettings.Clear();
 
                 using var scope = _rootServiceProvider.CreateScope();
