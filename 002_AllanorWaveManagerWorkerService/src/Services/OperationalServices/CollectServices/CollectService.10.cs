@@ -278,10 +278,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     using (var scope = _rootServiceProvider.CreateScope())
                     {
                         LogBL logBL = scope.ServiceProvider.GetService<LogBL>();
-                        // The returned task is not awaited, so the scope can be disposed while the
-                        // write is still running. Errors raised after this point are not caught by
-                        // the surrounding try.
-                        logBL.AddMultipleLogsAsync<LOG_MODEL>(logs);
+                        // The write is waited on before the scope is disposed, so errors are caught
+                        // by the surrounding try.
+                        logBL.AddMultipleLogsAsync<LOG_MODEL>(logs).GetAwaiter().GetResult();
                     }
                 }
             }
