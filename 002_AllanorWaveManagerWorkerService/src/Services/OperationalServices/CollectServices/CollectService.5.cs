@@ -184,7 +184,7 @@ public partial class CollectService
                         }
 
                         //New Bssids
-                        List<string> receivedRoamingBssids = roamingStatus.TopParsedAccessPoints.Where(rAc => knownRoamingBSsids.All(kRb => kRb != rAc.BSsid)).Select(rAc => rAc.BSsid).ToList();
+                        List<string> receivedRoamingBssids = roamingStatus.TopParsedAccessPoints.Where(rAc => !nonReceivedKnownRoamingBSsids.Contains(rAc.BSsid) && knownRoamingBSsids.All(kRb => kRb != rAc.BSsid)).Select(rAc => rAc.BSsid).ToList();
                         knownRoamingBSsids.AddRange(receivedRoamingBssids);
                     }
                     else
@@ -246,10 +246,10 @@ public partial class CollectService
                             }
                         }
                     }
-                    if(newAssociatedClients.Any())
-                    {
-                        AddStoredAssociatedClients(newAssociatedClients);
-                    }
+                }
+                if(newAssociatedClients.Any())
+                {
+                    AddStoredAssociatedClients(newAssociatedClients);
                 }
             }
             catch (Exception e)
