@@ -463,9 +463,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
         {        
             // Deletion runs in a fixed order: flag the product, disassociate it from the broker,
             // prepare dependent services, delete the stored product, clean internal caches, then
-            // start the bulk data cleanup. Only a broker disassociation that reports failure rolls
-            // the flag back. Any exception raised after that step returns IsUpdated false, but the
-            // work already done is not undone.
+            // start the bulk data cleanup. A broker disassociation that reports failure, or any
+            // exception before the stored product is deleted, rolls the flag back. Any exception raised
+            // after that step returns IsUpdated false, but the other work already done is not undone.
+            Product? flaggedProduct = null;
             try
             {
                 Product? storedProduct = null;
@@ -481,6 +482,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                     // broker call. Observers then see the product as being deleted while
                     // disassociation is pending.
                     UpdateProductDeletionFlag(storedProduct, true);
+                    flaggedProduct = storedProduct;
 
                     // ==========================================================================================
                     // Mqtt disassociation
@@ -524,6 +526,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
                         var productBL = scope.ServiceProvider.GetService<ProductBL>();
                         productBL.DeleteProduct(storedProduct);
                     }
+                    // A deleted product keeps its flag, so a later failure queues no status for it.
+                    flaggedProduct = null;
                     // ==========================================================================================
 
                     // ==========================================================================================
@@ -554,6 +558,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             catch (Exception exception)
             {
                 _logger.LogError($"CollectService : Cannot remove cache product, error: {exception.Message}");
+                if (flaggedProduct != null)
+                {
+                    UpdateProductDeletionFlag(flaggedProduct, false);
+                }
                 return new UpdateOperationInterServiceResponse
                 {
                     ItemId = productId,
