@@ -182,6 +182,10 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             DisposeTimers();
             _mqqtMessageTopicPrefix2MessageHandlers.Clear();
 
+            // Queued statuses and records are saved before the caches are cleared.
+            SavePendingStatuses();
+            SavePendingRecords();
+
             _productId2Products.Clear();
             _formattedId2Elements.Clear();
             _formattedId2WirelessInterfaces.Clear();
@@ -189,17 +193,17 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Collect
             _formattedId2KnownRoamingBSsids.Clear();
             _macAddress2AssociatedClients.Clear();
 
-            _productId2PendingProductStatuses.Clear();
-            _formattedId2PendingElementStatuses.Clear();
-            _formattedId2PendingWirelessInterfaceStatuses.Clear();
-            _formattedId2PendingNetworkInterfaceStatuses.Clear();
-            _macAddress2Pending2AssociatedClientStatuses.Clear();
+            lock (_productStatusLock) _productId2PendingProductStatuses.Clear();
+            lock (_elementStatusLock) _formattedId2PendingElementStatuses.Clear();
+            lock (_wirelessInterfaceStatusLock) _formattedId2PendingWirelessInterfaceStatuses.Clear();
+            lock (_networkInterfaceStatusLock) _formattedId2PendingNetworkInterfaceStatuses.Clear();
+            lock (_associatedClientStatusLock) _macAddress2Pending2AssociatedClientStatuses.Clear();
 
-            _pendingWirelessInterfaceRecords.Clear();
-            _pendingGnssRecords.Clear();
-            _pendingCellularElementRecords.Clear();
-            _pendingRoamingRecords.Clear();
-            _pendingBandwidthRecords.Clear();
+            lock (_wirelessInterfaceRecordLock) _pendingWirelessInterfaceRecords.Clear();
+            lock (_gnssRecordLock) _pendingGnssRecords.Clear();
+            lock (_cellularElementRecordLock) _pendingCellularElementRecords.Clear();
+            lock (_roamingRecordLock) _pendingRoamingRecords.Clear();
+            lock (_bandwidthRecordLock) _pendingBandwidthRecords.Clear();
         }
         #endregion
 
