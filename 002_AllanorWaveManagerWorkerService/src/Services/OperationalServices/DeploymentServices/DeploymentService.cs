@@ -427,7 +427,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
 
                 if (!success)
                 {
-                    _logger.LogError("Failed to persist deployment entities.");
+                    _logger.LogError("Failed to persist deployment entities — reloading cache from DB.");
+                    MergeDeploymentsFromDB();
                     return;
                 }
 
