@@ -334,9 +334,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
             try
             {
 
-                // This source is never cancelled, so the v1/v2c set can wait for as long as the
-                // library's own behaviour allows.
-                var cancellationTokenSource = new CancellationTokenSource();
+                // This source is cancelled after Timeout_ms, which bounds the whole set exchange.
+                var cancellationTokenSource = new CancellationTokenSource(snmpRequestSetting.Timeout_ms);
                 CancellationToken cancellationToken = cancellationTokenSource.Token;
 
                 Console.WriteLine($"Sending SNMP SET request to {receiver} with variables:");
@@ -382,8 +381,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
                         Messenger.MaxMessageSize,
                         report);
 
-                    // make request
-                    var reply = await request.GetResponseAsync(receiver);
+                    // make request; the timeout restarts here so the discovery step does not use up the SET's time
+                    cancellationTokenSource.CancelAfter(snmpRequestSetting.Timeout_ms);
+                    var reply = await request.GetResponseAsync(receiver, cancellationToken);
 
                     // deal with reports
                     if (reply is ReportMessage message)
@@ -418,7 +418,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
                             reply);
 
                         // get response to a second request message
-                        reply = await request.GetResponseAsync(receiver);
+                        cancellationTokenSource.CancelAfter(snmpRequestSetting.Timeout_ms);
+                        reply = await request.GetResponseAsync(receiver, cancellationToken);
                     }
                     else if (reply.Pdu().ErrorStatus.ToInt32() != 0)
                     {
