@@ -45,11 +45,10 @@ namespace Allanor.WaveManager.Server.Controllers
         [Authorize(Policy = "IsEditor")]
         public CreateOperationResponseDTO CreateDashboardSetting(DashboardSettingDTO dashboardSettingDTO)
         {
-            // New dashboards are appended at position count+1. For example, 3 existing settings
-            // give OrderNumber 4. Any value sent by the client is discarded. After deletions the
-            // count can repeat an existing order number, and two concurrent creates can receive
-            // the same one.
-            dashboardSettingDTO.OrderNumber = _dashboardSettingBL.GetAllSettingDTOs().Count() + 1;
+            // New dashboards are appended after the highest existing order number. For example,
+            // existing order numbers 1, 2 and 5 give OrderNumber 6. Any value sent by the client
+            // is discarded. Two concurrent creates can receive the same one.
+            dashboardSettingDTO.OrderNumber = _dashboardSettingBL.GetAllSettingDTOs().Select(ds => ds.OrderNumber).DefaultIfEmpty(0).Max() + 1;
             return _dashboardSettingBL.CreateSetting(dashboardSettingDTO);
         }
 
