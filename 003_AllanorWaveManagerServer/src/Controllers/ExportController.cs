@@ -30,19 +30,19 @@ namespace Allanor.WaveManager.Server.Controllers
                 {
                     case EExportFormat.Html:
                         {
-                            // GetBuffer returns the whole internal buffer, which can be longer
-                            // than the written Length, so the download may carry trailing bytes
+                            // ToArray copies only the written Length, not the whole internal
+                            // buffer, so the download carries no trailing bytes
                             // past the content.
-                            return File(memoryStream.GetBuffer(), "text/html");
+                            return File(memoryStream.ToArray(), "text/html");
                         }
                     case EExportFormat.Csv:
                         {
-                            return File( memoryStream.GetBuffer(), "text/csv");
+                            return File( memoryStream.ToArray(), "text/csv");
                         }
                     case EExportFormat.Excel:
                         {
                             // Spreadsheet MIME type for the Office Open XML (.xlsx) format.
-                            return File(memoryStream.GetBuffer(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+                            return File(memoryStream.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
                         }
                     case EExportFormat.Odt:
                         {
