@@ -25,9 +25,12 @@ namespace Allanor.WaveManager.Server.Services.AuthenticationServices
 
         public Task<List<JwtData>> Where(Predicate<JwtData> predicateFunction)
         {
-            // This read takes no lock, unlike the other members.
-            var res = _currentRefreshTokens.Where(x => predicateFunction(x)).ToList();
-            return Task.FromResult(res);
+            // This read takes the same lock as the other members.
+            lock (RefreshTokenHandlerLocker)
+            {
+                var res = _currentRefreshTokens.Where(x => predicateFunction(x)).ToList();
+                return Task.FromResult(res);
+            }
         }
 
         public Task Add(JwtData refreshToken)
