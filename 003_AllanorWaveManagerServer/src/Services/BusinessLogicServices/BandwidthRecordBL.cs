@@ -761,13 +761,17 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         /// </summary>
         private async Task<IEnumerable<BandwidthRecord>> GetFilteredMultipleBandwidthRecordsAsync(FilteredMultipleProductItemRecordRequestDTO filteredMultipleRequestDTO)
         {
-            // Min over nullable DateTime ignores null values. It gives null only when no request
-            // has a From, or when the list is empty. For example, From values {null, 10:00, 08:00}
-            // give 08:00.
-            var minDateTimeFrom = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Min(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc);
-            // Max over nullable DateTime likewise ignores nulls. For example, To values {12:00,
-            // null, 14:00} give 14:00, and all-null gives no upper bound.
-            var maxDateTimeTo = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Max(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc);
+            // Any request without a From leaves the combined window open at the start; otherwise
+            // the earliest From is used. For example, From values {null, 10:00, 08:00} give no
+            // lower bound.
+            var minDateTimeFrom = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Any(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc is null)
+                ? null
+                : filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Min(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc);
+            // Likewise any request without a To leaves no upper bound. For example, To values
+            // {12:00, null, 14:00} give no upper bound, and {12:00, 14:00} give 14:00.
+            var maxDateTimeTo = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Any(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc is null)
+                ? null
+                : filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Max(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc);
 
             // Ids and types are collected separately, so the query matches any id with any type.
             // Ids {5, 7} with types {interface, element} also fetch (5, element) and (7,
