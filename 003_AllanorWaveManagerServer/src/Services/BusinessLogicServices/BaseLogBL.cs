@@ -41,9 +41,8 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         }
 
         /// <summary>
-        /// Runs the database query first and then the archive query, one after the other. Only the
-        /// stored logs are mapped and returned, so records found in archives never reach the
-        /// caller.
+        /// Runs the database query first and then the archive query, one after the other. The
+        /// stored logs followed by the archived logs are mapped and returned to the caller.
         /// </summary>
         public async Task<IEnumerable<DTO>> GetFilteredLogDTOsAsync(FilteredLogRequestDTO filterRequestDTO)
         {
@@ -51,7 +50,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
             IEnumerable<MODEL> filteredArchivedLogs = await GetFilteredArchivedLogsAsync(filterRequestDTO);
             // Mapping is deferred: each record is mapped to a DTO only when the caller enumerates
             // the result, and again on every further enumeration.
-            return filteredStoredLogs.Select(l => _mapper.Map<DTO>(l));
+            return filteredStoredLogs.Concat(filteredArchivedLogs).Select(l => _mapper.Map<DTO>(l));
         }
 
         /// <summary>
