@@ -87,9 +87,16 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                     // at the archive root is taken; if several entries match, the last one wins.
                     var catalogEntry = archive.Entries.LastOrDefault(e =>
                         string.Equals(e.FullName, "Catalogs.json", StringComparison.OrdinalIgnoreCase));
-                    // If no entry matches, nothing is extracted and the read below uses whatever
-                    // Catalogs.json is already in the base directory, or throws if there is none.
-                    catalogEntry?.ExtractToFile(filePath, overwrite: true);
+                    // If no entry matches, any Catalogs.json already in the base directory is
+                    // removed, so the read below throws and the update is reported as failed.
+                    if (catalogEntry != null)
+                    {
+                        catalogEntry.ExtractToFile(filePath, overwrite: true);
+                    }
+                    else
+                    {
+                        File.Delete(filePath);
+                    }
                 }
                 // The zip is deleted only after the archive is disposed, because an open archive
                 // keeps the file in use.
