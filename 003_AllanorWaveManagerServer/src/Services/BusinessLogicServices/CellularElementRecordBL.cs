@@ -546,7 +546,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
                     ProductItemId = filteredRecordSerie.CellularElementId,
                     ProductItemType = EProductItemType.CellularElement,
                     ChartColor = filteredRecordSerie.ChartColor,
-                    Datas = filteredRecordSerie.Datas.Where(cer => cer.DataCount.HasValue).OrderBy(cer => cer.ProductionDateTime_Utc).Select(cer => new ProductItemRecordDTO()
+                    Datas = filteredRecordSerie.Datas.OrderBy(cer => cer.ProductionDateTime_Utc).Select(cer => new ProductItemRecordDTO()
                     {
                         DateTime_Utc = cer.ProductionDateTime_Utc,
                         Value = (int)cer.CurrentSim,
@@ -606,10 +606,14 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         // Méthode du filtrage des CellularElementsRecords avec Filtre DateTime --> Les données stockées et celles archivées Mais avec FilteredMultiple 
         private async Task<IEnumerable<CellularElementRecord>> GetFilteredMultipleCellularElementRecordsAsync(FilteredMultipleProductItemRecordRequestDTO filteredMultipleRequestDTO)
         {
-            // Min and Max over nullable dates skip nulls, and on an empty request list they return
-            // null instead of throwing. A null bound then leaves that side of the window open.
-            var minDateTimeFrom = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Min(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc);
-            var maxDateTimeTo = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Max(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc);
+            // A request without a bound leaves that side of the combined window open; otherwise
+            // Min and Max give the widest bounds, and on an empty request list they return null.
+            var minDateTimeFrom = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Any(filteredProductItemRecordRequest => !filteredProductItemRecordRequest.FromDateTime_Utc.HasValue)
+                ? null
+                : filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Min(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc);
+            var maxDateTimeTo = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Any(filteredProductItemRecordRequest => !filteredProductItemRecordRequest.ToDateTime_Utc.HasValue)
+                ? null
+                : filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Max(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc);
             var allProductItemIds = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Select(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ProductItemId);
 
             // One query covers every requested element over the widest combined window. With
