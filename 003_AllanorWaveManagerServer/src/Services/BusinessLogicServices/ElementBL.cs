@@ -108,7 +108,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         public BandwidthItemStatusDTO GetBandwidthItemStatusDTO(int id)
         {
             var element = _repository.GetById<Element>(id);
-            return GetMappedBandwidthItemStatusDTO(element);
+            return element == null ? null : GetMappedBandwidthItemStatusDTO(element);
         }
 
         /// <summary>
@@ -157,10 +157,10 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         /// <returns>The <see cref="CellularElementStatusDTO"/>.</returns>
         public CellularElementStatusDTO GetCellularElementStatusDTO(int id)
         {
-            // The single-item lookups pass the repository result straight to the mapper helper, so
-            // an unknown id reaches a member access on the returned value.
+            // The single-item lookups return null for an unknown id instead of passing the
+            // repository result to the mapper helper.
             var cellularElement = _repository.GetById<CellularElement>(id);
-            return GetMappedCellularElementStatusDTO(cellularElement);
+            return cellularElement == null ? null : GetMappedCellularElementStatusDTO(cellularElement);
         }
 
         /// <summary>
