@@ -51,7 +51,7 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             // The hash set collapses duplicate ids, so each firmware is returned at most once.
             var ids = request.GetValidIntIds().ToHashSet();
-            return _repository.Where<FirmwareDTO>(f => ids.Contains(f.Id)).Select(f => _mapper.Map<FirmwareDTO>(f));
+            return _repository.Where<Firmware>(f => ids.Contains(f.Id)).Select(f => _mapper.Map<FirmwareDTO>(f));
         }
         
         public async Task<FileExportResponseDTO> ExportFirmwareFileAsync(int id)
