@@ -116,10 +116,13 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         {
             // We include the group firmware and the reference configuration template to have
             // the informations directly inside the group DTO.
-            Group group = _repository.IncludeGetById<Group>(
+            Group? group = _repository.IncludeGetById<Group>(
                     id, 
                     q => q.Include(g => g.Firmware!),
                     q => q.Include(g => g.ReferenceConfigurationTemplate!));
+
+            if (group == null)
+                return null!;
 
             return GetMappedGroupDTO(group);
         }
