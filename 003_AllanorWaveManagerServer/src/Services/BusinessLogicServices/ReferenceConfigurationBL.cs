@@ -164,14 +164,14 @@ public class ReferenceConfigurationBL : BaseWmServerBL
 
         byte[] fileContent = ReferenceConfigurationTools.CreateAndGetCompressedReferenceConfigurationTemplateArchive(archive);
         // A single timestamp is used for both the object key and the expiry. The key has
-        // one-second precision, so two exports of the same product within one second produce the
-        // same key.
+        // one-second precision, so the template id keeps exports of different templates made
+        // within one second apart.
         DateTime now = DateTime.UtcNow;
         TemporaryFile temporaryFile = new()
         {
             Type = ETemporaryFileType.ReferenceConfigurationTemplate,
             ObjectKey =
-                $"{_applicationContext.AssociatedClientId}/tmp-files/ReferenceConfigurationTemplate_{referenceConfigurationTemplate.ProductId}_{now:yyyyMMddHHmmss}.zip",
+                $"{_applicationContext.AssociatedClientId}/tmp-files/ReferenceConfigurationTemplate_{referenceConfigurationTemplate.ProductId}_{id}_{now:yyyyMMddHHmmss}.zip",
             CreationDateTime_Utc = now,
             ExpirationDateTime_Utc =
                 now.AddMinutes(ReferenceConfigurationTools.REFERENCE_CONFIGURATION_TEMPLATE_TMP_FILE_EXPIRATION_M)
