@@ -348,8 +348,8 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         /// </summary>
         private async Task<IEnumerable<WirelessInterfaceRecord>> GetFilteredMultipleWirelessInterfaceRecordsAsync(FilteredMultipleProductItemRecordRequestDTO filteredMultipleRequestDTO)
         {
-            DateTime? minDateTimeFrom = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Min(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc);
-            DateTime? maxDateTimeTo = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Max(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc);
+            DateTime? minDateTimeFrom = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Any(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc == null) ? null : filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Min(filteredProductItemRecordRequest => filteredProductItemRecordRequest.FromDateTime_Utc);
+            DateTime? maxDateTimeTo = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Any(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc == null) ? null : filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Max(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ToDateTime_Utc);
             var allProductItemIds = filteredMultipleRequestDTO.FilteredProductItemRecordRequests.Select(filteredProductItemRecordRequest => filteredProductItemRecordRequest.ProductItemId);
             var filteredStoredWirelessInterfaceRecords = await _repository.WhereAsync<WirelessInterfaceRecord>(wir =>
                                                                                             allProductItemIds.Contains(wir.WirelessInterfaceId)
@@ -376,6 +376,10 @@ namespace Allanor.WaveManager.Server.Services.BusinessLogicServices
         /// </summary>
         private string GetWirelessInterfaceRecordBSsidChartColor(string wirelessInterfaceRecordBSsid)
         {
+            if (wirelessInterfaceRecordBSsid == null)
+            {
+                return string.Empty;
+            }
             if(!_bssid2BssidChartColors.ContainsKey(wirelessInterfaceRecordBSsid))
             {
                 // The key is stored before the lookup. A BSSID with no matching access point is
