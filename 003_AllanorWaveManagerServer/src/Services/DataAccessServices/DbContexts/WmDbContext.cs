@@ -208,6 +208,7 @@ namespace Allanor.WaveManager.Server.Services.DataAccessServices.DbContexts
                                 // Errors are only logged, so callers cannot tell that the import
                                 // failed.
                                 transaction.Rollback();
+                                ChangeTracker.Clear();
                                 Console.WriteLine("Error during inserting json data for the " + typeof(T).Name + " entity, error : " + (e.InnerException?.Message ?? e.Message));
                             }
                             finally
