@@ -273,7 +273,7 @@ public class ExportService
         }
         else
         {
-            bodyStringBuilder.Append(string.Format("<td>{0}</td>", WebUtility.HtmlEncode(string.Format("{0:" + dfa.DataFormatString + "}", value))));
+            bodyStringBuilder.Append(string.Format("<td>{0}</td>", WebUtility.HtmlEncode(string.Format(dfa.DataFormatString, value))));
         }
     }
 
@@ -303,7 +303,7 @@ public class ExportService
         }
         else
         {
-            bodyStringBuilder.Append(string.Format("{0:" + dfa.DataFormatString + "};", value));
+            bodyStringBuilder.Append(string.Format(dfa.DataFormatString, value) + ";");
         }
     }
 
@@ -333,13 +333,13 @@ public class ExportService
         workSheet.Worksheet = worksheet;
 
         workbookPart.Workbook.Save();
+        document.Dispose();
 
         ms.Position = 0;
     }
     /// <summary>
-    /// Row 1 holds the header and data starts at row 2. The index is local to each recursion level,
-    /// so rows written inside a group do not move the caller's index forward, and cell references
-    /// can repeat across groups.
+    /// Row 1 holds the header and data starts at row 2. The index follows the rows already in the
+    /// sheet, so cell references stay distinct across groups.
     /// </summary>
     void CreateExcelDataRecursive(System.Collections.IEnumerable items, SheetData sheetdata, bool hasThead = false, Queue<string> header = null)
     {
@@ -354,6 +354,7 @@ public class ExportService
             {
                 header.Enqueue(g.Key);
                 CreateExcelDataRecursive(g, sheetdata, hasThead, header);
+                hasThead = hasThead || sheetdata.ChildElements.Count > 0;
                 index++;
                 continue;
             }
@@ -363,6 +364,7 @@ public class ExportService
                 sheetdata.Append(CreateHeaderExcel(props));
                 hasThead = true;
             }
+            index = sheetdata.ChildElements.Count + 1;
             while (header.Count > 0)
             {
                 var r = new Row();
@@ -396,7 +398,7 @@ public class ExportService
                 }
                 else
                 {
-                    row.Append(CreateCell(String.Format("{0:" + dfa.DataFormatString + "};", value), 1, (column + index.ToString())));
+                    row.Append(CreateCell(String.Format(dfa.DataFormatString, value) + ";", 1, (column + index.ToString())));
                 }
                 column++;
             }
