@@ -52,6 +52,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Syslog
         {
             await Task.Run(() =>
             {
+                UdpClient? ownClient = null;
                 try
                 {
                     // Prevents a second socket on the same port if StartListening is called while
@@ -61,7 +62,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Syslog
                         // Set before binding so that an error raised right after a stop can be
                         // told apart from a real failure.
                         IsListeningStarted = true;
-                        _udpClient = new UdpClient(_listeningPort);
+                        _udpClient = ownClient = new UdpClient(_listeningPort);
                         IPEndPoint iPEndPoint = new IPEndPoint(IPAddress.Any, _listeningPort);
 
                         _logger.LogDebug("Start listening syslog messages");
@@ -113,6 +114,16 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Syslog
                 catch (Exception ex)
                 {
                     _logger.LogError($"Exception during listening the syslog messages, error: {ex.Message} type {ex.GetType()}");
+                }
+                finally
+                {
+                    // Release the socket when the loop ends without StopListening so a later start can bind again.
+                    if (ownClient != null && _udpClient == ownClient)
+                    {
+                        ownClient.Close();
+                        _udpClient = null;
+                        IsListeningStarted = false;
+                    }
                 }
             });
         }
