@@ -1586,7 +1586,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
             }
             try
             {
-                if (CptCol > 0)
+                if (CptCol > 0 && Valeurs != null)
                 {
                     TabOID = new string[((CptLigne * CptCol) - 1) + 1];
                     for (i = 1; i <= CptCol; i++)
@@ -1650,8 +1650,8 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
             TabOID[0] = rootOid.ToString();
             do
             {
-                GetNextSnmp(_hostaddress, TabOID[0]);
-                if (Result != null)
+                Continuer = false;
+                if (GetNextSnmp(_hostaddress, TabOID[0]) && Result != null)
                 {
                     foreach (Vb v in Result)
                     {
@@ -2026,6 +2026,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
             TabOID[0] = rootOid.ToString();
             do
             {
+                Continuer = false;
                 TabValue = snmp.GetNext(SnmpVersion.Ver2, TabOID);
                 if (TabValue != null)
                 {
@@ -2119,7 +2120,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
             int ByteSend = 0;
             int subid = 0;
             int ReceiveSize;
-            byte[] Buffer;
+            byte[] Buffer = null;
             MD5 md5Hasher;
             byte[] hashed;
             string strHash = "";
@@ -2182,8 +2183,11 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
                     try
                     {
                         // The block is read before the result is polled. If the poll returns
-                        // neither 1 nor 3, the bytes just read are not sent.
-                        Buffer = Fichier.ReadBytes(BlockSize);
+                        // neither 1 nor 3, the block is kept and sent on a later poll.
+                        if (Buffer == null)
+                        {
+                            Buffer = Fichier.ReadBytes(BlockSize);
+                        }
                         ReceiveSize = Buffer.Length;
 
                         // The transfer result is polled before every chunk. 1 means ready for the
@@ -2208,6 +2212,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
                                 }
 
                                 Vb vbChunck = new Vb(new Oid(OID_TRANSFERT_CHUNCK), new OctetString(Buffer));
+                                Buffer = null;
                                 // An empty or short chunk marks the end. For example, 3000 bytes
                                 // with block 1400 sends 1400, 1400 and then 200, and finishes on
                                 // the third. A size that is an exact multiple of the block ends
@@ -2296,7 +2301,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
             int ByteSend = 0;
             int subid = 0;
             int ReceiveSize;
-            byte[] Buffer;
+            byte[] Buffer = null;
             MD5 md5Hasher;
             byte[] hashed;
             string strHash = "";
@@ -2346,7 +2351,10 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
                     //Read File
                     try
                     {
-                        Buffer = Fichier.ReadBytes(BlockSize);
+                        if (Buffer == null)
+                        {
+                            Buffer = Fichier.ReadBytes(BlockSize);
+                        }
                         ReceiveSize = Buffer.Length;
 
                         if (!GetSnmp(Host, OID_TRANSFERT_RESULT))
@@ -2366,6 +2374,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
                                 }
 
                                 Vb vbChunck = new Vb(new Oid(OID_TRANSFERT_CHUNCK), new OctetString(Buffer));
+                                Buffer = null;
                                 if (ReceiveSize == 0)
                                 {
                                     if (SetSnmp(Host, vbChunck))
