@@ -991,9 +991,9 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
                 {
                     for (index = 1; index <= number; ++index)
                     {
-                        // Only dashes are normalised before the comparison, so the request's BSsid
-                        // must use colons. A space-separated table value never matches.
-                        if (snmpFunctionCurrentLinkFetchingRequest.BSsid == visitTable[4, index].Replace("-", ":"))
+                        // Dashes and spaces are normalised before the comparison, so the request's BSsid
+                        // must use colons.
+                        if (snmpFunctionCurrentLinkFetchingRequest.BSsid == visitTable[4, index].Replace(" ", ":").Replace("-", ":"))
                         {
                             ++i;
                             SnmpFunctionState functionState = new SnmpFunctionState();
@@ -1432,8 +1432,11 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Snmp
                                 k++;
 
                                 // Set Eap
-                                SnmpSharpNet.Vb vbSetInt2 = new SnmpSharpNet.Vb(new SnmpSharpNet.Oid(setOid[k].Oid), (SnmpSharpNet.AsnType)new SnmpSharpNet.Integer32(setOid[k].Value));
-                                snmpEngine.SetSnmp(ipAddress, vbSetInt2);
+                                if (setOid[k].Oid != null)
+                                {
+                                    SnmpSharpNet.Vb vbSetInt2 = new SnmpSharpNet.Vb(new SnmpSharpNet.Oid(setOid[k].Oid), (SnmpSharpNet.AsnType)new SnmpSharpNet.Integer32(setOid[k].Value));
+                                    snmpEngine.SetSnmp(ipAddress, vbSetInt2);
+                                }
 
                                 k++;
 
