@@ -173,6 +173,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Telemetry
                     // ends that loop through the catch blocks.
                     _tcpClient.Close();
                     _tcpClient = null;
+                    _totalTelemetryDataBuffer = new byte[0];
                 }
             }
             catch (Exception ex)
@@ -208,8 +209,8 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Telemetry
         private void HandleReceivedData()
         {
             // Frames must start with FF C0 80 00 and be at least 7 bytes long to hold the header.
-            // If the leading bytes are anything else, the loop stops and the buffer is never
-            // drained.
+            // Leading bytes that are not a frame header are dropped up to the next header.
+            DropBytesBeforeFrameHeader();
             while (_totalTelemetryDataBuffer.Length >= 7 && _totalTelemetryDataBuffer[0].ToString("X2") == "FF" && _totalTelemetryDataBuffer[1].ToString("X2") == "C0" && _totalTelemetryDataBuffer[2].ToString("X2") == "80" && _totalTelemetryDataBuffer[3].ToString("X2") == "00")
             {
                 int telemetryPackageLength = GetNextTelemetryTlvLength();
@@ -229,11 +230,26 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Telemetry
                     // Drops the consumed frame and keeps any following bytes, so one read may
                     // deliver several frames.
                     _totalTelemetryDataBuffer = _totalTelemetryDataBuffer.Skip(telemetryPackageLength).ToArray();
+                    DropBytesBeforeFrameHeader();
                 }
                 else
                 {
                     break;
                 }
+            }
+        }
+
+        private void DropBytesBeforeFrameHeader()
+        {
+            byte[] buffer = _totalTelemetryDataBuffer;
+            int index = 0;
+            while (index + 3 < buffer.Length && !(buffer[index] == 0xFF && buffer[index + 1] == 0xC0 && buffer[index + 2] == 0x80 && buffer[index + 3] == 0x00))
+            {
+                index++;
+            }
+            if (index > 0)
+            {
+                _totalTelemetryDataBuffer = buffer.Skip(index).ToArray();
             }
         }
 
