@@ -138,7 +138,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Tftp
                 // Le port destinataire peut être différent
                 // celui du destinataire
 
-                remoteIpEndPoint.Port = senderEP.Port;
+                remoteIpEndPoint.Port = ((IPEndPoint)Remote).Port;
                 OPTION_ACKReceived = false;
 
                 // *************************************
@@ -194,7 +194,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Tftp
 
                                             // Le port destinataire peut être différent
                                             // celui du destinataire
-                                            remoteIpEndPoint.Port = senderEP.Port;
+                                            remoteIpEndPoint.Port = ((IPEndPoint)Remote).Port;
 
                                             if (RecevedBlock[1] == 5)
                                             {
@@ -220,7 +220,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Tftp
 
                                             // Bien se déconnecter
                                             Disconnected?.Invoke();
-                                            break;
+                                            return false;
                                         }
                                             
                                         _TransferCompleted = this._packetReader.CompareBlocks(SendBlock, RecevedBlock);
@@ -298,7 +298,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Tftp
 
                     // Le port destinataire peut être différent
                     // celui du destinataire
-                    remoteIpEndPoint.Port = senderEP.Port;
+                    remoteIpEndPoint.Port = ((IPEndPoint)Remote).Port;
                 }
 
                 try
@@ -421,7 +421,11 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Tftp
                         ops.RemoteFilename = "";
                         ops.Host = System.Net.IPAddress.Parse(tftpFirmwareUpdateRequest.ProductIPAddress);
                         ops.Action = TransferType.Put;
-                        Put(ops);
+                        if (!Put(ops))
+                        {
+                            MsgError = String.Format("Upgrade Error : {0}", "TFTP Transfer Failed");
+                            UpdateResult = false;
+                        }
                     }
 
                 }
@@ -504,7 +508,11 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Tftp
                     Host = System.Net.IPAddress.Parse(tftpFirmwareUpdateRequest.ProductIPAddress),
                     Action = TransferType.Put
                 };
-                Put(ops);
+                if (!Put(ops))
+                {
+                    MsgError = "Upgrade Error : TFTP Transfer Failed";
+                    UpdateResult = false;
+                }
             }
             catch (TaskCanceledException)
             {
