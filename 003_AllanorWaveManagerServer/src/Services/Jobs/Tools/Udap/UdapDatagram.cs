@@ -99,8 +99,8 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Udap
 
         /// <summary>
         /// Parses a header of at least 20 bytes; shorter input throws from Array.Copy or
-        /// BitConverter. Sequence number and type are read in host byte order, unlike the
-        /// big-endian address type codes.
+        /// BitConverter. Sequence number and type are read big-endian, like the address type
+        /// codes.
         /// </summary>
         public void SetBytes(Byte[] Buf)
         {
@@ -113,9 +113,9 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Udap
             i = this.Buffer.DestinationAdresse.Count();
             Array.Copy(Buf, i, this.Buffer.SourceAdresse, 0, this.Buffer.SourceAdresse.Count());
             i = i + this.Buffer.SourceAdresse.Count();
-            this.Buffer.SequenceNumber = BitConverter.ToUInt16(Buf, i);
+            this.Buffer.SequenceNumber = unchecked((ushort)IPAddress.NetworkToHostOrder((short)BitConverter.ToUInt16(Buf, i)));
             i = i + 2;
-            this.Buffer.Type = BitConverter.ToUInt16(Buf, i);
+            this.Buffer.Type = unchecked((ushort)IPAddress.NetworkToHostOrder((short)BitConverter.ToUInt16(Buf, i)));
             // The address type is the first two bytes taken big-endian, e.g. 00 02 gives 2 (UDP).
             tabByte[0] = this.Buffer.DestinationAdresse[0];
             tabByte[1] = this.Buffer.DestinationAdresse[1];
@@ -443,8 +443,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Udap
                 buffer[i] = this.Buffer.SourceAdresse[j];
                 i++;
             }
-            // Written big-endian here, while SetBytes reads in host order, so a header written and
-            // read back on a little-endian host swaps the sequence number and type.
+            // Written big-endian here, matching the byte order SetBytes reads.
             buffer2 = BitConverter.GetBytes(this.Buffer.SequenceNumber);
             if (BitConverter.IsLittleEndian)
             {
