@@ -83,7 +83,14 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Utilities
 
             // Blocks the calling thread until all pings end; with a 500 ms timeout each, this is
             // about half a second for any count.
-            Task.WhenAll(tasks).Wait();
+            try
+            {
+                Task.WhenAll(tasks).Wait();
+            }
+            catch (System.AggregateException ex)
+            {
+                _logger?.LogWarning(ex, "One or more pings threw; their replies are omitted.");
+            }
 
             return pingReplies;
         }
