@@ -173,9 +173,12 @@ namespace Allanor.WaveManager.Server.Services.OperationalServices
         /// </summary>
         private void MergeAlarmSettingsFromDB()
         {
-            lock (AlarmSettingLockObject)
+            lock (PotentialNotificationLockObject)
             {
                 _potentialNotifications.Clear();
+            }
+            lock (AlarmSettingLockObject)
+            {
                 _productId2AlarmSettings.Clear();
                 using (var scope = _rootServiceProvider.CreateScope())
                 {
