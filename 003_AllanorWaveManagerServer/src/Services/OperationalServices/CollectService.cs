@@ -380,14 +380,21 @@ namespace Allanor.WaveManager.Server.Services.OperationalServices
         {
             // Keeps DataStorageDepth_D days of records. For example, a depth of 30 removes every
             // product and function record older than now minus 30 days.
-            var maxExpirationDate = DateTime.UtcNow.AddDays(-_currentOperationalSetting.DataStorageDepth_D);
-            using (var scope = _rootServiceProvider.CreateScope())
+            try
             {
-                var productRecordBL = scope.ServiceProvider.GetService<ProductRecordBL>();
-                productRecordBL.RemoveOutdatedProductRecords(maxExpirationDate);
+                var maxExpirationDate = DateTime.UtcNow.AddDays(-_currentOperationalSetting.DataStorageDepth_D);
+                using (var scope = _rootServiceProvider.CreateScope())
+                {
+                    var productRecordBL = scope.ServiceProvider.GetService<ProductRecordBL>();
+                    productRecordBL.RemoveOutdatedProductRecords(maxExpirationDate);
 
-                var functionRecordBL = scope.ServiceProvider.GetService<FunctionRecordBL>();
-                functionRecordBL.RemoveOutdatedFunctionRecords(maxExpirationDate);
+                    var functionRecordBL = scope.ServiceProvider.GetService<FunctionRecordBL>();
+                    functionRecordBL.RemoveOutdatedFunctionRecords(maxExpirationDate);
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("CollectService : Cannot clean outdated records, error: " + ex.Message);
             }
         }
         #endregion
@@ -2813,8 +2820,8 @@ namespace Allanor.WaveManager.Server.Services.OperationalServices
         {
             var storedProductIds = _productId2Products.Keys.ToList();
 
-            // ToDictionary throws if the scan returns the same ProductId twice.
-            var snmpRemoteProductIdRemoteProductsObjects = snmpRemoteProductDataFetchingReponses.ToDictionary(response => response.ProductId, response => response);
+            // When the scan returns the same ProductId twice, only the first response is kept.
+            var snmpRemoteProductIdRemoteProductsObjects = snmpRemoteProductDataFetchingReponses.GroupBy(response => response.ProductId).ToDictionary(group => group.Key, group => group.First());
             var newDetectedRemoteProductIds = snmpRemoteProductIdRemoteProductsObjects.Keys.Except(storedProductIds, StringComparer.Ordinal).ToList();
 
             // Handle new Remote discovered Snmp Upgraded products
@@ -3357,6 +3364,14 @@ namespace Allanor.WaveManager.Server.Services.OperationalServices
                     bool okGetProduct = _productId2Products.TryGetValue(productId, out var storedProduct);
                     if (okGetProduct && storedProduct != null)
                     {
+                        if (storedProduct.GroupId != null)
+                        {
+                            bool okGetMembers = _groupId2ProductIds.TryGetValue(storedProduct.GroupId.Value, out var memberIds);
+                            if (okGetMembers && memberIds != null)
+                            {
+                                memberIds.Remove(productId);
+                            }
+                        }
                         storedProduct.GroupId = groupId;
                         updatedStoredProducts.Add(storedProduct);
                     }
