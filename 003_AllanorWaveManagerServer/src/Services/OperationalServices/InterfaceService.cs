@@ -26,6 +26,11 @@ public class InterfaceService : IOperationalService
     /// </summary>
     private DateTime LastUpdate = DateTime.UtcNow.AddSeconds(-5);
 
+    /// <summary>
+    /// Set to 1 while a refresh is scheduled for the end of the current throttle window.
+    /// </summary>
+    private int _deferredRefreshPending;
+
     #endregion
 
     #region Constructors
@@ -106,10 +111,20 @@ public class InterfaceService : IOperationalService
         // Waits at least 3 seconds between to refresh call to avoid event spam.
         if (DateTime.UtcNow - LastUpdate < TimeSpan.FromSeconds(3))
         {
+            // Schedules a single refresh at the end of the window so the change is still applied.
+            if (Interlocked.Exchange(ref _deferredRefreshPending, 1) == 0)
+            {
+                TimeSpan delay = TimeSpan.FromSeconds(3) - (DateTime.UtcNow - LastUpdate);
+                Task.Delay(delay < TimeSpan.Zero ? TimeSpan.Zero : delay).ContinueWith(_ =>
+                {
+                    Interlocked.Exchange(ref _deferredRefreshPending, 0);
+                    RefreshInterfaceList();
+                });
+            }
             return;
         }
-        // Set before the work, so events arriving while this refresh runs are dropped instead of
-        // queued.
+        // Set before the work, so events arriving while this refresh runs are handled by a single
+        // deferred refresh.
         LastUpdate = DateTime.UtcNow;
 
         // reloads interfaces in cache from DB
