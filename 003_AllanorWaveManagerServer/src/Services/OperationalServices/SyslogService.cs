@@ -342,7 +342,7 @@ public class SyslogService : IOperationalService
         switch (formattedBSsid.Length)
         {
             case 17:
-                return formattedBSsid;
+                return " ";
             // A 19-character token is one decorator character, a 17-character BSSID, and one
             // trailing character that is dropped.
             case 19:
@@ -369,12 +369,19 @@ public class SyslogService : IOperationalService
     {
         // The setting is read at each run, so a changed storage depth applies from the next run.
         // For example, a depth of 30 removes syslogs older than 30 days.
-        DateTime removeEarlierThan = DateTime.UtcNow.AddDays(-_currentSyslogSetting!.SyslogStorageDepth_D);
-
-        using (IServiceScope serviceScope = _rootServiceProvider.CreateScope())
+        try
         {
-            SyslogBL? syslogBL = serviceScope.ServiceProvider.GetService<SyslogBL>();
-            syslogBL!.RemoveOutdatedSyslogs(removeEarlierThan);
+            DateTime removeEarlierThan = DateTime.UtcNow.AddDays(-_currentSyslogSetting!.SyslogStorageDepth_D);
+
+            using (IServiceScope serviceScope = _rootServiceProvider.CreateScope())
+            {
+                SyslogBL? syslogBL = serviceScope.ServiceProvider.GetService<SyslogBL>();
+                syslogBL!.RemoveOutdatedSyslogs(removeEarlierThan);
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError($"Exception during cleaning outdated syslogs, error: {ex.Message} type {ex.GetType()}");
         }
     }
 }
