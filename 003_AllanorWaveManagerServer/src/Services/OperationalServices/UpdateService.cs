@@ -127,6 +127,7 @@ namespace Allanor.WaveManager.Server.Services.OperationalServices
 
         private async Task Execute(BaseUpdateJob updateJob)
         {
+            var previousStatus = updateJob.Update.Status;
             try
             {
                 using (var _scope = _rootServiceProvider.CreateScope())
@@ -195,6 +196,11 @@ namespace Allanor.WaveManager.Server.Services.OperationalServices
             {
                 // Errors are logged here rather than propagated to the timer callback.
                 _logger.LogError($"UpdateService : Cannot execute the update job, error: " + ex.Message);
+                if (updateJob.Update.Status == EUpdateStatus.InProgress)
+                {
+                    updateJob.Update.Status = previousStatus;
+                }
+                RemoveRunningUpdateJob(updateJob.Update.Id);
             }
         }
 
@@ -453,7 +459,12 @@ namespace Allanor.WaveManager.Server.Services.OperationalServices
         {
             // Status is written to the database only for jobs still tracked as active, so a job
             // removed meanwhile is not written back.
-            if (_sortedActiveUpdateJobs.Any(job => job.Update.Id == update.Id))
+            bool isActive;
+            lock (lockobj)
+            {
+                isActive = _sortedActiveUpdateJobs.Any(job => job.Update.Id == update.Id);
+            }
+            if (isActive)
             {
                 try
                 {
