@@ -30,7 +30,14 @@ namespace Allanor.WaveManager.Server.Services.SignalRServices
             {
                 // Clients receive the signal under its runtime type name. This is async void, so
                 // callers cannot await it or catch its failures.
-                await _alertHub.Clients.All.SendAsync(signal.GetType().Name, signal);
+                try
+                {
+                    await _alertHub.Clients.All.SendAsync(signal.GetType().Name, signal);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine($"SignalR send of {signal.GetType().Name} failed: {ex}");
+                }
             }
         }
     }
