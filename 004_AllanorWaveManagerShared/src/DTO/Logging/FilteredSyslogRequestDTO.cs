@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Allanor.WaveManager.Shared.DTO.Logging;
 
@@ -18,19 +19,19 @@ public class FilteredSyslogRequestDTO
     {
         get
         {
-            // Example: ProductId "p1", Keywords "err" gives "ProductId=p1&&Keywords=err"; nothing
-            // is escaped.
-            _Url = "ProductId=" + ProductId + "&&Keywords=" + Keywords;
+            // Example: ProductId "p1", Keywords "err" gives "ProductId=p1&&Keywords=err"; the
+            // values are escaped.
+            _Url = "ProductId=" + Uri.EscapeDataString(ProductId ?? string.Empty) + "&&Keywords=" + Uri.EscapeDataString(Keywords ?? string.Empty);
 
             if (StartDateTime_Utc.HasValue)
             {
-                // Dates use the current culture's format and may contain spaces or slashes.
-                _Url += $"&&StartDateTime={StartDateTime_Utc}";
+                // Dates use the invariant culture's format and are escaped.
+                _Url += $"&&StartDateTime={Uri.EscapeDataString(StartDateTime_Utc.Value.ToString(CultureInfo.InvariantCulture))}";
             }
 
             if (EndDateTime_Utc.HasValue)
             {
-                _Url += $"&&EndDateTime={EndDateTime_Utc}";
+                _Url += $"&&EndDateTime={Uri.EscapeDataString(EndDateTime_Utc.Value.ToString(CultureInfo.InvariantCulture))}";
             }
 
             return _Url;
