@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Allanor.WaveManager.Shared.DTO.Logging;
 
@@ -19,17 +20,17 @@ public class FilteredWmlogRequestDTO
         get
         {
             // Keywords always appear, even when null or empty.
-            _Url = "ProductId=" + ProductId + "&&Keywords=" + Keywords;
+            _Url = "ProductId=" + ProductId + "&&Keywords=" + Uri.EscapeDataString(Keywords ?? string.Empty);
 
             if (StartDateTime_Utc.HasValue)
             {
-                // Date text depends on the current culture.
-                _Url += $"&&StartDateTime={StartDateTime_Utc}";
+                // Date text uses the invariant culture.
+                _Url += $"&&StartDateTime={Uri.EscapeDataString(StartDateTime_Utc.Value.ToString(CultureInfo.InvariantCulture))}";
             }
 
             if (EndDateTime_Utc.HasValue)
             {
-                _Url += $"&&EndDateTime={EndDateTime_Utc}";
+                _Url += $"&&EndDateTime={Uri.EscapeDataString(EndDateTime_Utc.Value.ToString(CultureInfo.InvariantCulture))}";
             }
 
             return _Url;
