@@ -19,7 +19,7 @@ public class MultipleItemRequestDTO
         {
             // Ids are joined with '?', so an id that contains '?' is split into two ids by the
             // setter. If ItemIds is null, the result is an empty string.
-            return string.Join('?', ItemIds);
+            return string.Join('?', ItemIds ?? []);
         }
         set
         {
