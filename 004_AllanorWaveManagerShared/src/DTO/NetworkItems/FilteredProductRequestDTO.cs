@@ -31,7 +31,7 @@ public class FilteredProductRequestDTO
         get
         {
             // The key sent is FormattedProductIPAddresses, not the property name.
-            return "FormattedProductIPAddresses=" + FormattedIPAddresses;
+            return "FormattedProductIPAddresses=" + Uri.EscapeDataString(FormattedIPAddresses);
         }
     }
 }
