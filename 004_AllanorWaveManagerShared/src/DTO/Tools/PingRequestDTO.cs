@@ -28,13 +28,13 @@ public class PingRequestDTO
     }
 
     /// <summary>
-    /// Example: ids "a","b" give "FormattedProductIDs=a&amp;b"; values are not URL-escaped.
+    /// Example: ids "a","b" give "FormattedProductIDs=a%26b"; the value is URL-escaped.
     /// </summary>
     public string RequestUrl
     {
         get
         {
-            return "FormattedProductIDs=" + FormattedProductIDs;
+            return "FormattedProductIDs=" + Uri.EscapeDataString(FormattedProductIDs);
         }
     }
 }
