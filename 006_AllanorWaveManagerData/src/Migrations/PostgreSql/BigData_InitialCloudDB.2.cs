@@ -28,7 +28,7 @@ namespace Allanor.WaveManager.Data.Migrations.PostgreSql
 
             // ClientName is the column that EntityFrameworkLog references. Rows here are matched
             // to log rows by name, and the 50-character limit matches the log's ClientName column.
-            migrationBuilder.CreateTable(name: "ClientCounter", columns: s => new { ID = s.Column<Int32>(type: "integer", nullable: false).Annotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.IdentityByDefaultColumn), ClientName = s.Column<String>(type: "character varying(50)", maxLength: 50, nullable: false) }, constraints: table => { table.PrimaryKey("PK_ClientCounter", x => x.ID); });
+            migrationBuilder.CreateTable(name: "ClientCounter", columns: s => new { ID = s.Column<Int32>(type: "integer", nullable: false).Annotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.IdentityByDefaultColumn), ClientName = s.Column<String>(type: "character varying(50)", maxLength: 50, nullable: false) }, constraints: table => { table.PrimaryKey("PK_ClientCounter", x => x.ID); table.UniqueConstraint("AK_ClientCounter_ClientName", x => x.ClientName); });
 
             // With IdentityByDefault, the database fills ID unless a value is given. An explicit
             // ID does not advance the identity sequence, so later generated IDs can collide with
@@ -114,8 +114,6 @@ namespace Allanor.WaveManager.Data.Migrations.PostgreSql
             // foreign key cannot be dropped until those tables are dropped first.
             migrationBuilder.DropTable(name: "AuditLogs");
 
-            migrationBuilder.DropTable(name: "ClientCounter");
-
             migrationBuilder.DropTable(name: "ControllerCounter");
 
             migrationBuilder.DropTable(name: "DbSpecs");
@@ -142,6 +140,8 @@ namespace Allanor.WaveManager.Data.Migrations.PostgreSql
             // Dropping EntityFrameworkLog removes its foreign key to ClientCounter along with the
             // table.
             migrationBuilder.DropTable(name: "EntityFrameworkLog");
+
+            migrationBuilder.DropTable(name: "ClientCounter");
 
             migrationBuilder.DropTable(name: "MaintenanceSettings");
 
