@@ -144,7 +144,7 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts
 
         public static Type GetUserDbContextType()
         {
-            return GetDbContextType(EDatabaseContext.UserDbContext.GetDatabaseContextFormat());
+            return GetDbContextType(EDatabaseContext.UserDbContext.GetDatabaseContextFormat()) ?? typeof(DefaultUserDbContext);
         }
     }
 }
