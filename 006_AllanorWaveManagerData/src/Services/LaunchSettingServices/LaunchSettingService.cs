@@ -163,11 +163,11 @@ public static class LaunchSettingService
     */
     public static string GetWorkerServiceTag()
     {
-        // This format is only used when the variable is set; otherwise the JSON value is bypassed
-        // in favour of the hard-coded tag below.
+        // When the variable is unset or empty the JSON value is returned unformatted, or the
+        // default tag when the JSON has none.
         var workerServiceTagFormat = Configuration[WORKER_SERVICE_TAG_KEY];
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(WORKER_SERVICE_TAG_ENV_VARIABLE)))
-            return "wmaas/worker:latest";
+            return workerServiceTagFormat ?? "wmaas/worker:latest";
 
         return string.Format(workerServiceTagFormat, Environment.GetEnvironmentVariable(WORKER_SERVICE_TAG_ENV_VARIABLE));
     }
