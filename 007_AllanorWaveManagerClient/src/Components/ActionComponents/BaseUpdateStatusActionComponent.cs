@@ -34,7 +34,7 @@ public abstract partial class BaseUpdateStatusActionComponent : BaseActionCompon
         _durationValue2DurationDescriptions = GetDurationValue2DurationDescriptions();
         _predifinedUpdateStatusActionDuration = _durationValue2DurationDescriptions.First().Key;
         _customUpdateStatusActionDurationValue = _durationValue2DurationDescriptions.First().Key;
-        _customUpdateStatusActionDurationUnit = _durationValue2DurationDescriptions.First().Key;
+        _customUpdateStatusActionDurationUnit = GetCustomDurationUnits().First().Key;
         base.OnInitialized();
     }
     protected virtual async Task HandleActionSubmit()
