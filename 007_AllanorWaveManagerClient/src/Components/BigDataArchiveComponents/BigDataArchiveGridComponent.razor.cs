@@ -328,10 +328,13 @@ namespace Allanor.WaveManager.Client.Components.BigDataArchiveComponents
         private async Task OnLocalBigDataArchiveFileSelected(InputFileChangeEventArgs e)
         {
             // The spinner flag is set and rendered before the file is read, so the overlay shows
-            // during the copy and metadata parse; it is cleared at the end only on paths that do
-            // not throw, so an exception from reading or parsing leaves the spinner visible.
+            // during the copy and metadata parse; it is cleared at the end on every path, and an
+            // exception from reading or parsing is shown as an error toast.
             _isLoadingLocalArchiveDataInProgress = true;
             StateHasChanged();
+
+            try
+            {
 
             var file = e.File;
             // Only names ending in ".zip" are accepted; the check is case-sensitive, so ".ZIP" is
@@ -393,8 +396,16 @@ namespace Allanor.WaveManager.Client.Components.BigDataArchiveComponents
                 _toastService.ShowError(_localize["Invalid file type. Please select a ZIP file."]);
             }
 
-            _isLoadingLocalArchiveDataInProgress = false;
-            StateHasChanged();
+            }
+            catch (Exception ex)
+            {
+                _toastService.ShowError(_localize["Failed to load the local archive, error : " + ex.Message]);
+            }
+            finally
+            {
+                _isLoadingLocalArchiveDataInProgress = false;
+                StateHasChanged();
+            }
         }
 
         #endregion
