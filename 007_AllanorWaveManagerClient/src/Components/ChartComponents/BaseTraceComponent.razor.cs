@@ -573,14 +573,25 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
 
         private async Task RefreshRecordsAsync()
         {
-            await LoadRecordsAsync();
-            StateHasChanged();
+            // A new load drops the zoom state so the axes follow the new window.
+            _isZoomed = false;
+            try
+            {
+                await LoadRecordsAsync();
+            }
+            finally
+            {
+                _isLoadingInProgress = false;
+                StateHasChanged();
+            }
         }
 
         private async Task LoadRecordsAsync()
         {
             // Disables the select, date inputs and buttons during the fetch.
             _isLoadingInProgress = true;
+            // Move the window end to now for preset ranges before building the requests.
+            UpdateDateTimeFields(false);
             
             IEnumerable<IRecordSerieVM> recordSerieVMs = await LoadRecordSerieVMsAsync(_itemId2InvolvedItems.Values.Select(involvedItem => {
                 TraceInvolvedItemRecordRequest request = new TraceInvolvedItemRecordRequest { TraceInvolvedItem = involvedItem };
