@@ -27,8 +27,8 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
         private ElementService _elementService { get; set; }
 
         /// <summary>
-        /// Maps a channel number, or the auto and unknown markers, to a chart colour. Every channel
-        /// that can reach RefreshChartItemsAsync must have an entry.
+        /// Maps a channel number, or the auto and unknown markers, to a chart colour. A channel
+        /// without an entry is drawn in the unknown colour.
         /// </summary>
         private Dictionary<int, string> _channel2Colors = new();
         private int _totalClients { get; set; }
@@ -89,9 +89,11 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
                 else
                 {
                     chartItem.Name = functions.Channel.ToString();
-                    // The indexer throws KeyNotFoundException for a channel that is not in the
-                    // table, e.g. 165 is mapped but 169 is not.
-                    chartItem.Color = _channel2Colors[functions.Channel.Value];
+                    // A channel that is not in the table gets the unknown colour, e.g. 165 is
+                    // mapped but 169 is not.
+                    chartItem.Color = _channel2Colors.TryGetValue(functions.Channel.Value, out string channelColor)
+                        ? channelColor
+                        : _channel2Colors[StaticDashboardFields.UNKNOWN_CHANNEL];
                 }
                 formattedChartItems.Add(chartItem);
             });
@@ -111,11 +113,11 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
 
             _total = chartItems.Count();
 
-            // With no items the previous slices and client total stay on the chart.
+            // With no items the chart is emptied and the client total shows 0.
+            _totalClients = 0;
+            _chartItems.Clear();
             if (_total > 0)
             {
-                _totalClients = 0;
-                _chartItems.Clear();
                 foreach (DashboardChartItem f in chartItems)
                 {
                     _chartItems.Add(f);
