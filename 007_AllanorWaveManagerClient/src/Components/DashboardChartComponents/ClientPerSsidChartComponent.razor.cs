@@ -100,18 +100,17 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
                     .Select(fg => new DashboardChartItem
                     {
                         Name = fg.First().Ssid ?? _localize["Unknown"].Value,
-                        Count = fg.Sum(c => c.AssociationsNumber!.Value),
+                        Count = fg.Sum(c => c.AssociationsNumber ?? 0),
                         Color = fg.FirstOrDefault()?.ChartColor
                     })
                     .OrderBy(chart => chart.Name).ToList();
             // keep total and check it's not 0
             _total = chartItems.Count();
-            // When no station functions remain, the previous chart items and client total are kept
-            // as they were rather than cleared.
+            // With no items the chart is emptied and the client total shows 0.
+            _totalClients = 0;
+            _chartItems.Clear();
             if (_total > 0)
             {
-                _totalClients = 0;
-                _chartItems.Clear();
                 foreach (var chartItem in chartItems)
                 {
                     _chartItems.Add(chartItem);
@@ -120,8 +119,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
                     _totalClients += chartItem.Count;
                 }
             }
-            // Both flags are reset after every refresh, so the chart is treated as current even
-            // when the earlier items were kept.
+            // Both flags are reset after every refresh, so the chart is treated as current.
             _isUpdated = false;
             _areLastReceivedDataDisplayed = false;
             StateHasChanged();
