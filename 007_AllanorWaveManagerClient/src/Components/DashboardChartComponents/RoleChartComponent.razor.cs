@@ -88,9 +88,10 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
             // A selection with no named data point changes no filters and does not navigate.
             if (!string.IsNullOrEmpty(selectedDataName))
             {
-                // The name shown is the localized description, so this lookup only matches while
-                // the translation equals the enum description.
-                var selectProductRole = selectedDataName.GetValueFromDescription<ETypeRole>();
+                // The name shown is the localized description, so the role is found by comparing
+                // it with each role's localized description.
+                var selectProductRole = Enum.GetValues(typeof(ETypeRole)).Cast<ETypeRole>()
+                    .First(r => _localize[r.GetDescription() ?? ""].Value == selectedDataName);
 
                 // Earlier filters are removed first so that the role filter is the only one
                 // applied; the filter value is the numeric enum value stored as a string.
@@ -123,11 +124,10 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
                 (await _functionService.GetFilteredItemsAsync(function => functionIds.Contains(function.ElementId))).ToList();
             // keep total and check it's not 0
             _total = filteredFunctions.Count();
-            // _total counts functions, not roles; with zero functions the previous items stay in
-            // place.
+            // _total counts functions, not roles; with zero functions the chart is left empty.
+            _chartItems.Clear();
             if (_total != 0)
             {
-                _chartItems.Clear();
                 // Every enum role gets an item, including roles with a count of zero, so the set
                 // of slices stays the same between refreshes.
                 foreach (var role in Enum.GetValues(typeof(ETypeRole)).Cast<ETypeRole>())
