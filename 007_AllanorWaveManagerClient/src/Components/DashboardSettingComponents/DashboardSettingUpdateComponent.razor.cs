@@ -25,6 +25,10 @@ namespace Allanor.WaveManager.Client.Components.DashboardSettingComponents
 
         private DashboardSettingVM _dashboardSettingVM;
 
+        private string _title;
+
+        private EDashboardChartType _chartType;
+
         #endregion attributes
 
         #region cascading parameters
@@ -55,9 +59,14 @@ namespace Allanor.WaveManager.Client.Components.DashboardSettingComponents
 
         protected override void OnInitialized()
         {
-            // The view model is kept by reference, so edits made in the form change the caller's
-            // object at once, before Save and even if the modal is dismissed.
+            // The view model is kept by reference; form edits are held in local fields and are
+            // written into it only while saving, and kept only if the update succeeds.
             _dashboardSettingVM = DashboardSettingVM;
+            if (_dashboardSettingVM != null)
+            {
+                _title = _dashboardSettingVM.Title;
+                _chartType = _dashboardSettingVM.ChartType;
+            }
 
             base.OnInitialized();
         }
@@ -139,7 +148,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardSettingComponents
                 // The option value is the enum's integer, which onDashboardChartTypeChanged parses
                 // back.
                 builder.AddAttribute(22, "value", (int)chartType);
-                if (_dashboardSettingVM.ChartType == chartType)
+                if (_chartType == chartType)
                     builder.AddAttribute(23, "selected");
                 builder.AddContent(24, _localize[chartType.GetDescription()].Value);
                 builder.CloseElement();
@@ -158,10 +167,10 @@ namespace Allanor.WaveManager.Client.Components.DashboardSettingComponents
             builder.OpenComponent<InputText>(31);
             builder.AddComponentParameter(32, "class", "form-control");
             builder.AddComponentParameter(33, "id", "dashboardTitle");
-            builder.AddComponentParameter(34, "Value", _dashboardSettingVM.Title);
-            // The setter writes straight into the view model, and through it into the wrapped DTO.
-            builder.AddComponentParameter(35, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => { _dashboardSettingVM.Title = value; }));
-            builder.AddComponentParameter(36, "ValueExpression", (Expression<Func<string>>)(() => _dashboardSettingVM.Title));
+            builder.AddComponentParameter(34, "Value", _title);
+            // The setter writes into the local edit field; the view model is updated on save.
+            builder.AddComponentParameter(35, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => { _title = value; }));
+            builder.AddComponentParameter(36, "ValueExpression", (Expression<Func<string>>)(() => _title));
             builder.CloseComponent();
             builder.CloseElement();
 
@@ -182,7 +191,7 @@ namespace Allanor.WaveManager.Client.Components.DashboardSettingComponents
         {
             // The value is the integer written into each option; a non-numeric value would throw
             // here. Any integer is cast without checking it is a defined enum member.
-            _dashboardSettingVM.ChartType = (EDashboardChartType)Convert.ToInt32(e.Value.ToString());
+            _chartType = (EDashboardChartType)Convert.ToInt32(e.Value.ToString());
 
             StateHasChanged();
         }
@@ -195,7 +204,24 @@ namespace Allanor.WaveManager.Client.Components.DashboardSettingComponents
         {
             // The explicit cast unwraps the DTO held by the view model, so the edited fields are
             // sent without copying.
-            UpdateOperationResponseDTO response = await _dashboardSettingService.UpdateItemAPI((DashboardSettingDTO)_dashboardSettingVM);
+            EDashboardChartType originalChartType = _dashboardSettingVM.ChartType;
+            string originalTitle = _dashboardSettingVM.Title;
+            _dashboardSettingVM.ChartType = _chartType;
+            _dashboardSettingVM.Title = _title;
+
+            UpdateOperationResponseDTO response = null;
+            try
+            {
+                response = await _dashboardSettingService.UpdateItemAPI((DashboardSettingDTO)_dashboardSettingVM);
+            }
+            finally
+            {
+                if (response == null || !response.IsUpdated)
+                {
+                    _dashboardSettingVM.ChartType = originalChartType;
+                    _dashboardSettingVM.Title = originalTitle;
+                }
+            }
 
             if (response != null)
             {
