@@ -4,6 +4,7 @@ using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Groups;
 using Allanor.WaveManager.Shared.Enums;
 using Blazored.Modal;
+using Blazored.Modal.Services;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
@@ -86,7 +87,7 @@ public partial class GroupRenamingComponent : ComponentBase
                 GroupVM = _tmpGroupVM; //Update object if and only if no server error is triggered
                 _toastService.ShowSuccess(ValidationMessage);
                 // Closing comes last so the success toast is queued before the modal goes away.
-                await _blazoredModalInstance.CloseAsync();
+                await _blazoredModalInstance.CloseAsync(ModalResult.Ok(_tmpGroupVM));
             }
             else
             {
