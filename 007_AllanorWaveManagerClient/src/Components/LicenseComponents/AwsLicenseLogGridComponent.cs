@@ -87,7 +87,7 @@ public partial class AwsLicenseLogGridComponent : WMComponentBase
                 "SaveFileUsingTypedContent",
                 new object[] {
                     "LicenseLogs_"+DateTime.Now.ToShortDateString()+".csv",
-                    stream.GetBuffer(),
+                    stream.ToArray(),
                     "text/csv;charset=utf-8"
                 });
         }
@@ -109,7 +109,7 @@ public partial class AwsLicenseLogGridComponent : WMComponentBase
                 "SaveFileUsingTypedContent",
                 new object[] {
                     "LicenseLog_"+DateTime.Now.ToShortDateString()+".html",
-                    stream.GetBuffer(),
+                    stream.ToArray(),
                     "text/html;charset=utf-8"
                 });
         }
