@@ -348,8 +348,8 @@ namespace Allanor.WaveManager.Client.Components.LocalNetworkInterfaceUpdateCompo
                     item.StateDetails = $"<span style='color: {statusColor};'>{WebUtility.HtmlEncode(signal.StatusDetails)}</span>";
                     if (signal.Status == EUpdateStatus.Done)
                     {
-                        // After this line, NewIPAddress holds markup rather than a bare address.
-                        item.NewIPAddress = $"<span style='color: {statusColor};'> {(signal.IsDhcpEnabled ? WebUtility.HtmlEncode(signal.NewIPAddress) : item.NewIPAddress)}</span>";
+                        // NewIPAddress keeps a bare address, since it may be sent again.
+                        item.NewIPAddress = signal.IsDhcpEnabled ? signal.NewIPAddress : item.NewIPAddress;
                     }
                 }
             }
@@ -364,6 +364,7 @@ namespace Allanor.WaveManager.Client.Components.LocalNetworkInterfaceUpdateCompo
         {
             _isAllSelected = !_isAllSelected;
             SelectAllProducts(_isAllSelected);
+            RefreshIPAddressAssociations();
             StateHasChanged();
         }
 
@@ -596,7 +597,7 @@ namespace Allanor.WaveManager.Client.Components.LocalNetworkInterfaceUpdateCompo
                 builder.OpenElement(178, "input");
                 builder.AddAttribute(179, "type", "checkbox");
                 builder.AddAttribute(180, "checked", BindConverter.FormatValue(productUpdateVM.IsSelected));
-                builder.AddAttribute(181, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => productUpdateVM.IsSelected = value, productUpdateVM.IsSelected));
+                builder.AddAttribute(181, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => { productUpdateVM.IsSelected = value; RefreshIPAddressAssociations(); }, productUpdateVM.IsSelected));
                 // This keeps the checkbox's checked state in step with the two-way binder on
                 // onchange.
                 builder.SetUpdatesAttributeName("checked");
@@ -621,9 +622,8 @@ namespace Allanor.WaveManager.Client.Components.LocalNetworkInterfaceUpdateCompo
                 builder.CloseElement();
 
                 builder.OpenElement(196, "td");
-                // Rendered unencoded because NewIPAddress may hold the coloured span set by
-                // Handle.
-                builder.AddContent(197, (MarkupString)productUpdateVM.NewIPAddress);
+                // Rendered as text because NewIPAddress holds a bare address.
+                builder.AddContent(197, productUpdateVM.NewIPAddress);
                 builder.CloseElement();
 
                 builder.OpenElement(199, "td");
