@@ -18,7 +18,7 @@ namespace Allanor.WaveManager.Client.Components.MapComponents
     /// through OpenModal. The dialog shows or hides by swapping the CSS class in displayModal
     /// between "d-none" and "d-block".
     /// </summary>
-    public class MapModalComponent : ComponentBase
+    public class MapModalComponent : ComponentBase, IAsyncDisposable
     {
         private const string MODAL_MAP_DIV_ID = "mapModal";
 
