@@ -132,8 +132,8 @@ namespace Allanor.WaveManager.Client.Components.ProductAssociationComponents
         }
 
         /// <summary>
-        /// This is async void, so exceptions from the discovery call are not observed here, and the
-        /// in-progress flag stays set if the call throws. Validation errors stop the search before
+        /// This is async void, so exceptions from the discovery call are caught here and shown as a
+        /// toast, and the in-progress flag is cleared in every case. Validation errors stop the search before
         /// the list is cleared.
         /// </summary>
         public async void OnSearchClicked(MouseEventArgs args)
@@ -145,6 +145,8 @@ namespace Allanor.WaveManager.Client.Components.ProductAssociationComponents
                 // Set discovery in progress
                 _isProductDiscoveryOperationInProgess = true;
                 StateHasChanged();
+                try
+                {
 
                 if (_productAssociationUpdateVM.ProductAssociationVMs.Any())
                 {
@@ -195,6 +197,16 @@ namespace Allanor.WaveManager.Client.Components.ProductAssociationComponents
                     _isAllSelected = true;
                 }
                 StateHasChanged();
+                }
+                catch (Exception ex)
+                {
+                    _toastService.ShowError(_localize["An error has occured, error "+ex.Message]);
+                }
+                finally
+                {
+                    _isProductDiscoveryOperationInProgess = false;
+                    StateHasChanged();
+                }
             }
         }
         /// <summary>
