@@ -211,9 +211,9 @@ namespace Allanor.WaveManager.Client.Components.ProductLogComponents
                 // Exports every loaded entry, margins included, not just the visible window.
                 var exportedSyslogs = _productSyslogVMs.Select(sl => new ExportedSyslogVM(sl));
                 var outputStream = ExportTools.GetCsvStream(exportedSyslogs);
-                // The helper is a script function defined on the page; the buffer may be longer
-                // than the data written.
-                await _jsRuntime.InvokeVoidAsync("SaveFileUsingTypedContent", "Syslogs_" + DateTime.Now.ToShortDateString() + ".csv", outputStream.GetBuffer(), "text/csv;charset=utf-8");
+                // The helper is a script function defined on the page; only the data written is
+                // sent.
+                await _jsRuntime.InvokeVoidAsync("SaveFileUsingTypedContent", "Syslogs_" + DateTime.Now.ToShortDateString() + ".csv", outputStream.ToArray(), "text/csv;charset=utf-8");
             }
             catch (Exception exception)
             {
