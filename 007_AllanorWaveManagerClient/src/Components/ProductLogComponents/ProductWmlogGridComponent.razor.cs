@@ -264,14 +264,13 @@ namespace Allanor.WaveManager.Client.Components.ProductLogComponents
         {
             try
             {
-                // GetBuffer returns the whole internal buffer, which may be longer than the
-                // written data.
+                // ToArray copies only the written data, not the whole internal buffer.
                 var memoryStream = ExportTools.GetCsvStream(_productWmlogVMs.Select(wl => new ExportedWmlogVM(wl)));
                 // SaveFileUsingTypedContent must be defined in the page's JavaScript. The file
                 // name uses the browser's short date format.
                 await _jsRuntime.InvokeVoidAsync("SaveFileUsingTypedContent",
                                                  "WaveManagerLogs_" + DateTime.Now.ToShortDateString() + ".csv",
-                                                 memoryStream.GetBuffer(),
+                                                 memoryStream.ToArray(),
                                                  "text/csv;charset=utf-8");
             }
             catch (Exception ex)
