@@ -58,11 +58,14 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
             // ElementId; only the first match is shown.
             var listCellularElement = (await _cellularElementService.GetFilteredItemsAsync((cellularElement) => 
                                                                 cellularElement.ElementId == ElementId)).ToList();
-            // When nothing matches, the previous view model is kept, so a stale element can stay
-            // on screen after ElementId changes.
+            // When nothing matches, the view model is cleared, so no element is shown.
             if (listCellularElement.Any())
             {
                 _cellularElementVM = new CellularElementVM(listCellularElement.First());
+            }
+            else
+            {
+                _cellularElementVM = null;
             }
         }
         #endregion
