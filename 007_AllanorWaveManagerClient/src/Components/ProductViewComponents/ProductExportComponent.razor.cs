@@ -51,10 +51,10 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
                     groupedDatas = ((IEnumerable<ExportedProductVM>)ProductVMs.Select(p => new ExportedProductVM(p)));
                 }                
                 MemoryStream memoryStream = ExportTools.GetCsvStream(groupedDatas);
-                // GetBuffer returns the stream's whole internal array, which can be longer than
-                // the bytes written to it. The file name includes the short date in the current
+                // ToArray copies only the bytes written to the stream, without the unused
+                // buffer capacity. The file name includes the short date in the current
                 // culture's format.
-                await _jsRuntime.InvokeVoidAsync("SaveFileUsingTypedContent", $"Products_{DateTime.Now.ToShortDateString()}.csv", memoryStream.GetBuffer(), "text/csv;charset=utf-8");
+                await _jsRuntime.InvokeVoidAsync("SaveFileUsingTypedContent", $"Products_{DateTime.Now.ToShortDateString()}.csv", memoryStream.ToArray(), "text/csv;charset=utf-8");
             }
             catch (Exception ex)
             {
