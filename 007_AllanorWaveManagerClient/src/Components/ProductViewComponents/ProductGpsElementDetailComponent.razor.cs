@@ -45,10 +45,11 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
             // the service's result order.
             List<GpsElementDTO> lastGpsElementDTORecord = (await _gpsElementService.GetFilteredItemsAsync(
                 gpsElement => (gpsElement.ElementId == ElementId))).ToList();
-            // With no readings the previous _gpsElementVM is kept. After ElementId changes, the
-            // old element's reading can stay on screen.
+            // With no readings _gpsElementVM is cleared, so an empty div is shown.
             if(lastGpsElementDTORecord.Any())
                 _gpsElementVM = new GpsElementVM(lastGpsElementDTORecord.First());
+            else
+                _gpsElementVM = null;
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
