@@ -114,8 +114,9 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
         /// <param name="obj">The signal</param>
         public async void Handle(ClientSettingUpdatedServerSignal obj)
         {
-            // Only the counts are recomputed here. The settings object loaded at initialization is
-            // left as it is.
+            // The settings are reloaded so the box colors follow the update, then the counts are
+            // recomputed.
+            _currentClientSettings = await _clientSettingService.GetCurrentItemAsync();
             await RefreshAsync();
         }
 
