@@ -59,6 +59,9 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
             // that comparer's order.
             System.Array.Sort(catalog, new CatalogComparer());
             _currentCatalogDTOs = catalog.ToArray();
+            // In model mode, align the bound code with the option the list displays first.
+            if (ProductId == null && _currentCatalogDTOs.Length > 0 && _uploadReferenceConfigurationRequestDTO.ProductCode == "0")
+                _uploadReferenceConfigurationRequestDTO.ProductCode = Convert.ToString(_currentCatalogDTOs[0].Code);
         }
         
         protected override void OnInitialized()
