@@ -80,6 +80,8 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 _isInProgress = true;
                 StateHasChanged();
 
+                try
+                {
                 var response = await _referenceConfigurationService.ImportReferenceConfigurationAPI(
                     _referenceConfigurationImportVM.File, 
                     new ReferenceConfigurationImportRequestDTO()
@@ -107,9 +109,14 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 {
                     _toastService.ShowError(_localize["No response from server"]);
                 }
+                }
+                catch(Exception ex)
+                {
+                    _toastService.ShowError(_localize["An error has occured, error : " + ex.Message]);
+                }
 
-                // The flag is reset after either outcome. An exception from the service call skips
-                // this reset and leaves the spinner showing.
+                // The flag is reset after either outcome, including an exception from the service
+                // call, so the spinner does not stay showing.
                 _isInProgress = false;
                 StateHasChanged();
             }
