@@ -287,6 +287,11 @@ namespace Allanor.WaveManager.Client.Components.RoamingChartComponents
             catch (Exception ex)
             {
                 Console.WriteLine("Error during loading roaming data, error : " + ex.Message);
+                _description = _localize["Error during loading roaming data"];
+                _roamingRecordDTOs = new List<RoamingRecordDTO>();
+                _isLoadingInProgress = false;
+                // The sliding window is rebuilt from no records, so the spinner gives way to an empty chart.
+                await RefreshSlidingWindowDataAsync();
             }
         }
 
