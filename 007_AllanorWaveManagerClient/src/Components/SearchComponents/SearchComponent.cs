@@ -99,6 +99,8 @@ namespace Allanor.WaveManager.Client.Components.SearchComponents
         {
             // Get the stored filters 
             Dictionary<string, string> storedFilters = await _localStoreService.GetDisplayFiltersAsync();
+            // The selected list is rebuilt from storage, so filters removed there are dropped here.
+            this._selectedFilterTags.Clear();
             // With nothing stored, no tags are added, but the refresh below still runs so the
             // filtered list is notified.
             if (storedFilters != null && storedFilters.Any())
