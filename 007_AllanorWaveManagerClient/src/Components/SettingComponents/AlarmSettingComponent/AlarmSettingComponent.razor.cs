@@ -241,6 +241,7 @@ public partial class AlarmSettingComponent : ComponentBase, IDisposable
     public void Dispose()
     {
         SignalManager.NotPlacedComponentUpdated -= OnNotPlacedComponentUpdated;
+        AlarmService.AlarmSettingCreated -= OnAlarmSettingCreated;
     }
 
     /// <summary>
