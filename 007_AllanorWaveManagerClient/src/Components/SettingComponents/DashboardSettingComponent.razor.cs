@@ -96,10 +96,9 @@ namespace Allanor.WaveManager.Client.Components.SettingComponents
 
                 if (response != null)
                 {
-                    // Only the first delete response decides success or failure. If the response
-                    // list is empty, indexing it throws, and because this handler is async void
-                    // the exception is not passed back to the caller.
-                    if (response.DeleteOperationResponses[0].IsDeleted)
+                    // Only the first delete response decides success or failure; an empty response
+                    // list means there was nothing to delete, and the server has put the defaults back.
+                    if (!response.DeleteOperationResponses.Any() || response.DeleteOperationResponses[0].IsDeleted)
                     {
                         _toastService.ShowSuccess(_localize["Dashboard settings have been reset successfully."]);
                     }
