@@ -173,7 +173,7 @@ public partial class DiscoverySettingComponent : ComponentBase, IDisposable
                 ListDiscoveryControls[0].ListDetectorConfigurations.Count > 0
                 && ListDiscoveryControls[0].ListDetectorConfigurations[0].ListAlarmSettings.Count > 0
             )
-                if (ListDiscoveryControlsView[0].ReferenceConfiguration.Group.Name != CurrentUser.Group.Name)
+                if (ListDiscoveryControlsView.Count > 0 && ListDiscoveryControlsView[0].ReferenceConfiguration.Group.Name != CurrentUser.Group.Name)
                     return true;
 
         return false;
