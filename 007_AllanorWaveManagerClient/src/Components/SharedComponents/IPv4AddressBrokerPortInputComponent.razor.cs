@@ -191,25 +191,12 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
 
 
         /// <summary>
-        /// Fills in unedited fields from the current source. If no error is set, it then either
-        /// closes the modal with the result or raises OnProductsUpdated.
+        /// If no error is set, either closes the modal with the result or raises OnProductsUpdated.
         /// </summary>
         private async Task ModifyAsync()
         {
-            // If a field was never edited, it is reassigned from Product or the first list entry.
-            // In multi-product mode this copies the first entry's value to every product. For
-            // example, ports 1883 and 1884 both become 1883 on save.
-            ListeningInterfaceIPAddress = isIPAddressChanged
-                ? ListeningInterfaceIPAddress
-                : Product?.ListeningInterfaceIPAddress ?? Products?.FirstOrDefault()?.ListeningInterfaceIPAddress;
-
-            BrokerPort = isBrokerPortChanged
-                ? BrokerPort
-                : Product?.BrokerPort ?? Products?.FirstOrDefault()?.BrokerPort ?? 0;
-
-            FileTransferPort = isFileTransferPortChanged
-                ? FileTransferPort
-                : Product?.FileTransferPort ?? Products?.FirstOrDefault()?.FileTransferPort ?? 0;
+            // An edited field was written to every product as it was typed, so nothing is reassigned
+            // here and in multi-product mode untouched fields keep each product's own value.
 
             // Save goes ahead only when all three messages are null or empty. An untouched form
             // has null messages, so it can be saved at once.
