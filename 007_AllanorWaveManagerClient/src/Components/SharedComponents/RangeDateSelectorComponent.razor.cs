@@ -28,9 +28,9 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
         {
             get
             {
-                // For a personalised range this still resets _endDate to UtcNow and drops any
-                // typed end date.
-                ChooseInterval(_currentERangeDate);
+                // A personalised range keeps its typed dates.
+                if (_currentERangeDate != ERangeDate.personnalised)
+                    ChooseInterval(_currentERangeDate);
                 return _startDate;
             }
             set
@@ -49,7 +49,8 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
         { 
             get
             {
-                ChooseInterval(_currentERangeDate);
+                if (_currentERangeDate != ERangeDate.personnalised)
+                    ChooseInterval(_currentERangeDate);
                 return _endDate;
             } 
             // Unlike StartDate, this setter raises no callback.
@@ -85,6 +86,7 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
         /// </summary>
         void SetPersonnalisedDate(ChangeEventArgs e, string dateType)
         {
+            var wasPersonnalised = _currentERangeDate == ERangeDate.personnalised;
             _currentERangeDate = ERangeDate.personnalised;
             var date = (DateTime?)null;
             // Parsed with the current culture; unparseable or empty input leaves date null, which
@@ -95,8 +97,12 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
             if (dateType == "start")
             {
                 _startDate = date;
-                // Choosing a start also resets the end to now, so pick the start before the end.
-                _endDate = DateTime.UtcNow;
+                // Choosing the first typed start sets the end to the current local time.
+                if (!wasPersonnalised)
+                {
+                    _endDate = DateTime.Now;
+                    OnEndDateChanged.InvokeAsync(_endDate);
+                }
                 OnStartDateChanged.InvokeAsync(date);
             }
             else
@@ -122,6 +128,7 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
         void ChooseInterval(ERangeDate rangeDate)
         {
             _endDate = DateTime.UtcNow;
+            OnEndDateChanged.InvokeAsync(_endDate);
             // Personalised keeps the description built from typed dates instead of an enum
             // description.
             if (rangeDate != ERangeDate.personnalised)
