@@ -79,11 +79,11 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
                 RefreshSorting();
                 if (IsPagingEnabled)
                 {
-                    return Items.Skip(CurrentPage * PageSize).Take(PageSize);
+                    return (Items ?? Enumerable.Empty<TItem>()).Skip(CurrentPage * PageSize).Take(PageSize);
                 }
                 else
                 {
-                    return Items;
+                    return Items ?? Enumerable.Empty<TItem>();
                 }
             }
         }
