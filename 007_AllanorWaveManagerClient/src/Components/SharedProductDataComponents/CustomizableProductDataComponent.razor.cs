@@ -318,9 +318,10 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
                 builder.CloseElement();
             }
 
-            // The wireless tab button appears only when wireless elements exist, while the
-            // wireless tab can also be opened when only wireless interfaces are present.
-            if (Data.CustomizableWirelessElements?.Any() == true)
+            // The wireless tab button appears when wireless elements or wireless interfaces exist,
+            // matching the condition used to open the wireless tab.
+            if (Data.CustomizableWirelessElements?.Any() == true ||
+                Data.CustomizableWirelessInterfaces?.Any() == true)
             {
                 builder.OpenElement(59, "li");
                 builder.AddAttribute(60, "class", "nav-item");
