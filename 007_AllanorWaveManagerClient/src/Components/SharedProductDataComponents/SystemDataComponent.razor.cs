@@ -88,10 +88,9 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
             builder.AddAttribute(45, "Value", Data.NTPServerPort);
             builder.AddAttribute(46, "OnValueChanged", EventCallback.Factory.Create<object>(this, value =>
             {
-                // A value that does not parse leaves port at 0, so clearing or mistyping the field
-                // stores 0, not null, and the required check no longer sees it as empty.
-                int.TryParse(value.ToString(), out int port);
-                Data.NTPServerPort = port;
+                // A value that is missing or does not parse stores null, so clearing or mistyping the
+                // field leaves it empty for the required check.
+                Data.NTPServerPort = int.TryParse(value?.ToString(), out int port) ? port : (int?)null;
             }));
             builder.CloseComponent();
 
