@@ -238,7 +238,7 @@ public class NetworkInterfaceDataVM : BaseProductItemDataVM
         {
             // A null, zero or negative index returns the start address unchanged, so the first
             // device in a bulk update keeps the address as typed.
-            if (index is null || index <= 0)
+            if (index is null || index <= 0 || string.IsNullOrWhiteSpace(startIPAddress))
                 return startIPAddress;
 
             // Parse throws on malformed text. The caller only reaches this when the address group
