@@ -48,16 +48,16 @@ public partial class NetworkInterfaceUpdateComponent : BaseSortableUpdateCompone
         }
 
         _networkInterfaceUpdateVM.Filter.LabelFiterEntries = selectProductNetworkInterfaces.Select(ni => ni.Label).Distinct().ToList();
-        // First() throws when the selected devices report no interfaces at all, since the entry
-        // list is then empty. The same holds for the state and IP mode defaults below.
-        _networkInterfaceUpdateVM.Filter.Label = _networkInterfaceUpdateVM.Filter.LabelFiterEntries.First();
+        // When the selected devices report no interfaces at all, the entry list is empty and the
+        // default value is used. The same holds for the state and IP mode defaults below.
+        _networkInterfaceUpdateVM.Filter.Label = _networkInterfaceUpdateVM.Filter.LabelFiterEntries.FirstOrDefault() ?? string.Empty;
 
         _networkInterfaceUpdateVM.Filter.StateFiterEntries = selectProductNetworkInterfaces.Select(ni => ni.State).Distinct().ToList();
-        _networkInterfaceUpdateVM.Filter.State = _networkInterfaceUpdateVM.Filter.StateFiterEntries.First();
+        _networkInterfaceUpdateVM.Filter.State = _networkInterfaceUpdateVM.Filter.StateFiterEntries.FirstOrDefault();
 
         _networkInterfaceUpdateVM.Filter.IPModeFiterEntries = selectProductNetworkInterfaces
             .Select(ni => IPModeFactory.GetIPMode(ni.IPv4Mode, ni.IPv6Mode)).Distinct().ToList();
-        _networkInterfaceUpdateVM.Filter.IPMode = _networkInterfaceUpdateVM.Filter.IPModeFiterEntries.First();
+        _networkInterfaceUpdateVM.Filter.IPMode = _networkInterfaceUpdateVM.Filter.IPModeFiterEntries.FirstOrDefault();
 
         _networkInterfaceUpdateVM.Filter.IPv4AddressFiterEntries = 
             selectProductNetworkInterfaces.Select(ni => ni.CurrentStatus?.IPv4Addresses.FirstOrDefault()?.IPv4Address ?? string.Empty).Where(s => !string.IsNullOrEmpty(s)).Distinct().ToList();
