@@ -19,11 +19,12 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
         /// </summary>
         protected async Task OnFileSelectionChanged(InputFileChangeEventArgs args)
         {
-            IsSelected = args.File != null;
-            _selectedFileName = args.File?.Name ?? string.Empty;
+            var file = args.FileCount > 0 ? args.File : null;
+            IsSelected = file != null;
+            _selectedFileName = file?.Name ?? string.Empty;
 
             await OnSelectionChanged.InvokeAsync(IsSelected);
-            await OnValueChanged.InvokeAsync(args.File);
+            await OnValueChanged.InvokeAsync(file);
         }
 
         protected override RenderFragment GetSpecificUpdateRenderFragment()
