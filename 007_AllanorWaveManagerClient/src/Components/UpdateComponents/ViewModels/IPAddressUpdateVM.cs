@@ -3,7 +3,7 @@ using Microsoft.Extensions.Localization;
 
 namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
 {
-    public class IPAddressUpdateVM
+    public class IPAddressUpdateVM : IValidatableObject
     {
         private IStringLocalizer _localize { get; set; }
         public IPAddressUpdateVM(IStringLocalizer localize)
