@@ -6,6 +6,10 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
     public class TelemetrySettingUpdateVM : IValidatableObject
     {
         private IStringLocalizer _localize;
+        public TelemetrySettingUpdateVM(IStringLocalizer localize)
+        {
+            _localize = localize;
+        }
 
         public bool IsDelayed { get; set; }
         public DateTime PredictedDate { get; set; }
