@@ -36,9 +36,9 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
         protected override async Task OnInitializedAsync()
         {
-            // The base task is not awaited, so any of its work that continues asynchronously may
-            // still be running after the view model and edit context below are set.
-            base.OnInitializedAsync();
+            // The base task is awaited, so its work has finished before the view model and edit
+            // context below are set.
+            await base.OnInitializedAsync();
             _webServerUpdateVM = new WebServerUpdateVM(_localize);
             _editContext = new EditContext(_webServerUpdateVM);
         }
