@@ -61,20 +61,19 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
             }
 
             _wirelessInterfaceUpdateVM!.Filter.SsidFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.Ssid).Distinct().ToList();
-            // First() throws InvalidOperationException when no selected product returned any
-            // wireless interface, so initialization needs at least one interface across the chosen
-            // products. Distinct() keeps first-seen order, so the default is the SSID of the first
+            // When no product returned any wireless interface, the filters keep default values.
+            // Distinct() keeps first-seen order, so the default is the SSID of the first
             // interface of the first product.
-            _wirelessInterfaceUpdateVM!.Filter.Ssid = _wirelessInterfaceUpdateVM.Filter.SsidFiterEntries.First();
+            _wirelessInterfaceUpdateVM!.Filter.Ssid = _wirelessInterfaceUpdateVM.Filter.SsidFiterEntries.FirstOrDefault();
 
             _wirelessInterfaceUpdateVM!.Filter.RoleFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.Role).Distinct().ToList();
-            _wirelessInterfaceUpdateVM!.Filter.Role = _wirelessInterfaceUpdateVM.Filter.RoleFiterEntries.First();
+            _wirelessInterfaceUpdateVM!.Filter.Role = _wirelessInterfaceUpdateVM.Filter.RoleFiterEntries.FirstOrDefault();
 
             _wirelessInterfaceUpdateVM!.Filter.SecurityModeFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.SecurityMode).Distinct().ToList();
-            _wirelessInterfaceUpdateVM!.Filter.SecurityMode = _wirelessInterfaceUpdateVM.Filter.SecurityModeFiterEntries.First();
+            _wirelessInterfaceUpdateVM!.Filter.SecurityMode = _wirelessInterfaceUpdateVM.Filter.SecurityModeFiterEntries.FirstOrDefault();
 
             _wirelessInterfaceUpdateVM!.Filter.WirelessElementLabelFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.WirelessElementLabel).Distinct().ToList();
-            _wirelessInterfaceUpdateVM!.Filter.WirelessElementLabel = _wirelessInterfaceUpdateVM.Filter.WirelessElementLabelFiterEntries.First();
+            _wirelessInterfaceUpdateVM!.Filter.WirelessElementLabel = _wirelessInterfaceUpdateVM.Filter.WirelessElementLabelFiterEntries.FirstOrDefault();
 
             await InitializeData();
         }
@@ -175,12 +174,12 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 _wirelessInterfaceUpdateVM!.Filter.IsSsidFieldSelected,
                 isSelected => _wirelessInterfaceUpdateVM.Filter.IsSsidFieldSelected = isSelected,
                 _wirelessInterfaceUpdateVM.Filter.Ssid,
-                value =>
+                async value =>
                 {
                     _wirelessInterfaceUpdateVM.Filter.Ssid = value.ToString();
-                    // The returned task is not awaited, so this handler returns before the prefill
-                    // finishes and the new values appear only after a later render.
-                    InitializeData();
+                    // The prefill is awaited, then the component re-renders with the new values.
+                    await InitializeData();
+                    StateHasChanged();
                 },
                 _wirelessInterfaceUpdateVM.Filter.SsidFiterEntries,
                 ssid => ssid);
@@ -216,12 +215,13 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 _wirelessInterfaceUpdateVM.Filter.IsWirelessElementLabelFieldSelected,
                 isSelected => _wirelessInterfaceUpdateVM.Filter.IsWirelessElementLabelFieldSelected = isSelected,
                 _wirelessInterfaceUpdateVM.Filter.WirelessElementLabel,
-                value =>
+                async value =>
                 {
                     _wirelessInterfaceUpdateVM.Filter.WirelessElementLabel = value.ToString();
                     // The prefill still matches only on SSID, so changing the label runs the same
                     // lookup with the current SSID.
-                    InitializeData();
+                    await InitializeData();
+                    StateHasChanged();
                 },
                 _wirelessInterfaceUpdateVM.Filter.WirelessElementLabelFiterEntries,
                 label => label);
