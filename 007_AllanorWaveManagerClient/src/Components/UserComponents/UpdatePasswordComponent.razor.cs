@@ -58,14 +58,13 @@ public class UpdatePasswordComponent : WMComponentBase
 	}
 
 	/// <summary>
-	/// Only the key name is checked, so Enter with Shift, Ctrl or Alt held also submits, and
-	/// pressing Enter repeatedly while an update runs starts another request because this path does
-	/// not look at _isUpdateInProgress.
+	/// Only the key name is checked, so Enter with Shift, Ctrl or Alt held also submits; pressing
+	/// Enter while an update runs is ignored because this path looks at _isUpdateInProgress.
 	/// </summary>
 	public void HandleKeyDown(KeyboardEventArgs args)
 	{
 		// E.g. test whether the Enter key was pressed (without any modifiers)
-		if (args.Key == "Enter")
+		if (args.Key == "Enter" && !_isUpdateInProgress)
 		{
 			UpdateUserPasswordAsync();
 		}
@@ -73,8 +72,8 @@ public class UpdatePasswordComponent : WMComponentBase
 
 	/// <summary>
 	/// async void keeps one handler usable from both the Enter key and the button; any exception
-	/// thrown after the first await is not observed by a caller, and nothing here catches a failing
-	/// service call, so _isUpdateInProgress stays true and the spinner remains.
+	/// thrown after the first await is not observed by a caller, so a failing service call is
+	/// caught here, _isUpdateInProgress is cleared and the error is shown.
 	/// </summary>
 	private async void UpdateUserPasswordAsync()
 	{
@@ -89,10 +88,21 @@ public class UpdatePasswordComponent : WMComponentBase
 			// message and spinner would not render until the call had already finished.
 			_isUpdateInProgress = true;
 			StateHasChanged();
-			UpdateOperationResponseDTO response = await _userService.UpdateUserPasswordAPI(_userPasswordUpdateRequest!);
+			UpdateOperationResponseDTO response;
+			try
+			{
+				response = await _userService.UpdateUserPasswordAPI(_userPasswordUpdateRequest!);
+			}
+			catch (Exception ex)
+			{
+				_isUpdateInProgress = false;
+				_errorMessage = ex.Message;
+				StateHasChanged();
+				return;
+			}
 			_isUpdateInProgress = false;
 
-			if (response.IsUpdated)
+			if (response?.IsUpdated == true)
 			{
 				_successMessage = _localize["Password successfully updated"];
 				StateHasChanged();
@@ -110,7 +120,8 @@ public class UpdatePasswordComponent : WMComponentBase
 			}
 			else
 			{
-				_errorMessage = response.ErrorMessage;
+				// A server error gives no response at all.
+				_errorMessage = response?.ErrorMessage ?? _localize["No response from server"];
 				StateHasChanged();
 			}
 		}
