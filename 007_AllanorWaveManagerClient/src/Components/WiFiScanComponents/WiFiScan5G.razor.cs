@@ -41,8 +41,8 @@ namespace Allanor.WaveManager.Client.Components.WiFiScanComponents
 		{
 			builder.OpenElement(0, "div");
 			builder.AddAttribute(1, "style", " overflow:scroll ");
-			// With no results the canvas is not rendered, so the first-render draw will find no
-			// canvas reference.
+			// With no results the canvas is not rendered, so drawing waits until a render that has
+			// a canvas reference.
 			if (Resultat != null)
 			{
 				builder.OpenComponent<BECanvas>(2);
@@ -56,9 +56,9 @@ namespace Allanor.WaveManager.Client.Components.WiFiScanComponents
 
 		protected override async Task OnAfterRenderAsync(bool firstRender)
 		{
-			// Drawing runs once, on first render, because the canvas reference and context exist
-			// only after the first render. Later changes to Resultat do not redraw.
-			if (firstRender)
+			// Drawing runs once, on the first render that has a canvas, because the canvas reference
+			// and context exist only after that render. Later changes to Resultat do not redraw.
+			if (_context == null && _canvasReference != null)
 			{
 				_context = await this._canvasReference.CreateCanvas2DAsync();
 
