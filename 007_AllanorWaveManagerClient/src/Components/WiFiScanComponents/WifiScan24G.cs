@@ -46,9 +46,9 @@ public partial class WifiScan24G : ComponentBase
     #region Lifecycle
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // The canvas exists only after the first render, and the chart is never redrawn after
+        // The canvas exists only after a render that has data, and the chart is never redrawn after
         // that; data changes later are not reflected.
-        if (firstRender)
+        if (_context == null && _canvasReference != null && Resultat != null)
         {
             _context = await _canvasReference.CreateCanvas2DAsync();
 
