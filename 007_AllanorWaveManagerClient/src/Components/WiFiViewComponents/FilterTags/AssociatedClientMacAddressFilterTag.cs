@@ -7,6 +7,6 @@ namespace Allanor.WaveManager.Client.Components.WiFiViewComponents.FilterTags
         /// <summary>
         /// Tag labelled "Mac Address"; the typed value is handed to FilterTag unchanged.
         /// </summary>
-        public AssociatedClientMacAddressFilterTag(string value) : base("AssociatedClientAPIdFilterTag","MacAddress", "Mac Address", value) { }
+        public AssociatedClientMacAddressFilterTag(string value) : base("AssociatedClientMacAddressFilterTag","MacAddress", "Mac Address", value) { }
     }
 }
