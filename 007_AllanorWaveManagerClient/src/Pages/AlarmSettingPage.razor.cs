@@ -115,12 +115,12 @@ namespace Allanor.WaveManager.Client.Pages
 
                     if (response != null)
                     {
-                        // Only the first delete response is checked, so its result stands for the
-                        // whole reset.
-                        if (response.DeleteOperationResponses[0].IsDeleted)
+                        // Every delete response is checked, and the first failing one is reported
+                        // for the whole reset.
+                        if (response.DeleteOperationResponses.All(r => r.IsDeleted))
                             _toastService.ShowSuccess(_localize["Alarm settings have been reset successfully."]);
                         else
-                            _toastService.ShowError(_localize["An error has occured, error : " + response.DeleteOperationResponses[0].ErrorMessage]);
+                            _toastService.ShowError(_localize["An error has occured, error : " + response.DeleteOperationResponses.First(r => !r.IsDeleted).ErrorMessage]);
                     }
                     else
                     {
