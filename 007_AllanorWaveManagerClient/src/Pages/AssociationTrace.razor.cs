@@ -159,6 +159,7 @@ public class AssociationTracePage : WMComponentBase
 
 
         await RefreshCurrentAssociationsAsync();
+        _refreshCurrentAssociationsTimer?.Start();
 
         // The first records load has to come after the timer setup above. Once the first render
         // completes, UpdateDisplayAsync starts the records timer.
