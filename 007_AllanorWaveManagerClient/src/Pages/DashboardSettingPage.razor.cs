@@ -82,9 +82,9 @@ namespace Allanor.WaveManager.Client.Pages
                     var response = await _dashboardSettingService.DeleteAllItemsAPI();
                     if (response != null)
                     {
-                        // The outcome is judged from the first delete response alone, and an empty
-                        // response list would throw here.
-                        if (response.DeleteOperationResponses[0].IsDeleted)
+                        // The outcome is judged from the first delete response alone; an empty
+                        // response list means there was nothing to delete.
+                        if (!response.DeleteOperationResponses.Any() || response.DeleteOperationResponses[0].IsDeleted)
                         {
                             _toastService.ShowSuccess(_localize["Dashboard settings have been reset successfully."]);
                         }
