@@ -55,7 +55,7 @@ namespace Allanor.WaveManager.Client.Pages
 
         /// <summary>
         /// Stays null until the first load finishes; BuildCardBody shows a spinner while it is
-        /// null, so the select-all and remove handlers assume the page has already loaded.
+        /// null, so the select-all handler assumes the page has already loaded.
         /// </summary>
         private List<PendingProductVM> _pendingProductVMs = null;
 
@@ -103,7 +103,7 @@ namespace Allanor.WaveManager.Client.Pages
         private async Task OnRemoveSelectedPendingProductsClicked()
         {
             List< PendingProductVM> selectedPendingProductVMs = 
-                _pendingProductVMs.Where((PendingProductVM s) => s.IsSelected ).ToList();
+                (_pendingProductVMs ?? new List<PendingProductVM>()).Where((PendingProductVM s) => s.IsSelected ).ToList();
 
             // An empty selection stops with a warning and no dialog, so the service is never
             // called with an empty serial list.
