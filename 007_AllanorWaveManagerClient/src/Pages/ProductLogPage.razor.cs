@@ -51,11 +51,24 @@ namespace Allanor.WaveManager.Client.Pages
             base.OnInitialized();
         }
 
+        protected override void OnParametersSet()
+        {
+            // A reused page instance drops archives opened for another product or log type.
+            if (ProductId != this._shownProductId || ProductLogType != this._shownProductLogType)
+            {
+                this._openedBigDataArchives.Clear();
+                this._shownProductId = ProductId;
+                this._shownProductLogType = ProductLogType;
+            }
+
+            base.OnParametersSet();
+        }
+
 
         /// <summary>
         /// All four handlers below append an archive grid to _openedBigDataArchives and re-render.
-        /// Opening the same archive twice adds a second grid, and nothing removes entries while the
-        /// page instance lives.
+        /// Opening the same archive twice adds a second grid, and entries are removed only when the
+        /// product or log type changes.
         /// </summary>
         private async void OnViewStoredSyslogArchiveDataRequested(StoredBigDataArchiveVM storedSyslogArchiveVM)
         {
@@ -204,10 +217,14 @@ namespace Allanor.WaveManager.Client.Pages
         #region Properties and attributes
 
         /// <summary>
-        /// Holds one render fragment per opened archive, in the order they were opened; it only
-        /// grows.
+        /// Holds one render fragment per opened archive, in the order they were opened; it is
+        /// cleared when the product or log type changes.
         /// </summary>
         private List<RenderFragment> _openedBigDataArchives = new List<RenderFragment>();
+
+        private string _shownProductId;
+
+        private int _shownProductLogType;
 
         #endregion
     }
