@@ -443,16 +443,17 @@ namespace Allanor.WaveManager.Client.Pages.SettingPage
             {
                 IsUserFullScreen = false;
 
-                var updateId = await UserService.DeleteUserAsync(CurrentUser.Email);
+                var updateId = await UserService.DeleteUserAsync(RowAccountSettingAndUserEmail.Item2);
 
                 if (UserService != null)
                 {
-                    _ = UserService.ListUsers.RemoveAll(x => x.Email == CurrentUser.Email);
+                    _ = UserService.ListUsers.RemoveAll(x => x.Email == RowAccountSettingAndUserEmail.Item2);
 
                     if (updateId is not null)
                         await SignalManager.RequestedUpdateResult(updateId, SignalManager.NotPlacedComponentUpdated, "/Updates/User/");
 
-                    await RestartUserSession();
+                    if (RowAccountSettingAndUserEmail.Item2 == CurrentUser.Email)
+                        await RestartUserSession();
                 }
                 else
                     await UserService.RetrieveUsersCreatedInGroupAsync();
