@@ -256,6 +256,7 @@ namespace Allanor.WaveManager.Client.Pages
             }
             // The pager total follows the filtered count, not the server count.
             _totalSize = _updateVMs.Count();
+            _currentPage = 0;
             StateHasChanged();
         }
 
