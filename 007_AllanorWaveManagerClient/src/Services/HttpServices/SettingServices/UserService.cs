@@ -103,7 +103,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.SettingServices
             var result = await client.PostAsJsonSafeAsync<UserRefreshTokenRequestDTO>(GetApiUrl() + "/refreshToken", new UserRefreshTokenRequestDTO { RefreshToken = await _localStoreService.GetRefreshTokenAsync() });
 
 
-            if (result.IsSuccessStatusCode)
+            if (result != null && result.IsSuccessStatusCode)
             {
                 var r = await result.Content.ReadFromJsonAsync<UserRefreshTokenResponseDTO>();
 
@@ -135,7 +135,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.SettingServices
                                                                                                             });
 
 
-            if (result.IsSuccessStatusCode)
+            if (result != null && result.IsSuccessStatusCode)
             {
                 return await result.Content.ReadFromJsonAsync<UserLogoutResponseDTO>();
             }
