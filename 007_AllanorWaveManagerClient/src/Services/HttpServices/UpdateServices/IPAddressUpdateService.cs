@@ -22,9 +22,9 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.UpdateServices
         public async Task<CreateMultipleOperationResponseDTO?> CreateIPAddressUpdatesAPI(MultipleLocalIPAddressUpdateRequestDTO dto)
         {
             var response = await _http.GetClientWithAuth().PostAsJsonAsync($"{GetApiUrl()}/IPAddress", dto);
-            // Unlike the sibling services, this line blocks on .Result instead of awaiting;
+            // Like the sibling services, this line awaits the body read;
             // returns null on failure.
-            return response.IsSuccessStatusCode ? response.Content.ReadFromJsonAsync<CreateMultipleOperationResponseDTO>().Result : null;
+            return response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<CreateMultipleOperationResponseDTO>() : null;
         }
     }
 }
