@@ -270,9 +270,7 @@ namespace Allanor.WaveManager.Client.Pages
                 if (FonctionId == null)
                 {
                     var formattedSelectedProductIds = await _localStoreService.GetFormattedSelectedProductIdsAsync();
-                    // The product card is shown only when exactly one product is selected. A null
-                    // list gives false here, but the loop below then throws, and the catch clears
-                    // everything.
+                    // The product card is shown only when exactly one product is selected.
                     _isProductInformationDisplayed = formattedSelectedProductIds?.Count() == 1;
                     if (_isProductInformationDisplayed)
                     {

@@ -310,10 +310,9 @@ namespace Allanor.WaveManager.Client.Services.Tools
         /// </summary>
         public async Task<string[]> GetFormattedSelectedProductIdsAsync()
         {
-            // No key check here, unlike the other getters, so this depends on a value having been
-            // stored first.
-            string formattedSelectedProductIds = await _localStorageService.GetItemAsync<string>(FORMATTED_SELECTED_PRODUCT_IDS);
-            return formattedSelectedProductIds.Split(SELECTED_PRODUCT_IDS_SEPARATOR);
+            // No key check here, unlike the other getters; a value never stored reads as no ids.
+            string? formattedSelectedProductIds = await _localStorageService.GetItemAsync<string>(FORMATTED_SELECTED_PRODUCT_IDS);
+            return formattedSelectedProductIds?.Split(SELECTED_PRODUCT_IDS_SEPARATOR) ?? Array.Empty<string>();
         }
 
         /// <summary>
