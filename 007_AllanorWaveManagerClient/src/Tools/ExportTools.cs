@@ -278,6 +278,7 @@ namespace Allanor.WaveManager.Client.Tools
                 }
                 else
                 {
+                    layoutElements.Add("Thead", "");
                     layoutElements.Add("Tbody", "<H1>No data to display</H1>");
                 }
 
@@ -308,9 +309,9 @@ namespace Allanor.WaveManager.Client.Tools
                 }
                 else
                 {
-                    // DataFormatString is wrapped as a composite format, so "{0:N2}" is the form
+                    // DataFormatString is used as a composite format, so "{0:N2}" is the form
                     // expected, for example 3.14159 gives "3.14".
-                    text = string.Format("{0:" + dfa.DataFormatString + "}", value);
+                    text = string.Format(dfa.DataFormatString, value);
                 }
                 // Text is HTML-encoded only when the attribute asks for it; otherwise formatted
                 // text goes out raw.
@@ -355,7 +356,7 @@ namespace Allanor.WaveManager.Client.Tools
                 }
                 else
                 {
-                    bodyStringBuilder.Append(string.Format("{0:" + dfa.DataFormatString + "};", value));
+                    bodyStringBuilder.Append(string.Format(dfa.DataFormatString, value) + ";");
                 }
             }
         }
