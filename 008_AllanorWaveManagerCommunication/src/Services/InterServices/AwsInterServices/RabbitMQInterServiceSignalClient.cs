@@ -120,7 +120,8 @@ public class RabbitMQInterServiceSignalClient : BaseInterServiceSignalClient
             };
 
             // Each attempt builds a new connection and channels; the previous connection, if any,
-            // is replaced without being closed here.
+            // is disposed first so it stops recovering.
+            _connection?.Dispose();
             _connection = factory.CreateConnection();
             _connection.ConnectionShutdown += this.OnConnectionShutdown;
             _connection.CallbackException += this.OnCallbackException;
@@ -137,6 +138,8 @@ public class RabbitMQInterServiceSignalClient : BaseInterServiceSignalClient
         catch (Exception ex)
         {
             _logger.LogError("Error during connecting to the RabbitMQ broker, error " + ex.Message);
+            _connection?.Dispose();
+            _connection = null;
         }
 
         return Task.CompletedTask;
