@@ -672,9 +672,18 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
 
             StringBuilder sb = new StringBuilder();
 
-            // Reads from the Argument byte store, not the parsed Arguments list that SetBytes
-            // fills.
-            mac = getArgument(UcpDatagram.ARGUMENT_MAC_ADDRESS);
+            // Reads the last MAC argument from the parsed Arguments list that SetBytes fills.
+            mac = null;
+            if (this.Arguments != null)
+            {
+                foreach (UdapTlv udp in this.Arguments)
+                {
+                    if (udp.Code == ARGUMENT_MAC_ADDRESS)
+                    {
+                        mac = udp.Data;
+                    }
+                }
+            }
             if (mac == null || mac.Length < 6)
             {
                 return "";
@@ -852,7 +861,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                     if (udp.Code == ARGUMENT_PRODUCT_CODE)
                     {
                        //obtenir le product code
-                        code=Convert.ToInt32(Convert.ToUInt16(udp.Data));
+                        code=udp.Data.Aggregate(0, (acc, b) => (acc << 8) | b);
                     }
                 }
                 
