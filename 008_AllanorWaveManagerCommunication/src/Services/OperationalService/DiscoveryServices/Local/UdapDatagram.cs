@@ -127,23 +127,14 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
             pos = this.Buffer.DestinationAdresse.Count();
             Array.Copy(Buf, pos, this.Buffer.SourceAdresse, 0, this.Buffer.SourceAdresse.Count());
             pos = pos + this.Buffer.SourceAdresse.Count();
-            // The sequence number and type are read in host byte order here, while GetBytes writes
-            // them big-endian, so on little-endian hosts these two fields come back byte-swapped.
-            this.Buffer.SequenceNumber = BitConverter.ToUInt16(Buf, pos);
+            // The sequence number and type are read big-endian, matching how GetBytes writes them.
+            this.Buffer.SequenceNumber = (UInt16)((Buf[pos] << 8) | Buf[pos + 1]);
             pos = pos + 2;
-            this.Buffer.Type = BitConverter.ToUInt16(Buf, pos);
+            this.Buffer.Type = (UInt16)((Buf[pos] << 8) | Buf[pos + 1]);
 
-            // Bytes 0 and 1 of the address form a big-endian 16-bit encoding code.
-            // setDestinationAddress puts the broadcast flag in byte 0, so a broadcast UDP address
-            // reads as 0x0102, and that value matches none of the cases.
-            time[0] = this.Buffer.DestinationAdresse[0];
-            time[1] = this.Buffer.DestinationAdresse[1];
-            if (BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(time);
-            }
-
-            this.TypeDestination = BitConverter.ToUInt16(time, 0);
+            // setDestinationAddress puts the broadcast flag in byte 0 and the encoding code in
+            // byte 1, so only byte 1 is read as the destination encoding code.
+            this.TypeDestination = this.Buffer.DestinationAdresse[1];
             // An unknown encoding leaves the address strings at their earlier values.
             switch((AdrEncoding) this.TypeDestination)
             {
@@ -299,20 +290,19 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
             switch (TypeAddr)
             {
                 case AdrEncoding.RAW:
+                    tmp = new byte[6];
                     if (Adresse != "")
                     {
                         buf = Adresse.Split( Convert.ToChar( "." ) );
-                        tmp = new byte[6];
                         for (int i = 0; i <= (buf.Count() - 1); i++)
                         {
                             tmp[i] = Convert.ToByte(buf[i]);
                         }
                     }
-                    // The RAW case zeroes only the byte at pos, and the parsed tmp bytes are not
-                    // written into the address.
+                    // An empty address leaves the six RAW bytes as 0.
                     for (int i = 0; i <= 5; i++)
                     {
-                        this.Buffer.DestinationAdresse[pos] = 0;
+                        this.Buffer.DestinationAdresse[pos + i] = tmp[i];
                     }
                     break;
                 case AdrEncoding.Ethernet:
@@ -447,7 +437,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                     tmp = new byte[6];
                     for (int i = 0; i <= (buf.Count() - 1); i++)
                     {
-                        tmp[i] = Convert.ToByte(buf[i]);
+                        tmp[i] = Convert.ToByte(buf[i], 16);
                     }
 
                     for (int i = 0; i <= 5; i++)
