@@ -60,7 +60,8 @@ namespace Allanor.WaveManager.Tests.Stubs
         {
             var response = await SnmpEngine.SendAssociationSnmpRequest(IPAddress.Loopback, V3("intruder"), "client9", "127.0.0.1", 1883);
 
-            Assert.Contains(Messenger.GetErrorMessage(Messenger.UnknownSecurityName), response.ErrorMessage);
+            // The unknown user's report already fails the read of the apply status, so nothing is set.
+            Assert.Contains("configuration status could not be read", response.ErrorMessage);
             Assert.Null(_device.Settings.ClientId);
         }
 

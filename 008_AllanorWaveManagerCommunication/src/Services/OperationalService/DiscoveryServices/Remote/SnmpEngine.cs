@@ -229,6 +229,11 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
 
                 // Check configuration applyRequired
                 int ret_val = await CheckConfigurationStatus(snmpRequestSetting, receiver, messageIdentifier, new ObjectIdentifier(OID_ADMIN_APPLY));
+                if (ret_val == -1)
+                {
+                    snmpResponse.ErrorMessage = "Unable to assign product via SNMP: the configuration status could not be read";
+                    return snmpResponse;
+                }
                 if (ret_val == (int)CONFIG_APPLY.ApplyRequired)
                 {
                     snmpResponse.ErrorMessage = "Unable to assign product via SNMP: this product has a configuration pending application";
@@ -418,9 +423,9 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
             SnmpResponse snmpResponse = new SnmpResponse();
             try
             {
-                // This token is never cancelled, so the v1/v2c SetAsync has no timeout of its own
-                // here.
-                var cancellationTokenSource = new CancellationTokenSource();
+                // This token bounds the v1/v2c SetAsync and each v3 SET with
+                // snmpRequestSetting.Timeout_ms.
+                using var cancellationTokenSource = new CancellationTokenSource(snmpRequestSetting.Timeout_ms);
                 var ct = cancellationTokenSource.Token;
 
                 Console.WriteLine($"Sending SNMP SET request to {receiver} with variables:");
@@ -449,8 +454,8 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                 var report = Messenger.GetNextDiscovery(SnmpType.SetRequestPdu)
                                       .GetResponse(snmpRequestSetting.Timeout_ms, receiver);
 
-                // Unlike the discovery step, GetResponseAsync takes no timeout, so an unresponsive
-                // agent can keep this await waiting.
+                // The timeout restarts here so the discovery step does not use up the SET's time.
+                cancellationTokenSource.CancelAfter(snmpRequestSetting.Timeout_ms);
                 var response = await new SetRequestMessage(
                     VersionCode.V3,
                     Messenger.NextMessageId,
@@ -461,10 +466,10 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                     snmpRequestSetting.PrivacyProvider,
                     Messenger.MaxMessageSize,
                     report)
-                    .GetResponseAsync(receiver);
+                    .GetResponseAsync(receiver, ct);
 
-                // Same one-time NotInTimeWindow retry as the GET path. The retried reply's error
-                // status is not inspected before it is returned as success.
+                // Same one-time NotInTimeWindow retry as the GET path. The retried reply is
+                // checked like the first one before it is returned as success.
                 if (response is ReportMessage)
                 {
                     if (response.Pdu().Variables.Count == 0)
@@ -485,6 +490,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                     }
 
                     // second chance with updated discovery report
+                    cancellationTokenSource.CancelAfter(snmpRequestSetting.Timeout_ms);
                     response = await new SetRequestMessage(
                         VersionCode.V3,
                         Messenger.NextMessageId,
@@ -494,9 +500,18 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                         requestVariables,
                         snmpRequestSetting.PrivacyProvider,
                         Messenger.MaxMessageSize,
-                        response).GetResponseAsync(receiver);
+                        response).GetResponseAsync(receiver, ct);
+
+                    if (response is ReportMessage)
+                    {
+                        snmpResponse.ErrorMessage = response.Pdu().Variables.Count > 0
+                            ? Messenger.GetErrorMessage(response.Pdu().Variables[0].Id)
+                            : "wrong report message received";
+                        Console.WriteLine(snmpResponse.ErrorMessage);
+                        return snmpResponse;
+                    }
                 }
-                else if (response.Pdu().ErrorStatus.ToInt32() != 0)
+                if (response.Pdu().ErrorStatus.ToInt32() != 0)
                 {
                     var errorCode = (ErrorCode)response.Pdu().ErrorStatus.ToInt32();
                     Console.WriteLine($"SNMP Error: {errorCode}");
