@@ -115,4 +115,41 @@ public class FrmCtrlTests
 		string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(osRelated));
 		Assert.Equal(new JsonObject { ["OsRelatedOperationalContext"] = encoded, ["OsRelatedSyslogContext"] = encoded, ["GlobalOperationalContext"] = global, ["GlobalSyslogContext"] = global }.ToJsonString(), root["ConnectionStrings"].ToJsonString());
 	}
+
+	[Fact]
+	public void UpdateDatabaseSettings_CredentialsWithSemicolons_ReadBackUnchanged()
+	{
+		var (_, output) = RunForm("""
+			System.IO.File.WriteAllText(dir + "/appsettings.json", "{}");
+			Set("DatabaseConfigFilePath", dir + "/appsettings.json");
+			((ComboBox)Get("databaseSettingsTypeInput")).SelectedIndex = 0;
+			((TextBox)Get("databaseSettingsHostInput")).Text = "127.0.0.1";
+			((TextBox)Get("databaseSettingsUsernameInput")).Text = "wm;admin";
+			((TextBox)Get("databaseSettingsPasswordInput")).Text = "p=w;d";
+			((TextBox)Get("databaseSettingsDatabaseNameInput")).Text = "wmdb";
+			Call("UpdateDatabaseServerConnectionStringAppSettings");
+			Call("LoadDatabaseServerParamters", true);
+			Console.WriteLine("Username: " + ((Label)Get("configuredDatabaseServerUsernameOutput")).Text);
+			""");
+
+		Assert.Contains("Username: wm;admin\n", output);
+	}
+
+	[Fact]
+	public void CreateDatabase_WithoutServerBinary_ReportsTheFailureAndEnablesTheButtonAgain()
+	{
+		var (_, output) = RunForm("""
+			System.IO.File.WriteAllText(dir + "/appsettings.json", "{}");
+			Set("DatabaseConfigFilePath", dir + "/appsettings.json");
+			((TextBox)Get("databaseSettingsHostInput")).Text = "127.0.0.1";
+			((TextBox)Get("databaseSettingsUsernameInput")).Text = "wm";
+			((TextBox)Get("databaseSettingsPasswordInput")).Text = "pw";
+			((TextBox)Get("databaseSettingsDatabaseNameInput")).Text = "wmdb";
+			Call("databaseSettingsCreateButton_Click", null, EventArgs.Empty);
+			Console.WriteLine("Enabled: " + ((Button)Get("databaseSettingsCreateButton")).Enabled);
+			""");
+
+		Assert.Equal("MessageBox: Database creation", output.Split('\n').Single(line => line.StartsWith("MessageBox:")));
+		Assert.Contains("Enabled: True", output);
+	}
 }
