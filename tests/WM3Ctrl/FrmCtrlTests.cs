@@ -152,4 +152,18 @@ public class FrmCtrlTests
 		Assert.Equal("MessageBox: Database creation", output.Split('\n').Single(line => line.StartsWith("MessageBox:")));
 		Assert.Contains("Enabled: True", output);
 	}
+
+	[Fact]
+	public void Exit_AnsweredNo_KeepsPollingTheService()
+	{
+		var (_, output) = RunForm("""
+			Set("AppClose", true);
+			((Timer)Get("timer1")).Enabled = false;
+			Call("Form1_FormClosing", null, new FormClosingEventArgs(CloseReason.UserClosing, false));
+			Console.WriteLine("Polling: " + ((Timer)Get("timer1")).Enabled);
+			""");
+
+		Assert.Equal("MessageBox: WaveManagerV3 Service Control", output.Split('\n').Single(line => line.StartsWith("MessageBox:")));
+		Assert.Contains("Polling: True", output);
+	}
 }
