@@ -199,6 +199,14 @@ public class ServerTests : IClassFixture<ServerHostFixture>
     }
 
     [Fact]
+    public async Task UnknownGroupIsNotFound()
+    {
+        string adminToken = await AdminTokenAsync();
+        HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/group/987654", adminToken));
+        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+    }
+
+    [Fact]
     public async Task ClientAlertHubAcceptsAnAuthenticatedWebSocket()
     {
         string adminToken = await AdminTokenAsync();
