@@ -6,6 +6,7 @@ using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
 using Allanor.WaveManager.Data.Services.LaunchSettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Export;
+using Allanor.WaveManager.Shared.DTO.Firmwares;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.DTO.Users;
 using Allanor.WaveManager.Shared.Enums;
@@ -196,6 +197,22 @@ public class ServerTests : IClassFixture<ServerHostFixture>
             new ExportProductRequestDTO { Eformat = EExportFormat.Csv, WithGroup = false, ProductIds = [id] }));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("SN-" + id, await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task SeveralFirmwaresAreReadByTheirIds()
+    {
+        string adminToken = await AdminTokenAsync();
+        OperationalRepository repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = LaunchSettingService.GetClientId() });
+        int[] ids = new[] { "FW-A", "FW-B" }.Select(name => repository.Insert(new Firmware
+        {
+            Name = name, FirmwareId = name, Version = "1.0", CreationDateTime_Utc = DateTime.UtcNow
+        }).Id).ToArray();
+
+        HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, $"api/firmware/multiple?FormattedUniqueIds={ids[0]}?{ids[1]}", adminToken));
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        List<FirmwareDTO> firmwares = (await response.Content.ReadFromJsonAsync<List<FirmwareDTO>>())!;
+        Assert.Equal(["FW-A", "FW-B"], firmwares.Select(f => f.Name).Order());
     }
 
     [Fact]
