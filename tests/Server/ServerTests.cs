@@ -1,5 +1,7 @@
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Json;
+using System.Xml.Linq;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
@@ -197,6 +199,40 @@ public class ServerTests : IClassFixture<ServerHostFixture>
             new ExportProductRequestDTO { Eformat = EExportFormat.Csv, WithGroup = false, ProductIds = [id] }));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains("SN-" + id, await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task GroupedExcelExportIsOneSheetWithOneHeaderAndNoTrailingBytes()
+    {
+        string adminToken = await AdminTokenAsync();
+        OperationalRepository repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = LaunchSettingService.GetClientId() });
+        List<string> ids = new List<string>();
+        foreach (string groupName in new[] { "North", "South" })
+        {
+            string id = "P003-" + Guid.NewGuid().ToString("N")[..8];
+            repository.Insert(new Product
+            {
+                Id = id, SerialNumber = "SN-" + id, Model = "AP", ProductLicense = ProductLicense.GetDefaultValue(id),
+                GroupAssignment = new GroupAssignment { Id = "GA-" + id, AssignmentDateTime_Utc = DateTime.UtcNow, Group = new Group { Name = groupName + id, CreationDateTime_Utc = DateTime.UtcNow } }
+            });
+            ids.Add(id);
+        }
+
+        HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Post, "api/export/Products", adminToken,
+            new ExportProductRequestDTO { Eformat = EExportFormat.Excel, WithGroup = true, ProductIds = [.. ids] }));
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        byte[] workbook = await response.Content.ReadAsByteArrayAsync();
+        // The zip ends with its end-of-central-directory record (22 bytes, no comment).
+        int endRecord = workbook.AsSpan().LastIndexOf(new byte[] { 0x50, 0x4B, 0x05, 0x06 });
+        Assert.Equal(workbook.Length, endRecord + 22);
+
+        using ZipArchive archive = new ZipArchive(new MemoryStream(workbook));
+        ZipArchiveEntry sheet = archive.Entries.Single(e => e.FullName.StartsWith("xl/worksheets/"));
+        XDocument sheetXml = XDocument.Load(sheet.Open());
+        // One header row, then a group row and a product row for each of the two groups.
+        Assert.Equal(5, sheetXml.Descendants().Count(e => e.Name.LocalName == "row"));
+        List<string> references = sheetXml.Descendants().Where(e => e.Name.LocalName == "c").Select(c => (string)c.Attribute("r")!).ToList();
+        Assert.Equal(references.Count, references.Distinct().Count());
     }
 
     [Fact]
