@@ -9,6 +9,7 @@ using Allanor.WaveManager.Data.Services.LaunchSettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Export;
 using Allanor.WaveManager.Shared.DTO.Firmwares;
+using Allanor.WaveManager.Shared.DTO.Records;
 using Allanor.WaveManager.Shared.DTO.Settings;
 using Allanor.WaveManager.Shared.DTO.Users;
 using Allanor.WaveManager.Shared.Enums;
@@ -257,6 +258,37 @@ public class ServerTests : IClassFixture<ServerHostFixture>
         string adminToken = await AdminTokenAsync();
         HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/group/987654", adminToken));
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task BandwidthSeriesWithoutStartKeepsRecordsOlderThanAnotherSeriesStart()
+    {
+        string adminToken = await AdminTokenAsync();
+        ApplicationContext context = new ApplicationContext { AssociatedClientId = LaunchSettingService.GetClientId() };
+        OperationalRepository repository = new OperationalRepository(context);
+        string id = "P003-" + Guid.NewGuid().ToString("N")[..8];
+        repository.Insert(new Product { Id = id, SerialNumber = "SN-" + id, Model = "AP", ProductLicense = ProductLicense.GetDefaultValue(id) });
+        int[] elementIds = new[] { "eth0", "eth1" }.Select(name => repository.Insert(new Element { Name = name, ProductId = id }).Id).ToArray();
+        DateTime twoHoursAgo = DateTime.UtcNow.AddHours(-2);
+        new BigDataRepository(context).Insert(new BandwidthRecord
+        {
+            ProductId = id, ProductItemId = elementIds[0], ProductItemType = EProductItemType.Element, ProductionDateTime_Utc = twoHoursAgo, ReceptionDateTime_Utc = twoHoursAgo
+        });
+
+        // The first series has no start; the second starts an hour ago.
+        FilteredMultipleProductItemRecordRequestDTO request = new FilteredMultipleProductItemRecordRequestDTO
+        {
+            FilteredProductItemRecordRequests =
+            [
+                new FilteredProductItemRecordRequestDTO { ProductItemId = elementIds[0], ProductItemType = EProductItemType.Element },
+                new FilteredProductItemRecordRequestDTO { ProductItemId = elementIds[1], ProductItemType = EProductItemType.Element, FromDateTime_Utc = DateTime.UtcNow.AddHours(-1) }
+            ]
+        };
+        HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Post, "api/bandwidthRecord/filtered/multiple", adminToken, request));
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        List<BandwidthRecordSerieDTO> series = (await response.Content.ReadFromJsonAsync<List<BandwidthRecordSerieDTO>>())!;
+        Assert.Single(series[0].Datas);
+        Assert.Empty(series[1].Datas);
     }
 
     [Fact]
