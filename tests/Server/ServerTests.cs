@@ -148,6 +148,24 @@ public class ServerTests : IClassFixture<ServerHostFixture>
             .Content.ReadFromJsonAsync<ClientSettingDTO>())!.Footer);
     }
 
+    [Fact]
+    public async Task DashboardAddedAfterADeletionTakesAFreeOrderNumber()
+    {
+        string adminToken = await AdminTokenAsync();
+        async Task<List<DashboardSettingDTO>> GetAllAsync() => (await (await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/dashboardSetting", adminToken)))
+            .Content.ReadFromJsonAsync<List<DashboardSettingDTO>>())!;
+        DashboardSettingDTO first = (await GetAllAsync()).OrderBy(ds => ds.OrderNumber).First();
+        await _host.Client.SendAsync(_host.Authorized(HttpMethod.Delete, "api/dashboardSetting/" + first.Id, adminToken));
+
+        HttpResponseMessage created = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Post, "api/dashboardSetting", adminToken,
+            new DashboardSettingDTO { Type = first.Type, ChartType = first.ChartType, IsDisplayed = true, Title = "Added" }));
+        CreateOperationResponseDTO creation = (await created.Content.ReadFromJsonAsync<CreateOperationResponseDTO>())!;
+        Assert.True(creation.IsCreated);
+        List<DashboardSettingDTO> all = await GetAllAsync();
+        int addedOrderNumber = all.Single(ds => ds.Id.ToString() == creation.ItemId).OrderNumber;
+        Assert.DoesNotContain(all, ds => ds.Id.ToString() != creation.ItemId && ds.OrderNumber == addedOrderNumber);
+    }
+
     [Theory]
     [InlineData("api/accountSetting/current")]
     [InlineData("api/alarmSetting")]
