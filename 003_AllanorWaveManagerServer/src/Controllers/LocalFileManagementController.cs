@@ -53,7 +53,7 @@ namespace Allanor.WaveManager.Server.Controllers
             }
             catch (System.Exception ex)
             {
-                return StatusCode(500, "Internal Server Error : " + ex.Message);
+                return StatusCode(StatusCodes.Status500InternalServerError, "Internal Server Error : " + ex.Message);
             }
         }
         #endregion
