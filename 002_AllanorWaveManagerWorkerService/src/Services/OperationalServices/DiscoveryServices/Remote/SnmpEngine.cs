@@ -420,8 +420,17 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Discove
                         // get response to a second request message
                         cancellationTokenSource.CancelAfter(snmpRequestSetting.Timeout_ms);
                         reply = await request.GetResponseAsync(receiver, cancellationToken);
+
+                        if (reply is ReportMessage)
+                        {
+                            snmpResponse.ErrorMessage = reply.Pdu().Variables.Count > 0
+                                ? Messenger.GetErrorMessage(reply.Pdu().Variables[0].Id)
+                                : "Wrong report message received";
+                            Console.WriteLine(snmpResponse.ErrorMessage);
+                            return snmpResponse;
+                        }
                     }
-                    else if (reply.Pdu().ErrorStatus.ToInt32() != 0)
+                    if (reply.Pdu().ErrorStatus.ToInt32() != 0)
                     {
                         // Error-status is cast straight to the library enum, so an unknown code
                         // prints as its number.
