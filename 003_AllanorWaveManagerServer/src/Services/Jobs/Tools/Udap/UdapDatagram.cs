@@ -113,17 +113,11 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Udap
             i = this.Buffer.DestinationAdresse.Count();
             Array.Copy(Buf, i, this.Buffer.SourceAdresse, 0, this.Buffer.SourceAdresse.Count());
             i = i + this.Buffer.SourceAdresse.Count();
-            this.Buffer.SequenceNumber = unchecked((ushort)IPAddress.NetworkToHostOrder((short)BitConverter.ToUInt16(Buf, i)));
+            this.Buffer.SequenceNumber = (ushort)((Buf[i] << 8) | Buf[i + 1]);
             i = i + 2;
-            this.Buffer.Type = unchecked((ushort)IPAddress.NetworkToHostOrder((short)BitConverter.ToUInt16(Buf, i)));
-            // The address type is the first two bytes taken big-endian, e.g. 00 02 gives 2 (UDP).
-            tabByte[0] = this.Buffer.DestinationAdresse[0];
-            tabByte[1] = this.Buffer.DestinationAdresse[1];
-            if (BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(tabByte);
-            }
-            TypeDestination = BitConverter.ToUInt16(tabByte, 0);
+            this.Buffer.Type = (ushort)((Buf[i] << 8) | Buf[i + 1]);
+            // In the destination, byte 0 is the broadcast flag and byte 1 the address type.
+            TypeDestination = this.Buffer.DestinationAdresse[1];
             // RAW and unknown types fill no string property, which keeps its earlier value or the
             // empty default.
             switch ((AdrEncoding)TypeDestination)
@@ -136,6 +130,7 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Udap
                     MACAdresseDestination = this.getDestinationMACAddress();
                     break;
             }
+            // The source address type is its first two bytes taken big-endian, e.g. 00 02 gives 2 (UDP).
             tabByte[0] = this.Buffer.SourceAdresse[0];
             tabByte[1] = this.Buffer.SourceAdresse[1];
             if (BitConverter.IsLittleEndian)
@@ -251,21 +246,21 @@ namespace Allanor.WaveManager.Server.Services.Jobs.Tools.Udap
             switch (TypeAddr)
             {
                 case AdrEncoding.RAW:
+                    buffer = new Byte[6];
                     if (Adresse != "")
                     {
                         // Each dotted part must parse as a byte; more than 6 parts throws
                         // IndexOutOfRangeException.
                         tabAdresse = Adresse.Split(Convert.ToChar("."));
-                        buffer = new Byte[6];
                         for (int j = 0; j <= tabAdresse.Count() - 1; j++)
                         {
                             buffer[j] = Convert.ToByte(tabAdresse[j]);
                         }
                     }
-                    // Bytes 2-7 are always zeroed for RAW; the parsed values are not copied.
+                    // An empty address leaves bytes 2-7 as 0.
                     for (int j = 0; j <= 5; j++)
                     {
-                        this.Buffer.DestinationAdresse[i + j] = 0x00;
+                        this.Buffer.DestinationAdresse[i + j] = buffer[j];
                     }
                     break;
 
