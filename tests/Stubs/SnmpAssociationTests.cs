@@ -66,6 +66,18 @@ namespace Allanor.WaveManager.Tests.Stubs
         }
 
         [Fact]
+        public async Task SetToAProductThatNeverAnswersEndsWithAnErrorAfterTheTimeout()
+        {
+            using var silentProduct = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            var receiver = (IPEndPoint)silentProduct.Client.LocalEndPoint!;
+
+            var set = SnmpEngine.SendVariablesViaSnmp(V2c(), receiver, new OctetString("public"), new List<Variable> { new(new ObjectIdentifier(SnmpEngine.OID_CLOUD_TYPE), new Integer32(1)) });
+
+            Assert.Same(set, await Task.WhenAny(set, Task.Delay(10000)));
+            Assert.NotEqual(string.Empty, (await set).ErrorMessage);
+        }
+
+        [Fact]
         public async Task PendingConfigurationOnTheProductRefusesTheAssociation()
         {
             var receiver = new IPEndPoint(IPAddress.Loopback, _agent.Port);
