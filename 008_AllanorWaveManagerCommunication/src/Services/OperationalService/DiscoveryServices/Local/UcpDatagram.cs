@@ -198,36 +198,36 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
            
             // Copies the class bytes so they can be reversed on little-endian hosts without
             // touching Buf.
-            var time = new byte[4];
+            var fieldBytes = new byte[4];
             for (int i = 0; i <= 3; i++)
             {
-                time[i] = Buf[pos + i];
+                fieldBytes[i] = Buf[pos + i];
             }
 
             // The wire order is big-endian and BitConverter uses host order, so the bytes are
             // reversed first. Example: 00 01 00 01 reads as 65537.
             if (BitConverter.IsLittleEndian)
             {
-                Array.Reverse(time);
+                Array.Reverse(fieldBytes);
             }
 
 
-            InterfaceClassNumber = BitConverter.ToUInt32(time, 0);
+            InterfaceClassNumber = BitConverter.ToUInt32(fieldBytes, 0);
 
             pos = pos + 4;
 
-            time = new byte[2];
-            for (int i = 0; i <= time.Length - 1; i++)
+            fieldBytes = new byte[2];
+            for (int i = 0; i <= fieldBytes.Length - 1; i++)
             {
-                time[i] = Buf[pos + i];
+                fieldBytes[i] = Buf[pos + i];
             }
 
             if (BitConverter.IsLittleEndian)
             {
-                Array.Reverse(time);
+                Array.Reverse(fieldBytes);
             }
 
-            MethodeNumber=BitConverter.ToUInt16(time,0);
+            MethodeNumber=BitConverter.ToUInt16(fieldBytes,0);
             pos = pos + 2;
 
             // Bytes left after the fixed 7-byte header; with exactly 7 bytes the loop never runs
@@ -342,29 +342,29 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
 
             pos++;
 
-            byte[] time;
+            byte[] fieldBytes;
             // Header fields are written big-endian, the mirror of SetBytes, so a datagram built
             // here can be read back by SetBytes.
-            time = BitConverter.GetBytes(this.InterfaceClassNumber);
+            fieldBytes = BitConverter.GetBytes(this.InterfaceClassNumber);
             if (BitConverter.IsLittleEndian)
             {
-                Array.Reverse(time);
+                Array.Reverse(fieldBytes);
             }
-            for (int i = 0; i <= time.Length-1; i++)
+            for (int i = 0; i <= fieldBytes.Length-1; i++)
             {
-            	buffer[pos] = time[i];
+            	buffer[pos] = fieldBytes[i];
             	pos++;
             }
 
 
-            time = BitConverter.GetBytes(this.MethodeNumber);
+            fieldBytes = BitConverter.GetBytes(this.MethodeNumber);
             if (BitConverter.IsLittleEndian)
             {
-                Array.Reverse(time);
+                Array.Reverse(fieldBytes);
             }
-            for (int i = 0; i <= time.Length-1; i++)
+            for (int i = 0; i <= fieldBytes.Length-1; i++)
             {
-            	buffer[pos] = time[i];
+            	buffer[pos] = fieldBytes[i];
             	pos++;
             }
 

@@ -116,7 +116,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
         {
             int pos = 0;
 
-            var time = new byte[2];
+            var fieldBytes = new byte[2];
 
 
             this.Buffer.DestinationAdresse = new byte[8];
@@ -150,13 +150,13 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
 
             }
 
-            time[0] = this.Buffer.SourceAdresse[0];
-            time[1] = this.Buffer.SourceAdresse[1];
+            fieldBytes[0] = this.Buffer.SourceAdresse[0];
+            fieldBytes[1] = this.Buffer.SourceAdresse[1];
             if (BitConverter.IsLittleEndian)
             {
-                Array.Reverse(time);
+                Array.Reverse(fieldBytes);
             }
-            this.TypeSource = BitConverter.ToUInt16(time, 0);
+            this.TypeSource = BitConverter.ToUInt16(fieldBytes, 0);
             switch (( AdrEncoding) this.TypeSource)
             {
                 case AdrEncoding.UDP:
