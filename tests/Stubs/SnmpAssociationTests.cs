@@ -3,7 +3,6 @@ using Allanor.WaveManager.Communication.Services.OperationalService.DiscoverySer
 using Allanor.WaveManager.Data.Models;
 using DeviceStandIn;
 using Lextm.SharpSnmpLib;
-using Lextm.SharpSnmpLib.Messaging;
 using Lextm.SharpSnmpLib.Security;
 using Xunit;
 
