@@ -539,7 +539,7 @@ namespace Allanor.WaveManager.Communication.Services.OperationalService.Discover
                         }
                     case 76:
                         {
-                            result.SerialNumber = Convert.ToString(Encoding.UTF8.GetString(item.Data));
+                            result.SerialNumber = Encoding.UTF8.GetString(item.Data);
                             break;
                         }
                     default:
