@@ -66,11 +66,11 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
 
             _total = chartItems.Count();
 
-            // With no items the previous slices and client total are left unchanged.
+            // With no items the chart is emptied and the client total shows 0.
+            _totalClients = 0;
+            _chartItems.Clear();
             if (_total > 0)
             {
-                _totalClients = 0;
-                _chartItems.Clear();
                 foreach (DashboardChartItem f in chartItems)
                 {
                     _chartItems.Add(f);
