@@ -98,12 +98,11 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
 
             _total = chartItems.Count();
 
-            // With no items the previous slices and client total stay as they are, so an empty
-            // group does not clear the chart.
+            // With no items the chart is emptied and the client total shows 0.
+            _totalClients = 0;
+            _chartItems.Clear();
             if (_total > 0)
             {
-                _totalClients = 0;
-                _chartItems.Clear();
                 foreach (DashboardChartItem f in chartItems)
                 {
                     _chartItems.Add(f);
