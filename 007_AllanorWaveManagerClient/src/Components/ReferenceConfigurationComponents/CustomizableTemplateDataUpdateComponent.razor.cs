@@ -84,6 +84,8 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 // spinner, which blocks a second submit while the request is in flight.
                 _isInProgress = true;
                 StateHasChanged();
+                try
+                {
 
                 var referenceConfigurationTemplate = new ReferenceConfigurationTemplateCustomizableDataUpdateRequestDTO()
                 {
@@ -110,9 +112,14 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 {
                     _toastService.ShowError(_localize["No response from server"]);
                 }
+                }
+                catch(Exception ex)
+                {
+                    _toastService.ShowError(_localize["An error has occured, error : " + ex.Message]);
+                }
 
-                // The flag is reset on both the success and the failure paths. If the request
-                // throws, it is never reset and the spinner stays.
+                // The flag is reset on both the success and the failure paths, including an
+                // exception from the request, so the spinner does not stay.
                 _isInProgress = false;
                 StateHasChanged();
             }
