@@ -67,6 +67,8 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 // blocks a second click while the request runs.
                 _isInProgress = true;
                 StateHasChanged();
+                try
+                {
                 var response = await _referenceConfigurationService.UpdateReferenceConfigurationInfoAPI(new()
                 {
                     Id = _referenceConfigurationInfoUpdateVM.Id,
@@ -90,6 +92,11 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
                 }
                 else
                     _toastService.ShowError(_localize["No response from server"]);
+                }
+                catch(Exception ex)
+                {
+                    _toastService.ShowError(_localize["An error has occured, error : " + ex.Message]);
+                }
 
                 // Reached on every path after the request, so the Save button comes back after an
                 // error; after a close it only re-renders the discarded dialog.
