@@ -287,8 +287,8 @@ namespace Allanor.WaveManager.Client.Components.DashboardChartComponents
                 if (hasChartItems)
                 {
                     builder.OpenComponent<ApexChart<DashboardChartItem>>(34);
-                    builder.AddComponentParameter(35, "Width", (object)"100%");
-                    builder.AddComponentParameter(36, "Height", (object)"100%");
+                    builder.AddComponentParameter(35, "Width", "100%");
+                    builder.AddComponentParameter(36, "Height", "100%");
                     builder.AddComponentParameter(37, "Options", _apexChartOptions);
                     builder.AddComponentParameter(38, "OnDataPointSelection", EventCallback.Factory.Create<SelectedData<DashboardChartItem>>(this, OnDataSelected));
                     builder.AddAttribute(39, "ChildContent", (RenderFragment)(seriesBuilder =>

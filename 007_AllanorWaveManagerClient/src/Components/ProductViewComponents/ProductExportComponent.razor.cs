@@ -44,11 +44,11 @@ namespace Allanor.WaveManager.Client.Components.ProductViewComponents
                     // With grouping on, the CSV helper receives an IGrouping per GroupLabel; with
                     // it off, it receives a flat sequence. Both go to GetCsvStream as a
                     // non-generic IEnumerable.
-                    groupedDatas = ((IEnumerable<ExportedProductVM>)ProductVMs.Select(p => new ExportedProductVM(p))).GroupBy(p => p.GroupLabel);
+                    groupedDatas = ProductVMs.Select(p => new ExportedProductVM(p)).GroupBy(p => p.GroupLabel);
                 }
                 else
                 {
-                    groupedDatas = ((IEnumerable<ExportedProductVM>)ProductVMs.Select(p => new ExportedProductVM(p)));
+                    groupedDatas = ProductVMs.Select(p => new ExportedProductVM(p));
                 }                
                 MemoryStream memoryStream = ExportTools.GetCsvStream(groupedDatas);
                 // ToArray copies only the bytes written to the stream, without the unused
