@@ -54,10 +54,10 @@ public abstract partial class BaseUpdateStatusActionComponent : BaseActionCompon
                 {
                     _updateStatusActionDuration = (_customUpdateStatusActionDurationValue * _customUpdateStatusActionDurationUnit);
                 }
-                KeyValuePair<int, string> maximumated = GetDurationValue2DurationDescriptions().Last();
-                if (_updateStatusActionDuration > maximumated.Key)
+                KeyValuePair<int, string> maximumDuration = GetDurationValue2DurationDescriptions().Last();
+                if (_updateStatusActionDuration > maximumDuration.Key)
                 {
-                    _toastService.ShowWarning(_localize["Please provide a duration no greater than " + maximumated.Value]);
+                    _toastService.ShowWarning(_localize["Please provide a duration no greater than " + maximumDuration.Value]);
                     return;
                 }
                 await StartActionsAsync();
