@@ -115,8 +115,9 @@ public partial class AlarmSettingComponent : WMComponentBase,
         DeleteMultipleOperationResponseDTO response = await _alarmSettingService.DeleteAllItemsAPI();
         if (response != null)
         {
-            // The toast reports only the first delete response.
-            if (response.DeleteOperationResponses[0].IsDeleted == true)
+            // The toast reports only the first delete response; an empty response list means there
+            // was nothing to delete.
+            if (!response.DeleteOperationResponses.Any() || response.DeleteOperationResponses[0].IsDeleted == true)
             {
                 _toastService.ShowSuccess(_localize["Alarm settings have been reset successfully."]);
             }
