@@ -10,15 +10,16 @@ namespace Allanor.WaveManager.Client.Components.SharedEditableComponents
         private string _selectedFileName = string.Empty;
 
         /// <summary>
-        /// A cancelled pick gives a null File, which clears the selection and sends null as the
+        /// A cancelled pick gives no file, which clears the selection and sends null as the
         /// value.
         /// </summary>
         protected async Task OnFileSelectionChanged(InputFileChangeEventArgs args)
         {
-            IsSelected = args.File != null;
-            _selectedFileName = args.File?.Name ?? string.Empty;
+            var file = args.FileCount > 0 ? args.File : null;
+            IsSelected = file != null;
+            _selectedFileName = file?.Name ?? string.Empty;
             await OnSelectionChanged.InvokeAsync(IsSelected);
-            await OnValueChanged.InvokeAsync(args.File);
+            await OnValueChanged.InvokeAsync(file);
         }
 
         protected override RenderFragment GetSpecificEditableRenderFragment()
