@@ -100,7 +100,7 @@ namespace Allanor.WaveManager.Client.Components.SharedProductDataComponents
 
         private async Task OnCustomizationFileChanged(InputFileChangeEventArgs e)
         {
-            var file = e.File;
+            var file = e.FileCount > 0 ? e.File : null;
 
             // A change event without a file clears both the file name and the imported rows, so no
             // stale import remains.
