@@ -36,18 +36,18 @@ namespace Allanor.WaveManager.Client.Components.WiFiScanComponents
         public int Margin { get; set; } = 42;
 
         /// <summary>
-        /// The canvas reference only exists after the first render, so drawing happens here, and
-        /// only once. Later changes to Resultat are not redrawn.
+        /// The canvas reference only exists after a render that has results, so drawing happens
+        /// here, once, on the first such render. Later changes to Resultat are not redrawn.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender)
+            if (_context == null && _canvasReference != null)
             {
                 _context = await _canvasReference.CreateCanvas2DAsync();
                 List<WiFiZone> lstZone = new();
 
                 // The markup creates the canvas only when Resultat is non-null, so Resultat is set
-                // by the time the first render reaches this point.
+                // once the canvas reference is.
                 foreach (var scanresult in Resultat!)
                 {
                     // Only channels below 15 are plotted, which keeps the chart to the 2.4 GHz
