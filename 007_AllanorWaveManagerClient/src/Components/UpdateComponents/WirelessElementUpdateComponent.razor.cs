@@ -62,16 +62,15 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
 
             // Initialize each field
             _wirelessElementUpdateVM.Filter.LabelFiterEntries = selectProductWirelessElements.Select(we => we.Label).Distinct().ToList();
-            // First() throws when the products have no wireless elements, so the label, state and
-            // band lists must be non-empty; the later filters use FirstOrDefault and fall back to
-            // the enum or int default instead.
-            _wirelessElementUpdateVM.Filter.Label = _wirelessElementUpdateVM.Filter.LabelFiterEntries.First();
+            // When the products have no wireless elements, every filter falls back to the string,
+            // enum or int default.
+            _wirelessElementUpdateVM.Filter.Label = _wirelessElementUpdateVM.Filter.LabelFiterEntries.FirstOrDefault() ?? string.Empty;
             
             _wirelessElementUpdateVM.Filter.StateFiterEntries = selectProductWirelessElements.Select(we => we.State).Distinct().ToList();
-            _wirelessElementUpdateVM.Filter.State = _wirelessElementUpdateVM.Filter.StateFiterEntries.First();
+            _wirelessElementUpdateVM.Filter.State = _wirelessElementUpdateVM.Filter.StateFiterEntries.FirstOrDefault();
 
             _wirelessElementUpdateVM.Filter.BandFiterEntries = selectProductWirelessElements.Select(we => we.Band).Distinct().ToList();
-            _wirelessElementUpdateVM.Filter.Band = _wirelessElementUpdateVM.Filter.BandFiterEntries.First();
+            _wirelessElementUpdateVM.Filter.Band = _wirelessElementUpdateVM.Filter.BandFiterEntries.FirstOrDefault();
 
             _wirelessElementUpdateVM.Filter.WiFiModeFiterEntries = selectProductWirelessElements.Select(we => we.WiFiMode).Distinct().ToList();
             // A value of 0 in the primary channel list is shown as "Automatic" in the selector.
