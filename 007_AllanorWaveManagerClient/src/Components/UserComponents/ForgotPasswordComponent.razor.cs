@@ -63,10 +63,10 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 		/// <param name="args">The keyboard event arguments</param>
 		public void HandleKeyDown(KeyboardEventArgs args)
 		{
-			if (args.Key == "Enter")
+			if (args.Key == "Enter" && !_isResetPasswordLinkInProgress)
 			{
-				// Not awaited, because the handler is async void; key presses during a request can
-				// start a second request, since only the button is hidden while one runs.
+				// Not awaited, because the handler is async void; key presses during a request are
+				// ignored, as the button is hidden while one runs.
 				SendUserRestPasswordLinkAsync();
 			}
 		}
