@@ -50,10 +50,10 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 		/// <param name="args">The keyboard event arguments</param>
 		public void HandleKeyDown(KeyboardEventArgs args)
 		{
-			if (args.Key == "Enter")
+			if (args.Key == "Enter" && !_isDeleteIncompatibleUsersInProgress)
 			{
-				// Fire-and-forget call of an async void method; while a delete runs, Enter can
-				// start another one, since only the button is disabled.
+				// Fire-and-forget call of an async void method; while a delete runs, Enter is
+				// ignored, as the button is disabled.
 				DeleteIncompatibleUsersAsync();
 			}
 		}
