@@ -68,7 +68,7 @@ namespace Allanor.WaveManager.Client.Components.UserComponents
 		/// </summary>
 		public void HandleKeyDown(KeyboardEventArgs args)
 		{
-			if (args.Key == "Enter")
+			if (args.Key == "Enter" && !_isResetInProgress)
 			{
 				ResetUserPasswordAsync();
 			}
