@@ -17,10 +17,6 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
     /// </summary>
     public class IPv4AddressBrokerPortInputComponent : ComponentBase
     {
-        private bool isIPAddressChanged;
-        private bool isBrokerPortChanged;
-        private bool isFileTransferPortChanged;
-
         [Inject] private IStringLocalizer<IPv4AddressBrokerPortInputComponent> _localize { get; set; }
         [Inject] private IJSRuntime JSRuntime { get; set; }
         [CascadingParameter] private BlazoredModalInstance _blazoredModalInstance { get; set; }
@@ -120,7 +116,6 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
             // The address is stored before validation, so the products hold invalid text while the
             // error is shown. Save stays blocked until the error message is cleared.
             ListeningInterfaceIPAddress = value;
-            isIPAddressChanged = true;
 
             var ipAddress = new Regex(@"^(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)$");
             if (!ipAddress.IsMatch(value))
@@ -176,13 +171,11 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
                 {
                     BrokerPort = port;
                     BrokerPortErrorMessage = string.Empty;
-                    isBrokerPortChanged = true;
                 }
                 else
                 {
                     FileTransferPort = port;
                     FileTransferPortErrorMessage = string.Empty;
-                    isBrokerPortChanged = true;
                 }
             }
 
