@@ -47,26 +47,26 @@ public partial class NetworkInterfaceUpdateComponent : BaseSortableUpdateCompone
             selectProductNetworkInterfaces.AddRange( await _networkInterfaceService.GetFilteredProductItemsAPI(productId) );
         }
 
-        _networkInterfaceUpdateVM.Filter.LabelFiterEntries = selectProductNetworkInterfaces.Select(ni => ni.Label).Distinct().ToList();
+        _networkInterfaceUpdateVM.Filter.LabelFilterEntries = selectProductNetworkInterfaces.Select(ni => ni.Label).Distinct().ToList();
         // When the selected devices report no interfaces at all, the entry list is empty and the
         // default value is used. The same holds for the state and IP mode defaults below.
-        _networkInterfaceUpdateVM.Filter.Label = _networkInterfaceUpdateVM.Filter.LabelFiterEntries.FirstOrDefault() ?? string.Empty;
+        _networkInterfaceUpdateVM.Filter.Label = _networkInterfaceUpdateVM.Filter.LabelFilterEntries.FirstOrDefault() ?? string.Empty;
 
-        _networkInterfaceUpdateVM.Filter.StateFiterEntries = selectProductNetworkInterfaces.Select(ni => ni.State).Distinct().ToList();
-        _networkInterfaceUpdateVM.Filter.State = _networkInterfaceUpdateVM.Filter.StateFiterEntries.FirstOrDefault();
+        _networkInterfaceUpdateVM.Filter.StateFilterEntries = selectProductNetworkInterfaces.Select(ni => ni.State).Distinct().ToList();
+        _networkInterfaceUpdateVM.Filter.State = _networkInterfaceUpdateVM.Filter.StateFilterEntries.FirstOrDefault();
 
-        _networkInterfaceUpdateVM.Filter.IPModeFiterEntries = selectProductNetworkInterfaces
+        _networkInterfaceUpdateVM.Filter.IPModeFilterEntries = selectProductNetworkInterfaces
             .Select(ni => IPModeFactory.GetIPMode(ni.IPv4Mode, ni.IPv6Mode)).Distinct().ToList();
-        _networkInterfaceUpdateVM.Filter.IPMode = _networkInterfaceUpdateVM.Filter.IPModeFiterEntries.FirstOrDefault();
+        _networkInterfaceUpdateVM.Filter.IPMode = _networkInterfaceUpdateVM.Filter.IPModeFilterEntries.FirstOrDefault();
 
-        _networkInterfaceUpdateVM.Filter.IPv4AddressFiterEntries = 
+        _networkInterfaceUpdateVM.Filter.IPv4AddressFilterEntries = 
             selectProductNetworkInterfaces.Select(ni => ni.CurrentStatus?.IPv4Addresses.FirstOrDefault()?.IPv4Address ?? string.Empty).Where(s => !string.IsNullOrEmpty(s)).Distinct().ToList();
         // An empty address list leaves the filter value as an empty string rather than failing.
-        _networkInterfaceUpdateVM.Filter.IPv4Address = _networkInterfaceUpdateVM.Filter.IPv4AddressFiterEntries.FirstOrDefault() ?? string.Empty;
+        _networkInterfaceUpdateVM.Filter.IPv4Address = _networkInterfaceUpdateVM.Filter.IPv4AddressFilterEntries.FirstOrDefault() ?? string.Empty;
 
-        _networkInterfaceUpdateVM.Filter.IPv6AddressFiterEntries = selectProductNetworkInterfaces
+        _networkInterfaceUpdateVM.Filter.IPv6AddressFilterEntries = selectProductNetworkInterfaces
             .Select(ni => ni.CurrentStatus?.IPv6Addresses.FirstOrDefault()?.IPv6Address ?? string.Empty).Where( s => !string.IsNullOrEmpty(s)).Distinct().ToList();
-        _networkInterfaceUpdateVM.Filter.IPv6Address = _networkInterfaceUpdateVM.Filter.IPv6AddressFiterEntries.FirstOrDefault() ?? string.Empty;
+        _networkInterfaceUpdateVM.Filter.IPv6Address = _networkInterfaceUpdateVM.Filter.IPv6AddressFilterEntries.FirstOrDefault() ?? string.Empty;
         
         await InitializeData();
     }

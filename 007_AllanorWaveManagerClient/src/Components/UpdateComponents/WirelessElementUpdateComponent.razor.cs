@@ -61,26 +61,26 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
             }
 
             // Initialize each field
-            _wirelessElementUpdateVM.Filter.LabelFiterEntries = selectProductWirelessElements.Select(we => we.Label).Distinct().ToList();
+            _wirelessElementUpdateVM.Filter.LabelFilterEntries = selectProductWirelessElements.Select(we => we.Label).Distinct().ToList();
             // When the products have no wireless elements, every filter falls back to the string,
             // enum or int default.
-            _wirelessElementUpdateVM.Filter.Label = _wirelessElementUpdateVM.Filter.LabelFiterEntries.FirstOrDefault() ?? string.Empty;
+            _wirelessElementUpdateVM.Filter.Label = _wirelessElementUpdateVM.Filter.LabelFilterEntries.FirstOrDefault() ?? string.Empty;
             
-            _wirelessElementUpdateVM.Filter.StateFiterEntries = selectProductWirelessElements.Select(we => we.State).Distinct().ToList();
-            _wirelessElementUpdateVM.Filter.State = _wirelessElementUpdateVM.Filter.StateFiterEntries.FirstOrDefault();
+            _wirelessElementUpdateVM.Filter.StateFilterEntries = selectProductWirelessElements.Select(we => we.State).Distinct().ToList();
+            _wirelessElementUpdateVM.Filter.State = _wirelessElementUpdateVM.Filter.StateFilterEntries.FirstOrDefault();
 
-            _wirelessElementUpdateVM.Filter.BandFiterEntries = selectProductWirelessElements.Select(we => we.Band).Distinct().ToList();
-            _wirelessElementUpdateVM.Filter.Band = _wirelessElementUpdateVM.Filter.BandFiterEntries.FirstOrDefault();
+            _wirelessElementUpdateVM.Filter.BandFilterEntries = selectProductWirelessElements.Select(we => we.Band).Distinct().ToList();
+            _wirelessElementUpdateVM.Filter.Band = _wirelessElementUpdateVM.Filter.BandFilterEntries.FirstOrDefault();
 
-            _wirelessElementUpdateVM.Filter.WiFiModeFiterEntries = selectProductWirelessElements.Select(we => we.WiFiMode).Distinct().ToList();
+            _wirelessElementUpdateVM.Filter.WiFiModeFilterEntries = selectProductWirelessElements.Select(we => we.WiFiMode).Distinct().ToList();
             // A value of 0 in the primary channel list is shown as "Automatic" in the selector.
-            _wirelessElementUpdateVM.Filter.WiFiMode = _wirelessElementUpdateVM.Filter.WiFiModeFiterEntries.FirstOrDefault();
+            _wirelessElementUpdateVM.Filter.WiFiMode = _wirelessElementUpdateVM.Filter.WiFiModeFilterEntries.FirstOrDefault();
 
-            _wirelessElementUpdateVM.Filter.ChannelWidthFiterEntries = selectProductWirelessElements.Select(we => we.ChannelWidth).Distinct().ToList();
-            _wirelessElementUpdateVM.Filter.ChannelWidth = _wirelessElementUpdateVM.Filter.ChannelWidthFiterEntries.FirstOrDefault();
+            _wirelessElementUpdateVM.Filter.ChannelWidthFilterEntries = selectProductWirelessElements.Select(we => we.ChannelWidth).Distinct().ToList();
+            _wirelessElementUpdateVM.Filter.ChannelWidth = _wirelessElementUpdateVM.Filter.ChannelWidthFilterEntries.FirstOrDefault();
 
-            _wirelessElementUpdateVM.Filter.PrimaryChannelFiterEntries = selectProductWirelessElements.Select(we => we.PrimaryChannel).Distinct().ToList();
-            _wirelessElementUpdateVM.Filter.PrimaryChannel = _wirelessElementUpdateVM.Filter.PrimaryChannelFiterEntries.FirstOrDefault();
+            _wirelessElementUpdateVM.Filter.PrimaryChannelFilterEntries = selectProductWirelessElements.Select(we => we.PrimaryChannel).Distinct().ToList();
+            _wirelessElementUpdateVM.Filter.PrimaryChannel = _wirelessElementUpdateVM.Filter.PrimaryChannelFilterEntries.FirstOrDefault();
             
             // Initialize data
             await InitializeData();

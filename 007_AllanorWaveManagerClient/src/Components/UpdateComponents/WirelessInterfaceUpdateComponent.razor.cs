@@ -60,20 +60,20 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                 selectProductWirelessInterfaces.AddRange(await _wirelessInterfaceService.GetFilteredProductItemsAPI(selectedProductId));
             }
 
-            _wirelessInterfaceUpdateVM!.Filter.SsidFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.Ssid).Distinct().ToList();
+            _wirelessInterfaceUpdateVM!.Filter.SsidFilterEntries = selectProductWirelessInterfaces.Select(wi => wi.Ssid).Distinct().ToList();
             // When no product returned any wireless interface, the filters keep default values.
             // Distinct() keeps first-seen order, so the default is the SSID of the first
             // interface of the first product.
-            _wirelessInterfaceUpdateVM!.Filter.Ssid = _wirelessInterfaceUpdateVM.Filter.SsidFiterEntries.FirstOrDefault();
+            _wirelessInterfaceUpdateVM!.Filter.Ssid = _wirelessInterfaceUpdateVM.Filter.SsidFilterEntries.FirstOrDefault();
 
-            _wirelessInterfaceUpdateVM!.Filter.RoleFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.Role).Distinct().ToList();
-            _wirelessInterfaceUpdateVM!.Filter.Role = _wirelessInterfaceUpdateVM.Filter.RoleFiterEntries.FirstOrDefault();
+            _wirelessInterfaceUpdateVM!.Filter.RoleFilterEntries = selectProductWirelessInterfaces.Select(wi => wi.Role).Distinct().ToList();
+            _wirelessInterfaceUpdateVM!.Filter.Role = _wirelessInterfaceUpdateVM.Filter.RoleFilterEntries.FirstOrDefault();
 
-            _wirelessInterfaceUpdateVM!.Filter.SecurityModeFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.SecurityMode).Distinct().ToList();
-            _wirelessInterfaceUpdateVM!.Filter.SecurityMode = _wirelessInterfaceUpdateVM.Filter.SecurityModeFiterEntries.FirstOrDefault();
+            _wirelessInterfaceUpdateVM!.Filter.SecurityModeFilterEntries = selectProductWirelessInterfaces.Select(wi => wi.SecurityMode).Distinct().ToList();
+            _wirelessInterfaceUpdateVM!.Filter.SecurityMode = _wirelessInterfaceUpdateVM.Filter.SecurityModeFilterEntries.FirstOrDefault();
 
-            _wirelessInterfaceUpdateVM!.Filter.WirelessElementLabelFiterEntries = selectProductWirelessInterfaces.Select(wi => wi.WirelessElementLabel).Distinct().ToList();
-            _wirelessInterfaceUpdateVM!.Filter.WirelessElementLabel = _wirelessInterfaceUpdateVM.Filter.WirelessElementLabelFiterEntries.FirstOrDefault();
+            _wirelessInterfaceUpdateVM!.Filter.WirelessElementLabelFilterEntries = selectProductWirelessInterfaces.Select(wi => wi.WirelessElementLabel).Distinct().ToList();
+            _wirelessInterfaceUpdateVM!.Filter.WirelessElementLabel = _wirelessInterfaceUpdateVM.Filter.WirelessElementLabelFilterEntries.FirstOrDefault();
 
             await InitializeData();
         }
@@ -181,7 +181,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                     await InitializeData();
                     StateHasChanged();
                 },
-                _wirelessInterfaceUpdateVM.Filter.SsidFiterEntries,
+                _wirelessInterfaceUpdateVM.Filter.SsidFilterEntries,
                 ssid => ssid);
 
             BuildSelectField(builder, 10, "WirelessInterfaceFilterRole", "Wireless role",
@@ -195,7 +195,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                     Enum.TryParse(value.ToString(), out EWirelessRole role);
                     _wirelessInterfaceUpdateVM.Filter.Role = role;
                 },
-                _wirelessInterfaceUpdateVM.Filter.RoleFiterEntries,
+                _wirelessInterfaceUpdateVM.Filter.RoleFilterEntries,
                 role => role.GetDescription());
 
             BuildSelectField(builder, 11, "WirelessInterfaceFilterSecurityMode", "Security mode",
@@ -208,7 +208,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                     Enum.TryParse(value.ToString(), out EWirelessSecurityMode securityMode);
                     _wirelessInterfaceUpdateVM.Filter.SecurityMode = securityMode;
                 },
-                _wirelessInterfaceUpdateVM.Filter.SecurityModeFiterEntries,
+                _wirelessInterfaceUpdateVM.Filter.SecurityModeFilterEntries,
                 securityMode => securityMode.GetDescription());
 
             BuildSelectField(builder, 12, "WirelessInterfaceFilterWirelessElementLabel", "Wireless description",
@@ -223,7 +223,7 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
                     await InitializeData();
                     StateHasChanged();
                 },
-                _wirelessInterfaceUpdateVM.Filter.WirelessElementLabelFiterEntries,
+                _wirelessInterfaceUpdateVM.Filter.WirelessElementLabelFilterEntries,
                 label => label);
 
             builder.CloseElement();

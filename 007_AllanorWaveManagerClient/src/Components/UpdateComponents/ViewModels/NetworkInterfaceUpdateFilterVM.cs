@@ -10,19 +10,19 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents.ViewModels
     /// </summary>
     public class NetworkInterfaceUpdateFilterVM
     {
-        public List<string> LabelFiterEntries { get; set; } = [];
+        public List<string> LabelFilterEntries { get; set; } = [];
         public string Label { get; set; }
         public bool IsStateFieldSelected { get; set; }
-        public List<EState> StateFiterEntries { get; set; } = [];
+        public List<EState> StateFilterEntries { get; set; } = [];
         public EState State { get; set; }
         public bool IsIPModeFieldSelected { get; set; }
-        public List<EIPMode> IPModeFiterEntries { get; set; } = [];
+        public List<EIPMode> IPModeFilterEntries { get; set; } = [];
         public EIPMode IPMode { get; set; }
         public bool IsIPv4AddressFieldSelected { get; set; }
-        public List<string> IPv4AddressFiterEntries { get; set; } = [];
+        public List<string> IPv4AddressFilterEntries { get; set; } = [];
         public string IPv4Address { get; set; }
         public bool IsIPv6AddressFieldSelected { get; set; }
-        public List<string> IPv6AddressFiterEntries { get; set; } = [];
+        public List<string> IPv6AddressFilterEntries { get; set; } = [];
         public string IPv6Address { get; set; }
         /// <summary>
         /// Label is the only criterion ticked by default, so a new form already passes the

@@ -24,7 +24,7 @@ public class WirelessElementUpdateFilterVM
     /// <summary>
     /// Lists the choices offered to the user for this criterion; they are not sent as filters.
     /// </summary>
-    public List<string> LabelFiterEntries { get; set; } = new List<string>();
+    public List<string> LabelFilterEntries { get; set; } = new List<string>();
 
     /// <summary>
     /// If the label is selected while still null, the filter is sent with a null value.
@@ -37,7 +37,7 @@ public class WirelessElementUpdateFilterVM
 
     public bool IsStateFieldSelected { get; set; } = false;
 
-    public List<EState> StateFiterEntries { get; set; } = new List<EState>();
+    public List<EState> StateFilterEntries { get; set; } = new List<EState>();
 
     public EState State { get; set; }
 
@@ -47,7 +47,7 @@ public class WirelessElementUpdateFilterVM
 
     public bool IsBandFieldSelected { get; set; } = false;
 
-    public List<EBand> BandFiterEntries { get; set; } = new List<EBand>();
+    public List<EBand> BandFilterEntries { get; set; } = new List<EBand>();
 
     public EBand Band { get; set; }
 
@@ -57,7 +57,7 @@ public class WirelessElementUpdateFilterVM
 
     public bool IsWiFiModeFieldSelected { get; set; } = false;
 
-    public List<EWiFiMode> WiFiModeFiterEntries { get; set; } = new List<EWiFiMode>();
+    public List<EWiFiMode> WiFiModeFilterEntries { get; set; } = new List<EWiFiMode>();
 
     public EWiFiMode WiFiMode { get; set; }
 
@@ -67,7 +67,7 @@ public class WirelessElementUpdateFilterVM
 
     public bool IsChannelWidthFieldSelected { get; set; } = false;
 
-    public List<EChannelWidth> ChannelWidthFiterEntries { get; set; } = new List<EChannelWidth>();
+    public List<EChannelWidth> ChannelWidthFilterEntries { get; set; } = new List<EChannelWidth>();
 
     public EChannelWidth ChannelWidth { get; set; }
 
@@ -77,7 +77,7 @@ public class WirelessElementUpdateFilterVM
 
     public bool IsPrimaryChannelFieldSelected { get; set; } = false;
 
-    public List<int> PrimaryChannelFiterEntries { get; set; } = new List<int>();
+    public List<int> PrimaryChannelFilterEntries { get; set; } = new List<int>();
 
     public int PrimaryChannel { get; set; }
 

@@ -21,7 +21,7 @@ public class WirelessInterfaceUpdateFilterVM
     /// </summary>
     public bool IsSsidFieldSelected { get; set; } = true;
 
-    public List<string> SsidFiterEntries { get; set; } = new List<string>();
+    public List<string> SsidFilterEntries { get; set; } = new List<string>();
 
     public string? Ssid { get; set; }
     #endregion
@@ -30,7 +30,7 @@ public class WirelessInterfaceUpdateFilterVM
 
     public bool IsRoleFieldSelected { get; set; } = false;
 
-    public List<EWirelessRole> RoleFiterEntries { get; set; } = new List<EWirelessRole>();
+    public List<EWirelessRole> RoleFilterEntries { get; set; } = new List<EWirelessRole>();
 
     public EWirelessRole Role { get; set; }
 
@@ -40,7 +40,7 @@ public class WirelessInterfaceUpdateFilterVM
 
     public bool IsSecurityModeFieldSelected { get; set; } = false;
 
-    public List<EWirelessSecurityMode> SecurityModeFiterEntries { get; set; } = new List<EWirelessSecurityMode>();
+    public List<EWirelessSecurityMode> SecurityModeFilterEntries { get; set; } = new List<EWirelessSecurityMode>();
 
     public EWirelessSecurityMode SecurityMode { get; set; }
 
@@ -50,7 +50,7 @@ public class WirelessInterfaceUpdateFilterVM
 
     public bool IsWirelessElementLabelFieldSelected { get; set; } = false;
 
-    public List<string> WirelessElementLabelFiterEntries { get; set; } = new List<string>();
+    public List<string> WirelessElementLabelFilterEntries { get; set; } = new List<string>();
 
     #endregion
 
