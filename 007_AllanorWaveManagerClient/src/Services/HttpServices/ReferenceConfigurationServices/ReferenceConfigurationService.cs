@@ -100,7 +100,7 @@ namespace Allanor.WaveManager.Client.Services.HttpServices.ReferenceConfiguratio
             // Unlike the import, this call sends only JSON and includes no file upload.
             var result = await _http.GetClientWithAuth().PostAsJsonSafeAsync<ProductReferenceConfigurationUploadRequestDTO>(GetApiUrl() + "/from-product", request);
 
-            if (result.IsSuccessStatusCode)
+            if (result != null && result.IsSuccessStatusCode)
                 return await result.Content.ReadFromJsonAsync<CreateOperationResponseDTO>();
 
             return null;
