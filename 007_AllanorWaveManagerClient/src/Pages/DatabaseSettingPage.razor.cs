@@ -55,7 +55,7 @@ namespace Allanor.WaveManager.Client.Pages
         {
             // This only keeps a reference to the chosen file. The upload happens when the update
             // button is pressed.
-            _selectedCatalogFile = e.File;
+            _selectedCatalogFile = e.FileCount > 0 ? e.File : null;
         }
 
         /// <summary>
