@@ -336,7 +336,7 @@ namespace Allanor.WaveManager.Client.Components.BigDataArchiveComponents
             try
             {
 
-            var file = e.File;
+            var file = e.FileCount > 0 ? e.File : null;
             // Only names ending in ".zip" are accepted; the check is case-sensitive, so ".ZIP" is
             // rejected.
             if (file != null && file.Name.EndsWith(".zip"))
