@@ -127,7 +127,7 @@ namespace Allanor.WaveManager.Client.Components.ReferenceConfigurationComponents
         /// </summary>
         private void OnFileSelected(InputFileChangeEventArgs e)
         {
-            _referenceConfigurationImportVM.File = e.File;
+            _referenceConfigurationImportVM.File = e.FileCount > 0 ? e.File : null;
         }
         #endregion
 
