@@ -172,7 +172,7 @@ public partial class AwsProductAssociationComponent : BaseProductAssociationComp
 
     public async Task OnFileSelected(InputFileChangeEventArgs e)
     {
-        IBrowserFile? file = e.File;
+        IBrowserFile? file = e.FileCount > 0 ? e.File : null;
 
         if ( file == null )
         {
