@@ -114,7 +114,7 @@ namespace Allanor.WaveManager.Client.Components.FirmwareComponents
         /// </summary>
         private void OnFileSelected(InputFileChangeEventArgs e)
         {
-            _firmwareImportVM.File = e.File;
+            _firmwareImportVM.File = e.FileCount > 0 ? e.File : null;
         }
 
         /// <summary>
