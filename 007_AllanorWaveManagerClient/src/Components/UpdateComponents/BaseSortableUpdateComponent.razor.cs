@@ -49,11 +49,11 @@ namespace Allanor.WaveManager.Client.Components.UpdateComponents
             if (_dragFromProductUpdateVM == dropto)
                 return;
 
-            // Removing first shifts the later items down, so the target index is looked up
-            // afterwards; dragging down therefore lands the item just before the target, for
-            // example moving item 0 onto item 2 in a list of four puts it at index 1.
-            _productUpdateVMs.Remove(_dragFromProductUpdateVM);
+            // The target index is looked up before removing, so the item takes the target's slot
+            // in either direction, for example moving item 0 onto item 2 in a list of four puts
+            // it at index 2.
             int indexToInsertAt = _productUpdateVMs.IndexOf(dropto);
+            _productUpdateVMs.Remove(_dragFromProductUpdateVM);
             _productUpdateVMs.Insert(indexToInsertAt, _dragFromProductUpdateVM);
 
             StateHasChanged();
