@@ -78,9 +78,14 @@ namespace Allanor.WaveManager.Client.Pages
         }
         private void OnStatusSettingsUpdateTimeChanged(ChangeEventArgs args)
         {
+            // A cleared time input gives null; the stored UTC time stays unchanged.
+            if (!_delayTimeOnly.HasValue)
+            {
+                return;
+            }
+
             // This reverses the conversion above: local time on today's date, then back to UTC
-            // time of day. It assumes the time input has a value, because .Value on a null would
-            // throw.
+            // time of day.
             DateTime timeUTC = DateTime.Now.Date.Add(_delayTimeOnly.Value.ToTimeSpan());
             _currentCommandSetting.DelayedStatusSettingUpdateTime_Utc = timeUTC.ToUniversalTime().TimeOfDay;
             OnSettingChanged(args);
