@@ -49,6 +49,30 @@ public class DatabaseManagerTests
     }
 
     [Fact]
+    public async Task AtomicOperationsAreReplayedAfterATransientFailure()
+    {
+        new DatabaseManager(DatabaseCollection.CLIENT_ID).CreateOrUpdateAllDatabases();
+        var repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = DatabaseCollection.CLIENT_ID });
+        // The server reports a serialization failure, a transient error, on the first attempt only.
+        const string FAIL = "DO $$ BEGIN RAISE EXCEPTION 'conflict' USING ERRCODE = 'serialization_failure'; END $$";
+        string syncId = Guid.NewGuid().ToString("N"), asyncId = Guid.NewGuid().ToString("N");
+        bool syncFailed = false, asyncFailed = false;
+
+        Assert.True(repository.PerformAtomicOperations(
+        [
+            dbContext => { if (!syncFailed) { syncFailed = true; dbContext.Database.ExecuteSqlRaw(FAIL); } },
+            dbContext => repository.PerformAtomicInsertionPart(dbContext, new Product { Id = syncId, SerialNumber = "SN-" + syncId[..8], Model = "AP" }),
+        ]));
+        Assert.True(await repository.PerformAtomicOperationsAsync(
+        [
+            async dbContext => { if (!asyncFailed) { asyncFailed = true; await dbContext.Database.ExecuteSqlRawAsync(FAIL); } },
+            dbContext => repository.PerformAtomicInsertionPartAsync(dbContext, new Product { Id = asyncId, SerialNumber = "SN-" + asyncId[..8], Model = "AP" }),
+        ]));
+        Assert.NotNull(repository.GetById<Product>(syncId));
+        Assert.NotNull(repository.GetById<Product>(asyncId));
+    }
+
+    [Fact]
     public void RemovedDatabasesAreGoneAndNotOk()
     {
         var manager = new DatabaseManager(DatabaseCollection.CLIENT_ID);

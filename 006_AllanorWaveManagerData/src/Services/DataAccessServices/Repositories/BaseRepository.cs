@@ -285,34 +285,43 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.Repositories
                 // The whole transaction runs inside the execution strategy so a retrying strategy
                 // can replay it as a unit; user transactions begun outside the strategy are
                 // rejected by retrying strategies.
-                return strategy.Execute(() =>
+                try
                 {
-                    using (var transaction = dbContext.Database.BeginTransaction())
+                    return strategy.Execute(() =>
                     {
-                        try
+                        using (var transaction = dbContext.Database.BeginTransaction())
                         {
-                            foreach (var operation in operations)
+                            try
                             {
-                                operation(dbContext);
+                                foreach (var operation in operations)
+                                {
+                                    operation(dbContext);
+                                }
+
+                                dbContext.SaveChanges();
+
+                                transaction.Commit();
+
+                                return true;
                             }
-
-                            dbContext.SaveChanges();
-
-                            transaction.Commit();
-
-                            return true;
+                            catch (Exception)
+                            {
+                                // Rethrown after rollback so a retrying strategy can replay the
+                                // unit on a transient failure.
+                                transaction.Rollback();
+                                throw;
+                            }
                         }
-                        catch (Exception)
-                        {
-                            // Any exception from an operation, the save or the commit is swallowed
-                            // after rollback; callers learn of failure only through the false
-                            // result, not the cause.
-                            transaction.Rollback();
-                            return false;
-                        }
-                    }
 
-                });
+                    });
+                }
+                catch (Exception)
+                {
+                    // Any exception from an operation, the save or the commit that the strategy
+                    // does not retry, or retries in vain, is swallowed; callers learn of failure
+                    // only through the false result, not the cause.
+                    return false;
+                }
             }
 
 
@@ -362,30 +371,37 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.Repositories
 
             // Same unit-of-work rule as the blocking form: operations, save and commit form one
             // retriable block, and failure returns false after rollback.
-            return await strategy.ExecuteAsync(async () =>
+            try
             {
-                await using var transaction = await dbContext.Database.BeginTransactionAsync();
-
-                try
+                return await strategy.ExecuteAsync(async () =>
                 {
-                    foreach (var operation in operations)
+                    await using var transaction = await dbContext.Database.BeginTransactionAsync();
+
+                    try
                     {
-                        await operation(dbContext);
+                        foreach (var operation in operations)
+                        {
+                            await operation(dbContext);
+                        }
+
+                        await dbContext.SaveChangesAsync();
+                        await transaction.CommitAsync();
+
+                        return true;
+                    }
+                    catch (Exception)
+                    {
+                        await transaction.RollbackAsync();
+
+                        throw;
                     }
 
-                    await dbContext.SaveChangesAsync();
-                    await transaction.CommitAsync();
-
-                    return true;
-                }
-                catch (Exception)
-                {
-                    await transaction.RollbackAsync();
-
-                    return false;
-                }
-
-            });
+                });
+            }
+            catch (Exception)
+            {
+                return false;
+            }
 
         }
 
