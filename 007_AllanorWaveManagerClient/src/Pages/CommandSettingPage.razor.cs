@@ -185,11 +185,13 @@ namespace Allanor.WaveManager.Client.Pages
 
         /// <summary>
         /// The signal interface returns void, hence async void. Any exception after the await is
-        /// not observed by the caller.
+        /// not observed by the caller. The local time is converted again from the reloaded
+        /// setting.
         /// </summary>
         public async void Handle(CommandSettingUpdatedWebAssemblySignal obj)
         {
             await RefreshCommandSettings();
+            await OnParametersSetAsync();
             StateHasChanged();
         }
 
