@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
+using System.Reflection;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Communication;
@@ -20,8 +21,10 @@ public class InterServiceSignalTests
         public Task ConnectAsync() => TryToConnectAsync();
     }
 
-    [Fact]
-    public async Task SignalSentThroughTheHubReachesTheOtherClientsHandler()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task SignalSentThroughTheHubReachesTheOtherClientsHandler(bool isGenericSender)
     {
         string url = LaunchSettingService.GetInterServiceRemoteEndpointUrl(CommunicationLaunchSettings.AssemblyName);
         var builder = WebApplication.CreateBuilder();
@@ -40,6 +43,8 @@ public class InterServiceSignalTests
         await receiver.ConnectAsync();
 
         var sender = new SignalRInterServiceSignalClient(NullLogger<SignalRInterServiceSignalClient>.Instance, hubContext);
+        // Sends as the server process does, whose entry assembly is the generic one, or as another process.
+        typeof(SignalRInterServiceSignalClient).GetField("_isGeneric", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(sender, isGenericSender);
         sender.SendToAll(new InterServiceSignalMessage { Id = nameof(DatabaseResetInterServiceSignal), Payload = "{\"IsBigDataReset\":true}", AssociatedClientId = "client-1" });
 
         var (payload, clientId) = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));

@@ -40,7 +40,7 @@ public class SignalRInterServiceSignalClient : BaseInterServiceSignalClient
         // generic server.
         string assemblyName = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? GENERIC_ASSEMBLY_NAME;
         // The generic process hosts the hub itself, so it dispatches its own broadcasts locally
-        // instead of connecting out.
+        // as well as to its hub clients.
         _isGeneric = assemblyName == GENERIC_ASSEMBLY_NAME;
         _signalRRemoteUrl = LaunchSettingService.GetInterServiceRemoteEndpointUrl(assemblyName);
         // WithAutomaticReconnect covers transient drops; the base timer still retries when the
@@ -105,12 +105,11 @@ public class SignalRInterServiceSignalClient : BaseInterServiceSignalClient
     public override void SendToAll(InterServiceSignalMessage signalMessage)
     {
         _logger.LogInformation("➡ Signal envoyé : {Id} | Payload: {Payload}", signalMessage.Id, signalMessage.Payload);
-        // In the generic process the broadcast is handled in-process and is not pushed to remote
-        // hub clients.
+        // In the generic process the broadcast is also handled in-process, then pushed to the
+        // remote hub clients.
         if (_isGeneric)
             HandleReceivedMessgae(System.Text.Json.JsonSerializer.Serialize(signalMessage));
-        else
-            Task.Run(async () => await _interServiceHubContext.Clients.All.SendAsync(INTERSERVICE_SIGNAL_METHOD_NAME, System.Text.Json.JsonSerializer.Serialize(signalMessage))).Wait();
+        Task.Run(async () => await _interServiceHubContext.Clients.All.SendAsync(INTERSERVICE_SIGNAL_METHOD_NAME, System.Text.Json.JsonSerializer.Serialize(signalMessage))).Wait();
     }
 
     /// <summary>
