@@ -1,4 +1,5 @@
 using Allanor.WaveManager.Communication.Data.InterServiceSignals;
+using Allanor.WaveManager.Communication.Services.ClientManagerServices.LocalClientServices;
 using Allanor.WaveManager.Communication.Services.InterServices.LocalInterServices;
 using Allanor.WaveManager.Data.Services.LaunchSettingServices;
 using Microsoft.AspNetCore.Builder;
@@ -51,5 +52,17 @@ public class InterServiceSignalTests
         Assert.Equal("{\"IsBigDataReset\":true}", payload);
         Assert.Equal("client-1", clientId);
         await app.StopAsync();
+    }
+
+    [Fact]
+    public async Task FailedFileUploadIsNotReportedAsStored()
+    {
+        var files = new LocalFileManagementInterface(NullLogger<LocalFileManagementInterface>.Instance,
+            new LocalClientManagerInterface(NullLogger<LocalClientManagerInterface>.Instance, null!, null!, null!, null!));
+        string folder = $"tests/{Guid.NewGuid():N}";
+        await files.UploadFileAsync(new MemoryStream([1]), folder + "/file.bin");
+
+        // The key names the folder of the first file, so the file cannot be written.
+        await Assert.ThrowsAsync<IOException>(() => files.UploadFileAsync(new MemoryStream([2]), folder));
     }
 }

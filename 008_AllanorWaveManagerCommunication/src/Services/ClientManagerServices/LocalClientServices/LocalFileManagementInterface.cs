@@ -41,9 +41,13 @@ namespace Allanor.WaveManager.Communication.Services.ClientManagerServices.Local
                 // by available memory.
                 await fileStream.CopyToAsync(memoryStream);
 
-                // The upload response is discarded, so a failed write is neither logged nor thrown
-                // here.
-                await _clientManagerInterface.UploadFileAsync(memoryStream.ToArray(), objectKey);
+                // A failed write is thrown, so it is logged below and the caller does not report
+                // the file as stored.
+                FileUploadResponse response = await _clientManagerInterface.UploadFileAsync(memoryStream.ToArray(), objectKey);
+                if (!response.IsUploaded)
+                {
+                    throw new IOException(response.ErrorMessage);
+                }
                 return;
             }
             catch (Exception ex)
