@@ -5,11 +5,19 @@ using Allanor.WaveManager.Client.Components.ProductViewComponents;
 using Allanor.WaveManager.Client.Components.ProductViewComponents.FilterTags;
 using Allanor.WaveManager.Client.Components.SharedComponents;
 using Allanor.WaveManager.Client.Components.SharedProductDataComponents.ViewModels;
+using Allanor.WaveManager.Client.Components.UpdateComponents;
+using Allanor.WaveManager.Client.Services.HttpServices.NetworkItemServices;
+using Allanor.WaveManager.Client.Services.HttpServices.SettingServices;
+using Allanor.WaveManager.Client.Services.HttpServices.UpdateServices;
 using Allanor.WaveManager.Client.Services.SignalServices;
 using Allanor.WaveManager.Client.Services.Tools;
 using Allanor.WaveManager.Shared.DeploymentManagers;
+using Allanor.WaveManager.Shared.DTO.NetworkItems;
+using Allanor.WaveManager.Shared.DTO.Status;
 using Allanor.WaveManager.Shared.SignalR.WebAssemblySignals;
 using Blazored.LocalStorage;
+using Blazored.Modal;
+using Blazored.Toast;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
@@ -21,7 +29,8 @@ namespace Allanor.WaveManager.Tests.Client;
 
 /// <summary>
 /// Rules of the client's shared components that run without a browser: the search bar's stored
-/// filters, the broker port form of several products, the bulk network interface update.
+/// filters, the broker port form of several products, the bulk network interface update, the
+/// order of the update form's rows.
 /// </summary>
 public class ClientComponentRulesTests
 {
@@ -81,6 +90,60 @@ public class ClientComponentRulesTests
         var requests = Enumerable.Range(0, 3).Select(deviceIndex => data.GetUpdateRequestDTO(deviceIndex)).ToList();
 
         Assert.All(requests, request => Assert.Equal("255.255.255.0", request.IPv4Addresses.Single().IPv4Mask));
+    }
+
+    [Fact]
+    public async Task UpdateFormRows_ARowDraggedOntoTheRowBelow_TakesItsPlace()
+    {
+        var services = new ServiceCollection().AddLocalization().AddLogging().AddBlazoredToast().AddBlazoredModal()
+            .AddSingleton<IJSRuntime, BrowserStorage>().AddSingleton<IHttpClientFactory, NoServer>().AddSingleton(new SignalManager(null))
+            .AddSingleton<IDeploymentManager, LocalDeploymentManager>().AddSingleton<ClientSettingService>().AddSingleton<UpdateService>()
+            .AddSingleton<NetworkInterfaceUpdateService>().AddSingleton<NetworkInterfaceService>().BuildServiceProvider();
+        await using var renderer = new HtmlRenderer(services, services.GetRequiredService<ILoggerFactory>());
+        SortableNetworkInterfaceUpdateComponent form = null;
+
+        await renderer.Dispatcher.InvokeAsync(() => renderer.RenderComponentAsync<SortableNetworkInterfaceUpdateComponent>(ParameterView.FromDictionary(new Dictionary<string, object>
+        {
+            [nameof(NetworkInterfaceUpdateComponent.Products)] = new[] { "P1", "P2", "P3" }.Select(id => new ProductDTO { Id = id, CurrentStatus = new ProductStatusDTO { ProductId = id } }).ToArray(),
+            [nameof(SortableNetworkInterfaceUpdateComponent.Shown)] = (Action<SortableNetworkInterfaceUpdateComponent>)(shown => form = shown)
+        })));
+        await renderer.Dispatcher.InvokeAsync(() => form.Drag(0, 1));
+
+        Assert.Equal(["P2", "P1", "P3"], form.ProductIds);
+    }
+
+    /// <summary>
+    /// The network interface update form, whose rows are dragged as the rows' drag start and drop
+    /// events do it.
+    /// </summary>
+    private class SortableNetworkInterfaceUpdateComponent : NetworkInterfaceUpdateComponent
+    {
+        [Parameter] public Action<SortableNetworkInterfaceUpdateComponent> Shown { get; set; }
+
+        public IEnumerable<string> ProductIds => _productUpdateVMs.Select(p => p.ProductId);
+
+        protected override void OnInitialized()
+        {
+            base.OnInitialized();
+            Shown(this);
+        }
+
+        public void Drag(int from, int to)
+        {
+            OnItemDragStart(new DragEventArgs(), _productUpdateVMs[from]);
+            OnContainerDrop(new DragEventArgs(), _productUpdateVMs[to]);
+        }
+    }
+
+    /// <summary>
+    /// A server that answers every request with 404.
+    /// </summary>
+    private class NoServer : HttpMessageHandler, IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) => new(this, false) { BaseAddress = new Uri("http://127.0.0.1/") };
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.NotFound));
     }
 
     /// <summary>
