@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Allanor.WaveManager.Data.Services.DatabaseManagerServices;
 using Allanor.WaveManager.Data.Services.LaunchSettingServices;
 using Allanor.WaveManager.Shared.DTO.Confirmations;
 using Allanor.WaveManager.Shared.DTO.Export;
@@ -276,6 +277,18 @@ public class ServerTests : IClassFixture<ServerHostFixture>
         string adminToken = await AdminTokenAsync();
         HttpResponseMessage response = await _host.Client.SendAsync(_host.Authorized(HttpMethod.Get, "api/group/987654", adminToken));
         Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+    }
+
+    [Fact]
+    public void JsonDataImportStoresTheGroupsOfTheFolder()
+    {
+        string folder = Directory.CreateTempSubdirectory("wm-import-").FullName;
+        string name = "Imported " + Path.GetFileName(folder);
+        File.WriteAllText(Path.Combine(folder, "Group_1.json"), $"[{{\"name\":\"{name}\",\"creationDateTime_Utc\":\"2026-01-01T00:00:00Z\"}}]");
+        new DatabaseManager(LaunchSettingService.GetClientId()).ImportJsonData(folder);
+
+        OperationalRepository repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = LaunchSettingService.GetClientId() });
+        Assert.Contains(repository.GetAll<Group>(), g => g.Name == name);
     }
 
     [Fact]

@@ -201,36 +201,41 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts
                         // the longer import timeout.
                         var currentCommandTimeout = Database.GetCommandTimeout();
 
-                        using var transaction = Database.BeginTransaction();
-                        try
+                        // The providers retry on failure, so the transaction runs inside their
+                        // execution strategy, as BeginTransaction alone is refused there.
+                        Database.CreateExecutionStrategy().Execute(() =>
                         {
-                            Database.SetCommandTimeout(ImportAndResetTimeout_S);
+                            using var transaction = Database.BeginTransaction();
+                            try
+                            {
+                                Database.SetCommandTimeout(ImportAndResetTimeout_S);
 
-                            // On SQL Server, generated keys are switched to explicit insert so the
-                            // imported rows keep their original Id values.
-                            if (isIdentityInsert)
-                                Database.ExecuteSqlRaw($"SET IDENTITY_INSERT \"{quotedEntityName}\" ON;");
+                                // On SQL Server, generated keys are switched to explicit insert so the
+                                // imported rows keep their original Id values.
+                                if (isIdentityInsert)
+                                    Database.ExecuteSqlRaw($"SET IDENTITY_INSERT \"{quotedEntityName}\" ON;");
 
-                            Set<T>().AddRange(entities);
-                            SaveChanges();
-                            transaction.Commit();
-                        }
-                        catch (Exception ex)
-                        {
-                            // On failure nothing from this list is kept, and the error is logged.
-                            transaction.Rollback();
-                            ChangeTracker.Clear();
-                            Console.WriteLine("Error during inserting json data for the " + typeof(T).Name + " entity, error : " + (ex.InnerException?.Message ?? ex.Message));
-                        }
-                        finally
-                        {
-                            // Runs on success and on failure alike: it restores the timeout and
-                            // turns explicit key insert back off.
-                            Database.SetCommandTimeout(currentCommandTimeout);
-                            if (isIdentityInsert)
-                                Database.ExecuteSqlRaw($"SET IDENTITY_INSERT \"{quotedEntityName}\" OFF;");
-                            SaveChanges();
-                        }
+                                Set<T>().AddRange(entities);
+                                SaveChanges();
+                                transaction.Commit();
+                            }
+                            catch (Exception ex)
+                            {
+                                // On failure nothing from this list is kept, and the error is logged.
+                                transaction.Rollback();
+                                ChangeTracker.Clear();
+                                Console.WriteLine("Error during inserting json data for the " + typeof(T).Name + " entity, error : " + (ex.InnerException?.Message ?? ex.Message));
+                            }
+                            finally
+                            {
+                                // Runs on success and on failure alike: it restores the timeout and
+                                // turns explicit key insert back off.
+                                Database.SetCommandTimeout(currentCommandTimeout);
+                                if (isIdentityInsert)
+                                    Database.ExecuteSqlRaw($"SET IDENTITY_INSERT \"{quotedEntityName}\" OFF;");
+                                SaveChanges();
+                            }
+                        });
                     }
                 }
             }
