@@ -4,6 +4,7 @@ using System.Net.Http.Json;
 using System.Xml.Linq;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.Contexts;
+using Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
 using Allanor.WaveManager.Data.Services.DatabaseManagerServices;
 using Allanor.WaveManager.Data.Services.LaunchSettingServices;
@@ -18,6 +19,7 @@ using Allanor.WaveManager.Shared.Extensions;
 using Allanor.WaveManager.Tests.Data;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Server;
@@ -289,6 +291,16 @@ public class ServerTests : IClassFixture<ServerHostFixture>
 
         OperationalRepository repository = new OperationalRepository(new ApplicationContext { AssociatedClientId = LaunchSettingService.GetClientId() });
         Assert.Contains(repository.GetAll<Group>(), g => g.Name == name);
+    }
+
+    [Fact]
+    public void JsonDataImportOfAGroupWithAMissingParentFails()
+    {
+        string folder = Directory.CreateTempSubdirectory("wm-import-").FullName;
+        File.WriteAllText(Path.Combine(folder, "Group_1.json"), "[{\"name\":\"Orphan\",\"parentId\":987654,\"creationDateTime_Utc\":\"2026-01-01T00:00:00Z\"}]");
+        using WmDbContext context = WmDbContextFactory.GetOperationalDbContext(LaunchSettingService.GetClientId());
+
+        Assert.ThrowsAny<DbUpdateException>(() => context.ImportJsonData(folder));
     }
 
     [Fact]

@@ -179,7 +179,7 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts
 
         /// <summary>
         /// Inserts the list in one transaction. A type that is not in the model, or an empty list,
-        /// is skipped without error. Failures are logged, never thrown.
+        /// is skipped without error. Failures are logged and thrown.
         /// </summary>
         public void ImportJsonData<T>(List<T> entities, string? basicEntityName = null) where T : class
         {
@@ -221,10 +221,12 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts
                             }
                             catch (Exception ex)
                             {
-                                // On failure nothing from this list is kept, and the error is logged.
+                                // On failure nothing from this list is kept, and the error is logged
+                                // and thrown.
                                 transaction.Rollback();
                                 ChangeTracker.Clear();
                                 Console.WriteLine("Error during inserting json data for the " + typeof(T).Name + " entity, error : " + (ex.InnerException?.Message ?? ex.Message));
+                                throw;
                             }
                             finally
                             {
@@ -242,6 +244,7 @@ namespace Allanor.WaveManager.Data.Services.DataAccessServices.DbContexts
             catch (Exception ex)
             {
                 Console.WriteLine("Error during importing data for " + typeof(T).Name + ", error : " + ex.Message);
+                throw;
             }
         }
 
