@@ -92,9 +92,9 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
         private ConcurrentDictionary<string, TraceInvolvedItem> _itemId2InvolvedItems = new ConcurrentDictionary<string, TraceInvolvedItem>();
 
         /// <summary>
-        /// ProductItemId to TraceChart
+        /// Formatted product item id (type and id) to TraceChart
         /// </summary>
-        private Dictionary<int, TraceChart> _itemId2TraceCharts;
+        private Dictionary<string, TraceChart> _itemId2TraceCharts;
         
         #endregion
 
@@ -624,11 +624,11 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
             {
                 foreach (IRecordSerieVM recordSerieVM in recordSerieVMs)
                 {
-                    // Charts are keyed by ProductItemId alone, while involved items and new-from
-                    // dates use the type-plus-id formatted key.
-                    if (_itemId2TraceCharts.ContainsKey(recordSerieVM.ProductItemId))
+                    // Charts are keyed like the involved items and new-from dates, by the
+                    // type-plus-id formatted key.
+                    if (_itemId2TraceCharts.ContainsKey(GetProductItemFormattedId(recordSerieVM.ProductItemType, recordSerieVM.ProductItemId)))
                     {
-                        await UpdateChartAsync(_itemId2TraceCharts[recordSerieVM.ProductItemId], recordSerieVM);
+                        await UpdateChartAsync(_itemId2TraceCharts[GetProductItemFormattedId(recordSerieVM.ProductItemType, recordSerieVM.ProductItemId)], recordSerieVM);
                     }
                     else
                     {
@@ -747,7 +747,7 @@ namespace Allanor.WaveManager.Client.Components.ChartComponents
                 // the first chart created gets the selection, zoom and pan tools.
                 traceChart.ApexChartOptions = BuildAndGetApexChartOptions(string.Format(ADVANCED_CHART_GOUP_NAME_FORMAT, GetTraceName()), !_itemId2TraceCharts.Any(), traceChart.MinimumValue, traceChart.MaximumValue);
 
-                _itemId2TraceCharts[recordSerie.ProductItemId] = traceChart;                
+                _itemId2TraceCharts[GetProductItemFormattedId(recordSerie.ProductItemType, recordSerie.ProductItemId)] = traceChart;                
             }
         }
 
