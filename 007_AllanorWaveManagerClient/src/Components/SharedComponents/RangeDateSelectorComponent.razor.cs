@@ -68,6 +68,7 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
         [Parameter] public EventCallback<DateTime?> OnEndDateChanged { get; set; }
 
         bool _isDateSelectionOpen { get; set; } = false;
+        bool _isFocusInDateSelection { get; set; } = false;
         string _chosenIntervalDescription { get; set; } = default! ;
         protected override void OnInitialized()
         {
@@ -78,6 +79,18 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
         void OpenDateSelect()
         {
             _isDateSelectionOpen = !_isDateSelectionOpen;
+        }
+
+        /// <summary>
+        /// Focus moving from one box or button of the menu to another also raises focusout, then
+        /// focusin on the new one; the menu closes only when no focusin follows, as focus left it.
+        /// </summary>
+        async Task CloseDateSelectOnFocusOutAsync()
+        {
+            _isFocusInDateSelection = false;
+            await Task.Yield();
+            if (!_isFocusInDateSelection)
+                _isDateSelectionOpen = false;
         }
 
         /// <summary>
@@ -180,8 +193,9 @@ namespace Allanor.WaveManager.Client.Components.SharedComponents
 
             builder.OpenElement(9, "div");
             builder.AddAttribute(10, "class", "dropdown-dateSelector dropdown-menu dropdown-menu-lg p-2 " + (_isDateSelectionOpen ? "show" : ""));
-            // Any focus loss toggles rather than closes, so it can reopen an already closed menu.
-            builder.AddAttribute(11, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, OpenDateSelect));
+            // Focus leaving the menu closes it; focus moving inside it keeps it open.
+            builder.AddAttribute(11, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, CloseDateSelectOnFocusOutAsync));
+            builder.AddAttribute(44, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, () => _isFocusInDateSelection = true));
 
             builder.OpenElement(12, "div");
             builder.OpenElement(13, "i");
