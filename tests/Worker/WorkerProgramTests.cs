@@ -1,5 +1,8 @@
 using System.Net.Http.Json;
 using System.Text.Json;
+using Allanor.WaveManager.Data.Models;
+using Allanor.WaveManager.Data.Operational.Contexts;
+using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Worker;
@@ -43,5 +46,21 @@ public class WorkerProgramTests
         var response = await http.PostAsJsonAsync("api/DatabaseService/ResetDatabases", new { IsResetOperationalDataEnabled = true, IsResetBigDataEnabled = true });
 
         Assert.True((await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("isUpdated").GetBoolean());
+    }
+
+    [Fact]
+    public async Task DatabaseService_ResetsOnlyTheRequestedData()
+    {
+        using var worker = new WorkerProcess();
+        Assert.True(worker.WaitForOutput("Application started", TimeSpan.FromMinutes(2)), worker.Output);
+        using var http = new HttpClient { BaseAddress = new Uri(WorkerProcess.URL) };
+        var context = new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID };
+        new OperationalRepository(context).Insert(new Product { Id = "001a2b3c4d06", SerialNumber = "SN-0006" });
+        long logId = new BigDataRepository(context).Insert(new Wmlog { ProductId = "001a2b3c4d06", CreationDateTime_Utc = DateTime.UtcNow, Description = "reset", UserName = "test" }).Id;
+
+        await http.PostAsJsonAsync("api/DatabaseService/ResetDatabases", new { IsResetOperationalDataEnabled = false, IsResetBigDataEnabled = true });
+
+        Assert.False(new BigDataRepository(context).Any<Wmlog>(log => log.Id == logId));
+        Assert.True(new OperationalRepository(context).Any<Product>(product => product.Id == "001a2b3c4d06"));
     }
 }

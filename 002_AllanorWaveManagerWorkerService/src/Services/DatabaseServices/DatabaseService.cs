@@ -108,7 +108,7 @@ namespace Allanor.WaveManager.WorkerService.Services.DatabaseServices
             }
 
             // reset bigdata db
-            if (request.IsResetOperationalDataEnabled == true)
+            if (request.IsResetBigDataEnabled == true)
             {
                 dbManager.ResetClientRelatedDatabaseTables(EDatabaseContext.BigDataDbContext);
             }
