@@ -1,8 +1,11 @@
 using System.Net.Http.Json;
 using System.Text.Json;
+using Allanor.WaveManager.Communication.Data.InterServiceSignals;
+using Allanor.WaveManager.Communication.Services.InterServices.LocalInterServices;
 using Allanor.WaveManager.Data.Models;
 using Allanor.WaveManager.Data.Operational.Contexts;
 using Allanor.WaveManager.Data.Services.DataAccessServices.Repositories;
+using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
 namespace Allanor.WaveManager.Tests.Worker;
@@ -57,10 +60,22 @@ public class WorkerProgramTests
         var context = new ApplicationContext { AssociatedClientId = WorkerProcess.CLIENT_ID };
         new OperationalRepository(context).Insert(new Product { Id = "001a2b3c4d06", SerialNumber = "SN-0006" });
         long logId = new BigDataRepository(context).Insert(new Wmlog { ProductId = "001a2b3c4d06", CreationDateTime_Utc = DateTime.UtcNow, Description = "reset", UserName = "test" }).Id;
+        // The server hears of the reset through the worker's inter-service hub.
+        await using var hub = new HubConnectionBuilder().WithUrl(WorkerProcess.URL.TrimEnd('/') + InterServiceAlertHub.INTERSERVICE_ALERT_HUB_ENDPOINT).Build();
+        var signal = new TaskCompletionSource<DatabaseResetInterServiceSignal>();
+        hub.On<string>(SignalRInterServiceSignalClient.INTERSERVICE_SIGNAL_METHOD_NAME, message =>
+        {
+            var signalMessage = JsonSerializer.Deserialize<InterServiceSignalMessage>(message)!;
+            if (signalMessage.Id == nameof(DatabaseResetInterServiceSignal))
+                signal.TrySetResult(JsonSerializer.Deserialize<DatabaseResetInterServiceSignal>(signalMessage.Payload)!);
+        });
+        await hub.StartAsync();
 
         await http.PostAsJsonAsync("api/DatabaseService/ResetDatabases", new { IsResetOperationalDataEnabled = false, IsResetBigDataEnabled = true });
 
         Assert.False(new BigDataRepository(context).Any<Wmlog>(log => log.Id == logId));
         Assert.True(new OperationalRepository(context).Any<Product>(product => product.Id == "001a2b3c4d06"));
+        var reset = await signal.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.True(reset.IsBigDataReset && !reset.IsOperationalDataReset);
     }
 }

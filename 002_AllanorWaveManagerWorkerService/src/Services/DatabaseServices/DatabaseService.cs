@@ -65,7 +65,7 @@ namespace Allanor.WaveManager.WorkerService.Services.DatabaseServices
                 var signal = new DatabaseResetInterServiceSignal()
                 {
                     IsOperationalDataReset = request.IsResetOperationalDataEnabled,
-                    IsBigDataReset = request.IsResetOperationalDataEnabled
+                    IsBigDataReset = request.IsResetBigDataEnabled
                 };
                 // The signal goes to every connected service, tagged with this client's id, so
                 // listeners can tell which client's data was reset. It is sent only after the
