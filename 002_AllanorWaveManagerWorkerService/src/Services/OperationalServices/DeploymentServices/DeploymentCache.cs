@@ -52,11 +52,12 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
         }
 
         /// <summary>
-        /// Update only the cache (no save scheduled).
+        /// Update only the cache (no save scheduled) once <paramref name="updated"/> is saved; it
+        /// leaves the pending set like a confirmed entry, and a newer change queued meanwhile stays.
         /// </summary>
         public void ApplyPersisted(GroupAssignment updated)
         {
-            lock (_lock) { _cache[updated.Id] = updated; }
+            ConfirmSavedIfUnchanged(updated);
         }
 
         /// <summary>
@@ -88,9 +89,8 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
                 // set.
                 if (_pendingSave.Count == 0) return new();
                 var list = _pendingSave.Values.ToList();
-                // Drained entries leave the pending set; a failed save has to queue them again or
-                // the change is never persisted.
-                _pendingSave.Clear();
+                // Drained entries stay in the pending set until their save is confirmed, so a
+                // reload during the save keeps them and a failed save is tried again.
                 return list;
             }
         }

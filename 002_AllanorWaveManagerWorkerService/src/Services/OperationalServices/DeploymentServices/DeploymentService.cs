@@ -314,9 +314,9 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.Deploym
 
         private void SavePendingGroupAssignments()
         {
-            // Draining empties the pending queue before the write. If the write throws, those
-            // entries are not re-queued; the cache is instead reloaded from the database, which
-            // drops the unsaved in-memory changes.
+            // Drained entries stay pending until the write confirms them. If the write throws,
+            // the cache is reloaded from the database, the pending entries keep their unsaved
+            // changes and the next tick writes them again.
             List<GroupAssignment> toSave = _cache.DrainPendingSaves();
             if (toSave.Count == 0) return;
             try
