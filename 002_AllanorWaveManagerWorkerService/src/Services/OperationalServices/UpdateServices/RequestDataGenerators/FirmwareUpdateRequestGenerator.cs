@@ -52,9 +52,7 @@ namespace Allanor.WaveManager.WorkerService.Services.OperationalServices.UpdateS
                 CommandSetting commandSetting = _settingBL.GetCurrentSetting<CommandSetting>();
 
                 string? requestOrigin = GetLocalRequestOrigin();
-                // The configured timeout is multiplied by 60 before it is passed, so a setting of
-                // 10 becomes 600.
-                Communication.Data.FileSharing.PresignedURLGenerationResponse presignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(_firmwareUpdate.Data.ObjectKey, Communication.Data.FileSharing.EFileSharingOperation.Download, "application/octet-stream", commandSetting.PresignedUrlTimeout_S * 60, requestOrigin);
+                Communication.Data.FileSharing.PresignedURLGenerationResponse presignedUrlResponse = await _clientManagerInterface.GetPresignedUrlAsync(_firmwareUpdate.Data.ObjectKey, Communication.Data.FileSharing.EFileSharingOperation.Download, "application/octet-stream", commandSetting.PresignedUrlTimeout_S, requestOrigin);
                 if (!presignedUrlResponse.IsGenerated)
                 {
                     result.IsGenerated = false;
